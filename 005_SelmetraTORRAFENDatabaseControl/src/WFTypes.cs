@@ -1,0 +1,75 @@
+namespace Selmetra.TORRAFEN.DatabaseControl
+{
+    /// <summary>
+    /// Identifiers for stored traces; the numeric values are kept as they stand, so existing
+    /// records and callers keep matching.
+    /// </summary>
+    public enum SelmetraWaveformID
+    {
+        None = 0,
+        ScopeTraceA = 10,
+        ScopeTraceB = 20,
+        ScopeTraceC = 50,
+        ScopeTraceD = 60,
+        PersistenceTraceA = 12,
+        PersistenceTraceB = 22,
+        PersistenceTraceC = 52,
+        PersistenceTraceD = 62,
+        ReferenceTraceA = 13,
+        ReferenceTraceB = 23,
+        ReferenceTraceC = 53,
+        ReferenceTraceD = 63,
+        SpectrumTraceA = 14,
+        SpectrumTraceB = 24,
+        SpectrumTraceC = 54,
+        SpectrumTraceD = 64,
+        TrendTraceReadingA = 11,
+        TrendTraceReadingB = 21,
+        TrendTraceReadingC = 51,
+        TrendTraceReadingD = 61,
+        TrendTraceReadingABorCDVirtual = 16080,
+        TrendTraceReadingBAorDCVirtual = 16081,
+    }
+
+    /// <summary>
+    /// Channel numbering here starts at one with None as zero, unlike SourceChannelID, which starts
+    /// at zero.
+    /// </summary>
+    public enum SelmetraSourceChannelID
+    {
+        None = 0,
+        InputA = 1,
+        InputB = 2,
+        InputC = 3,
+        InputD = 4,
+        InputExt = 5,
+        InputABorCD = 12,
+        InputBAorDC = 21
+    }
+
+
+    public enum SourceChannelID
+    {
+        InputA = 0,
+        InputB = 1,
+        InputC = 2,
+        InputD = 3,
+        InputExt = 4,
+        InputABorCD = 5,
+        InputBAorDC = 6,
+    }
+
+
+    /// <summary>
+    /// Values are not contiguous; the number of packed floats per sample for each kind comes from
+    /// NumberOfValuesPerSample.
+    /// </summary>
+    public enum TraceType
+    {
+        Undefined = -1,
+        Waveform = 0,
+        Envelope = 4,
+        MinMaxAvg = 6,
+        MinMax = 7
+    }
+}

@@ -1,0 +1,23 @@
+using System.Linq;
+using System.Security.Cryptography;
+using Selmetra.TORRAFEN.DatabaseControl;
+
+namespace Selmetra.TORRAFEN.SubsystemControl.Classes
+{
+    public struct TraceDataType
+    {
+        public SampleFormat SampleFormat;
+        public int OverLoad;
+        public int UnderLoad;
+        public int Invalid;
+        public long NumberOfSamples;
+        public int[] Samples;
+
+        public override string ToString()
+        {
+            // Min and Max throw on an empty array, so only a null Samples array is handled here.
+            var minmax = Samples == null ? "null" : $"min={Samples.Min()} max={Samples.Max()}";
+            return $"SampleFormat={SampleFormat} NumberOfSamples={NumberOfSamples} OverLoad={OverLoad} UnderLoad={UnderLoad} Invalid={Invalid} Samples={minmax}";
+        }
+    }
+}
