@@ -495,7 +495,7 @@ namespace Selmetra.TORRAFEN.AppSettings
         {
             get
             {
-                return GetEnum(Tracking.TrackingConsent.NotAsked, keyName: nameof(TrackingConsent));
+                return GetEnum(Tracking.TrackingConsent.Unknown, keyName: nameof(TrackingConsent));
             }
             set
             {

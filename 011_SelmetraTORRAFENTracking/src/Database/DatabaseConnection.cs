@@ -94,7 +94,7 @@ namespace Selmetra.TORRAFEN.Tracking.Database
         /// <summary>
         /// Reads the single About row with the version and the sent and discarded counts.
         /// </summary>
-        public async Task<About> GetAboutAsync(CancellationToken cancel)
+        public async Task<About> GetAboutAsync(CancellationToken cancel = default)
         {
             return await GetAboutAsync(conn, cancel);
         }
@@ -159,7 +159,7 @@ namespace Selmetra.TORRAFEN.Tracking.Database
         /// <summary>
         /// Stamps each event with the current UTC time, which GetEvents later orders by.
         /// </summary>
-        public async Task AddEventAsync(string json, CancellationToken cancel)
+        public async Task AddEventAsync(string json, CancellationToken cancel = default)
         {
             log.Debug(nameof(AddEventAsync) + 0.ToString());
 

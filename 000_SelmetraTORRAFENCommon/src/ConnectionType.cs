@@ -1,0 +1,11 @@
+namespace Selmetra.TORRAFEN.Common
+{
+    /// <summary>
+    /// How an instrument is connected.
+    /// </summary>
+    public enum ConnectionType
+    {
+        USB,
+        WiFi
+    }
+}
