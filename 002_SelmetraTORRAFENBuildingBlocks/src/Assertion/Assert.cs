@@ -1486,5 +1486,29 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Assertion
                 return tolerance;
             }
         }
+    
+        /// <summary>
+        /// Asserts that the condition is false; the interrogation level marks how deep the check is.
+        /// </summary>
+        public static void IsFalse(bool condition, Interrogation level)
+        {
+            IsFalse(condition);
+        }
+
+        /// <summary>
+        /// Asserts that the object is null; the interrogation level marks how deep the check is.
+        /// </summary>
+        public static void IsNull(object actual, Interrogation level)
+        {
+            IsNull(actual);
+        }
+
+        /// <summary>
+        /// Asserts that the object is not null; the interrogation level marks how deep the check is.
+        /// </summary>
+        public static void NotNull(object actual, Interrogation level)
+        {
+            NotNull(actual);
+        }
     }
 }

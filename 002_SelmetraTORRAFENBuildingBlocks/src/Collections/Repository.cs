@@ -1,4 +1,3 @@
-using Selmetra.TORRAFEN.BuildingBlocks.Arithmetic;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
 using Selmetra.TORRAFEN.BuildingBlocks.Identification;

@@ -14,7 +14,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Customization
     public abstract class CustomThread : ICustomThread
     {
         #region members
-        private static readonly ILogger Log = Logger.GetLogger();
+        private static readonly ILogger Log = Logging.Logger.GetLogger();
         private bool isRunning;
         private bool isSuspended;
         private readonly ThreadPriority priority;
@@ -157,7 +157,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Customization
                                 {
                                     case MessageResult.Abort:
                                         Log.Fatal("Exit application triggered by user");
-                                        messageControl.ApplicationExit(Identification);
+                                        messageControl.ApplicationExit(Identification, false);
                                         isRunning = false;
                                         sleepTime = 0;
                                         break;
@@ -191,7 +191,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Customization
 
                 // After a failed Execute, sleepTime still holds the value from the last successful
                 // call.
-                Thread.Sleep(Math.Max(0, sleepTime));
+                Thread.Sleep(System.Math.Max(0, sleepTime));
             }
         }
 

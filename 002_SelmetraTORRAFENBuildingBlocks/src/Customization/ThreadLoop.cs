@@ -261,7 +261,7 @@ public abstract class ThreadLoop : IThreadLoop, IDentifialble
 							{
 							case MessageResult.Abort:
 								this.Logger.Fatal("user wants to abort, exiting application");
-								this.messageControl.ApplicationExit(this.Identification);
+								this.messageControl.ApplicationExit(this.Identification, false);
 								return;
 							// discard failed try and try again
 							case MessageResult.Retry:

@@ -27,7 +27,7 @@ internal class DataProvider : AbstractDataProvider
 		}
 
 		// Clamps to the available bytes. Length 10, position 8 and count 5 return 2 bytes.
-		count = Math.Min(count, (int)(this.buf.Length - position));
+		count = System.Math.Min(count, (int)(this.buf.Length - position));
 		byte[] result = new byte[count];
 		this.buf.Position = position;
 		this.buf.Read(result, 0, count);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
-using Selmetra.TORRAFEN.BuildingBlocks.Xml;
 
 namespace Selmetra.TORRAFEN.BuildingBlocks.FFT
 {

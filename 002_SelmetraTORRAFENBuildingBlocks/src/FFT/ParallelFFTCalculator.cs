@@ -50,8 +50,8 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.FFT
                 {
                     // Copied per stage so the lambda keeps this stage's buffers rather than the
                     // ones after the swap.
-                    var currentFrom = temp2;
-                    var currentTo = temp1;
+                    var currentFrom = temp1;
+                    var currentTo = temp2;
                     var currentDepthIndex = depthIndex;
 
                     taskList[index] = Task.Factory.StartNew(() =>
@@ -65,7 +65,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.FFT
                     });
                 }
 
-                FFTWorker(temp2, temp1, coefficient, depthIndex, partition[0], partition[1]);
+                FFTWorker(temp1, temp2, coefficient, depthIndex, partition[0], partition[1]);
 
                 // Every block must be finished before the swap, because the next stage reads
                 // elements written by all blocks.

@@ -17,7 +17,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
     {
         #region FIELDS
 
-        private static readonly ILogger Log = Logger.GetLogger(typeof(EchoPort<>));
+        private static readonly ILogger Log = Logging.Logger.GetLogger(typeof(EchoPort<>));
         private readonly Dictionary<long, WaitQueue<TDataword>> channelMap;
 
         private bool isOpen;

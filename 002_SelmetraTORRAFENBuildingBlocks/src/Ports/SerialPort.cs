@@ -1062,7 +1062,7 @@ namespace  Selmetra.TORRAFEN.BuildingBlocks.Ports
 
         #region FIELD
 
-        private static readonly ILogger log = Logger.GetLogger(typeof(SerialPort<>));
+        private static readonly ILogger log = Logging.Logger.GetLogger(typeof(SerialPort<>));
         #endregion
     }
 }

@@ -285,7 +285,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
             {
                 // Caps the take at one byte. For example, with dataInLength 5 and dataInOffset 4,
                 // one byte is left and taken.
-                var bytesAvailable = Math.Min(dataInLength - dataInOffset, 1);
+                var bytesAvailable = System.Math.Min(dataInLength - dataInOffset, 1);
                 if (bytesAvailable != 0)
                 {
                     if (bytesAvailable == 1)

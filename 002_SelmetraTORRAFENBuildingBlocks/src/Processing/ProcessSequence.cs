@@ -1,4 +1,4 @@
-using Selmetra.TORRAFEN.BuildingBlocks.Arithmetic;
+using Selmetra.TORRAFEN.BuildingBlocks.Collections;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

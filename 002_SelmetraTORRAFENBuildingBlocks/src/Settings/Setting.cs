@@ -1,3 +1,4 @@
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using System;
 using System.Globalization;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;

@@ -1,3 +1,5 @@
+using Hjg.Pngcs.Chunks;
+
 namespace Selmetra.TORRAFEN.BuildingBlocks.PNG.Chunks
 {
     /// <summary>
