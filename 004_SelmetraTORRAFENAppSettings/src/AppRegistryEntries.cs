@@ -515,6 +515,22 @@ namespace Selmetra.TORRAFEN.AppSettings
             }
         }
 
+        /// <summary>
+        /// Address of the usage-tracking service handed to the Tracker; not set (null) keeps the
+        /// uploader's own address.
+        /// </summary>
+        public string TrackingUrl
+        {
+            get
+            {
+                return GetString(null, keyName: nameof(TrackingUrl));
+            }
+            set
+            {
+                SetString(value, keyName: nameof(TrackingUrl));
+            }
+        }
+
         public bool FftThumbnailCollapsed
         {
             get

@@ -34,7 +34,7 @@ namespace Selmetra.TORRAFEN.Tracking
         /// <summary>
         /// uploader for the track
         /// </summary>
-        private readonly Uploader uploader = new Uploader();
+        private readonly Uploader uploader;
 
         /// <summary>
         /// unqiue id for the installation
@@ -48,8 +48,10 @@ namespace Selmetra.TORRAFEN.Tracking
         /// </summary>
         /// <param name="trackingId">unique id</param>
         /// <param name="consent">consent from the user</param>
-        public Tracker(string trackingId, TrackingConsent consent)
+        /// <param name="trackUrl">address of the tracking service; null keeps the uploader's default</param>
+        public Tracker(string trackingId, TrackingConsent consent, string trackUrl = null)
         {
+            this.uploader = new Uploader(trackUrl);
             // The id is required because it goes into every event as distinct_id. A null id throws
             // here instead of producing events with no owner.
             this.trackingId = trackingId ?? throw new ArgumentNullException();
