@@ -1,0 +1,87 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
+using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
+using Selmetra.TORRAFEN.BuildingBlocks.FFT;
+using Selmetra.TORRAFEN.BuildingBlocks.MessageHandling;
+using Selmetra.TORRAFEN.BuildingBlocks.Settings;
+using Xunit;
+
+namespace TORRAFEN.Tests
+{
+    public class BuildingBlocksTests
+    {
+        [Fact]
+        public void SpectrumOfASineHasItsPeakAtTheSineFrequency()
+        {
+            // 8 periods in 64 samples over 1 s: 8 Hz, amplitude 2. The spectrum leaves out bin 0, so 8 Hz is value 7.
+            var samples = Enumerable.Range(0, 64).Select(i => 2 * Math.Sin(2 * Math.PI * 8 * i / 64)).ToArray();
+            var spectrum = new SpectrumForm();
+
+            Assert.True(spectrum.InitFromValues(samples, 1.0, 0, 1.0, 1.0, 10));
+
+            Assert.Equal(32, spectrum.NumberOfSamples);
+            Assert.Equal(7, Array.IndexOf(spectrum.YValues, spectrum.YValues.Max()));
+            Assert.Equal(2.0, spectrum.YValues[7], 6);
+            Assert.Equal(8.0, spectrum.Xat0 + 7 * spectrum.XResolution, 6); // shown at 8 Hz
+            Assert.True(spectrum.YValues.Where((v, i) => i != 7).All(v => v < 1e-4));
+        }
+
+        [Fact]
+        public void SpectrumRefusesEmptyAndTooLongSignals()
+        {
+            var spectrum = new SpectrumForm();
+            Assert.False(spectrum.InitFromValues(new double[0], 1.0, 0, 1.0, 1.0, 10));
+            Assert.False(spectrum.InitFromValues(new double[32769], 1.0, 0, 1.0, 1.0, 10));
+        }
+
+        [Fact]
+        public void EventsReachTheirObserversDirectlyAndThroughTheDispatcher()
+        {
+            var events = new EventControl("events");
+            events.CreateEvent("Connected");
+            object direct = null;
+            object queued = null;
+            var done = new ManualResetEventSlim();
+            var dispatcher = new EventDispatcher("dispatcher", new MessageControl());
+            events.CreateObserver("direct", "Connected", (s, e) => direct = e.Parameters.GetObject(0));
+            events.CreateObserver("queued", "Connected", (s, e) => { queued = e.Parameters.GetInt(1); done.Set(); }, dispatcher);
+            events.StartObservers();
+            dispatcher.Start();
+            try
+            {
+                events.TriggerEvent("Connected", "test", new ParameterEventArgs("scope", 42));
+
+                Assert.Equal("scope", direct);
+                Assert.True(done.Wait(5000));
+                Assert.Equal(42, queued);
+                Assert.Throws<SmartException>(() => events.TriggerEvent("Unknown", "test", new ParameterEventArgs()));
+            }
+            finally
+            {
+                dispatcher.Stop();
+            }
+        }
+
+        [Fact]
+        public void SettingsFileIsSavedAndLoaded()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "torrafen-settings-" + Guid.NewGuid() + ".xml");
+            var settings = new SettingControl();
+            settings.AddOrReplaceSetting("Language", "German");
+            settings.SaveSettings(5, file);
+
+            var loaded = new SettingControl();
+            loaded.LoadSettings(file);
+
+            Assert.Equal(5, loaded.Version);
+            Assert.Equal("German", loaded.GetSetting("Language").Value);
+            // From version 5 on, a file without it gets the screens per page.
+            Assert.Equal("3", loaded.GetSetting("ScreensPerPageValue").Value);
+            File.Delete(file);
+        }
+    }
+}
