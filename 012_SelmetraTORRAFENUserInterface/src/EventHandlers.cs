@@ -9,7 +9,7 @@ using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.UserInterface.Interfaces;
 using Selmetra.TORRAFEN.UserInterface.ViewModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Ioc;
 using System.Collections.Generic;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;

@@ -17,7 +17,7 @@ using Selmetra.TORRAFEN.SubsystemControl.Interfaces.UserInterface;
 using Selmetra.TORRAFEN.UserInterface.Interfaces;
 using Selmetra.TORRAFEN.UserInterface.Themes;
 using Selmetra.TORRAFEN.UserInterface.ViewModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using static System.IO.Directory;
 
 using WpfApplication = System.Windows.Application;
@@ -384,13 +384,13 @@ namespace Selmetra.TORRAFEN.UserInterface
             // directly.
             if (WpfApplication.Current != null && WpfApplication.Current.Dispatcher != null && WpfApplication.Current.Dispatcher.CheckAccess())
             {
-                result = System.Windows.Forms.MessageBox.Show(message, caption, messageButtons, messageIcon);
+                result = (MessageResult)System.Windows.Forms.MessageBox.Show(message, caption, (System.Windows.Forms.MessageBoxButtons)messageButtons, (System.Windows.Forms.MessageBoxIcon)messageIcon);
             }
             else if (WpfApplication.Current != null && WpfApplication.Current.Dispatcher != null)
             {
                 // Invoke is synchronous, so result is assigned before the method returns. From any
                 // other thread the call blocks until the user closes the box.
-                WpfApplication.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => result = System.Windows.Forms.MessageBox.Show(message, caption, messageButtons, messageIcon)));
+                WpfApplication.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => result = (MessageResult)System.Windows.Forms.MessageBox.Show(message, caption, (System.Windows.Forms.MessageBoxButtons)messageButtons, (System.Windows.Forms.MessageBoxIcon)messageIcon)));
             }
 
             // With no WPF application or dispatcher, nothing is shown and default(MessageResult)

@@ -1,6 +1,5 @@
 using System.Linq;
 using SciChart.Charting.ChartModifiers;
-using Selmetra.TORRAFEN.UserInterface.Controls;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals;
 

@@ -14,8 +14,6 @@ using System.Xml.Linq;
 using System.IO;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.HardwareControl;
-using Selmetra.TORRAFEN.UserInterface.Model.AppSeries;
-using Selmetra.TORRAFEN.UserInterface.View.Dialogs;
 using Microsoft.Win32;
 using SciChart;
 using SciChart.Charting;

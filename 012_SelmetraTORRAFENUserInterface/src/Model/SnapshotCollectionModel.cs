@@ -10,7 +10,7 @@ using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.DataStorage;
 using Selmetra.TORRAFEN.UserInterface.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Selmetra.TORRAFEN.UserInterface.Model
 {

@@ -14,7 +14,7 @@ using Selmetra.TORRAFEN.UserInterface.Components;
 using Selmetra.TORRAFEN.UserInterface.ViewModel;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model;
 using SciChart.Charting.Visuals.Annotations;

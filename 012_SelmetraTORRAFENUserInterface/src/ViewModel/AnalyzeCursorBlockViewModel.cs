@@ -4,7 +4,6 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.Tracking;
 using Selmetra.TORRAFEN.UserInterface.Components;
 using Selmetra.TORRAFEN.UserInterface.Components.Annotations;
-using Selmetra.TORRAFEN.UserInterface.ViewModel.Commands;
 using GalaSoft.MvvmLight;
 using SciChart.Charting.Common.Extensions;
 using SciChart.Charting.Model.DataSeries;

@@ -360,7 +360,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     SelectedSnapShotModels.Clear();
                     SelectedSnapShotModels.AddRange(selectedWaveforms);
                     // Print and copy are offered only for a single snapshot.
-                    ViewModelLocator.MenuStatic.EnablePrintCopyButtons(selectedWaveforms.Count == 1);
+                    ViewModelLocator.MenuStatic.EnablePrintCopyButtons(selectedWaveforms.Count == 1, selectedWaveforms.Count == 1, false);
 
                     // ------------------------------------------------- Choose Waveforms -------------------------------------------------
                     var waveforms = new List<AlignedWaveform>();

@@ -55,7 +55,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 
         private int fifoSize = 720;
 
-        private readonly SciChart sciChart = new SciChart(showCloseButton: false, showZoomExtentsButton: false);
+        private readonly SciChart sciChart = new SciChart(enableScrollbars: false, staticXScale: false);
         private AnnotationCollection annotations = new AnnotationCollection();
 
         private Visibility dataLogVisibility = Visibility.Hidden;
@@ -939,6 +939,26 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         {
             ViewModelLocator.UserInterfaceControl.StartWaveformLogging(IntervalTime);
             isRunning = true;
+        }
+
+        /// <summary>
+        /// Shows the waveforms of the snapshot just logged in place of the chart's contents; Stop
+        /// is enabled once the first one is there.
+        /// </summary>
+        public void SetWaveform(Snapshot snapshot)
+        {
+            var slimSnapshot = new SlimSnapshot(snapshot);
+            sciChart.Clear();
+            if (slimSnapshot.HasWaveforms)
+            {
+                sciChart.SetWaveforms(slimSnapshot.Waveforms.Select(b => new AlignedWaveform(slimSnapshot, b, Side.Left)).ToArray());
+            }
+
+            XAxis = sciChart.XAxis;
+            YAxes = sciChart.YAxes;
+            RenderableSeries = sciChart.RenderableSeries;
+            ChartModifier = sciChart.ChartModifier;
+            StopEnabled = true;
         }
 
         public void CancelLogging()

@@ -7,11 +7,10 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Selmetra.TORRAFEN.UserInterface.Util;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -124,8 +123,8 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             // Accept and cancel go through the command properties. Because those build a new
             // command on each read, the callbacks always run current logic.
             SelectStoredSnapshotViewModel = new SelectStoredSnapshotViewModel(
-                accept: () => DownloadSnapshotStartCommand.Execute(null),
-                cancel: () => DownloadSnapshotCancelCommand.Execute(null));
+                startCallback: () => DownloadSnapshotStartCommand.Execute(null),
+                cancelCallback: () => DownloadSnapshotCancelCommand.Execute(null));
 
             // In MVVM Light the false argument is keepTargetAlive, so these commands do not keep
             // their target alive by themselves.
@@ -1776,7 +1775,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         /// <summary>
         /// Determination of whether tracking has been enabled.
         /// </summary>
-        public bool IsTrackingEnabled => Registry.TrackingConsent == Tracking.TrackingConsent.Accepted;
+        public bool IsTrackingEnabled => Registry.TrackingConsent == Tracking.TrackingConsent.Yes;
 
 
         /// <summary>
@@ -1785,8 +1784,8 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         public RelayCommand DisableTrackingCommand => new RelayCommand(async () =>
         {
             await Tracker.OnOptOut();
-            Registry.TrackingConsent = Tracking.TrackingConsent.Revoked;
-            await SimpleIoc.Default.GetInstance<Tracking.ITrackingConsentConsumer>().ChangeConsent(Tracking.TrackingConsent.Revoked);
+            Registry.TrackingConsent = Tracking.TrackingConsent.No;
+            await SimpleIoc.Default.GetInstance<Tracking.ITrackingConsentConsumer>().ChangeConsent(Tracking.TrackingConsent.No);
             RaisePropertyChanged(nameof(IsTrackingEnabled));
             RaisePropertyChanged(nameof(TrackingConsentAgreed));
         });
@@ -1831,7 +1830,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         /// <summary>
         /// Determination of whether tracking has been agreed.
         /// </summary>
-        public bool TrackingConsentAgreed => Registry.TrackingConsent == Tracking.TrackingConsent.Accepted;
+        public bool TrackingConsentAgreed => Registry.TrackingConsent == Tracking.TrackingConsent.Yes;
 
         public string TrackingConsentOptOutTitle => Translate("TrackingConsentOptOutTitle");
         public string TrackingConsentOptOutDescription => Translate("TrackingConsentOptOutDescription");

@@ -1,6 +1,6 @@
 using Selmetra.TORRAFEN.Common;
 using GalaSoft.MvvmLight;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

@@ -10,11 +10,10 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Selmetra.TORRAFEN.Tracking;
-using Selmetra.TORRAFEN.UserInterface.Defines;
 using Selmetra.TORRAFEN.UserInterface.Model;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 
 namespace Selmetra.TORRAFEN.UserInterface.ViewModel

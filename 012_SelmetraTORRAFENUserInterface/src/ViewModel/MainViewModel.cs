@@ -6,10 +6,9 @@ using Selmetra.TORRAFEN.AppSettings;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.Messages;
-using Selmetra.TORRAFEN.UserInterface.ViewModel.Behaviors;
 using Selmetra.TORRAFEN.UserInterface.Views;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 {
@@ -181,11 +180,11 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 {
                     switch (deviceInfo.DeviceIdLegacy.GetConnectionType())
                     {
-                        case ConnectionType.Serial:
+                        case ConnectionType.USB:
                             segments.Add("Serial");
                             break;
 
-                        case ConnectionType.Wireless:
+                        case ConnectionType.WiFi:
                             segments.Add("Wireless");
                             break;
 

@@ -14,13 +14,12 @@ using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Selmetra.TORRAFEN.DatabaseControl.FilterUtils;
-using Selmetra.TORRAFEN.UserInterface.View;
 using Selmetra.TORRAFEN.DatabaseControl.Data;
 using Selmetra.TORRAFEN.Common.FilterUtils;
 using GalaSoft.MvvmLight.Messaging;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.BuildingBlocks.TimeUtils;
-using Selmetra.TORRAFEN.UserInterface.Controls;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.UserInterface.Components;
 using Selmetra.TORRAFEN.UserInterface.Model;
 using Selmetra.TORRAFEN.Common.Helpers;
@@ -29,7 +28,7 @@ using System.Windows.Controls.Primitives;
 using DatabaseStats = Selmetra.TORRAFEN.DatabaseControl.Data.Stats;
 using System.Windows.Controls;
 using Selmetra.TORRAFEN.Common.NewInstrumentClasses;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 
 namespace Selmetra.TORRAFEN.UserInterface.ViewModel
@@ -3166,7 +3165,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     DeselectAllButtons();
                     this.TroubleshootingForeground = true;
 
-                    ViewModelLocator.DialogStatic.ShowDialogView(Defines.DialogID.Troubleshooting);
+                    ViewModelLocator.DialogStatic.ShowDialogView(SubsystemControl.Defines.DialogID.Troubleshooting);
                 });
             }
         }

@@ -54,13 +54,13 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         /// </summary>
         public RelayCommand AgreeCommand => new RelayCommand(() =>
         {
-            result = TrackingConsent.Agreed;
+            result = TrackingConsent.Yes;
             finished.Set();
         });
 
         public RelayCommand DisagreeCommand => new RelayCommand(() =>
         {
-            result = TrackingConsent.Disagreed;
+            result = TrackingConsent.No;
             finished.Set();
         });
 
@@ -142,7 +142,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         /// </summary>
         public async Task<TrackingConsent> GetConsent()
         {
-            result = TrackingConsent.Undecided;
+            result = TrackingConsent.Unknown;
 
             finished.Reset();
             finished.WaitOne();

@@ -11,7 +11,7 @@ using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 {

@@ -31,7 +31,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
             {
                 // Asks for the size synchronously on every hover; a response that is not a long
                 // throws and is logged below.
-                double byteCount = (long)Microsoft.Toolkit.Mvvm.Messaging.IMessengerExtensions.Send(Microsoft.Toolkit.Mvvm.Messaging.WeakReferenceMessenger.Default, new GetDatabaseFileSizeReqMsg()).Response;
+                double byteCount = (long)CommunityToolkit.Mvvm.Messaging.IMessengerExtensions.Send(CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default, new GetDatabaseFileSizeReqMsg()).Response;
                 var suf = new[] { "B", "KB", "MB", "GB", "TB" };
                 int place = 0;
                 // Divide by 1024 until below 1024 or at TB; 1,572,864 bytes gives 1.5 MB.

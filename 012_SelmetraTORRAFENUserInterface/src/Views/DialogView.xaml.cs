@@ -49,37 +49,37 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
             {
                 case ExtraInfoType.Title:
 
-                    ViewModelLocator.DialogStatic.MESnapshotTitle = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotTitle = textBox.Text;
                     break;
 
                 case ExtraInfoType.SubTitle:
 
-                    ViewModelLocator.DialogStatic.MESnapshotSubTitle = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotSubTitle = textBox.Text;
                     break;
 
                 case ExtraInfoType.Company:
 
-                    ViewModelLocator.DialogStatic.MESnapshotCompanyName = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotCompanyName = textBox.Text;
                     break;
 
                 case ExtraInfoType.CompanyInfo:
 
-                    ViewModelLocator.DialogStatic.MESnapshotCompanyInfo = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotCompanyInfo = textBox.Text;
                     break;
 
                 case ExtraInfoType.Contact:
 
-                    ViewModelLocator.DialogStatic.MESnapshotContactPerson = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotContactPerson = textBox.Text;
                     break;
 
                 case ExtraInfoType.ContactInfo:
 
-                    ViewModelLocator.DialogStatic.MESnapshotContactInfo = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotContactInfo = textBox.Text;
                     break;
 
                 case ExtraInfoType.TestDevice:
 
-                    ViewModelLocator.DialogStatic.MESnapshotTestDevice = textBox.Text;
+                    ViewModelLocator.DialogStatic.MeSnapshotTestDevice = textBox.Text;
                     break;
             }
         }
