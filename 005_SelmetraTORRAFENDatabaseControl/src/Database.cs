@@ -7,8 +7,8 @@ using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.Common.Messages;
 using Selmetra.TORRAFEN.Logger;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Messaging.Messages;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
 using static Selmetra.TORRAFEN.DatabaseControl.WaveformExtension;
 
 namespace Selmetra.TORRAFEN.DatabaseControl;

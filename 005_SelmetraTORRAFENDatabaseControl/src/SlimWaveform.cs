@@ -5,7 +5,7 @@ using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.Messages;
 using Selmetra.TORRAFEN.Common.SamplesCompression;
 using Selmetra.TORRAFEN.Logger;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using SciChart.Data.Model;
 
 namespace Selmetra.TORRAFEN.DatabaseControl
