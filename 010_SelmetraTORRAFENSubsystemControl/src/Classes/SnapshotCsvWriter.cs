@@ -5,11 +5,9 @@ using System.Linq;
 using System.Threading;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.Common;
-using Selmetra.TORRAFEN.Common.Extensions;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Selmetra.TranslationControl;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Data.Extensions;
 

@@ -3,7 +3,6 @@ using System.Data.Entity;
 using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Selmetra.TranslationControl.Classes;
 using System.Linq;
 using System.IO;
 using System.Text;

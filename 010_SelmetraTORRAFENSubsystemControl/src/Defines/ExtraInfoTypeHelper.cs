@@ -1,11 +1,8 @@
 using System;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
-using Selmetra.TORRAFEN.BuildingBlocks.SnapShots;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
-using Selmetra.TORRAFEN.SubsystemControl.Powertrace;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Selmetra.TORRAFEN.SubsystemControl.WebData;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Defines
 {

@@ -1,4 +1,3 @@
-using Selmetra.TORRAFEN.BuildingBlocks.DataStructures;
 using Selmetra.TORRAFEN.Logger;
 using System;
 using System.IO;
