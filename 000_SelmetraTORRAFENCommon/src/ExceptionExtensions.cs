@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace Selmetra.TORRAFEN.Common
 {
@@ -24,6 +25,24 @@ namespace Selmetra.TORRAFEN.Common
                 return null;
             }
             return exception.InnerException.FindExceptionOfType<T>();
+        }
+
+        /// <summary>
+        /// The exception for a log line: type and message of it and of each inner exception, then
+        /// its stack trace.
+        /// </summary>
+        public static string Format(this Exception exception)
+        {
+            var text = new StringBuilder();
+            for (var e = exception; e != null; e = e.InnerException)
+            {
+                if (text.Length > 0)
+                    text.Append(" ---> ");
+                text.Append(e.GetType().Name).Append(": ").Append(e.Message);
+            }
+            if (exception?.StackTrace != null)
+                text.Append(Environment.NewLine).Append(exception.StackTrace);
+            return text.ToString();
         }
     }
 }
