@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using SciChart.Core.Model;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.Logger;
 

@@ -9,12 +9,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using TraceType = Selmetra.TORRAFEN.SubsystemControl.Defines.TraceType;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {
     public class CsvToWaveform
     {
-        private static readonly ILogger Log = Logger.GetLogger(2);
+        private static readonly ILogger Log = BuildingBlocks.Logging.Logger.GetLogger(2);
 
         /// <summary>
         /// Translate input text to english, to support all languages of the user interface

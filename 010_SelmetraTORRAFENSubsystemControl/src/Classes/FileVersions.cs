@@ -11,7 +11,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
     /// </summary>
     public class FileVersions
     {
-        private static ILogger log = Logger.GetLogger(Logger.LoggerName.SubsystemControl_Id);
+        private static ILogger log = BuildingBlocks.Logging.Logger.GetLogger(typeof(FileVersions));
 
         /// <summary>
         /// List of file names to check.

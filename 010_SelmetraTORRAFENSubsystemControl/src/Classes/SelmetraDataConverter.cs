@@ -32,6 +32,13 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             return fRetVal;
         }
         /// <summary>
+        /// BinToFloat at index; the index is left as it is, callers step over the 3 bytes.
+        /// </summary>
+        public static float BinToFloat(byte[] inputArray, ref int index)
+        {
+            return BinToFloat(inputArray, index);
+        }
+        /// <summary>
         /// Convert a value into a 3-byte data array
         /// </summary>
         /// <param name="val"></param>
@@ -71,6 +78,16 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             // The bytes are big-endian and unsigned, so 0x12 0x34 gives 4660. No bounds check is
             // done, and the caller must supply index+1.
             return (ushort)(inputArray[index] << 8 | inputArray[index + 1]);
+        }
+        /// <summary>
+        /// BinToUShort at index; the index moves past the 2 bytes only when advanceIndex is set.
+        /// </summary>
+        public static ushort BinToUShort(byte[] inputArray, ref int index, bool advanceIndex = false)
+        {
+            ushort value = BinToUShort(inputArray, index);
+            if (advanceIndex)
+                index += 2;
+            return value;
         }
         /// <summary>
         /// Convert a Selmetra Unsigned-Int type to a 2-byte array

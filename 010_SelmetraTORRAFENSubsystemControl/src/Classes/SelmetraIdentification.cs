@@ -9,7 +9,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
     /// </summary>
     public class SelmetraIdentification
     {
-        protected static ILogger log = Logger.GetLogger(Logger.LoggerName.SubsystemControl_Id);
+        protected static ILogger log = BuildingBlocks.Logging.Logger.GetLogger(typeof(SelmetraIdentification));
         protected char[] separator = { ';' };
         protected string totalString = string.Empty;
 

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraSourceChannelID = Selmetra.TORRAFEN.DatabaseControl.SelmetraSourceChannelID;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {

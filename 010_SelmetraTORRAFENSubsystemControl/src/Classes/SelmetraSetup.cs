@@ -99,9 +99,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     (rawData.Length > 0))
                 {
                     headerBlock = (byte[])rawData.Clone();
-                    // Content becomes SetupCompleted only once both blocks are present, whichever
+                    // Content becomes Complete only once both blocks are present, whichever
                     // of the two is set first.
-                    content     = (valueBlock == null) ? ContentType.SetupHeader : ContentType.SetupCompleted;
+                    content     = (valueBlock == null) ? ContentType.HeaderOnly : ContentType.Complete;
                     rawString  = System.Text.Encoding.UTF8.GetString(rawData);
                     var parts  = rawString.Split(splitter);
                     if (parts.Length == 4)
@@ -142,7 +142,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     (rawData.Length > 0))
                 {
                     valueBlock = (byte[])rawData.Clone();
-                    content    = (headerBlock == null) ? ContentType.SetupValue : ContentType.SetupCompleted;
+                    content    = (headerBlock == null) ? ContentType.ValueOnly : ContentType.Complete;
                     success    = true;
                 }
             }
@@ -156,7 +156,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 
         /// <summary>
         /// Splits the value block into nodes by feeding bytes one at a time to the node checker; a
-        /// node ends when the checker reports a native type or an indirect block pointer.
+        /// node ends when the checker reports a checked node (Ok, or LastOk for the last one).
         /// </summary>
         public virtual bool DecodeValueBlock()
         {
@@ -174,8 +174,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                         nodeData.PushBack(b);
                         var res = selmetraSetupNodeCheck.CheckNodeByte(b);
 
-                        if ((res == SelmetraSetupNodeCheck.NodeCheckResult.NativeType)
-                            || (res == SelmetraSetupNodeCheck.NodeCheckResult.IndirectBlockPointer))
+                        if ((res == SelmetraSetupNodeCheck.NodeCheckResult.Ok)
+                            || (res == SelmetraSetupNodeCheck.NodeCheckResult.LastOk))
                         {
                             // Dictionary.Add throws on a repeated node id, which the catch below
                             // turns into a false result.

@@ -172,7 +172,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 
                 // The reference is always unsigned, one byte per value, wave type, whatever the
                 // source format is.
-                SampleFormat referenceFormat = new SampleFormat(false, 1, TraceType.Wave);
+                SampleFormat referenceFormat = new SampleFormat(false, 1, TraceType.Waveform);
                 msgBytes.PushBack(referenceFormat.Value);
                 msgBytes.PushBack(0xF7);
                 msgBytes.PushBack(9);

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.Common;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes

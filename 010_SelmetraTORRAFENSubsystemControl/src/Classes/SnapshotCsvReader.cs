@@ -5,11 +5,13 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using TraceType = Selmetra.TORRAFEN.DatabaseControl.TraceType;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {

@@ -8,8 +8,9 @@ using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
+using SelmetraTraceType = Selmetra.TORRAFEN.DatabaseControl.TraceType;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Data.Extensions;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {
@@ -127,8 +128,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         {
             using (var csv = new CsvStream(stream,
                separator,
-               preamble: writePreamble,
-               ct: cancellation))
+               writePreamble: writePreamble,
+               cancellation: cancellation))
             {
                 var rows = 0;
                 WriteHeader(snapshot, csv);

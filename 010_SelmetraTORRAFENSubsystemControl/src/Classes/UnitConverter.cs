@@ -1,5 +1,7 @@
 using System;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.Common;
+using Selmetra.TORRAFEN.SubsystemControl.Defines;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {
@@ -175,6 +177,22 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 returnString = $"{unitString}{unitStr}";
 
             return returnString;
+        }
+
+        /// <summary>
+        /// The unit's symbol, e.g. "V" for Volt.
+        /// </summary>
+        public static string ConvertUnitToAlias(SelmetraUnitID unitId)
+        {
+            return SelmetraUnit.For((SelmetraUnitId)unitId).ToString();
+        }
+
+        /// <summary>
+        /// The unit of a symbol as ConvertUnitToAlias writes it; an unknown symbol gives None.
+        /// </summary>
+        public static SelmetraUnitID ConvertAliasToUnit(string alias)
+        {
+            return (SelmetraUnitID)SelmetraUnit.For(alias).Id;
         }
 
         /// <summary>

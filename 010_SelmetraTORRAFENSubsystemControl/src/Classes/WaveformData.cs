@@ -34,6 +34,23 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         }
 
         /// <summary>
+        /// The stored samples of a waveform as x values (from xZero, one XResolution apart) and y
+        /// values: yMax and yMin are the second and third value of a sample and stay empty for
+        /// traces with fewer values. Stored samples are unit values, invalid ones NaN, so the
+        /// overload, underload and invalid counts are not needed to read them.
+        /// </summary>
+        public static void GetXandYvalues(Waveform waveform, double xZero, out double[] xValues, out double[] yValues,
+            out double[] yMaxValues, out double[] yMinValues, out long numberOfSamples, int overLoad, int underLoad, int invalid)
+        {
+            var samples = SamplesXYy.FromWaveform(SlimWaveform.FromWaveform(waveform), xZero);
+            xValues = samples.XValues;
+            yValues = samples.YValues[0];
+            yMaxValues = samples.YSeriesCount > 1 ? samples.YValues[1] : new double[0];
+            yMinValues = samples.YSeriesCount > 2 ? samples.YValues[2] : new double[0];
+            numberOfSamples = samples.NumberOfSamples;
+        }
+
+        /// <summary>
         /// Convert Unit samples into Adc samples
         /// </summary>
         /// <param name="unitValues">Unit samples</param>

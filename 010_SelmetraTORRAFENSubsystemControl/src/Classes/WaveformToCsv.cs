@@ -1,11 +1,13 @@
 using System;
 using System.Data.Entity;
 using Selmetra.TORRAFEN.BuildingBlocks.Customization;
+using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using System.Linq;
 using System.IO;
 using System.Text;
+using TraceType = Selmetra.TORRAFEN.SubsystemControl.Defines.TraceType;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {
@@ -81,7 +83,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 var numberOfSamples = waveform.NumberOfSamples.Value;
                 var xDivs = waveform.XDivisions.Value;
                 var xUnit = UnitConverter.ConvertUnitToAlias((SelmetraUnitID)waveform.XUnit.Value);
-                var xLabel = UnitConverter.ConstructLabel((SelmetraUnitID)waveform.XUnit.Value, xScale, true);
+                var xLabel = UnitConverter.ConstructLabel((SelmetraUnitId)waveform.XUnit.Value, xScale, true);
                 var yScale = waveform.YScale.Value;
                 var yZero = waveform.YZero.Value;
                 var yAt0 = waveform.Yat0.Value;
@@ -89,7 +91,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 var accuracy = UnitConverter.NumDecimals(waveform.YResolution.Value);
                 var yDivs = waveform.YDivisions.Value;
                 var yUnit = UnitConverter.ConvertUnitToAlias((SelmetraUnitID)waveform.YUnit.Value);
-                var yLabel = UnitConverter.ConstructLabel((SelmetraUnitID)waveform.YUnit.Value, yScale, false);
+                var yLabel = UnitConverter.ConstructLabel((SelmetraUnitId)waveform.YUnit.Value, yScale, false);
                 // This uses a fixed 4 divisions. Convert uses YDivisions / 2 instead, so the two
                 // exports can disagree on "Y At 50%": with yAt0 = 0, yScale = 2 and 10 divisions
                 // this gives 8, while Convert gives 10.
@@ -347,7 +349,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 var numberOfSamples = waveform.NumberOfSamples.Value;
                 var xDivs = waveform.XDivisions.Value;
                 var xUnit = UnitConverter.ConvertUnitToAlias((SelmetraUnitID)waveform.XUnit.Value);
-                var xLabel = UnitConverter.ConstructLabel((SelmetraUnitID)waveform.XUnit.Value, xScale, true);
+                var xLabel = UnitConverter.ConstructLabel((SelmetraUnitId)waveform.XUnit.Value, xScale, true);
 
                 var yScale = waveform.YScale.Value;
                 var yZero = waveform.YZero.Value;
@@ -355,7 +357,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 var yResolution = yScale / waveform.YResolution.Value;
                 var yDivs = waveform.YDivisions.Value;
                 var yUnit = UnitConverter.ConvertUnitToAlias((SelmetraUnitID)waveform.YUnit.Value);
-                var yLabel = UnitConverter.ConstructLabel((SelmetraUnitID)waveform.YUnit.Value, yScale, false);
+                var yLabel = UnitConverter.ConstructLabel((SelmetraUnitId)waveform.YUnit.Value, yScale, false);
                 // YDivisions / 2 uses integer division if YDivisions is an integer type, so 9
                 // divisions gives 4.
                 var yTop = yAt0 + waveform.YDivisions.Value / 2 * yScale;

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Defines
 {
@@ -50,6 +52,16 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 return false;
             else
                 return true;
+        }
+
+        /// <summary>
+        /// A value read as text is valid when it is a number that is not NaN and none of the
+        /// overload, underload and undetermined values.
+        /// </summary>
+        public static bool CheckValidData(string value)
+        {
+            return double.TryParse(value, NumberStyles.Any, CustomFormatProvider.NumberFormat, out var number)
+                && !double.IsNaN(number) && number < Overload && number > Underload && number != Undetermined;
         }
 
         /// <summary>

@@ -142,10 +142,10 @@ namespace Selmetra.TORRAFEN.SubsystemControl.PluginSystem
                 Assert.NotNull(tAssembly, "Assembly not available");
                 // The entry type name is built from the path: "Plugins\FooPlugin.dll" becomes
                 // "FooPlugin.PluginEntry", so the plugin namespace must match the file name and
-                // the path must use the "Plugins\" prefix.
+                // the path must use the "Plugins\" prefix (with the platform's directory separator).
                 var entryPoint = dllName + ".PluginEntry";
                 entryPoint = entryPoint.Replace(".dll", "");
-                entryPoint = entryPoint.Replace(@"Plugins\","");
+                entryPoint = entryPoint.Replace("Plugins" + System.IO.Path.DirectorySeparatorChar,"");
                 // The true argument makes the type name lookup case-insensitive; a missing type
                 // yields null rather than an exception.
                 var tPluginEntry = (IPluginEntry)tAssembly.CreateInstance(entryPoint, true);

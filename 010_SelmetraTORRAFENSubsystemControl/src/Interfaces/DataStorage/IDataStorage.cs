@@ -30,7 +30,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Interfaces.DataStorage
         void StoreExtraInfo(long snapshotId, ExtraInfoType infoType, string text);
         void StoreSetupDescription(long snapshotId, string name);
         SelmetraSetup GetSelmetraSetup(long snapshotId);
-        SelmetraWaveform GetSelmetraWaveform(long snapshotId, SelmetraWaveformID sourceWaveformId);
+        SelmetraWaveform GetSelmetraWaveform(long snapshotId, DatabaseControl.SelmetraWaveformID sourceWaveformId);
         /// <summary>
         /// With save left at true the waveform is stored immediately; passing false lets callers
         /// batch several additions.
