@@ -11,6 +11,7 @@ using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using SelmetraTraceType = Selmetra.TORRAFEN.DatabaseControl.TraceType;
 using SciChart.Charting.Model.DataSeries;
+using SciChart.Data.Extensions;
 
 namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 {

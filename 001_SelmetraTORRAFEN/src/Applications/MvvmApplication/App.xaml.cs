@@ -16,7 +16,6 @@ namespace Selmetra.TORRAFEN.Applications.MvvmApplication
     /// </summary>
     public partial class App : System.Windows.Application
     {
-        private readonly ILogger log = Log.ForContext<App>();
         private ISubsystemControl subsystemControl;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -25,7 +24,7 @@ namespace Selmetra.TORRAFEN.Applications.MvvmApplication
 
             AppSettings.AppSettings.InitializeSettings();
             InitializeLogging();
-            log.Information(AppSettings.AppSettings.AppFullVersion + " rev " + CodeSourcesRevision.Revision);
+            Log.ForContext<App>().Information(AppSettings.AppSettings.AppFullVersion + " rev " + CodeSourcesRevision.Revision);
 
             subsystemControl = new SubsystemControl.Control.SubsystemControl();
             subsystemControl.AttachToExitEvent(OnExitApplication);
@@ -48,7 +47,6 @@ namespace Selmetra.TORRAFEN.Applications.MvvmApplication
             AppRegistryEntries registry = AppSettings.AppSettings.AppRegistryEntries;
             if (registry.LogEnabled)
             {
-                Directory.CreateDirectory(registry.LogFilePath);
                 AppSettings.AppSettings.LogFileName = Path.Combine(registry.LogFilePath, registry.LogBaseName + "." + registry.LogFileExtension);
                 Log.InitializeSerilog(AppSettings.AppSettings.LogFileName, registry.LogEventLevel, registry.LogFileSizeLimit);
                 AppSettings.AppSettings.IsLoggingOk = true;
