@@ -29,6 +29,14 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         TrendTraceReadingD = 61,
         TrendTraceReadingABorCDVirtual = 16080,
         TrendTraceReadingBAorDCVirtual = 16081,
+        // The names the CSV and the older file formats use for the same traces
+        INPUTA = ScopeTraceA, INPUTB = ScopeTraceB, INPUTC = ScopeTraceC, INPUTD = ScopeTraceD,
+        TREND_PLOT_A = TrendTraceReadingA, TREND_PLOT_B = TrendTraceReadingB, TREND_PLOT_C = TrendTraceReadingC, TREND_PLOT_D = TrendTraceReadingD,
+        TREND_PLOT_AB = TrendTraceReadingABorCDVirtual, TREND_PLOT_BA = TrendTraceReadingBAorDCVirtual,
+        PERSISTANCE_PLOT_A = PersistenceTraceA, PERSISTANCE_PLOT_B = PersistenceTraceB, PERSISTANCE_PLOT_C = PersistenceTraceC, PERSISTANCE_PLOT_D = PersistenceTraceD,
+        REFERENCE_A = ReferenceTraceA, REFERENCE_B = ReferenceTraceB, REFERENCE_C = ReferenceTraceC, REFERENCE_D = ReferenceTraceD,
+        TraceA = ScopeTraceA, TraceB = ScopeTraceB, TraceC = ScopeTraceC, TraceD = ScopeTraceD,
+        TraceAEnvelope = PersistenceTraceA, TraceBEnvelope = PersistenceTraceB, TraceCEnvelope = PersistenceTraceC, TraceDEnvelope = PersistenceTraceD,
     }
 
     /// <summary>
@@ -57,6 +65,9 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         InputExt = 4,
         InputABorCD = 5,
         InputBAorDC = 6,
+        // The names the CSV and the older file formats use for the same channels
+        A = InputA, B = InputB, C = InputC, D = InputD, AB = InputABorCD, BA = InputBAorDC,
+        Ch1 = InputA, Ch2 = InputB, Ch3 = InputC, Ch4 = InputD,
     }
 
 
