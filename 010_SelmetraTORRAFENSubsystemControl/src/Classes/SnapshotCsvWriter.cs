@@ -5,11 +5,11 @@ using System.Linq;
 using System.Threading;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.Common;
-using Selmetra.TORRAFEN.Common.Extensions;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Selmetra.TranslationControl;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
+using SelmetraTraceType = Selmetra.TORRAFEN.DatabaseControl.TraceType;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Data.Extensions;
 
@@ -129,8 +129,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         {
             using (var csv = new CsvStream(stream,
                separator,
-               preamble: writePreamble,
-               ct: cancellation))
+               writePreamble: writePreamble,
+               cancellation: cancellation))
             {
                 var rows = 0;
                 WriteHeader(snapshot, csv);
