@@ -31,7 +31,7 @@ using Selmetra.TORRAFEN.SubsystemControl.Interfaces.Common;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.DataStorage;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.UserInterface;
 using Selmetra.TORRAFEN.SubsystemControl.Utils;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Assertion = Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 
 namespace Selmetra.TORRAFEN.StorageControl

@@ -8,7 +8,6 @@ namespace Selmetra.TORRAFEN.StorageControl
     using Common.Messages;
     using Common.ProgressMonitoring;
     using DatabaseControl;
-    using DatabaseControl.DatabaseModels;
     using Interfaces;
     using Logger;
     using System;
@@ -20,15 +19,11 @@ namespace Selmetra.TORRAFEN.StorageControl
     using SubsystemControl.Classes;
     using SubsystemControl.Defines;
     using SubsystemControl.Interfaces;
-    using SubsystemControl.Interfaces.SubsystemControl;
     using SubsystemControl.Interfaces.UserInterface;
-    using BuildingBlocks.Communications;
     using BuildingBlocks.EventHandling;
     using BuildingBlocks.Subsystems;
-    using BuildingBlocks.TaskManagement;
     using BuildingBlocks.Translating;
-    using BuildingBlocks.UserInterface;
-    using Microsoft.Toolkit.Mvvm.Messaging;
+    using CommunityToolkit.Mvvm.Messaging;
     using System.Collections.ObjectModel;
     using LoadingResult = Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording.DataTypes.PrismRecordingUtils.LoadingResult;
 

@@ -8,7 +8,6 @@ using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Selmetra.TORRAFEN.BuildingBlocks.FileHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Logging;
-using Selmetra.TORRAFEN.BuildingBlocks.Rendering.TextTexture;
 using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 
 namespace Selmetra.TORRAFEN.StorageControl.Classes

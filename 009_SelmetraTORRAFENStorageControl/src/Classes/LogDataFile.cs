@@ -3,6 +3,7 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 
 using System;
 using System.Collections.Generic;
@@ -122,50 +123,50 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
             SourceChannelID? sourceChannelId = SlimWaveform.FromWaveform(waveform).ChannelEnum();
             if (!sourceChannelId.HasValue)
             {
-                log.Error($"channel is null, using fallback {SelmetraWaveformID.Channel_1}");
-                traceId = SelmetraWaveformID.Channel_1;
+                log.Error($"channel is null, using fallback {SelmetraWaveformID.TrendTraceReadingA}");
+                traceId = SelmetraWaveformID.TrendTraceReadingA;
             } else switch (sourceChannelId.Value)
             {
-                case SourceChannelID.Channel_1:
+                case SourceChannelID.InputA:
                 {
-                    traceId = SelmetraWaveformID.Channel_1;
+                    traceId = SelmetraWaveformID.TrendTraceReadingA;
                     break;
                 }
-                case SourceChannelID.Channel_2:
+                case SourceChannelID.InputB:
                 {
-                    traceId = SelmetraWaveformID.Channel_2;
+                    traceId = SelmetraWaveformID.TrendTraceReadingB;
                     break;
                 }
-                case SourceChannelID.Channel_3:
+                case SourceChannelID.InputC:
                 {
-                    traceId = SelmetraWaveformID.Channel_3;
+                    traceId = SelmetraWaveformID.TrendTraceReadingC;
                     break;
                 }
-                case SourceChannelID.Channel_4:
+                case SourceChannelID.InputD:
                 {
-                    traceId = SelmetraWaveformID.Channel_4;
+                    traceId = SelmetraWaveformID.TrendTraceReadingD;
                     break;
                 }
-                case SourceChannelID.Math_1:
+                case SourceChannelID.InputExt:
                 {
-                    log.Error($"don't know TraceId for {sourceChannelId}, using fallback {SelmetraWaveformID.Channel_1}");
-                    traceId = SelmetraWaveformID.Channel_1;
+                    log.Error($"don't know TraceId for {sourceChannelId}, using fallback {SelmetraWaveformID.TrendTraceReadingA}");
+                    traceId = SelmetraWaveformID.TrendTraceReadingA;
                     break;
                 }
-                case SourceChannelID.Ref_1:
+                case SourceChannelID.InputABorCD:
                 {
-                    traceId = SelmetraWaveformID.Math_1;
+                    traceId = SelmetraWaveformID.TrendTraceReadingABorCDVirtual;
                     break;
                 }
-                case SourceChannelID.Ref_2:
+                case SourceChannelID.InputBAorDC:
                 {
-                    traceId = SelmetraWaveformID.Math_2;
+                    traceId = SelmetraWaveformID.TrendTraceReadingBAorDCVirtual;
                     break;
                 }
                 default:
                 {
-                    log.Error($"invalid channel {sourceChannelId}, using fallback {SelmetraWaveformID.Channel_1}");
-                    traceId = SelmetraWaveformID.Channel_1;
+                    log.Error($"invalid channel {sourceChannelId}, using fallback {SelmetraWaveformID.TrendTraceReadingA}");
+                    traceId = SelmetraWaveformID.TrendTraceReadingA;
                     break;
                 }
             }

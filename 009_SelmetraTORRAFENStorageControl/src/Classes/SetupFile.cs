@@ -4,7 +4,6 @@ using System.IO;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces;
-using Selmetra.TORRAFEN.SubsystemControl.Delegates;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.BuildingBlocks.FileHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Logging;

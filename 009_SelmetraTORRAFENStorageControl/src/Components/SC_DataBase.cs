@@ -1,9 +1,8 @@
-using Selmetra.TORRAFEN.Common.Data;
 using Selmetra.TORRAFEN.Common.Messages;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

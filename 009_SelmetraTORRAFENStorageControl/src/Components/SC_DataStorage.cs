@@ -451,7 +451,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
             return null;
         }
 
-        public SelmetraWaveform GetSelmetraWaveform(long snapshotId, SelmetraWaveformID sourceWaveformId)
+        public SelmetraWaveform GetSelmetraWaveform(long snapshotId, DatabaseControl.SelmetraWaveformID sourceWaveformId)
         {
             log.Debug("GetSelmetraWaveform");
             // The waveform id doubles as the trace id, so it must fit in a short.

@@ -1,7 +1,5 @@
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Utils;
-using Selmetra.TORRAFEN.StorageControl.Enums;
-using Selmetra.TORRAFEN.StorageControl.Utils;
 
 
 namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording

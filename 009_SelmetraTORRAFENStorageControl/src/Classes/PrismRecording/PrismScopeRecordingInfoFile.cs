@@ -8,7 +8,7 @@ using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording.DataTypes;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 using DateTimeExt = Selmetra.TORRAFEN.Common.DateTimeExt;
 
