@@ -43,5 +43,6 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         DiskFull,
         InvalidCsvFormat,
         FftDataCopiedToClipboard,
+        UnsterSnapshotsToExit,
     }
 }
