@@ -11,7 +11,7 @@ namespace Selmetra.TORRAFEN.Common
         /// The same moment in another year; 29 February becomes 28 February in a year that has no
         /// leap day. Time of day and Kind are kept.
         /// </summary>
-        public static DateTime ChangeYear(DateTime dateTime, int year)
+        public static DateTime ChangeYear(this DateTime dateTime, int year)
         {
             int day = Math.Min(dateTime.Day, DateTime.DaysInMonth(year, dateTime.Month));
             return new DateTime(year, dateTime.Month, day, 0, 0, 0, dateTime.Kind).Add(dateTime.TimeOfDay);

@@ -80,9 +80,9 @@ namespace Selmetra.TORRAFEN.StorageControl
 
             // Define event observers
 
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "CheckDataLogfileEventObserver", EventID.CheckDataLogfileEvent.ToString(), OnCheckDataLogfile, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "CheckDataLogfileEventObserver", EventID.CheckDataLogfile.ToString(), OnCheckDataLogfile, EventDispatcher);
 
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DataPacketEventObserver", EventID.DataPacketEvent.ToString(), OnDataPacket, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DataPacketEventObserver", EventID.NewDataPacketEvent.ToString(), OnDataPacket, EventDispatcher);
 
             ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DownloadReadyEventObserver", EventID.DownloadReadyEvent.ToString(), OnDownloadReady, EventDispatcher);
 
@@ -100,13 +100,13 @@ namespace Selmetra.TORRAFEN.StorageControl
 
             ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "SaveToFileEventObserver", EventID.SaveToFileEvent.ToString(), OnSaveToFile, EventDispatcher);
 
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DownloadFTPRecordingsEventObserver", EventID.DownloadFTPRecordingsEvent.ToString(), this.DownloadFtpRecordings, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DownloadFTPRecordingsEventObserver", EventID.DownloadFTPRecordings.ToString(), this.DownloadFtpRecordings, EventDispatcher);
 
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DeleteUnsavedSnapshotsEvent", EventID.DeleteUnsavedSnapshotsEvent.ToString(), DeleteUnsavedSnapshotsAndExit, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DeleteUnsavedSnapshotsEvent", EventID.DeleteUnsavedSnapshotsAndExitEvent.ToString(), DeleteUnsavedSnapshotsAndExit, EventDispatcher);
 
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DatabaseVaccumEvent", EventID.DatabaseVacuumEvent.ToString(), OnDatabaseVacuum, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::" + "DatabaseVaccumEvent", EventID.DatabaseVaccumEvent.ToString(), OnDatabaseVacuum, EventDispatcher);
 
-            ControlCenter.EventControl.CreateObserver($"{subsystemID}::DownloadReportFilesReady", EventID.DownloadReportFilesReady.ToString(), OnReportDownloaded, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver($"{subsystemID}::DownloadReportFilesReady", EventID.ReportDownloadedEvent.ToString(), OnReportDownloaded, EventDispatcher);
 
             // Download failures come through the messenger rather than the event control. Both
             // paths call Reset.
@@ -140,7 +140,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         public void OnDatabaseVacuum(object sender, ParameterEventArgs eventArgs)
         {
             SC_ComponentContainer.DataStorage.DoMaintanance();
-            ControlCenter.EventControl.TriggerEvent(EventID.DatabaseVacuumedEvent.ToString(), SUBSYSTEM_ID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DatabaseVaccumDoneEvent.ToString(), SUBSYSTEM_ID, null);
         }
 
         #endregion
@@ -309,7 +309,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                 try
                                 {
                                     SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1A, snapShot,
-                                        SourceChannelID.Source1);
+                                        SourceChannelID.InputA);
                                 }
                                 catch (Exception e1)
                                 {
@@ -321,87 +321,87 @@ namespace Selmetra.TORRAFEN.StorageControl
                             if (selmetraWaveform1APersistence != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1APersistence, snapShot,
-                                    SourceChannelID.Source1);
+                                    SourceChannelID.InputA);
                             }
 
                             if (selmetraWaveform1AReference != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1AReference, snapShot,
-                                    SourceChannelID.Source1);
+                                    SourceChannelID.InputA);
                             }
 
                             if (selmetraWaveform1B != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1B, snapShot,
-                                    SourceChannelID.Source2);
+                                    SourceChannelID.InputB);
                             }
 
                             if (selmetraWaveform1BPersistence != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1BPersistence, snapShot,
-                                    SourceChannelID.Source2);
+                                    SourceChannelID.InputB);
                             }
 
                             if (selmetraWaveform1BReference != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1BReference, snapShot,
-                                    SourceChannelID.Source2);
+                                    SourceChannelID.InputB);
                             }
 
                             if (selmetraWaveform1C != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1C, snapShot,
-                                    SourceChannelID.Source3);
+                                    SourceChannelID.InputC);
                             }
 
                             if (selmetraWaveform1CPersistence != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1CPersistence, snapShot,
-                                    SourceChannelID.Source3);
+                                    SourceChannelID.InputC);
                             }
 
                             if (selmetraWaveform1CReference != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1CReference, snapShot,
-                                    SourceChannelID.Source3);
+                                    SourceChannelID.InputC);
                             }
 
                             if (selmetraWaveform1D != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1D, snapShot,
-                                    SourceChannelID.Source4);
+                                    SourceChannelID.InputD);
                             }
 
                             if (selmetraWaveform1DPersistence != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1DPersistence, snapShot,
-                                    SourceChannelID.Source4);
+                                    SourceChannelID.InputD);
                             }
 
                             if (selmetraWaveform1DReference != null)
                             {
                                 SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveform1DReference, snapShot,
-                                    SourceChannelID.Source4);
+                                    SourceChannelID.InputD);
                             }
 
                             if (selmetraWaveformTrend1 != null)
                             {
-                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend1, snapShot, SourceChannelID.Source1);
+                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend1, snapShot, SourceChannelID.InputA);
                             }
 
                             if (selmetraWaveformTrend2 != null)
                             {
-                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend2, snapShot, SourceChannelID.Source2);
+                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend2, snapShot, SourceChannelID.InputB);
                             }
 
                             if (selmetraWaveformTrend3 != null)
                             {
-                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend3, snapShot, SourceChannelID.Source3);
+                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend3, snapShot, SourceChannelID.InputC);
                             }
 
                             if (selmetraWaveformTrend4 != null)
                             {
-                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend4, snapShot, SourceChannelID.Source4);
+                                SC_ComponentContainer.DataStorage.StoreWaveform(selmetraWaveformTrend4, snapShot, SourceChannelID.InputD);
                             }
 
 
@@ -457,15 +457,15 @@ namespace Selmetra.TORRAFEN.StorageControl
                             //moveTo log-event
                             ControlCenter.EventControl.TriggerEvent(
                                 snapShotInfo.Replay
-                                    ? EventID.DataLoggingReplayBeginEvent.ToString()
-                                    : EventID.DataLoggingBeginEvent.ToString(), SUBSYSTEM_ID, eventArgs);
+                                    ? EventID.UpdateWaveformLoggingInfoEvent.ToString()
+                                    : EventID.UpdateDataLoggingInfoEvent.ToString(), SUBSYSTEM_ID, eventArgs);
                         }
                         else if (snapShotInfo.Replay)
                         {
                             eventArgs = new ParameterEventArgs(new Object[] { snapShot });
 
                             //moveTo log-event
-                            ControlCenter.EventControl.TriggerEvent(EventID.DataLoggingReplayAddDataEvent.ToString(),
+                            ControlCenter.EventControl.TriggerEvent(EventID.UpdateWaveformLoggingEvent.ToString(),
                                 SUBSYSTEM_ID, eventArgs);
                         }
                     }
@@ -499,7 +499,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         {
             if (LogDataFile.Exists())
             {
-                if (ControlCenter.MessageControl.HandleMessage(SUBSYSTEM_ID, MessageID.RetrieveLogDataMessage.ToString(),
+                if (ControlCenter.MessageControl.HandleMessage(SUBSYSTEM_ID, MessageID.LogDataDetected.ToString(),
                         MessageButtons.YesNo, MessageIcon.Warning, true) == MessageResult.Yes)
                 {
                     long snapshotID = LogDataFile.SnapshotID();
@@ -519,7 +519,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                     catch (Exception e)
                     {
                         ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID,
-                            MessageID.RetrieveLogDataError.ToString(), true);
+                            MessageID.LogDataImportFailed.ToString(), true);
                         log.Warning(e, "Unable to import log data");
                     }
                 }
@@ -533,7 +533,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                 catch (Exception e)
                 {
                     ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID,
-                        MessageID.RetrieveLogDataDeleteFileError.ToString(), true);
+                        MessageID.LogDataDeleteFailed.ToString(), true);
                     log.Warning(e, "Unable to delete log data");
                 }
             }
@@ -608,7 +608,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         {
             SC_ComponentContainer.DataStorage.DeleteUnsavedSnapshots();
 
-            ControlCenter.EventControl.TriggerEvent(EventID.UnsavedSnapshotsDeletedEvent.ToString(), SUBSYSTEM_ID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DeleteUnsavedSnapshotsAndExitDoneEvent.ToString(), SUBSYSTEM_ID, null);
         }
 
         public void DownloadFtpRecordings(object sender, ParameterEventArgs eventArgs)
@@ -808,7 +808,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                         1
                                         );
 
-                                    ControlCenter.EventControl.TriggerEvent(EventID.ShowSelectFilesToDownloadEvent.ToString(), SUBSYSTEM_ID, selmetraRecordingDialogEventArgs);
+                                    ControlCenter.EventControl.TriggerEvent(EventID.ShowRangesListEvent.ToString(), SUBSYSTEM_ID, selmetraRecordingDialogEventArgs);
 
                                     /********************************************************************/
 
@@ -937,7 +937,7 @@ namespace Selmetra.TORRAFEN.StorageControl
 
                                         log.Debug("SC_Control::DownloadFTPRecordings - START SELECT RANGE DIALOG");
 
-                                        ControlCenter.EventControl.TriggerEvent(EventID.ShowSelectFilesToDownloadEvent.ToString(), SUBSYSTEM_ID, selmetraRecordingDialogEventArgs);
+                                        ControlCenter.EventControl.TriggerEvent(EventID.ShowRangesListEvent.ToString(), SUBSYSTEM_ID, selmetraRecordingDialogEventArgs);
                                         
                                         /********************************************************************/
 
@@ -980,15 +980,15 @@ namespace Selmetra.TORRAFEN.StorageControl
                             // early returns also skips the remaining recordings.
                             if (totalbytes == 0)
                             {
-                                ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.FTPServerConnectErrorChkService.ToString(), true);
-                                ControlCenter.EventControl.TriggerEvent(EventID.FtpCancelEvent.ToString(), SUBSYSTEM_ID);
+                                ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.DeviceConnectionLost.ToString(), true);
+                                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SUBSYSTEM_ID, null);
                                 return;
                             }
 
                             if (size > AppSettings.AppSettings.AppRegistryEntries.MaxFtpSize)
                             {
-                                ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.DownloadSizeTooBigError.ToString(), true);
-                                ControlCenter.EventControl.TriggerEvent(EventID.FtpCancelEvent.ToString(), SUBSYSTEM_ID);
+                                ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.TooLargeDataToDownload.ToString(), true);
+                                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SUBSYSTEM_ID, null);
                                 return;
                             }
 
@@ -996,8 +996,8 @@ namespace Selmetra.TORRAFEN.StorageControl
                             // holds the temp folder.
                             if (totalbytes > diskFreeSpace)
                             {
-                                ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.FTPDiskSpaceError.ToString(), true);
-                                ControlCenter.EventControl.TriggerEvent(EventID.FtpCancelEvent.ToString(), SUBSYSTEM_ID);
+                                ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.DiskFull.ToString(), true);
+                                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SUBSYSTEM_ID, null);
                                 return;
                             }
 
@@ -1018,7 +1018,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                 ParameterEventArgs progressEventArgs = new ParameterEventArgs(
                                     new Progress(maxProgress, currentProgess++, true, false));
 
-                                ControlCenter.EventControl.TriggerEvent(EventID.ShowProgressBarEvent.ToString(),
+                                ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                     SUBSYSTEM_ID, progressEventArgs);
 
                                 log.Debug("SC_Control::DownloadFTPRecordings - ftpClient starts downloading");
@@ -1042,7 +1042,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                             progressEventArgs = new ParameterEventArgs(
                                             new Progress(maxProgress, currentProgess, true, false));
 
-                                            ControlCenter.EventControl.TriggerEvent(EventID.ShowProgressBarEvent.ToString(),
+                                            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                 SUBSYSTEM_ID, progressEventArgs);
                                         }
                                     }
@@ -1053,8 +1053,8 @@ namespace Selmetra.TORRAFEN.StorageControl
                                     if (!ftpClient.DownloadWasSucessfull)
                                     {
                                         log.Debug("SC_Control::DownloadFTPRecordings - MT downloading failed wit error :" + ftpClient.LastError.Message);
-                                        ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.FTPDownloadError.ToString(), true);
-                                        ControlCenter.EventControl.TriggerEvent(EventID.FtpCancelEvent.ToString(), SUBSYSTEM_ID);
+                                        ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.DownloadFailed.ToString(), true);
+                                        ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SUBSYSTEM_ID, null);
                                     }
 
                                     progressEventArgs = new ParameterEventArgs(
@@ -1064,14 +1064,14 @@ namespace Selmetra.TORRAFEN.StorageControl
                                             false,
                                             true));
 
-                                    ControlCenter.EventControl.TriggerEvent(EventID.ShowProgressBarEvent.ToString(),
+                                    ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                         SUBSYSTEM_ID, progressEventArgs);
                                 }
                                 catch (Exception e)
                                 {
                                     log.Error("SC_Control::DownloadFTPRecordings - Error downloading from ftp. Exception " + e.Message);
-                                    ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.FTPDownloadError.ToString(), true);
-                                    ControlCenter.EventControl.TriggerEvent(EventID.FtpCancelEvent.ToString(), SUBSYSTEM_ID);
+                                    ControlCenter.MessageControl.ReportMessage(SUBSYSTEM_ID, MessageID.DownloadFailed.ToString(), true);
+                                    ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SUBSYSTEM_ID, null);
                                 }
                             }
                             else
@@ -1273,13 +1273,13 @@ namespace Selmetra.TORRAFEN.StorageControl
                     count++;
                 }
 
-                log.Debug($"Calling {nameof(SC_ComponentContainer)}.{nameof(DataStorage)}.{nameof(DataStorage.SaveChanges)}() for save {count} snapshots, inside of {nameof(OnSaveToDatabase)}() fnc");
+                log.Debug($"Calling {nameof(SC_ComponentContainer)}.{nameof(DataStorage)}.{nameof(SC_DataStorage.SaveChanges)}() for save {count} snapshots, inside of {nameof(OnSaveToDatabase)}() fnc");
 
                 SC_ComponentContainer.DataStorage.SaveChanges();
             }
 
             // Raised even when the parameters did not match and nothing was saved.
-            ControlCenter.EventControl.TriggerEvent(EventID.DatabaseContentChangedEvent.ToString(), SUBSYSTEM_ID);
+            ControlCenter.EventControl.TriggerEvent(EventID.SaveToDatabaseReadyEvent.ToString(), SUBSYSTEM_ID, null);
         }
 
         public void OnSaveToFile(object sender, ParameterEventArgs eventArgs)
@@ -1305,7 +1305,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             }
 
             // Raised even if saving failed. SaveSnapshot logs errors and does not rethrow them.
-            ControlCenter.EventControl.TriggerEvent(EventID.SaveToFileDoneEvent.ToString(), SUBSYSTEM_ID);
+            ControlCenter.EventControl.TriggerEvent(EventID.SaveToFileReadyEvent.ToString(), SUBSYSTEM_ID, null);
         }
 
         private enum SaveSnapshotMode
@@ -1356,10 +1356,10 @@ namespace Selmetra.TORRAFEN.StorageControl
             // First shows the bar as full and finished, then after 100 ms sends a zero, hidden
             // state.
             var na = new ParameterEventArgs(new Progress(1, 1, true, true));
-            ControlCenter.EventControl.TriggerEvent(EventID.ShowProgressBarEvent.ToString(), SUBSYSTEM_ID, na);
+            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, na);
             Thread.Sleep(100);
             var na2 = new ParameterEventArgs(new Progress(0, 0, false, true));
-            ControlCenter.EventControl.TriggerEvent(EventID.ShowProgressBarEvent.ToString(), SUBSYSTEM_ID, na2);
+            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, na2);
         }
 
         private void SaveSnapshot(string selectedFilePath, SlimSnapshot snapshot)

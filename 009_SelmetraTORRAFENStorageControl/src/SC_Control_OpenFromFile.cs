@@ -152,7 +152,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                     Thread.Sleep(100);   // yield to DataAdapter to finish Commits
 
                     // Close progressbar 
-                    controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                    controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                             "StorageControlSubsystem",
                                                             new ParameterEventArgs(new Progress(0, 0, false, false)));
 
@@ -160,7 +160,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             }
 
             //Trigger event the Current Open View may have been changed
-            controlCenter.EventControl.TriggerEvent(EventID.OpenCurrentViewFinishedEvent.ToString(), 
+            controlCenter.EventControl.TriggerEvent(EventID.OpenFromFileReadyEvent.ToString(), 
                                                     "StorageControlSubsystem", 
                                                     null);
 
@@ -236,7 +236,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                 log.Debug("LoadSnapshotFromRecordingFile finished with LR_INVALID. Seems file is invalid");
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
             }
 
@@ -404,7 +404,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                 {
                     controlCenter.MessageControl.ReportMessage(
                         "StorageControlSubsystem",
-                        MessageID.DataFileInvalid.ToString(),
+                        MessageID.InvalidSelmetraViewFile.ToString(),
                         true);
                 }
             }
@@ -412,7 +412,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                         "StorageControlSubsystem",
-                        MessageID.InvalidCsvHeader.ToString(),
+                        MessageID.InvalidCsvFormat.ToString(),
                         true);
             }
             finally
@@ -514,10 +514,10 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
                 //Trigger event the Current Open View may have been changed
-                controlCenter.EventControl.TriggerEvent(EventID.OpenCurrentViewFinishedEvent.ToString(), 
+                controlCenter.EventControl.TriggerEvent(EventID.OpenFromFileReadyEvent.ToString(), 
                                                         "StorageControlSubsystem", 
                                                         null);
             }
@@ -565,7 +565,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
             }
         }
@@ -612,7 +612,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
             }
         }
@@ -786,7 +786,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         progressStep = 0;
                         // Send events to bring progress bar
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                     }
@@ -808,7 +808,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         meterOverviewFile.LoadOverview();
 
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                     }
@@ -846,7 +846,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             {
                                 progressStep = curr;
                                 ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep, true, false));
-                                controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                                controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                         "StorageControlSubsystem",
                                                                         eventArgs);
                             }
@@ -954,7 +954,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         progressStep = 0;
                         // Send events to bring progress bar
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                     }
@@ -974,7 +974,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         PrismScopeRecordingOverviewFile recordingOverview = new PrismScopeRecordingOverviewFile { DataFolder = dataFolder };
                         recordingOverview.LoadOverview();
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                         log.Debug("SC_Control::LoadSnapshotFromRecordingFile - - scope recordingOverview.LoadOverview() end");
@@ -1009,7 +1009,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             {
                                 progressStep = curr;
                                 ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep, true, false));
-                                controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                                controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                         "StorageControlSubsystem",
                                                                         eventArgs);
                             }
@@ -1037,7 +1037,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         {
             // Sends the current step, then moves it on, so the next call shows one more.
             ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-            controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(), "StorageControlSubsystem", eventArgs);
+            controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), "StorageControlSubsystem", eventArgs);
         }
     }
 }

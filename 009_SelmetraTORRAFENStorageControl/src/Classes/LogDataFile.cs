@@ -113,9 +113,9 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
         }
 
         /// <summary>
-        /// Maps the waveform's source channel to a trace id. Math_1, a missing channel and unknown
-        /// channels all fall back to Channel_1 with an error logged. Ref_1 and Ref_2 map to Math_1
-        /// and Math_2.
+        /// Maps the waveform's source channel to a trace id. InputExt, a missing channel and unknown
+        /// channels all fall back to TrendTraceReadingA with an error logged. InputABorCD and
+        /// InputBAorDC map to the virtual trend traces.
         /// </summary>
         static private SelmetraWaveformID CreateTraceId(Waveform waveform, ILogger log)
         {
@@ -258,7 +258,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
                     double dbXDuration = xScale * w.XDivisions.Value;
 
                     w.XResolution = xResolution;
-                    w.SetSamples(DbConverter.FloatToByteArray(channelArray[h]));
+                    w.SetSamples(DatabaseControl.DbConverter.FloatToByteArray(channelArray[h]));
 
                     // Keeps the default of 30 per division unless the recorded duration would not
                     // fit. For example, 0.1 × 500 samples = 50 over 10 divisions gives a scale of
@@ -335,7 +335,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
         /// <param name="valueMap"></param>
         public void LogData1(IValueMap<SelmetraReadingID, double> valueMap)
         {
-            IValueMap<SelmetraReadingID, double> valueMap1 = new ValueMap<SelmetraReadingID, double>("LogData");
+            IValueMap<SelmetraReadingID, double> valueMap1 = new ValueMap<SelmetraReadingID, double>("LogData", 0);
             valueMap1.Merge(valueMap);
 
             if (this.lastSampleMap == null)
@@ -344,7 +344,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
             }
 
             double thisSampleTime = 0;
-            valueMap1.TryGetValue(SelmetraReadingID.Acquisition_Time, out thisSampleTime);
+            valueMap1.TryGetValue(SelmetraReadingID.AbsoluteTime, out thisSampleTime);
 
             // Writes one row for each grid point up to the sample's acquisition time, repeating
             // the current values. If a sample is late, several identical rows are written; if it
@@ -385,7 +385,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
         /// <param name="valueMap"></param>
         public void LogData(IValueMap<SelmetraReadingID, double> valueMap)
         {
-            IValueMap<SelmetraReadingID, double> valueMap1 = new ValueMap<SelmetraReadingID, double>("LogData");
+            IValueMap<SelmetraReadingID, double> valueMap1 = new ValueMap<SelmetraReadingID, double>("LogData", 0);
             valueMap1.Merge(valueMap);
 
             if (this.lastSampleMap == null)
@@ -394,7 +394,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
             }
 
             double thisSampleTime = 0;
-            valueMap1.TryGetValue(SelmetraReadingID.Acquisition_Time, out thisSampleTime);
+            valueMap1.TryGetValue(SelmetraReadingID.AbsoluteTime, out thisSampleTime);
 
             // sampleCount goes up twice per call, here and when the next x value is computed.
             sampleCount++;

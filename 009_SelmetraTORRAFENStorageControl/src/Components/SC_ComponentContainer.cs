@@ -55,7 +55,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
             if (initializing)
             {
                 // trigger event only on the first activation
-                controlCenter.EventControl.TriggerEvent(EventID.StorageControlReady.ToString(), "StorageControlSubsystem", null);
+                controlCenter.EventControl.TriggerEvent(EventID.DatabaseAvailableEvent.ToString(), "StorageControlSubsystem", null);
                 initializing = false;
             }
         }
@@ -98,7 +98,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
                 }
                 // Listeners are told the session ended without exiting, so they can undo any
                 // shutdown already in progress.
-                controlCenter.EventControl.TriggerEvent(EventID.SelmetraViewSessionCancelled.ToString(), "StorageControlSubsystem", null);
+                controlCenter.EventControl.TriggerEvent(EventID.ShowUnsavedSnapshots.ToString(), "StorageControlSubsystem", null);
                 return false;
             }
 

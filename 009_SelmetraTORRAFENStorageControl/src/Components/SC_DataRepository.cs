@@ -20,7 +20,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
         /// persists nothing.
         /// </summary>
         private System.Data.Objects.DataClasses.EntityCollection<Snapshot> collectionOfSnapshots = new System.Data.Objects.DataClasses.EntityCollection<Snapshot>();
-        private static ILogger log = Logger.GetLogger(2);
+        private static ILogger log = BuildingBlocks.Logging.Logger.GetLogger(2);
 
         // snapshotCount is only used to assign unique snapshot ID's...
         private long snapshotCount = 0;

@@ -167,29 +167,29 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
 
             switch (infoType)
             {
-                case ExtraInfoType.ExtraInfoTypeTitle:
+                case ExtraInfoType.Title:
                     result = GetAllTitles();
                 // A break indented differently still ends this case normally.
                 break;
-                case ExtraInfoType.ExtraInfoTypeSubtitle:
+                case ExtraInfoType.SubTitle:
                     result = GetAllSubTitles();
                     break;
-                case ExtraInfoType.ExtraInfoTypeCompanyname:
+                case ExtraInfoType.CompanyName:
                     result = GetAllCompanyNames();
                     break;
-                case ExtraInfoType.ExtraInfoTypeCompanyinfo:
+                case ExtraInfoType.CompanyInfo:
                     result = GetAllCompanyInfo();
                     break;
-                case ExtraInfoType.ExtraInfoTypeContactPerson:
+                case ExtraInfoType.ContactPerson:
                     result = GetAllContactPersons();
                     break;
-                case ExtraInfoType.ExtraInfoTypeContactInfo:
+                case ExtraInfoType.ContactInfo:
                     result = GetAllContactInfo();
                     break;
-                case ExtraInfoType.ExtraInfoTypeTestDevice:
+                case ExtraInfoType.TestDevice:
                     result = GetAllTestDevices();
                     break;
-                case ExtraInfoType.ExtraInfoTypeComment:
+                case ExtraInfoType.Comments:
                     result = GetAllComments();
                     break;
             }
@@ -337,28 +337,28 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
                 var slimsnap = GetSnapshot((int)snapshotId);
                 switch (infoType)
                 {
-                    case ExtraInfoType.ExtraInfoTypeTitle:
+                    case ExtraInfoType.Title:
                         slimsnap.Title = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeSubtitle:
+                    case ExtraInfoType.SubTitle:
                         slimsnap.SubTitle = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeCompanyname:
+                    case ExtraInfoType.CompanyName:
                         slimsnap.CompanyName = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeCompanyinfo:
+                    case ExtraInfoType.CompanyInfo:
                         slimsnap.CompanyInfo = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeContactPerson:
+                    case ExtraInfoType.ContactPerson:
                         slimsnap.ContactPerson = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeContactInfo:
+                    case ExtraInfoType.ContactInfo:
                         slimsnap.ContactInfo = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeTestDevice:
+                    case ExtraInfoType.TestDevice:
                         slimsnap.TestDevice = text;
                         break;
-                    case ExtraInfoType.ExtraInfoTypeComment:
+                    case ExtraInfoType.Comments:
                         // Comments are passed through the helper with the existing text rather
                         // than overwritten directly like the other fields.
                         slimsnap.Comments = ExtraInfoTypeHelper.ReplaceComment(slimsnap.Comments, text);
@@ -400,7 +400,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
             var floatData = WaveformData.ConvertAdCtoUnit(selmetraWaveform);
             if (floatData != null)
             {
-                var sampleData = floatData.FloatToByteArray();
+                var sampleData = DatabaseControl.DbConverter.FloatToByteArray(floatData);
                 var waveform = new Waveform
                 {
                     SnapshotId = snapshot.SnapshotId,
@@ -489,7 +489,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
                                                 // are turned back into ADC values using the same
                                                 // YZero, YResolution and Invalid that were saved
                                                 // with them.
-                                                var intData = WaveformData.ConvertUniTtoAdc(waveform.GetSamples().ByteArrayToFloatArray(),
+                                                var intData = WaveformData.ConvertUniTtoAdc(DatabaseControl.DbConverter.ByteArrayToFloatArray(waveform.GetSamples()),
                                                     yZero,
                                                     yResolution, invalid);
 

@@ -1,5 +1,6 @@
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Utils;
+using Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording.DataTypes;
 
 
 namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
@@ -144,21 +145,21 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref sampleSize);
-            BinaryUtils.Read(input, ref offset, ref sampleType);
+            BinaryUtils.Read(input, ref offset, out sampleSize);
+            BinaryUtils.Read(input, ref offset, out sampleType);
             // One padding byte after the one-byte sampleType keeps maxNrOfSamples and the
             // following ushort fields at their stored positions.
             offset = offset + 1;
 
-            BinaryUtils.Read(input, ref offset, ref maxNrOfSamples);
-            BinaryUtils.Read(input, ref offset, ref nrOfSamples);
-            BinaryUtils.Read(input, ref offset, ref lastFilledLocation);
-            BinaryUtils.Read(input, ref offset, ref priviousFilledLocation);
-            BinaryUtils.Read(input, ref offset, ref isRefWave);
+            BinaryUtils.Read(input, ref offset, out maxNrOfSamples);
+            BinaryUtils.Read(input, ref offset, out nrOfSamples);
+            BinaryUtils.Read(input, ref offset, out lastFilledLocation);
+            BinaryUtils.Read(input, ref offset, out priviousFilledLocation);
+            BinaryUtils.Read(input, ref offset, out isRefWave);
 
-            BinaryUtils.Read(input, ref offset, ref nrOfPosOverloadSamples);
-            BinaryUtils.Read(input, ref offset, ref nrOfNegOverloadSamples);
-            BinaryUtils.Read(input, ref offset, ref writePosition);
+            BinaryUtils.Read(input, ref offset, out nrOfPosOverloadSamples);
+            BinaryUtils.Read(input, ref offset, out nrOfNegOverloadSamples);
+            BinaryUtils.Read(input, ref offset, out writePosition);
 
             miscAdmin.LoadFromBytes(input, ref offset);
         }
@@ -188,7 +189,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             // IndexOutOfRangeException.
             for (var i = 0; i < 1; i++)
             {
-                BinaryUtils.Read(input, ref offset, ref sampleValues[i]);
+                BinaryUtils.Read(input, ref offset, out sampleValues[i]);
             }
         }
     }
@@ -206,14 +207,14 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref len);
+            BinaryUtils.Read(input, ref offset, out len);
 
             for (var i = 0; i < 3; i++)
             {
-                BinaryUtils.Read(input, ref offset, ref pack1[i]);
+                BinaryUtils.Read(input, ref offset, out pack1[i]);
             }
 
-            BinaryUtils.Read(input, ref offset, ref begin);
+            BinaryUtils.Read(input, ref offset, out begin);
         }
     }
 
@@ -235,7 +236,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             var strs = fn.Split('\0');
             if (strs.Length > 0)
                 fn = strs[0];
-            BinaryUtils.Read(input, ref offset, ref samNum);
+            BinaryUtils.Read(input, ref offset, out samNum);
 
             timeStart.LoadFromBytes(input, ref offset);
             timeEnd.LoadFromBytes(input, ref offset);
@@ -243,94 +244,6 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
     }
 
-
-
-    public class RFM_SR_INFO
-    {
-        public RFM_EVENT_TYPE[] eveLoc = new RFM_EVENT_TYPE[64];
-
-        public uint eveNum;
-        public uint eveSumNum;
-        public ushort actRcFileNum;
-        /// <summary>
-        /// After eveNum, eveSumNum and actRcFileNum (4 + 4 + 2 bytes), these six padding bytes
-        /// bring totalSamNum to a 16-byte offset within this block.
-        /// </summary>
-        public ushort[] pack1 = new ushort[3];
-        public ulong totalSamNum;
-        public RCFILE[] rcFile = new RCFILE[500];
-        public SIGNED_TIME beginTime = new SIGNED_TIME();
-        public SIGNED_TIME endTime = new SIGNED_TIME();
-        public ushort overSampleFactor;
-
-        public FLOAT10 timeBaseAllIn1 = new FLOAT10();
-        public int calZero;
-        public int realZero;
-
-        public DOB_TRACE_DATA_OBJECT dobHead = new DOB_TRACE_DATA_OBJECT();
-        public DOB_TR_UINT16_PAIR[] dobHeadData = new DOB_TR_UINT16_PAIR[10];
-
-        public char[] ver = new char[20];
-        public string verStr;
-
-        public void LoadFromBytes(byte[] input, ref int offset)
-        {
-            // All 64 event slots are always read, whatever eveNum holds, because the table has a
-            // fixed size in the stored record.
-            for (var i = 0; i < 64; i++)
-            {
-                eveLoc[i] = new RFM_EVENT_TYPE();
-                eveLoc[i].LoadFromBytes(input, ref offset);
-            }
-
-            BinaryUtils.Read(input, ref offset, ref eveNum);
-            BinaryUtils.Read(input, ref offset, ref eveSumNum);
-            BinaryUtils.Read(input, ref offset, ref actRcFileNum);
-            for (var i = 0; i < 3; i++)
-            {
-                BinaryUtils.Read(input, ref offset, ref pack1[i]);
-            }
-            BinaryUtils.Read(input, ref offset, ref totalSamNum);
-
-
-            // All 500 file slots are always read, whatever actRcFileNum holds, so the offset of
-            // every later field stays fixed.
-            for (var i = 0; i < 500; i++)
-            {
-                rcFile[i] = new RCFILE();
-                rcFile[i].LoadFromBytes(input, ref offset);
-            }
-
-            beginTime.LoadFromBytes(input, ref offset);
-            endTime.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref overSampleFactor);
-
-            // Two padding bytes after the ushort overSampleFactor place timeBaseAllIn1 at its
-            // stored position.
-            offset = offset + 2; //Align
-
-            timeBaseAllIn1.LoadFromBytes(input, ref offset);
-
-            BinaryUtils.Read(input, ref offset, ref calZero);
-            BinaryUtils.Read(input, ref offset, ref realZero);
-
-            dobHead.LoadFromBytes(input, ref offset);
-
-            for (var i = 0; i < 10; i++)
-            {
-                dobHeadData[i] = new DOB_TR_UINT16_PAIR();
-                dobHeadData[i].LoadFromBytes(input, ref offset);
-            }
-
-            BinaryUtils.ReadArray(input, ref offset, ref ver);
-            verStr = new string(ver);
-            // The version text is cut at its first NUL, the same way as the file names. A text
-            // with no NUL keeps all 20 characters.
-            var strs = verStr.Split('\0');
-            if (strs.Length > 0)
-                verStr = strs[0];
-        }
-    }
 
 
     public class RFM_COMPRESS_ALL_TYPE
@@ -348,10 +261,10 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 data[i].LoadFromBytes(input, ref offset);
             }
 
-            BinaryUtils.Read(input, ref offset, ref wPos);
+            BinaryUtils.Read(input, ref offset, out wPos);
             // Six padding bytes after the 2-byte wPos place accmulateCnt at its stored position.
             offset = offset + 6;//Align
-            BinaryUtils.Read(input, ref offset, ref accmulateCnt);
+            BinaryUtils.Read(input, ref offset, out accmulateCnt);
         }
     }
 }

@@ -469,7 +469,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
         public Waveform InitializeWaveform(Waveform waveform, PrismMeterRecordingInfoFile info, PrismMeterRecordingOverviewFile overviewInfo, bool initfromAChannel)
         {
-            waveform.SetChannel(initfromAChannel ? SourceChannelID.ChannelA : SourceChannelID.ChannelB);
+            waveform.SetChannel(initfromAChannel ? SourceChannelID.InputA : SourceChannelID.InputB);
             waveform.TraceId = (short)(initfromAChannel ? 10 : 20);
             waveform.MiscSetup = 0;
             waveform.TraceResult = 1;

@@ -328,197 +328,90 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
         }
     }
 
-    public class RFM_MR_INFO
+    public class RFM_SR_INFO
     {
-        Int64[] eveLoc = new Int64[1024];
-        FLOAT10 eveThreshold = new FLOAT10();
-        public RFM_IF_TYPE[] rcFile = new RFM_IF_TYPE[500];
-        public SIGNED_TIME beginTime = new SIGNED_TIME();
-        public SIGNED_TIME lastTime = new SIGNED_TIME();
-        public SIGNED_TIME startupTime = new SIGNED_TIME();
-        public FLOAT10 intervalF10 = new FLOAT10();
-        FLOAT10 upScaleValue = new FLOAT10();
-        FLOAT10 lowScaleValue = new FLOAT10();
-        FLOAT10 upperValue = new FLOAT10();
-        FLOAT10 lowerValue = new FLOAT10();
-        public MR_INFO_NUM mrNum = new MR_INFO_NUM();
+        public RFM_EVENT_TYPE[] eveLoc = new RFM_EVENT_TYPE[64];
 
-        public sbyte unit;
-        public sbyte characteristic;
-        UInt32 eveNum;
-        public UInt32 actRcFileNum;
-        Int32 pack;
-        public Int64 lastDataIndex;
-        byte intervalIndex;
-        byte nrOfHorScalings;
-        
+        public uint eveNum;
+        public uint eveSumNum;
+        public ushort actRcFileNum;
+        /// <summary>
+        /// After eveNum, eveSumNum and actRcFileNum (4 + 4 + 2 bytes), these six padding bytes
+        /// bring totalSamNum to a 16-byte offset within this block.
+        /// </summary>
+        public ushort[] pack1 = new ushort[3];
+        public ulong totalSamNum;
+        public RCFILE[] rcFile = new RCFILE[500];
+        public SIGNED_TIME beginTime = new SIGNED_TIME();
+        public SIGNED_TIME endTime = new SIGNED_TIME();
+        public ushort overSampleFactor;
+
+        public FLOAT10 timeBaseAllIn1 = new FLOAT10();
+        public int calZero;
+        public int realZero;
+
+        public DOB_TRACE_DATA_OBJECT dobHead = new DOB_TRACE_DATA_OBJECT();
+        public DOB_TR_UINT16_PAIR[] dobHeadData = new DOB_TR_UINT16_PAIR[10];
+
+        public char[] ver = new char[20];
+        public string verStr;
+
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            if (null == input)
+            // All 64 event slots are always read, whatever eveNum holds, because the table has a
+            // fixed size in the stored record.
+            for (var i = 0; i < 64; i++)
             {
-                return;
+                eveLoc[i] = new RFM_EVENT_TYPE();
+                eveLoc[i].LoadFromBytes(input, ref offset);
             }
-
-            if (offset >= input.Length)
-            {
-                return;
-            }
-
-            BinaryUtils.Read(input, ref offset, ref unit);
-
-            BinaryUtils.Read(input, ref offset, ref characteristic);            
-
-            offset += 2;
 
             BinaryUtils.Read(input, ref offset, ref eveNum);
-            for (int a = 0; a < 1024; a++)
-            {              
-                BinaryUtils.Read(input, ref offset, ref eveLoc[a]);
-            }
-
-            eveThreshold.LoadFromBytes(input, ref offset);
-
+            BinaryUtils.Read(input, ref offset, ref eveSumNum);
             BinaryUtils.Read(input, ref offset, ref actRcFileNum);
-            for (int a = 0; a < 500; a++)
+            for (var i = 0; i < 3; i++)
             {
-                rcFile[a] = new RFM_IF_TYPE();
-                rcFile[a].LoadFromBytes(input, ref offset);
+                BinaryUtils.Read(input, ref offset, ref pack1[i]);
             }
+            BinaryUtils.Read(input, ref offset, ref totalSamNum);
 
-            BinaryUtils.Read(input, ref offset, ref pack);
 
-            BinaryUtils.Read(input, ref offset, ref lastDataIndex);
+            // All 500 file slots are always read, whatever actRcFileNum holds, so the offset of
+            // every later field stays fixed.
+            for (var i = 0; i < 500; i++)
+            {
+                rcFile[i] = new RCFILE();
+                rcFile[i].LoadFromBytes(input, ref offset);
+            }
 
             beginTime.LoadFromBytes(input, ref offset);
+            endTime.LoadFromBytes(input, ref offset);
+            BinaryUtils.Read(input, ref offset, ref overSampleFactor);
 
-            lastTime.LoadFromBytes(input, ref offset);
+            // Two padding bytes after the ushort overSampleFactor place timeBaseAllIn1 at its
+            // stored position.
+            offset = offset + 2; //Align
 
-            startupTime.LoadFromBytes(input, ref offset);
+            timeBaseAllIn1.LoadFromBytes(input, ref offset);
 
-            intervalF10.LoadFromBytes(input, ref offset);
+            BinaryUtils.Read(input, ref offset, ref calZero);
+            BinaryUtils.Read(input, ref offset, ref realZero);
 
-            BinaryUtils.Read(input, ref offset, ref intervalIndex);
+            dobHead.LoadFromBytes(input, ref offset);
 
-            BinaryUtils.Read(input, ref offset, ref nrOfHorScalings);
+            for (var i = 0; i < 10; i++)
+            {
+                dobHeadData[i] = new DOB_TR_UINT16_PAIR();
+                dobHeadData[i].LoadFromBytes(input, ref offset);
+            }
 
-            offset += 2;
-
-            upScaleValue.LoadFromBytes(input, ref offset);
-
-            lowScaleValue.LoadFromBytes(input, ref offset);
-            
-            upperValue.LoadFromBytes(input, ref offset);
-
-            lowerValue.LoadFromBytes(input, ref offset);
-
-            mrNum.LoadFromBytes(input, ref offset);
-        }
-    }
-
-    public class DOB_DATA_OBJECT_ADMIN
-    {
-        byte[] idhObjectAdmin = new byte[32];
-        byte objectType;
-        sbyte memoryType;
-        UInt16 objectSize;
-        UInt32 modificationStatus;
-        int segmentCount;
-        UInt32 segmentWriteTicks;
-
-        SIGNED_TIME timeOfLastUpdate = new SIGNED_TIME();
-        SIGNED_TIME localStartupTime = new SIGNED_TIME();
-
-        public void LoadFromBytes(byte[] input, ref int offset)
-        {
-            BinaryUtils.ReadArray(input, ref offset, ref idhObjectAdmin);
-
-            BinaryUtils.Read(input, ref offset, ref objectType);
-
-            BinaryUtils.Read(input, ref offset, ref memoryType);
-
-            BinaryUtils.Read(input, ref offset, ref objectSize);
-
-            BinaryUtils.Read(input, ref offset, ref modificationStatus);
-
-            BinaryUtils.Read(input, ref offset, ref segmentCount);
-
-            BinaryUtils.Read(input, ref offset, ref segmentWriteTicks);
-
-            timeOfLastUpdate.LoadFromBytes(input, ref offset);
-
-            localStartupTime.LoadFromBytes(input, ref offset);
-        }
-    }
-
-    public class DOB_MISC_ADMIN
-    {
-        public void LoadFromBytes(byte[] input, ref int offset)
-        {
-            UInt32 dobSwVersion = 0; // 4 bytes
-            BinaryUtils.Read(input, ref offset, ref dobSwVersion);
-        }
-    }
-
-    public class DOB_TR_TRACE_ADMIN
-    {
-        public FLOAT10 horizontalOffset = new FLOAT10();
-        public FLOAT10 verticalOffset = new FLOAT10();
-        public FLOAT10 horizontalScale = new FLOAT10();
-        public FLOAT10 verticalScale = new FLOAT10();
-        public FLOAT10 horizontalResolution = new FLOAT10();
-        public FLOAT10 verticalResolution = new FLOAT10();
-        public FLOAT10 trendValueResolution = new FLOAT10();
-        public FLOAT10 trendUpperScaleValue = new FLOAT10();
-        public FLOAT10 trendLowerScaleValue = new FLOAT10();
-        public FLOAT10 noiseFloor = new FLOAT10();
-        public SIGNED_TIME timeOfLastReset = new SIGNED_TIME();
-
-        public sbyte traceType;
-        public sbyte channelId;
-        public sbyte triggerSource;
-        public sbyte horizontalUnit;
-        public sbyte verticalUnit;
-        public sbyte presentationType;
-        public sbyte characteristic;
-        public UInt16 nrOfSamplesInGateTime;
-        public UInt16 gainCorrection;
-        public sbyte nrOfHorizontalScalings;
- 
-        public void LoadFromBytes(byte[] input, ref int offset)
-        {
-            BinaryUtils.Read(input, ref offset, ref traceType);
-
-            BinaryUtils.Read(input, ref offset, ref channelId);
-
-            BinaryUtils.Read(input, ref offset, ref triggerSource);
-
-            BinaryUtils.Read(input, ref offset, ref horizontalUnit);
-
-            BinaryUtils.Read(input, ref offset, ref verticalUnit);
-
-            BinaryUtils.Read(input, ref offset, ref presentationType);
-
-            BinaryUtils.Read(input, ref offset, ref characteristic);
-            offset++; // skip pad
-
-            horizontalOffset.LoadFromBytes(input, ref offset);
-            verticalOffset.LoadFromBytes(input, ref offset);
-            horizontalScale.LoadFromBytes(input, ref offset);
-            verticalScale.LoadFromBytes(input, ref offset);
-            horizontalResolution.LoadFromBytes(input, ref offset);
-            verticalResolution.LoadFromBytes(input, ref offset);
-            trendValueResolution.LoadFromBytes(input, ref offset);
-            trendUpperScaleValue.LoadFromBytes(input, ref offset);
-            trendLowerScaleValue.LoadFromBytes(input, ref offset);
-            noiseFloor.LoadFromBytes(input, ref offset);
-
-            timeOfLastReset.LoadFromBytes(input, ref offset);
-
-            BinaryUtils.Read(input, ref offset, ref nrOfSamplesInGateTime);
-
-            BinaryUtils.Read(input, ref offset, ref gainCorrection);
-
-            BinaryUtils.Read(input, ref offset, ref nrOfHorizontalScalings);
+            BinaryUtils.ReadArray(input, ref offset, ref ver);
+            verStr = new string(ver);
+            // The version text is cut at its first NUL, the same way as the file names. A text
+            // with no NUL keeps all 20 characters.
+            var strs = verStr.Split('\0');
+            if (strs.Length > 0)
+                verStr = strs[0];
         }
     }
 }

@@ -700,13 +700,13 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView1
             switch ( type )
             {
             case 1:
-                traceType = TraceType.pvVoltageAmplitude;
+                traceType = TraceType.Waveform;
                 break;
             case 2:
-                traceType = TraceType.pvPhaseToPhaseVoltageAmplitude;
+                traceType = TraceType.Waveform;
                 break;
             case 8:
-                traceType = TraceType.pvPureAmplitude;
+                traceType = TraceType.Waveform;
                 break;
             default:
                 break;
@@ -798,7 +798,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView1
                 ysamples[index++] = yZero + (sample * yResolution);
             }
 
-            waveform.SetSamples(ysamples.FloatToByteArray());
+            waveform.SetSamples(DatabaseControl.DbConverter.FloatToByteArray(ysamples));
             return true;
         }
     }

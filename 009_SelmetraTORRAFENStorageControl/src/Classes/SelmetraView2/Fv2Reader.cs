@@ -120,7 +120,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
         private bool Invalid()
         {
             log.Warning("invalid snapshot file " + filePath);
-            controlCenter.MessageControl.ReportMessage(SubsystemId, MessageID.DataFileInvalid.ToString(), true);
+            controlCenter.MessageControl.ReportMessage(SubsystemId, MessageID.InvalidSelmetraViewFile.ToString(), true);
             return false;
         }
     }

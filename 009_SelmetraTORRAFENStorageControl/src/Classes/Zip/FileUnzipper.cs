@@ -62,7 +62,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.Zip
                 throw;
             } catch (Exception e)
             {
-                log.Error(exception: e, messageTemplate: "open failed");
+                log.Error(e, "open failed");
                 return false;
             }
         }
