@@ -20,7 +20,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         public bool AutoDelete { get; }
         public string Path { get; }
 
-        public static TempDirectory Create(bool autoDelete = true)
+        public static TempDirectory Create(bool autoDelete = false)
         {
             try
             {
