@@ -663,10 +663,10 @@ namespace Selmetra.TORRAFEN.StorageControl
 
             //FOLDER
             string dataFolder = "";
-            // Keeps everything up to and including the last backslash, e.g.
-            // "C:\rec\x\MeterRecord.fvr" gives "C:\rec\x\". Only backslash separators are
-            // recognised.
-            string[] dirs = file.Split('\\');
+            // Keeps everything up to and including the last separator, e.g.
+            // "C:\rec\x\MeterRecord.fvr" gives "C:\rec\x\". A slash (paths under Mono) counts as a
+            // separator too; the folder is rebuilt with backslashes.
+            string[] dirs = file.Split('\\', '/');
             for (int i = 0; i < dirs.Length - 1; i++)
             {
                 dataFolder += dirs[i] + '\\';
