@@ -1,17 +1,30 @@
 using System;
 using System.Text;
-using Selmetra.TORRAFEN.BuildingBlocks.Logging;
+using Selmetra.TORRAFEN.Logger;
 
-namespace Selmetra.TORRAFEN.SubsystemControl.Classes
+namespace Selmetra.TORRAFEN.Common
 {
     /// <summary>
     /// Contains the identification of the device.
     /// </summary>
     public class SelmetraIdentification
     {
-        protected static ILogger log = Logger.GetLogger(Logger.LoggerName.SubsystemControl_Id);
+        protected static ILogger log = Log.ForContext<SelmetraIdentification>();
         protected char[] separator = { ';' };
         protected string totalString = string.Empty;
+
+        public SelmetraIdentification()
+        {
+        }
+
+        public SelmetraIdentification(string model, string softwareVersion, DateTime creationDate, string languages, string serialNumber)
+        {
+            Model = model;
+            SoftwareVersion = softwareVersion;
+            CreationDate = creationDate;
+            Languages = languages;
+            SerialNumber = serialNumber;
+        }
 
         /// <summary>
         /// Gets the model name of the device, as retrieved from CLD.
@@ -32,6 +45,24 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         /// Gets the available languages. (en;it;fr;de), as retrieved from CLD.
         /// </summary>
         public string Languages { get; set; }
+
+        /// <summary>
+        /// Gets the serial number of the device.
+        /// </summary>
+        public string SerialNumber { get; set; }
+
+        /// <summary>
+        /// The model without the maker's name, e.g. "190-104" for "SELMETRA 190-104".
+        /// </summary>
+        public string ModelNumber => Model?.Replace("SELMETRA", string.Empty).Trim();
+
+        /// <summary>
+        /// True when the device is a T190; spec then tells which one.
+        /// </summary>
+        public bool IsT190(out T190Spec spec)
+        {
+            return T190Spec.TryCreate(ModelNumber, out spec);
+        }
 
         /// <summary>
         /// Sets the data.
@@ -76,7 +107,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             {
                 // Null rawData also ends up here, because GetString throws, and the text logged is
                 // then the previous value of totalString.
-                log.Error("Exception in decoding device identification : " + this.totalString, ex);
+                log.Error(ex, "Exception in decoding device identification : " + this.totalString);
             }
 
             return result;
