@@ -7,6 +7,30 @@ namespace Selmetra.TORRAFEN.Common
     /// </summary>
     public class DetectedDeviceInfo
     {
+        /// <summary>
+        /// port is null for an instrument not reached through a port (HTTP).
+        /// </summary>
+        public DetectedDeviceInfo(SelmetraIdentification id, PortSettings port, DeviceIdLegacy deviceIdLegacy)
+        {
+            Id = id;
+            Port = port;
+            DeviceIdLegacy = deviceIdLegacy;
+        }
+
+        public SelmetraIdentification Id { get; }
+
+        public PortSettings Port { get; }
+
+        public DeviceIdLegacy DeviceIdLegacy { get; }
+
+        /// <summary>
+        /// The T190 reached over Wi-Fi (HTTP).
+        /// </summary>
+        public bool IsT190Series3Wireless()
+        {
+            return DeviceIdLegacy == DeviceIdLegacy.T190Http;
+        }
+
         public string ToJson()
         {
             return JsonConvert.SerializeObject(this);

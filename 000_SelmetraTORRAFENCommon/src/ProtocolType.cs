@@ -1,0 +1,11 @@
+namespace Selmetra.TORRAFEN.Common
+{
+    /// <summary>
+    /// The protocol an instrument is spoken to in.
+    /// </summary>
+    public enum ProtocolType
+    {
+        Tcpip,
+        Http
+    }
+}
