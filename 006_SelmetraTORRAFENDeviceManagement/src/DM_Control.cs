@@ -12,7 +12,7 @@ using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.Common;
 
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@ using Selmetra.TORRAFEN.BuildingBlocks.Logging;
 using Selmetra.TORRAFEN.BuildingBlocks.Ports;
 using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.BuildingBlocks.MessageHandling;
+using Selmetra.TORRAFEN.Common;
 
 namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
     /// <summary>
@@ -86,6 +87,29 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
                 }
                 return device.Identification;
             }
+        }
+
+
+        /// <summary>
+        /// The device's id when the device is also a plain IDevice, as the Selmetra devices are.
+        /// </summary>
+        public DeviceIdLegacy? DeviceId => (device as IDevice)?.IdentificationEnum;
+
+        public virtual DeviceDetectorId DetectorId => DeviceDetectorId.DetectorNotInit;
+
+        /// <summary>
+        /// True while a scan or the connection watch is under way.
+        /// </summary>
+        public bool IsRunning => detectionMode == Mode.ScanningForDevices || detectionMode == Mode.MonitoringConnection;
+
+        /// <summary>
+        /// Starts the thread on a scan, whose outcome comes through the events above. The thread's
+        /// id is not known here, so 0 is returned.
+        /// </summary>
+        int IDeviceDetector.Start() {
+            TryToConnect();
+            Start();
+            return 0;
         }
 
 

@@ -5,7 +5,7 @@ using Selmetra.TORRAFEN.BuildingBlocks.Ports;
 using Selmetra.TORRAFEN.BuildingBlocks.WaitHandling;
 using Selmetra.TORRAFEN.DeviceDriver.ProtocolHandling;
 using Selmetra.TORRAFEN.Logger;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Threading;
 

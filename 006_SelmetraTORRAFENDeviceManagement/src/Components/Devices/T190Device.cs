@@ -24,7 +24,7 @@ using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

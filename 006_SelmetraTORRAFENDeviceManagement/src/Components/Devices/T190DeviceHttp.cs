@@ -21,7 +21,7 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Selmetra.TORRAFEN.BuildingBlocks.Identification;
 using Selmetra.TORRAFEN.BuildingBlocks.Ports;
 
