@@ -69,29 +69,29 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // Each observer name is this subsystem id plus a suffix, so the names stay distinct
             // per subsystem. Every handler runs through EventDispatcher, not on the thread that
             // triggers the event.
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::ConnectEventObserver", EventID.EVT_Connect.ToString(), OnConnect, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DisconnectEventObserver", EventID.EVT_Disconnect.ToString(), OnDisconnect, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadActiveEventObserver", EventID.EVT_DownloadActiveSnapshot.ToString(), OnDownloadActive, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadReplayEventObserver", EventID.EVT_DownloadReplaySnapshot.ToString(), OnDownloadReplay, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadStoredSnapshotEventObserver", EventID.EVT_DownloadStoredSnapshot.ToString(), OnDownloadStoredSnapshot, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadWaveformEventObserver", EventID.EVT_UploadReferenceTrace.ToString(), OnUploadReferenceTrace, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadSetupEventObserver", EventID.EVT_UploadSetup.ToString(), OnUploadSetup, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetMeasurementInfoEventObserver", EventID.EVT_GetMeasurementInfo.ToString(), OnGetMeasurementInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetUsedMemoryInfoEventObserver", EventID.EVT_GetUsedMemoryInfo.ToString(), OnGetUsedMemoryInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetAvailableMemoryInfoEventObserver", EventID.EVT_GetAvailableMemoryInfo.ToString(), OnGetAvailableMemoryInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetChannelInfoEventObserver", EventID.EVT_GetChannelInfo.ToString(), OnGetChannelInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetInstrumentModeEventObserver", EventID.EVT_GetInstrumentMode.ToString(), OnGetInstrumentMode, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareDataLoggingEventObserver", EventID.EVT_PrepareDataLogging.ToString(), OnPrepareDataLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartDataLoggingEventObserver", EventID.EVT_StartDataLogging.ToString(), OnStartDataLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopDataLoggingEventObserver", EventID.EVT_StopDataLogging.ToString(), OnStopDataLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareWaveformLoggingEventObserver", EventID.EVT_PrepareWaveformLogging.ToString(), OnPrepareWaveformLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartWaveformLoggingEventObserver", EventID.EVT_StartWaveformLogging.ToString(), OnStartWaveformLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopWaveformLoggingEventObserver", EventID.EVT_StopWaveformLogging.ToString(), OnStopWaveformLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartRemoteControlEventObserver", EventID.EVT_StartRemoteControl.ToString(), OnStartRemoteControl, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopRemoteControlEventObserver", EventID.EVT_StopRemoteControl.ToString(), OnStopRemoteControl, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::RemoteKeyPressedEventObserver", EventID.EVT_KeyPressed.ToString(), OnRemoteKeyPressed, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReportList", EventID.EVT_DownloadReportList.ToString(), OnDownloadReportList, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReport", EventID.EVT_DownloadReport.ToString(), OnDownloadReport, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::ConnectEventObserver", EventID.ConnectEvent.ToString(), OnConnect, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DisconnectEventObserver", EventID.DisconnectEvent.ToString(), OnDisconnect, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadActiveEventObserver", EventID.DownloadActiveSnapshotEvent.ToString(), OnDownloadActive, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadReplayEventObserver", EventID.DownloadReplaySnapshotEvent.ToString(), OnDownloadReplay, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadStoredSnapshotEventObserver", EventID.DownloadStoredSnapshotEvent.ToString(), OnDownloadStoredSnapshot, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadWaveformEventObserver", EventID.UploadReferenceWaveformEvent.ToString(), OnUploadReferenceTrace, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadSetupEventObserver", EventID.UploadSetupEvent.ToString(), OnUploadSetup, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetMeasurementInfoEventObserver", EventID.GetMeasurementInfoEvent.ToString(), OnGetMeasurementInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetUsedMemoryInfoEventObserver", EventID.GetUsedMemoryInfoEvent.ToString(), OnGetUsedMemoryInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetAvailableMemoryInfoEventObserver", EventID.GetAvailableMemoryInfoEvent.ToString(), OnGetAvailableMemoryInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetChannelInfoEventObserver", EventID.GetChannelInfoEvent.ToString(), OnGetChannelInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetInstrumentModeEventObserver", EventID.GetInstrumentModeEvent.ToString(), OnGetInstrumentMode, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareDataLoggingEventObserver", EventID.PrepareDataLoggingEvent.ToString(), OnPrepareDataLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartDataLoggingEventObserver", EventID.StartDataLoggingEvent.ToString(), OnStartDataLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopDataLoggingEventObserver", EventID.StopDataLoggingEvent.ToString(), OnStopDataLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareWaveformLoggingEventObserver", EventID.PrepareWaveformLoggingEvent.ToString(), OnPrepareWaveformLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartWaveformLoggingEventObserver", EventID.StartWaveformLoggingEvent.ToString(), OnStartWaveformLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopWaveformLoggingEventObserver", EventID.StopWaveformLoggingEvent.ToString(), OnStopWaveformLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartRemoteControlEventObserver", EventID.StartRemoteControlEvent.ToString(), OnStartRemoteControl, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopRemoteControlEventObserver", EventID.StopRemoteControlEvent.ToString(), OnStopRemoteControl, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::RemoteKeyPressedEventObserver", EventID.RemoteKeyPressedEvent.ToString(), OnRemoteKeyPressed, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReportList", EventID.DownloadReportListEvent.ToString(), OnDownloadReportList, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReport", EventID.DownloadReportEvent.ToString(), OnDownloadReport, EventDispatcher);
 
             log.Debug($"Constructed");
         }
@@ -138,7 +138,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // The same event arguments are passed on unchanged under the logging packet event,
             // with this subsystem as the source.
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_NewLoggingDataPacketReceived.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventArgs);
+            ControlCenter.EventControl.TriggerEvent(EventID.NewDataPacketEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventArgs);
         }
 
         public void OnConnect(object sender, ParameterEventArgs eventArgs)
@@ -166,7 +166,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // see a failure event.
             if (device.DownloadActiveSnapshot())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
             }
             else
             {
@@ -180,7 +180,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
             if (device.DownloadReplaySnapshot())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
             }
             else
             {
@@ -206,7 +206,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
                 if (device.DownloadStoredSnapshot(identifier, psSelmetraPath))
                 {
-                    ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString(),
+                    ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(),
                         SubsystemIDs.DeviceManagementSubsystem, null);
                 }
                 else
@@ -243,7 +243,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 // id list also ends up as a failure.
                 if (downloadTemsSuccessed >0)
                 {
-                    ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString(),
+                    ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(),
                          SubsystemIDs.DeviceManagementSubsystem, null);
                 }
                 else
@@ -266,7 +266,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 var reports = device.DownloadReportList();
 
                 ControlCenter.EventControl.TriggerEvent(
-                    EventID.EVT_DownloadReportListComplete.ToString(), 
+                    EventID.ReportListDownloadedEvent.ToString(), 
                     SubsystemIDs.DeviceManagementSubsystem, 
                     new ParameterEventArgs(new object[] { reports }));
             }
@@ -300,7 +300,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 {
                     var eventArg = new ParameterEventArgs(new object[] { report });
                     ControlCenter.EventControl.TriggerEvent(
-                        EventID.EVT_DownloadReportComplete.ToString(),
+                        EventID.ReportDownloadedEvent.ToString(),
                         SubsystemIDs.DeviceManagementSubsystem,
                         eventArg);
                 }
@@ -359,11 +359,11 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // offline event.
             if (failed > 0)
             {
-                eventID = EventID.EVT_UploadReferenceTraceFailed;
+                eventID = EventID.UploadFailedEvent;
             }
             else
             {
-                eventID = success > 0 ? EventID.EVT_UploadReferenceTraceComplete : EventID.EVT_UploadTraceInstrumentOffline;
+                eventID = success > 0 ? EventID.UploadReadyEvent : EventID.UploadCanceledEvent;
             }
 
             ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
@@ -384,7 +384,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // A setup upload reports its result through the reference trace complete or failed
             // events. No setup-specific event is used.
-            ControlCenter.EventControl.TriggerEvent(device.UploadSetup (storageLocation, setup) ? EventID.EVT_UploadReferenceTraceComplete.ToString() : EventID.EVT_UploadReferenceTraceFailed.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(device.UploadSetup (storageLocation, setup) ? EventID.UploadReadyEvent.ToString() : EventID.UploadFailedEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
         }
 
         public void OnGetMeasurementInfo(object sender, ParameterEventArgs eventArgs)
@@ -400,7 +400,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             var eventParams = new ParameterEventArgs(new object[]
             {   measurementInfo    });           
 
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetMeasurementInfoComplete.ToString(),
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateMeasurementInfoEvent.ToString(),
                 SubsystemIDs.DeviceManagementSubsystem, eventParams);
         }
 
@@ -413,7 +413,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // the event they fire differs.
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetUsedMemoryInfoComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateUsedMemoryInfoEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetAvailableMemoryInfo(object sender, ParameterEventArgs eventArgs)
@@ -423,7 +423,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetAvailableMemoryInfoComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
         }
         public void OnGetAvailableMemoryInfoS(object sender, ParameterEventArgs eventArgs)
         {
@@ -432,7 +432,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetAvailableMemoryInfoComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
 
         }
 
@@ -446,7 +446,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             SelmetraChannelInfo channelInfo = null;
             device.GetChannelInfo(out channelInfo);
             var eventParams = new ParameterEventArgs(new object[] { channelInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetChannelInfoComplete.ToString(),
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateChannelInfoEvent.ToString(),
                                                     SubsystemIDs.DeviceManagementSubsystem, eventParams);
         }
 
@@ -460,7 +460,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             if (device.GetInstrumentMode(out SelmetraInstrumentModeID instrumentMode, true))
             {
                 var eventParams = new ParameterEventArgs(new object[] { instrumentMode });
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetInstrumentModeComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+                ControlCenter.EventControl.TriggerEvent(EventID.UpdateInstrumentModeEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
             }
         }
         
@@ -473,7 +473,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // is silent and is followed by a separate start event that sets the interval.
             if (!device.StartDataLogging())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_PrepareDataLoggingFailed.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
             }
         }
 
@@ -504,7 +504,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // A waveform logging preparation failure reuses the data logging failed event.
             if (!deviceConnector.StartWaveformLogging())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_PrepareDataLoggingFailed.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
             }
         }
 
@@ -532,7 +532,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // Stopping waveform logging is announced with the snapshot complete event, so
             // listeners treat the logged data like a finished download.
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
         }
 
         public void OnStartRemoteControl(object sender, ParameterEventArgs eventArgs)
@@ -596,7 +596,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 {
                     var success = device.UploadKeyPress(key);
 
-                    var eventID = success ? EventID.EVT_KeyPressSucceeded : EventID.EVT_KeyPressFailed;
+                    var eventID = success ? EventID.KeyPressedReadyEvent : EventID.KeyPressedFailedEvent;
 
                     this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
                 }

@@ -101,14 +101,14 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
             // Remembers which detector succeeded as the preferred one.
             AppSettings.AppSettings.AppRegistryEntries.PreferredDeviceDetector = DetectorId;
 
-            controlCenter.EventControl.TriggerEvent(EventID.DeviceDetected.ToString(),
+            controlCenter.EventControl.TriggerEvent(EventID.DeviceConnectedEvent.ToString(),
                 "DeviceManagementSubsystem",
                 new ParameterEventArgs(deviceInfo, device?.Port, device));
         }
 
         private void FireDeviceNotDetectedEvent()
         {
-            controlCenter.EventControl.TriggerEvent(EventID.DeviceNotDetected.ToString(),
+            controlCenter.EventControl.TriggerEvent(EventID.NoDeviceDetectedByDetectorEvent.ToString(),
                 "DeviceManagementSubsystem", new ParameterEventArgs(this));
         }
 

@@ -44,7 +44,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components
 
             ((IControlCenter)ControlCenter).EventControl.CreateObserver(
                 Identification + ":NoDeviceDetectedByDetectorEvent",
-                EventID.NoDeviceFoundByDetector.ToString(),
+                EventID.NoDeviceDetectedByDetectorEvent.ToString(),
                 OnNoDeviceDetectedByDetector, null);
 
             // data collector
@@ -100,7 +100,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components
             void FireNoDeviceDetected()
             {
                 ((IControlCenter)ControlCenter).EventControl.TriggerEvent(
-                    EventID.NoDeviceDetected.ToString(),
+                    EventID.NoDeviceDetectedEvent.ToString(),
                     "DeviceManagementSubsystem",
                     null);
             }

@@ -181,7 +181,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             }
 
             var args = new ParameterEventArgs(screen);
-            eventControl.TriggerEvent($"{EventID.UIKeyFinal}", "DeviceManagementSubsystem", args);
+            eventControl.TriggerEvent($"{EventID.UpdateRemoteScreenEvent}", "DeviceManagementSubsystem", args);
 
             return true;
         }
@@ -217,7 +217,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             var args = new ParameterEventArgs(valueMap);
 
-            eventControl.TriggerEvent($"{EventID.UIDataLogging}", "DeviceManagementSubsystem", args);
+            eventControl.TriggerEvent($"{EventID.UpdateDataLoggingEvent}", "DeviceManagementSubsystem", args);
             return true;
         }
 

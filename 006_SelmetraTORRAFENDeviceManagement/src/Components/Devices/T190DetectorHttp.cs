@@ -125,14 +125,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             var detectedDeviceInfo = new DetectedDeviceInfo(selmetraId, null, device.IdentificationEnum);
             device.Info = detectedDeviceInfo;
-            controlCenter.EventControl.TriggerEvent(EventID.DeviceDetected.ToString(),
+            controlCenter.EventControl.TriggerEvent(EventID.DeviceConnectedEvent.ToString(),
                                                     "DeviceManagementSubsystem",
                                                     new ParameterEventArgs(detectedDeviceInfo, device?.Port, device));
         }
 
         private void FireDeviceNotDetectedEvent()
         {
-            controlCenter.EventControl.TriggerEvent(EventID.NetworkDeviceConnFailed.ToString(),
+            controlCenter.EventControl.TriggerEvent(EventID.NoDeviceDetectedByDetectorEvent.ToString(),
                                                     "DeviceManagementSubsystem",
                                                     new ParameterEventArgs(this));
         }

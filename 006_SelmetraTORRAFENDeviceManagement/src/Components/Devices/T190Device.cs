@@ -3146,7 +3146,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     true));
 
             controlCenter.EventControl.TriggerEvent(
-                EventID.ProgressBarNotification.ToString(),
+                EventID.ProgressEvent.ToString(),
                 Subsystems.DeviceManagementSubsystem.ToString(),
                 eventArgs);
         }
@@ -3199,7 +3199,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 }
 
                 controlCenter.EventControl.TriggerEvent(
-                    EventID.CentronicMyUsDisconnected.ToString(),
+                    EventID.DeviceDisconnectedEvent.ToString(),
                     Subsystems.DeviceManagementSubsystem.ToString(),
                     null);
                 result = false;
