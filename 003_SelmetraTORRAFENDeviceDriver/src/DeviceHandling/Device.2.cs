@@ -22,7 +22,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
         #region Fields
 
         // Logging
-        static ILogger log = Logger.GetLogger();
+        static ILogger log = BuildingBlocks.Logging.Logger.GetLogger();
 		
 		IMessageControl messageControl;
 		

@@ -323,7 +323,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
                     // Reset only when open; a port closed beforehand is left untouched.
                     if (Port.IsOpen())
                     {
-                        Port.Reset();
+                        Port.Reset(TimeSpan.Zero);
                     }
 
                     IsRunning = false;

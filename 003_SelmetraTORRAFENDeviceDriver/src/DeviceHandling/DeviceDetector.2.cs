@@ -18,7 +18,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
     /// return value is the wait before the next call.
     /// </summary>
     public abstract class DeviceDetector<DATAWORD> : CustomThread, IDeviceDetector {
-        private static ILogger log = Logger.GetLogger();
+        private static ILogger log = BuildingBlocks.Logging.Logger.GetLogger();
 
         private enum Mode {
             WaitingToScan = 0,

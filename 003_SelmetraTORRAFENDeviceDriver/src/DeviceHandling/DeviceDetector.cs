@@ -51,7 +51,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
             device.Stop();
         }
 
-        bool IDeviceDetector.IsRunning => State != ThreadLoopState.Stopped;
+        bool IDeviceDetector.IsRunning => State != ThreadLoopState.Idle;
 
         protected override int Execute()
         {

@@ -20,7 +20,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
     {
         #region Fields
 
-        static ILogger log = Logger.GetLogger();
+        static ILogger log = BuildingBlocks.Logging.Logger.GetLogger();
         /// <summary>
         /// This flag is never set here, so it stays false and the Debug helpers log nothing.
         /// </summary>

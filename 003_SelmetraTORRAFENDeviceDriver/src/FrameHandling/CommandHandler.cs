@@ -1,5 +1,6 @@
 using System;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.BuildingBlocks.WaitHandling;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Logger;
@@ -154,7 +155,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
                         log.Warning($"Timeout for command {command.ID}");
                         // A command queued with waitForResponse false is reported as
                         // NoResponseExpected on timeout, not as Timeout.
-                        response = command.WaitForResponse ? TAcknowledgeType.Timeout : TAcknowledgeType.NoResponseExpected;
+                        response = command.WaitForResponse ? TAcknowledgeType.TimeOut : TAcknowledgeType.NoResponseExpected;
                     }
 
                     // After the reset the current command is null, so a late ACK, NACK or error is

@@ -22,7 +22,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
     {
         #region Fields
 
-        static ILogger log = Logger.GetLogger();
+        static ILogger log = BuildingBlocks.Logging.Logger.GetLogger();
         bool enablefulllog;
         IPort<DATAWORD> port;
         long channelID;

@@ -33,11 +33,11 @@ namespace Selmetra.TORRAFEN.DeviceDriver.LayerHandling
       if (inputData.Count == 0)
       {
         // An empty buffer cannot hold the checksum yet.
-        return (int)LayerHandling.InputData.ExpandInputData;  // More bytes are needed
+        return (int)ProtocolHandling.FrameProtocol.DataValidity.ExpandInputData;  // More bytes are needed
       }
       else
       {
-        return (int)LayerHandling.InputData.InputDataValid;   // Input data is valid
+        return (int)ProtocolHandling.FrameProtocol.DataValidity.InputDataValid;   // Input data is valid
       }
     }
 

@@ -22,7 +22,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.LayerHandling
     public int CheckInputData(IDeque<byte> inputData)
     {
       // Always valid; a single byte needs no framing check.
-      return (int)LayerHandling.InputData.InputDataValid; // Input data is valid
+      return (int)ProtocolHandling.FrameProtocol.DataValidity.InputDataValid; // Input data is valid
     }
 
     /// <summary>

@@ -44,21 +44,21 @@ namespace Selmetra.TORRAFEN.DeviceDriver.LayerHandling
       if (inputData.Count == 0)
       {
         // The start byte must come first, so an empty buffer waits.
-        return (int)LayerHandling.InputData.ExpandInputData;
+        return (int)ProtocolHandling.FrameProtocol.DataValidity.ExpandInputData;
       }
       else if (inputData.PeekFront() != StartByte)
       {
         // A leading byte other than the start byte is dropped, which resynchronises the stream.
-        return (int)LayerHandling.InputData.ShiftInputData;
+        return (int)ProtocolHandling.FrameProtocol.DataValidity.ShiftInputData;
       }
       else if (inputData.PeekBack() != StopByte)
       {
         // A correct start with no stop byte yet means the frame is still incomplete.
-        return (int)LayerHandling.InputData.ExpandInputData;
+        return (int)ProtocolHandling.FrameProtocol.DataValidity.ExpandInputData;
       }
       else
       {
-        return (int)LayerHandling.InputData.InputDataValid;
+        return (int)ProtocolHandling.FrameProtocol.DataValidity.InputDataValid;
       }
     }
 

@@ -142,8 +142,8 @@ namespace Selmetra.TORRAFEN.DeviceDriver.ProtocolHandling
         public abstract DataValidity CheckInputData(IDeque<byte> inputDataBuffer);
 
         /// <summary>
-        /// LayeredProtocol casts the int results of the layers to this enum, so the member order
-        /// has to match LayerHandling.InputData.
+        /// LayeredProtocol casts the int results of the layers to this enum; the layers return its
+        /// members as int.
         /// </summary>
         public enum DataValidity
         {
