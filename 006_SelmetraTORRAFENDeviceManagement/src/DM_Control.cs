@@ -6,9 +6,11 @@ using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.Messages;
 
 using Selmetra.TORRAFEN.DatabaseControl;
+using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.Common;
 
@@ -20,7 +22,6 @@ using System.Threading;
 using Selmetra.BuildingBlocks.Report;
 using Selmetra.TORRAFEN.DeviceManagement.Components;
 using Selmetra.TORRAFEN.DeviceManagement.Interfaces;
-using Selmetra.TORRAFEN.Logger.Trackers;
 
 namespace Selmetra.TORRAFEN.DeviceManagement
 {
@@ -52,7 +53,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         {
             // This class handles only the device management subsystem. Any other id fails the
             // assertion before any observer is registered.
-            Assert.IsTrue(subsystemID == SubsystemIDs.DeviceManagementSubsystem, "SubsystemID invalid");
+            Assert.IsTrue(subsystemID == SubsystemId.DeviceManagementSubsystem, "SubsystemID invalid");
 
             // The component container is built only when both the subsystem container and the
             // control center are the TORRAFEN variants. The TORRAFEN wrappers below cast without checking,
@@ -124,7 +125,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // Cancels whatever operation the active device is running. If no device is active,
             // ActiveDeviceId is DeviceIdLegacy.NULL.
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             device.Cancel ();
         }
         /// <summary>
@@ -138,7 +139,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // The same event arguments are passed on unchanged under the logging packet event,
             // with this subsystem as the source.
-            ControlCenter.EventControl.TriggerEvent(EventID.NewDataPacketEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventArgs);
+            ControlCenter.EventControl.TriggerEvent(EventID.NewDataPacketEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventArgs);
         }
 
         public void OnConnect(object sender, ParameterEventArgs eventArgs)
@@ -159,14 +160,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         public void OnDownloadActive(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             
             // Success is reported through the event system. Failure is reported only as a
             // DownloadFailedMsg on the default weak-reference messenger, so event observers never
             // see a failure event.
             if (device.DownloadActiveSnapshot())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemId.DeviceManagementSubsystem, null);
             }
             else
             {
@@ -177,10 +178,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         public void OnDownloadReplay(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             if (device.DownloadReplaySnapshot())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemId.DeviceManagementSubsystem, null);
             }
             else
             {
@@ -198,7 +199,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             Assert.IsTrue(eventArgs.Parameters.Length == 2 || eventArgs.Parameters.Length == 3, "Event parameters out of range");
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             if (eventArgs.Parameters.Length == 2)
             {
                 int identifier = eventArgs.Parameters.GetInt(0);
@@ -207,7 +208,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 if (device.DownloadStoredSnapshot(identifier, psSelmetraPath))
                 {
                     ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(),
-                        SubsystemIDs.DeviceManagementSubsystem, null);
+                        SubsystemId.DeviceManagementSubsystem, null);
                 }
                 else
                 {
@@ -244,7 +245,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 if (downloadTemsSuccessed >0)
                 {
                     ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(),
-                         SubsystemIDs.DeviceManagementSubsystem, null);
+                         SubsystemId.DeviceManagementSubsystem, null);
                 }
                 else
                 {
@@ -260,14 +261,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 DeviceConfiguration deviceConfiguration = DM_ComponentContainer.DeviceConfiguration;
                 // A missing device throws here, and the catch below only logs the exception. The
                 // caller gets neither a complete event nor a failure message.
-                ISelmetraDevice device = deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
+                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
 
                 // The report list is passed on as the only event parameter.
                 var reports = device.DownloadReportList();
 
                 ControlCenter.EventControl.TriggerEvent(
                     EventID.ReportListDownloadedEvent.ToString(), 
-                    SubsystemIDs.DeviceManagementSubsystem, 
+                    SubsystemId.DeviceManagementSubsystem, 
                     new ParameterEventArgs(new object[] { reports }));
             }
             catch (Exception exception)
@@ -290,7 +291,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             try
             {
                 DeviceConfiguration deviceConfiguration = DM_ComponentContainer.DeviceConfiguration;
-                ISelmetraDevice device = deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
+                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
 
                 // On success, the same report object is passed on with the complete event so the
                 // receiver knows which report finished.
@@ -301,7 +302,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                     var eventArg = new ParameterEventArgs(new object[] { report });
                     ControlCenter.EventControl.TriggerEvent(
                         EventID.ReportDownloadedEvent.ToString(),
-                        SubsystemIDs.DeviceManagementSubsystem,
+                        SubsystemId.DeviceManagementSubsystem,
                         eventArg);
                 }
                 else
@@ -330,7 +331,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             SelmetraWaveform waveform = (SelmetraWaveform)eventArgs.Parameters.GetObject(1);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             int success = 0;
             int failed = 0;
@@ -366,7 +367,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 eventID = success > 0 ? EventID.UploadReadyEvent : EventID.UploadCanceledEvent;
             }
 
-            ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemId.DeviceManagementSubsystem, null);
 
         }
 
@@ -380,17 +381,17 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             SelmetraSetup setup = (SelmetraSetup)eventArgs.Parameters.GetObject(1);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // A setup upload reports its result through the reference trace complete or failed
             // events. No setup-specific event is used.
-            ControlCenter.EventControl.TriggerEvent(device.UploadSetup (storageLocation, setup) ? EventID.UploadReadyEvent.ToString() : EventID.UploadFailedEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(device.UploadSetup (storageLocation, setup) ? EventID.UploadReadyEvent.ToString() : EventID.UploadFailedEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
         }
 
         public void OnGetMeasurementInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice(ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice(ActiveDeviceId);
             // The device's repeater is stored as the active repeater. The data logging start and
             // stop handlers use it later without fetching the device again.
             DM_ComponentContainer.ActiveDeviceRepeater = device.Repeater;
@@ -401,45 +402,45 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             {   measurementInfo    });           
 
             ControlCenter.EventControl.TriggerEvent(EventID.UpdateMeasurementInfoEvent.ToString(),
-                SubsystemIDs.DeviceManagementSubsystem, eventParams);
+                SubsystemId.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetUsedMemoryInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // Used-memory and available-memory queries both read the same setup store info. Only
             // the event they fire differs.
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.UpdateUsedMemoryInfoEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateUsedMemoryInfoEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetAvailableMemoryInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
         }
         public void OnGetAvailableMemoryInfoS(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
 
         }
 
         public void OnGetChannelInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // Initialised to null only to satisfy the out parameter. GetChannelInfo sets the value
             // that is sent.
@@ -447,33 +448,33 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             device.GetChannelInfo(out channelInfo);
             var eventParams = new ParameterEventArgs(new object[] { channelInfo });
             ControlCenter.EventControl.TriggerEvent(EventID.UpdateChannelInfoEvent.ToString(),
-                                                    SubsystemIDs.DeviceManagementSubsystem, eventParams);
+                                                    SubsystemId.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetInstrumentMode(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // The event fires only when the call returns true. On false, no reply event of any
             // kind is raised.
             if (device.GetInstrumentMode(out SelmetraInstrumentModeID instrumentMode, true))
             {
                 var eventParams = new ParameterEventArgs(new object[] { instrumentMode });
-                ControlCenter.EventControl.TriggerEvent(EventID.UpdateInstrumentModeEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+                ControlCenter.EventControl.TriggerEvent(EventID.UpdateInstrumentModeEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
             }
         }
         
         public void OnPrepareDataLogging(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // Preparing starts logging on the device itself. Only failure raises an event. Success
             // is silent and is followed by a separate start event that sets the interval.
             if (!device.StartDataLogging())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
             }
         }
 
@@ -499,12 +500,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         public void OnPrepareWaveformLogging(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice deviceConnector = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice deviceConnector = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // A waveform logging preparation failure reuses the data logging failed event.
             if (!deviceConnector.StartWaveformLogging())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
             }
         }
 
@@ -517,7 +518,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             int logInterval = eventArgs.Parameters.GetInt(0);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice deviceConnector = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice deviceConnector = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // The repeater is refreshed from the active device before logging starts, so a
             // repeater cached from an earlier device is not used.
@@ -532,7 +533,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // Stopping waveform logging is announced with the snapshot complete event, so
             // listeners treat the logged data like a finished download.
-            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
         }
 
         public void OnStartRemoteControl(object sender, ParameterEventArgs eventArgs)
@@ -544,7 +545,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             int nInterval = eventArgs.Parameters.GetInt(0);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             DM_ComponentContainer.ActiveDeviceRepeater = device.Repeater;
             DM_ComponentContainer.ActiveDeviceRepeater.StartRemoteControl(nInterval);
         }
@@ -575,12 +576,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 SelmetraKeyID key = (SelmetraKeyID)eventArgs.Parameters.GetObject(0);
 
                 DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-                ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
                 bool scheduled = false;
                 // In repeater key mode the key is handed to the repeater. If no repeater exists,
                 // or the device uses another key mode, the key is uploaded directly.
-                if (device.KeyMode == KeyMode.Repeater)
+                if (device.KeyMode == SelmetraDeviceKeyMode.Concurrent)
                 {
                     var repeater = device.Repeater;
                     if (repeater != null)
@@ -598,7 +599,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
                     var eventID = success ? EventID.KeyPressedReadyEvent : EventID.KeyPressedFailedEvent;
 
-                    this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                    this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemId.DeviceManagementSubsystem, null);
                 }
 
                 // Clearing the flag allows the next key press. If anything above throws, this line

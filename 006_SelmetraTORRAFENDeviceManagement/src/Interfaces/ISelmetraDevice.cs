@@ -6,6 +6,7 @@ using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 
 namespace Selmetra.TORRAFEN.DeviceManagement.Interfaces {
 

@@ -2808,7 +2808,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 				show = false;
 			}
 			ParameterEventArgs e = new ParameterEventArgs(new Progress(progressTotal, progressActual, show, true));
-			controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), "DeviceManagementSubsystem", e);
+			controlCenter.EventControl.TriggerEvent(EventID.EV_DISPLAY_PROGRESS.ToString(), "DeviceManagementSubsystem", e);
 		}
 
 		/// <summary>
@@ -2841,7 +2841,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 				{
 					controlCenter.MessageControl.HandleMessage("DeviceManagementSubsystem", MessageID.MSGID_INSTRUMENT_DISCONNECTED.ToString(), MessageButtons.OK, MessageIcon.Information, true);
 				}
-				controlCenter.EventControl.TriggerEvent(EventID.DeviceDisconnectedEvent.ToString(), "DeviceManagementSubsystem", null);
+				controlCenter.EventControl.TriggerEvent(EventID.EV_DEVICE_DISCONNECTED.ToString(), "DeviceManagementSubsystem", null);
 				return false;
 			}
 			catch (Exception ex)

@@ -123,7 +123,7 @@ public class SelmetraDeviceDetector : DeviceDetector<byte>, ISelmetraDeviceDetec
     private void OnDeviceDetected(object sender, ParameterEventArgs eventArgs)
     {
         // DeviceDetected
-        controlCenter.EventControl.TriggerEvent(EventID.DeviceConnectedEvent.ToString(), "DeviceManagementSubsystem", eventArgs);
+        controlCenter.EventControl.TriggerEvent(EventID.MM_DEVICE_DETECTED.ToString(), "DeviceManagementSubsystem", eventArgs);
     }
     private void OnNoDeviceDetected(object sender, ParameterEventArgs eventArgs)
     {
@@ -135,7 +135,7 @@ public class SelmetraDeviceDetector : DeviceDetector<byte>, ISelmetraDeviceDetec
         }
         else
         {
-            controlCenter.EventControl.TriggerEvent(EventID.NoDeviceDetectedEvent.ToString(), "DeviceManagementSubsystem", eventArgs);
+            controlCenter.EventControl.TriggerEvent(EventID.MM_NO_DEVICE_DETECTED.ToString(), "DeviceManagementSubsystem", eventArgs);
         }
     }
     private void OnInvalidDeviceDetected(object sender, ParameterEventArgs eventArgs)
@@ -148,12 +148,12 @@ public class SelmetraDeviceDetector : DeviceDetector<byte>, ISelmetraDeviceDetec
         }
         else
         {
-            controlCenter.EventControl.TriggerEvent(EventID.InvalidDeviceDetectedEvent.ToString(), "DeviceManagementSubsystem", eventArgs);
+            controlCenter.EventControl.TriggerEvent(EventID.MM_INVALID_DEVICE_DETECTED.ToString(), "DeviceManagementSubsystem", eventArgs);
         }
     }
     private void OnMultipleDevicesDetected(object sender, ParameterEventArgs eventArgs)
     {
-        controlCenter.EventControl.TriggerEvent(EventID.MultipleDevicesDetectedEvent.ToString(), "DeviceManagementSubsystem", eventArgs);
+        controlCenter.EventControl.TriggerEvent(EventID.MM_MULTIPLE_DEVICES_DETECTED.ToString(), "DeviceManagementSubsystem", eventArgs);
     }
 
     private void OnDeviceDisconnected(object sender, ParameterEventArgs eventArgs)

@@ -197,7 +197,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
         protected override DeviceIdLegacy GetDeviceIdLegacy()
         {
-            return DeviceIdLegacy.Device1;
+            return DeviceIdLegacy.T190;
         }
 
         protected override bool IsSupported(SelmetraIdentification id)

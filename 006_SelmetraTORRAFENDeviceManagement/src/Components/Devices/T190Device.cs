@@ -11,9 +11,8 @@ using Selmetra.TORRAFEN.BuildingBlocks.MessageHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Subsystems;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.Cursors;
-using Selmetra.TORRAFEN.Common.Othr;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
-using Selmetra.TORRAFEN.Common.Protocol;
+using static Selmetra.TORRAFEN.Common.Protocol;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.DeviceDriver.FrameHandling;
@@ -23,6 +22,7 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using GalaSoft.MvvmLight.Ioc;
 using CommunityToolkit.Mvvm.Messaging;
 using System;
@@ -83,7 +83,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             IDataCollector<object> dataCollector,
             T190Protocol protocol,
             IControlCenter controlCenter)
-            : base((DeviceIdLegacy)DeviceId.Type190Series2, protocol, controlCenter.MessageControl)
+            : base(DeviceIdLegacy.T190, protocol, controlCenter.MessageControl)
         {
             Assert.NotNull(dataCollector, "DataCollector not specified");
             Assert.NotNull(protocol, "Protocol not specified");
@@ -141,9 +141,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     {
                         rsp = HandleCommand(new CommandFrame(100));
                     }
-                    while (rsp == TAcknowledgeType.Nak && retries-- > 0);
+                    while (rsp == TAcknowledgeType.NotAcknowledge && retries-- > 0);
 
-                    if (rsp == TAcknowledgeType.Ack)
+                    if (rsp == TAcknowledgeType.Acknowledge)
                     {
                         log.Debug("device connected, ping succeeded");
                         return true;
@@ -224,7 +224,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     var res = HandleCommand(new CommandFrame(1011));
 
-                    if (res != TAcknowledgeType.Ack)
+                    if (res != TAcknowledgeType.Acknowledge)
                     {
                         throw new Exception($"invalid response {res}");
                     }
@@ -277,7 +277,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
         private void AssertAck(TAcknowledgeType rsp)
         {
-            if (rsp != TAcknowledgeType.Ack)
+            if (rsp != TAcknowledgeType.Acknowledge)
             {
                 throw new Exception($"ack expected but {rsp} received");
             }
@@ -494,7 +494,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     info = new SelmetraMeasurementInfo { StandaloneChannels = true };
 
                     var response = HandleCommand(new CommandFrame(1022));
-                    if (response == TAcknowledgeType.Ack)
+                    if (response == TAcknowledgeType.Acknowledge)
                     {
                         if (responseData != null)
                         {
@@ -632,15 +632,15 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     if (ChannelEnabled(SourceChannelID.ChannelA))
                     {
-                        if (GetActiveWaveform(SelmetraWaveformID.TraceA, out SelmetraWaveform trace, true))
+                        if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out SelmetraWaveform trace, true))
                         {
                             info.ChannelA = trace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceAP, out SelmetraWaveform persistenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out SelmetraWaveform persistenceTrace, true))
                         {
                             info.ChannelA = persistenceTrace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceAR, out SelmetraWaveform referenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.ReferenceTraceA, out SelmetraWaveform referenceTrace, true))
                         {
                             info.ChannelA = referenceTrace.TraceInfo;
                         }
@@ -651,15 +651,15 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     if (ChannelEnabled(SourceChannelID.ChannelB))
                     {
-                        if (GetActiveWaveform(SelmetraWaveformID.TraceB, out SelmetraWaveform trace, true))
+                        if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out SelmetraWaveform trace, true))
                         {
                             info.ChannelB = trace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceBP, out SelmetraWaveform persistenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out SelmetraWaveform persistenceTrace, true))
                         {
                             info.ChannelB = persistenceTrace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceBR, out SelmetraWaveform referenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.ReferenceTraceB, out SelmetraWaveform referenceTrace, true))
                         {
                             info.ChannelB = referenceTrace.TraceInfo;
                         }
@@ -668,15 +668,15 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     if (ChannelEnabled(SourceChannelID.ChannelC))
                     {
-                        if (GetActiveWaveform(SelmetraWaveformID.TraceC, out SelmetraWaveform trace, true))
+                        if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out SelmetraWaveform trace, true))
                         {
                             info.ChannelC = trace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceCP, out SelmetraWaveform persistenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out SelmetraWaveform persistenceTrace, true))
                         {
                             info.ChannelC = persistenceTrace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceCR, out SelmetraWaveform referenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.ReferenceTraceC, out SelmetraWaveform referenceTrace, true))
                         {
                             info.ChannelC = referenceTrace.TraceInfo;
                         }
@@ -685,15 +685,15 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     UpdateUIProgressBar(progressTotal, progressCount++, true);
                     if (ChannelEnabled(SourceChannelID.ChannelD))
                     {
-                        if (GetActiveWaveform(SelmetraWaveformID.TraceD, out SelmetraWaveform trace, true))
+                        if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out SelmetraWaveform trace, true))
                         {
                             info.ChannelD = trace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceDP, out SelmetraWaveform persistenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out SelmetraWaveform persistenceTrace, true))
                         {
                             info.ChannelD = persistenceTrace.TraceInfo;
                         }
-                        else if (GetActiveWaveform(SelmetraWaveformID.TraceDR, out SelmetraWaveform referenceTrace, true))
+                        else if (GetActiveWaveform(SelmetraWaveformID.ReferenceTraceD, out SelmetraWaveform referenceTrace, true))
                         {
                             info.ChannelD = referenceTrace.TraceInfo;
                         }
@@ -739,7 +739,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                         || (instrumentMode == SelmetraInstrumentModeID.Recording_Record))
                     {
                         controlCenter.MessageControl.ReportMessage(
-                            SubsystemControl.Defines.Subsystems.DeviceManagementSubsystem.ToString(),
+                            SubsystemControl.Defines.SubsystemId.DeviceManagementSubsystem.ToString(),
                             MessageID.F5X5X_NotAvailableForReplay.ToString(),
                             true);
                         return false;
@@ -747,7 +747,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     else if (instrumentMode == SelmetraInstrumentModeID.ScopeFreeRun)
                     {
                         controlCenter.MessageControl.ReportMessage(
-                            SubsystemControl.Defines.Subsystems.DeviceManagementSubsystem.ToString(),
+                            SubsystemControl.Defines.SubsystemId.DeviceManagementSubsystem.ToString(),
                             MessageID.F54_NotAvailableForReplay.ToString(),
                             true);
                         return false;
@@ -775,49 +775,49 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                             dataCollector.AddDataValue("Setup", setup);
                             snapshotInfo.TimeStamp.Add(setup);
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceA, out SelmetraWaveform waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out SelmetraWaveform waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformA", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceAP, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformAPersistence", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceB, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformB", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceBP, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformBPersistence", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceC, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformC", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceCP, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformCPersistence", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceD, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformD", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.TraceDP, out waveform, false))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out waveform, false))
                             {
                                 dataCollector.AddDataValue("WaveformDPersistence", waveform);
                                 snapshotInfo.TimeStamp.Add(waveform);
@@ -1036,9 +1036,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 {
                     idCouples.AddRange(new[]
                     {
-                        new IdCouple(SelmetraWaveformID.TraceA,  "WaveformA"),
-                        new IdCouple(SelmetraWaveformID.TraceAP, "WaveformAPersistence"),
-                        new IdCouple(SelmetraWaveformID.TraceAR, "WaveformAReference"),
+                        new IdCouple(SelmetraWaveformID.ScopeTraceA,  "WaveformA"),
+                        new IdCouple(SelmetraWaveformID.PersistenceTraceA, "WaveformAPersistence"),
+                        new IdCouple(SelmetraWaveformID.ReferenceTraceA, "WaveformAReference"),
                     });
                 }
 
@@ -1046,9 +1046,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 {
                     idCouples.AddRange(new[]
                     {
-                        new IdCouple(SelmetraWaveformID.TraceB,  "WaveformB"),
-                        new IdCouple(SelmetraWaveformID.TraceBP, "WaveformBPersistence"),
-                        new IdCouple(SelmetraWaveformID.TraceBR, "WaveformBReference"),
+                        new IdCouple(SelmetraWaveformID.ScopeTraceB,  "WaveformB"),
+                        new IdCouple(SelmetraWaveformID.PersistenceTraceB, "WaveformBPersistence"),
+                        new IdCouple(SelmetraWaveformID.ReferenceTraceB, "WaveformBReference"),
                     });
                 }
 
@@ -1056,9 +1056,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 {
                     idCouples.AddRange(new[]
                     {
-                        new IdCouple(SelmetraWaveformID.TraceC,  "WaveformC"),
-                        new IdCouple(SelmetraWaveformID.TraceCP, "WaveformCPersistence"),
-                        new IdCouple(SelmetraWaveformID.TraceCR, "WaveformCReference"),
+                        new IdCouple(SelmetraWaveformID.ScopeTraceC,  "WaveformC"),
+                        new IdCouple(SelmetraWaveformID.PersistenceTraceC, "WaveformCPersistence"),
+                        new IdCouple(SelmetraWaveformID.ReferenceTraceC, "WaveformCReference"),
                     });
                 }
 
@@ -1066,9 +1066,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 {
                     idCouples.AddRange(new[]
                     {
-                        new IdCouple(SelmetraWaveformID.TraceD,  "WaveformD"),
-                        new IdCouple(SelmetraWaveformID.TraceDP, "WaveformDPersistence"),
-                        new IdCouple(SelmetraWaveformID.TraceDR, "WaveformDReference"),
+                        new IdCouple(SelmetraWaveformID.ScopeTraceD,  "WaveformD"),
+                        new IdCouple(SelmetraWaveformID.PersistenceTraceD, "WaveformDPersistence"),
+                        new IdCouple(SelmetraWaveformID.ReferenceTraceD, "WaveformDReference"),
                     });
                 }
 
@@ -1139,7 +1139,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                         if (instr != SelmetraInstrumentModeID.ScopeTriggered)
                         {
                             controlCenter.MessageControl
-                                .ReportMessage(SC.Subsystems.DeviceManagementSubsystem.ToString(), SC.MessageID.ReplayNotAvailable.ToString(), true);
+                                .ReportMessage(SC.SubsystemId.DeviceManagementSubsystem.ToString(), SC.MessageID.ReplayNotAvailable.ToString(), true);
                             return false;
                         }
 
@@ -1414,7 +1414,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     throw new OperationCanceledException("Hold canceled");
                 }
 
-                if (response != TAcknowledgeType.Ack)
+                if (response != TAcknowledgeType.Acknowledge)
                 {
                     throw new Exception($"{nameof(Hold)} invalid response {response}");
                 }
@@ -1441,7 +1441,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     throw new OperationCanceledException("GetInstrumentStatus canceled");
                 }
 
-                if (response != TAcknowledgeType.Ack)
+                if (response != TAcknowledgeType.Acknowledge)
                 {
                     throw new Exception($"{nameof(GetInstrumentStatus)} invalid response {response}");
                 }
@@ -1490,7 +1490,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     TAcknowledgeType response;
 
                     response = HandleCommand(new CommandFrame(1022, commandBytes));
-                    if (response == TAcknowledgeType.Ack)
+                    if (response == TAcknowledgeType.Acknowledge)
                     {
                         if (responseData != null)
                         {
@@ -1580,15 +1580,15 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     switch (waveformId)
                     {
-                        case SelmetraWaveformID.TraceAR:
-                        case SelmetraWaveformID.TraceBR:
-                        case SelmetraWaveformID.TraceCR:
-                        case SelmetraWaveformID.TraceDR:
+                        case SelmetraWaveformID.ReferenceTraceA:
+                        case SelmetraWaveformID.ReferenceTraceB:
+                        case SelmetraWaveformID.ReferenceTraceC:
+                        case SelmetraWaveformID.ReferenceTraceD:
                             {
                                 if (waveform.TraceData.NumberOfSamples > waveform.ReferenceWaveformSampleCount)
                                 {
                                     if (controlCenter.MessageControl.HandleMessage(
-                                        Subsystems.DeviceManagementSubsystem.ToString(),
+                                        SubsystemId.DeviceManagementSubsystem.ToString(),
                                         MessageID.DeviceManagement_DecimationWarning.ToString(),
                                         MessageButtons.OKCancel,
                                         MessageIcon.Question,
@@ -1619,9 +1619,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                                 commandData.PushBack(ByteChecksum.Calculate(refTrace));
 
                                 TAcknowledgeType response = HandleCommand(
-                                    new CommandFrame((int)CommandID.ProgramWaveform, commandData.PopArray()));
+                                    new CommandFrame((int)SelmetraCommands.ProgramWaveFormBlock, commandData.PopArray()));
 
-                                if (response != TAcknowledgeType.Ack)
+                                if (response != TAcknowledgeType.Acknowledge)
                                 {
                                     if (canceled)
                                     {
@@ -1728,10 +1728,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                 TAcknowledgeType response = HandleCommand(
                     new CommandFrame(
-                        (int)CommandID.KeyCode,
+                        (int)SelmetraCommands.KeyPress,
                         commandKeyBytes));
 
-                result = response == TAcknowledgeType.Ack;
+                result = response == TAcknowledgeType.Acknowledge;
 
                 if (!result && !canceled)
                 {
@@ -1770,7 +1770,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         }
 
         /// <summary>
-        /// Every command passes through here. An Unknown or Unsuccessful result resets the protocol
+        /// Every command passes through here. A TimeOut or Error result resets the protocol
         /// state before returning, and a pending cancel always turns into
         /// OperationCanceledException, even after a successful exchange.
         /// </summary>
@@ -1782,7 +1782,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             var result = base.HandleCommand(command);
             log.Verbose("!!!!!base.HandleCommand result = " + result.ToString());
 
-            if (result == TAcknowledgeType.Unknown || result == TAcknowledgeType.Unsuccessful)
+            if (result == TAcknowledgeType.TimeOut || result == TAcknowledgeType.Error)
             {
                 log.Verbose($"SelmetraDevice.HandleCommand {command.ID} has result {result}. We go reset protocol!");
                 protocol.Reset();
@@ -2076,37 +2076,37 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         /// </summary>
         protected override void AddCommands()
         {
-            AddCommand(new CommandInfo((int)CommandID.Ping, 250, (int)CommandID.Ping));
-            AddCommand(new CommandInfo((int)CommandID.Hold, 1000, (int)CommandID.Hold));
-            AddCommand(new CommandInfo((int)CommandID.Run, 500, (int)CommandID.Run));
-            AddCommand(new CommandInfo((int)CommandID.CalParamSelect, 500, (int)CommandID.CalParamSelect));
-            AddCommand(new CommandInfo((int)CommandID.SwitchOn, 500, (int)CommandID.SwitchOn));
-            AddCommand(new CommandInfo((int)CommandID.PrepareProgramming, 1000, (int)CommandID.PrepareProgramming));
-            AddCommand(new CommandInfo((int)CommandID.ProgramSetup, 5000, (int)CommandID.ProgramSetup));
-            AddCommand(new CommandInfo((int)CommandID.PrepareWaveformProgramming, 1000, (int)CommandID.PrepareWaveformProgramming));
-            AddCommand(new CommandInfo((int)CommandID.ProgramWaveform, 2000, (int)CommandID.ProgramWaveform));
-            AddCommand(new CommandInfo((int)CommandID.DownloadBlock, 5000, (int)CommandID.DownloadBlock));
-            AddCommand(new CommandInfo((int)CommandID.QueryIdentification, 3000, (int)CommandID.QueryIdentification));
-            AddCommand(new CommandInfo((int)CommandID.QueryInstrumentStatus, 2000, (int)CommandID.QueryInstrumentStatus));
-            AddCommand(new CommandInfo((int)CommandID.QuerySetting, 2000, (int)CommandID.QuerySetting));
-            AddCommand(new CommandInfo((int)CommandID.QueryWaveformAdmin, 1500, (int)CommandID.QueryWaveformAdmin));
-            AddCommand(new CommandInfo((int)CommandID.QueryWaveformStoredData, 15000, (int)CommandID.QueryWaveformStoredData));
-            AddCommand(new CommandInfo((int)CommandID.QueryPrint, 5000, (int)CommandID.QueryPrint));
-            AddCommand(new CommandInfo((int)CommandID.QueryDocument, 10000, (int)CommandID.QueryDocument));
-            AddCommand(new CommandInfo((int)CommandID.QueryMeasurement, 2000, (int)CommandID.QueryMeasurement));
-            AddCommand(new CommandInfo((int)CommandID.QueryInstrument, 2000, (int)CommandID.QueryInstrument));
-            AddCommand(new CommandInfo((int)CommandID.QueryStandard, 2000, (int)CommandID.QueryStandard));
-            AddCommand(new CommandInfo((int)CommandID.QueryStored, 2000, (int)CommandID.QueryStored));
-            AddCommand(new CommandInfo((int)CommandID.RecallSetup, 5000, (int)CommandID.RecallSetup));
-            AddCommand(new CommandInfo((int)CommandID.SaveSetup, 5000, (int)CommandID.SaveSetup));
-            AddCommand(new CommandInfo((int)CommandID.KeyCode, 2000, (int)CommandID.KeyCode));
-            AddCommand(new CommandInfo((int)CommandID.QueryUsbFrameCount, 2000, (int)CommandID.QueryUsbFrameCount));
-            AddCommand(new CommandInfo((int)CommandID.SetActiveUsbFrame, 2000, (int)CommandID.SetActiveUsbFrame));
+            AddCommand(new CommandInfo((int)SelmetraCommands.Ping, 250, (int)SelmetraCommands.Ping, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.Hold, 1000, (int)SelmetraCommands.Hold, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.ArmTrigger, 500, (int)SelmetraCommands.ArmTrigger, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.CplVersion, 500, (int)SelmetraCommands.CplVersion, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.SwitchOn, 500, (int)SelmetraCommands.SwitchOn, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.ProgramSetupPrepare, 1000, (int)SelmetraCommands.ProgramSetupPrepare, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.ProgramSetupBlock, 5000, (int)SelmetraCommands.ProgramSetupBlock, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.ProgramWaveFormPrepare, 1000, (int)SelmetraCommands.ProgramWaveFormPrepare, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.ProgramWaveFormBlock, 2000, (int)SelmetraCommands.ProgramWaveFormBlock, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.ProceedBlock, 5000, (int)SelmetraCommands.ProceedBlock, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.Identification, 3000, (int)SelmetraCommands.Identification, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.InstrumentStatus, 2000, (int)SelmetraCommands.InstrumentStatus, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryValue, 2000, (int)SelmetraCommands.QueryValue, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryWaveformAdmin, 1500, (int)SelmetraCommands.QueryWaveformAdmin, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryWaveformData, 15000, (int)SelmetraCommands.QueryWaveformData, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryPrintData, 5000, (int)SelmetraCommands.QueryPrintData, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QuerySeries3PrintData, 10000, (int)SelmetraCommands.QuerySeries3PrintData, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryMeasurement, 2000, (int)SelmetraCommands.QueryMeasurement, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryInstrument, 2000, (int)SelmetraCommands.QueryInstrument, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryActiveSetup, 2000, (int)SelmetraCommands.QueryActiveSetup, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryStoredSetup, 2000, (int)SelmetraCommands.QueryStoredSetup, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.RecallSetup, 5000, (int)SelmetraCommands.RecallSetup, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.SaveSetup, 5000, (int)SelmetraCommands.SaveSetup, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.KeyPress, 2000, (int)SelmetraCommands.KeyPress, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryActiveReplayScreenCount, 2000, (int)SelmetraCommands.QueryActiveReplayScreenCount, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.SetActiveReplayScreen, 2000, (int)SelmetraCommands.SetActiveReplayScreen, (int)SelmetraResponses.ResponseNack));
 
-            AddCommand(new CommandInfo((int)CommandID.ReportList, 1000, (int)CommandID.ReportList));
-            AddCommand(new CommandInfo((int)CommandID.ReportFilesList, 1000, (int)CommandID.ReportFilesList));
-            AddCommand(new CommandInfo((int)CommandID.DownloadReportFile, 5000, (int)CommandID.DownloadReportFile));
-            AddCommand(new CommandInfo((int)CommandID.DownloadReportFile190Series3, 5000, (int)CommandID.DownloadReportFile190Series3));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryAllReportsList, 1000, (int)SelmetraCommands.QueryAllReportsList, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryOneReportFilesList, 1000, (int)SelmetraCommands.QueryOneReportFilesList, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QueryOneReportFileContent, 5000, (int)SelmetraCommands.QueryOneReportFileContent, (int)SelmetraResponses.ResponseNack));
+            AddCommand(new CommandInfo((int)SelmetraCommands.QuerySeries3OneReportFileContent, 5000, (int)SelmetraCommands.QuerySeries3OneReportFileContent, (int)SelmetraResponses.ResponseNack));
         }
 
         /// <summary>
@@ -2116,38 +2116,38 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         /// </summary>
         protected override void AddResponses()
         {
-            AddResponse(new ResponseInfo((int)ResponseID.Ack, OnAck));
-            AddResponse(new ResponseInfo((int)ResponseID.ArmTrigger, OnArmTrigger));
-            AddResponse(new ResponseInfo((int)ResponseID.CplVersion, OnCplVersion));
-            AddResponse(new ResponseInfo((int)ResponseID.Nak, OnNack));
-            AddResponse(new ResponseInfo((int)ResponseID.Ping, OnPing));
-            AddResponse(new ResponseInfo((int)ResponseID.Hold, OnHold));
-            AddResponse(new ResponseInfo((int)ResponseID.SwitchOn, OnSwitchOn));
-            AddResponse(new ResponseInfo((int)ResponseID.ProgramSetupPrepare, OnProgramSetupPrepare));
-            AddResponse(new ResponseInfo((int)ResponseID.ProgramSetupBlock, OnProgramSetupBlock));
-            AddResponse(new ResponseInfo((int)ResponseID.ProgramWaveformPrepare, OnProgramWaveFormPrepare));
-            AddResponse(new ResponseInfo((int)ResponseID.ProgramWaveformBlock, OnProgramWaveFormBlock));
-            AddResponse(new ResponseInfo((int)ResponseID.Block, OnBlock));
-            AddResponse(new ResponseInfo((int)ResponseID.Identification, OnIdentification));
-            AddResponse(new ResponseInfo((int)ResponseID.InstrumentStatus, OnInstrumentStatus));
-            AddResponse(new ResponseInfo((int)ResponseID.QuerySetting, OnQueryValue));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryLiveWaveformAdmin, OnQueryWaveform));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryLiveWaveformData, OnQueryWaveform));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryPrint, OnQueryPrintData));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryDocument, OnQueryPrintData));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryMeasurement, OnQueryMeasurement));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryInstrument, OnQueryInstrument));
-            AddResponse(new ResponseInfo((int)ResponseID.QuerySetup, OnQuerySetup));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryStored, OnQuerySetup));
-            AddResponse(new ResponseInfo((int)ResponseID.RecallSetup, OnAck));
-            AddResponse(new ResponseInfo((int)ResponseID.SaveSetup, OnAck));
-            AddResponse(new ResponseInfo((int)ResponseID.KeyCode, OnKeyPress));
-            AddResponse(new ResponseInfo((int)ResponseID.QueryActiveReplayFrameCount, OnQueryActiveReplayFrameCount));
-            AddResponse(new ResponseInfo((int)ResponseID.SetActiveReplayFrame, OnSetActiveReplayFrame));
-            AddResponse(new ResponseInfo((int)ResponseID.AllReportsList, OnAllReportsList));
-            AddResponse(new ResponseInfo((int)ResponseID.OneReportFilesList, OnOneReportFilesList));
-            AddResponse(new ResponseInfo((int)ResponseID.OneReportFileContent, OnOneReportFileContent));
-            AddResponse(new ResponseInfo((int)ResponseID.OneReportFileContent190Series3, OnOneReportFileContent));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseAck, OnAck));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseArmTrigger, OnArmTrigger));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseCplVersion, OnCplVersion));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseNack, OnNack));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponsePing, OnPing));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseHold, OnHold));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseSwitchOn, OnSwitchOn));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseProgramSetupPrepare, OnProgramSetupPrepare));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseProgramSetupBlock, OnProgramSetupBlock));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseProgramWaveFormPrepare, OnProgramWaveFormPrepare));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseProgramWaveFormBlock, OnProgramWaveFormBlock));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseBlock, OnBlock));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseIdentification, OnIdentification));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseInstrumentStatus, OnInstrumentStatus));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryValue, OnQueryValue));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryWaveformAdmin, OnQueryWaveform));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryWaveformData, OnQueryWaveform));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryPrintData, OnQueryPrintData));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQuerySeries3PrintData, OnQueryPrintData));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryMeasurement, OnQueryMeasurement));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryInstrument, OnQueryInstrument));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryActiveSetup, OnQuerySetup));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryStoredSetup, OnQuerySetup));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseRecallSetup, OnAck));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseSaveSetup, OnAck));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseKeyPress, OnKeyPress));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryActiveReplayScreenCount, OnQueryActiveReplayFrameCount));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseSetActiveReplayScreen, OnSetActiveReplayFrame));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryAllReportsList, OnAllReportsList));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryOneReportFilesList, OnOneReportFilesList));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQueryOneReportFileContent, OnOneReportFileContent));
+            AddResponse(new ResponseInfo((int)SelmetraResponses.ResponseQuerySeries3OneReportFileContent, OnOneReportFileContent));
         }
 
         /// <summary>
@@ -2201,7 +2201,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 }
 
 
-                if (rsp != TAcknowledgeType.Ack)
+                if (rsp != TAcknowledgeType.Acknowledge)
                 {
                     throw new AssertException($"unexpected response {rsp}");
                 }
@@ -2223,7 +2223,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                 TAcknowledgeType response = HandleCommandThrowIfCancelled(cmd);
 
-                if (response == TAcknowledgeType.Nak)
+                if (response == TAcknowledgeType.NotAcknowledge)
                 {
                     log.Debug("screen not available");
                     return false;
@@ -2234,7 +2234,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 while (!lastBlock)
                 {
                     log.Verbose("proceeding next block");
-                    CommandFrame nextCmd = new CommandFrame((int)CommandID.DownloadBlock);
+                    CommandFrame nextCmd = new CommandFrame((int)SelmetraCommands.ProceedBlock);
                     TAcknowledgeType nextResponse = HandleCommandThrowIfCancelled(nextCmd);
                     ProcessAck(nextResponse, screen);
                 }
@@ -2271,10 +2271,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                 responseData = null;
 
-                var req = new CommandFrame((int)CommandID.QueryStandard, Encoding.UTF8.GetBytes($"{(int)SelmetraSetupType.Active}"));
+                var req = new CommandFrame((int)SelmetraCommands.QueryActiveSetup, Encoding.UTF8.GetBytes($"{(int)SelmetraSetupType.Active}"));
 
                 TAcknowledgeType res = HandleCommand(req);
-                if (res != TAcknowledgeType.Ack)
+                if (res != TAcknowledgeType.Acknowledge)
                 {
                     throw new Exception($"response {res}");
                 }
@@ -2333,10 +2333,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             switch (waveformId)
             {
-                case SelmetraWaveformID.TraceAP:
-                case SelmetraWaveformID.TraceBP:
-                case SelmetraWaveformID.TraceCP:
-                case SelmetraWaveformID.TraceDP:
+                case SelmetraWaveformID.PersistenceTraceA:
+                case SelmetraWaveformID.PersistenceTraceB:
+                case SelmetraWaveformID.PersistenceTraceC:
+                case SelmetraWaveformID.PersistenceTraceD:
                     return false;
             }
 
@@ -2368,11 +2368,11 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             log.Verbose(IdentificationEnum.ToString() + " QueryWaveformAdmin ------------------------------");
             TAcknowledgeType response = HandleCommand(
-                new CommandFrame((int)CommandID.QueryWaveformAdmin,
+                new CommandFrame((int)SelmetraCommands.QueryWaveformAdmin,
                 commandWaveformIdBytes,
                 requestType));
 
-            if (response == TAcknowledgeType.Ack)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 // The admin block is taken out before the data request, because that request
                 // overwrites responseData.
@@ -2385,14 +2385,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     if (!headerOnly)
                     {
                         log.Verbose(IdentificationEnum.ToString() + " QueryWaveformData ------------------------------");
-                        CommandFrame cmd = new CommandFrame((int)CommandID.QueryWaveformStoredData,
+                        CommandFrame cmd = new CommandFrame((int)SelmetraCommands.QueryWaveformData,
                                 commandWaveformIdBytes,
                                 requestDataType)
                         {
                             Progress = progress,
                         };
                         response = HandleCommand(cmd);
-                        if (response == TAcknowledgeType.Ack)
+                        if (response == TAcknowledgeType.Acknowledge)
                         {
                             waveformData = responseData;
                         }
@@ -2416,7 +2416,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             else if (!canceled)
             {
                 // Any response other than Ack or Nak fails the assertion.
-                Assert.IsTrue(response == TAcknowledgeType.Nak, "Failed to get active waveform :: unexpected response");
+                Assert.IsTrue(response == TAcknowledgeType.NotAcknowledge, "Failed to get active waveform :: unexpected response");
 
                 if (log.IsEnabled(LogEventLevel.Debug))
                 {
@@ -2490,10 +2490,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     UpdateUIProgressBar(6, 2, true);
 
                     foreach (var (readingIndex, waveformId, dataId) in new[] {
-                        (0, SelmetraWaveformID.TraceTR1, "TrendTraceReading1"),
-                        (1, SelmetraWaveformID.TraceTR2, "TrendTraceReading2"),
-                        (2, SelmetraWaveformID.TraceTR3, "TrendTraceReading3"),
-                        (3, SelmetraWaveformID.TraceTRD, "TrendTraceReadingD"),
+                        (0, SelmetraWaveformID.TrendTraceReadingA, "TrendTraceReading1"),
+                        (1, SelmetraWaveformID.TrendTraceReadingB, "TrendTraceReading2"),
+                        (2, SelmetraWaveformID.TrendTraceReadingC, "TrendTraceReading3"),
+                        (3, SelmetraWaveformID.TrendTraceReadingD, "TrendTraceReadingD"),
                     })
                     {
                         if (ReadingEnabled(readingIndex)
@@ -2547,49 +2547,49 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             SelmetraWaveform waveform = null;
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceA, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformA", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceAP, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformAPersistence", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceB, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformB", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceBP, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformBPersistence", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceC, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformC", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceCP, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformCPersistence", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceD, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformD", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.TraceDP, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformDPersistence", waveform);
                 snapshotInfo.TimeStamp.Add(waveform);
@@ -2624,9 +2624,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             if (setupNumber > 0)
             {
                 TAcknowledgeType response = HandleCommand(
-                    new CommandFrame((int)CommandID.QueryStored, commandSetupNumberBytes));
+                    new CommandFrame((int)SelmetraCommands.QueryStoredSetup, commandSetupNumberBytes));
 
-                if ((response == TAcknowledgeType.Ack)
+                if ((response == TAcknowledgeType.Acknowledge)
                     && (responseData != null))
                 {
                     setup = new SelmetraSetup() { Number = setupNumber, InstrumentType = instrumentType };
@@ -2655,12 +2655,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             TAcknowledgeType response = HandleCommand(
                 new CommandFrame(
-                    (int)CommandID.RecallSetup,
+                    (int)SelmetraCommands.RecallSetup,
                     commandSetupNumberBytes));
             log.Debug(($"{nameof(RecallSetup)}({setupNumber} END!! with result {response}"));
 
 
-            if (response == TAcknowledgeType.Ack)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 result = true;
             }
@@ -2818,9 +2818,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
 
             responseData = null;
-            TAcknowledgeType response = HandleCommand(new CommandFrame((int)CommandID.QueryUsbFrameCount));
+            TAcknowledgeType response = HandleCommand(new CommandFrame((int)SelmetraCommands.QueryActiveReplayScreenCount));
 
-            if ((response == TAcknowledgeType.Ack) && (responseData != null))
+            if ((response == TAcknowledgeType.Acknowledge) && (responseData != null))
             {
                 string[] sample = (Encoding.UTF8.GetString(responseData)).Split(separator);
 
@@ -2864,10 +2864,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             responseData = null;
             TAcknowledgeType response = HandleCommandThrowIfCancelled(
                 new CommandFrame(
-                    (int)CommandID.SetActiveUsbFrame,
+                    (int)SelmetraCommands.SetActiveReplayScreen,
                     commandSetNumberBytes));
 
-            if (response == TAcknowledgeType.Ack)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 result = true;
             }
@@ -2890,9 +2890,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             return HandleCommand(
                 new CommandFrame(
-                    (int)CommandID.PrepareWaveformProgramming,
+                    (int)SelmetraCommands.ProgramWaveFormPrepare,
                     commandWaveformIdBytes,
-                    requestType)) == TAcknowledgeType.Ack;
+                    requestType)) == TAcknowledgeType.Acknowledge;
         }
 
         private bool PrepareDeviceForProgrammingSetup()
@@ -2913,8 +2913,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             if (HandleCommand(
                 new CommandFrame(
-                    (int)CommandID.PrepareProgramming,
-                    commandSetupBytes)) == TAcknowledgeType.Ack)
+                    (int)SelmetraCommands.ProgramSetupPrepare,
+                    commandSetupBytes)) == TAcknowledgeType.Acknowledge)
             {
                 result = true;
             }
@@ -2941,12 +2941,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 commandData.PushArray(setup.ValueBlock);
 
                 CommandFrame command = new CommandFrame(
-                    (int)CommandID.ProgramSetup,
+                    (int)SelmetraCommands.ProgramSetupBlock,
                     commandData.PopArray());
 
                 TAcknowledgeType response = HandleCommand(command);
 
-                if (response != TAcknowledgeType.Ack)
+                if (response != TAcknowledgeType.Acknowledge)
                 {
                     throw new Exception($"response {response}");
                 }
@@ -2983,10 +2983,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             TAcknowledgeType response = HandleCommand(
                 new CommandFrame(
-                    (int)CommandID.SaveSetup,
+                    (int)SelmetraCommands.SaveSetup,
                     commandSetupNumber));
 
-            return response == TAcknowledgeType.Ack;
+            return response == TAcknowledgeType.Acknowledge;
         }
 
         private bool GetSettingValue(SelmetraSettingID settingId, int subSettingId, out int value)
@@ -3008,11 +3008,11 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             TAcknowledgeType response = HandleCommand(
                 new CommandFrame(
-                    (int)CommandID.QuerySetting,
+                    (int)SelmetraCommands.QueryValue,
                     commandSettingBytes,
                     commandSubSettingBytes));
 
-            if (response == TAcknowledgeType.Ack)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -3101,10 +3101,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             TAcknowledgeType response = HandleCommand(
                 new CommandFrame(
-                    (int)CommandID.QueryInstrument,
+                    (int)SelmetraCommands.QueryInstrument,
                     commandPropertyBytes));
 
-            if (response == TAcknowledgeType.Ack)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -3147,7 +3147,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             controlCenter.EventControl.TriggerEvent(
                 EventID.ProgressEvent.ToString(),
-                Subsystems.DeviceManagementSubsystem.ToString(),
+                SubsystemId.DeviceManagementSubsystem.ToString(),
                 eventArgs);
         }
 
@@ -3180,7 +3180,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     // without asking again.
                     res = prompt <= 1
                         ? (int)controlCenter.MessageControl.HandleMessage(
-                            Subsystems.DeviceManagementSubsystem.ToString(),
+                            SubsystemId.DeviceManagementSubsystem.ToString(),
                             MessageID.InstrumentComNotAvailable.ToString(),
                             MessageButtons.RetryCancel,
                             MessageIcon.Information,
@@ -3191,7 +3191,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 if (prompt > 1)
                 {
                     controlCenter.MessageControl.HandleMessage(
-                        Subsystems.DeviceManagementSubsystem.ToString(),
+                        SubsystemId.DeviceManagementSubsystem.ToString(),
                         MessageID.InstrumentComNotAvailableCancel.ToString(),
                         MessageButtons.OK,
                         MessageIcon.Information,
@@ -3200,7 +3200,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                 controlCenter.EventControl.TriggerEvent(
                     EventID.DeviceDisconnectedEvent.ToString(),
-                    Subsystems.DeviceManagementSubsystem.ToString(),
+                    SubsystemId.DeviceManagementSubsystem.ToString(),
                     null);
                 result = false;
             }
@@ -3225,8 +3225,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     return false;
                 }
 
-                TAcknowledgeType rsp = HandleCommand(new CommandFrame((int)CommandID.Run));
-                if (rsp == TAcknowledgeType.Ack)
+                TAcknowledgeType rsp = HandleCommand(new CommandFrame((int)SelmetraCommands.ArmTrigger));
+                if (rsp == TAcknowledgeType.Acknowledge)
                 {
                     return true;
                 }

@@ -15,12 +15,13 @@ using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.DeviceManagement.Interfaces;
 using Selmetra.TORRAFEN.ObriTec;
 using Selmetra.TORRAFEN.ObriTec.BinaryElements;
-using Selmetra.TORRAFEN.ObriTec.BinaryElements.Decoders;
+using static Selmetra.TORRAFEN.ObriTec.BinaryElements.Decoders;
 using Selmetra.TORRAFEN.ObriTec.Models;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using CommunityToolkit.Mvvm.Messaging;
 using Selmetra.TORRAFEN.BuildingBlocks.Identification;
 using Selmetra.TORRAFEN.BuildingBlocks.Ports;
@@ -72,7 +73,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
         public DeviceIdLegacy IdentificationEnum
         {
-            get => DeviceIdLegacy.Device3;
+            get => DeviceIdLegacy.T190Http;
         }
 
         public string Identification
@@ -347,13 +348,13 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         private IEnumerable<SelmetraWaveformID> GetSelmetraWaveformIds(SnapshotActiveChannelsResponse channels)
         {
             if (channels.IsActiveA)
-                yield return SelmetraWaveformID.Waveform_VoltageA;
+                yield return SelmetraWaveformID.ScopeTraceA;
             if (channels.IsActiveB)
-                yield return SelmetraWaveformID.Waveform_VoltageB;
+                yield return SelmetraWaveformID.ScopeTraceB;
             if (channels.IsActiveC)
-                yield return SelmetraWaveformID.Waveform_CurrentA;
+                yield return SelmetraWaveformID.ScopeTraceC;
             if (channels.IsActiveD)
-                yield return SelmetraWaveformID.Waveform_CurrentB;
+                yield return SelmetraWaveformID.ScopeTraceD;
         }
 
         /// <summary>

@@ -384,7 +384,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 case SelmetraResponseStatus.SelmetraUnrecognized:
                 case SelmetraResponseStatus.SelmetraHardwareFailure:
                 case SelmetraResponseStatus.SelmetraNotInService:
-                    frame = new ResponseFrame((int)ResponseId.Error, this.status.Status);
+                    frame = new ResponseFrame((int)SelmetraResponses.ResponseNack, this.status.Status);
                     State = SelmetraProtocolReceiveState.Idle;
                     break;
                 default:
