@@ -6,13 +6,15 @@ using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.Messages;
 
 using Selmetra.TORRAFEN.DatabaseControl;
+using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.Common;
 
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 using System;
 using System.Collections.Generic;
@@ -20,7 +22,6 @@ using System.Threading;
 using Selmetra.BuildingBlocks.Report;
 using Selmetra.TORRAFEN.DeviceManagement.Components;
 using Selmetra.TORRAFEN.DeviceManagement.Interfaces;
-using Selmetra.TORRAFEN.Logger.Trackers;
 
 namespace Selmetra.TORRAFEN.DeviceManagement
 {
@@ -52,7 +53,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         {
             // This class handles only the device management subsystem. Any other id fails the
             // assertion before any observer is registered.
-            Assert.IsTrue(subsystemID == SubsystemIDs.DeviceManagementSubsystem, "SubsystemID invalid");
+            Assert.IsTrue(subsystemID == SubsystemId.DeviceManagementSubsystem, "SubsystemID invalid");
 
             // The component container is built only when both the subsystem container and the
             // control center are the TORRAFEN variants. The TORRAFEN wrappers below cast without checking,
@@ -69,29 +70,29 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // Each observer name is this subsystem id plus a suffix, so the names stay distinct
             // per subsystem. Every handler runs through EventDispatcher, not on the thread that
             // triggers the event.
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::ConnectEventObserver", EventID.EVT_Connect.ToString(), OnConnect, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DisconnectEventObserver", EventID.EVT_Disconnect.ToString(), OnDisconnect, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadActiveEventObserver", EventID.EVT_DownloadActiveSnapshot.ToString(), OnDownloadActive, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadReplayEventObserver", EventID.EVT_DownloadReplaySnapshot.ToString(), OnDownloadReplay, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadStoredSnapshotEventObserver", EventID.EVT_DownloadStoredSnapshot.ToString(), OnDownloadStoredSnapshot, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadWaveformEventObserver", EventID.EVT_UploadReferenceTrace.ToString(), OnUploadReferenceTrace, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadSetupEventObserver", EventID.EVT_UploadSetup.ToString(), OnUploadSetup, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetMeasurementInfoEventObserver", EventID.EVT_GetMeasurementInfo.ToString(), OnGetMeasurementInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetUsedMemoryInfoEventObserver", EventID.EVT_GetUsedMemoryInfo.ToString(), OnGetUsedMemoryInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetAvailableMemoryInfoEventObserver", EventID.EVT_GetAvailableMemoryInfo.ToString(), OnGetAvailableMemoryInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetChannelInfoEventObserver", EventID.EVT_GetChannelInfo.ToString(), OnGetChannelInfo, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetInstrumentModeEventObserver", EventID.EVT_GetInstrumentMode.ToString(), OnGetInstrumentMode, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareDataLoggingEventObserver", EventID.EVT_PrepareDataLogging.ToString(), OnPrepareDataLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartDataLoggingEventObserver", EventID.EVT_StartDataLogging.ToString(), OnStartDataLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopDataLoggingEventObserver", EventID.EVT_StopDataLogging.ToString(), OnStopDataLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareWaveformLoggingEventObserver", EventID.EVT_PrepareWaveformLogging.ToString(), OnPrepareWaveformLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartWaveformLoggingEventObserver", EventID.EVT_StartWaveformLogging.ToString(), OnStartWaveformLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopWaveformLoggingEventObserver", EventID.EVT_StopWaveformLogging.ToString(), OnStopWaveformLogging, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartRemoteControlEventObserver", EventID.EVT_StartRemoteControl.ToString(), OnStartRemoteControl, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopRemoteControlEventObserver", EventID.EVT_StopRemoteControl.ToString(), OnStopRemoteControl, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::RemoteKeyPressedEventObserver", EventID.EVT_KeyPressed.ToString(), OnRemoteKeyPressed, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReportList", EventID.EVT_DownloadReportList.ToString(), OnDownloadReportList, EventDispatcher);
-            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReport", EventID.EVT_DownloadReport.ToString(), OnDownloadReport, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::ConnectEventObserver", EventID.ConnectEvent.ToString(), OnConnect, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DisconnectEventObserver", EventID.DisconnectEvent.ToString(), OnDisconnect, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadActiveEventObserver", EventID.DownloadActiveSnapshotEvent.ToString(), OnDownloadActive, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadReplayEventObserver", EventID.DownloadReplaySnapshotEvent.ToString(), OnDownloadReplay, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::DownloadStoredSnapshotEventObserver", EventID.DownloadStoredSnapshotEvent.ToString(), OnDownloadStoredSnapshot, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadWaveformEventObserver", EventID.UploadReferenceWaveformEvent.ToString(), OnUploadReferenceTrace, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::UploadSetupEventObserver", EventID.UploadSetupEvent.ToString(), OnUploadSetup, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetMeasurementInfoEventObserver", EventID.GetMeasurementInfoEvent.ToString(), OnGetMeasurementInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetUsedMemoryInfoEventObserver", EventID.GetUsedMemoryInfoEvent.ToString(), OnGetUsedMemoryInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetAvailableMemoryInfoEventObserver", EventID.GetAvailableMemoryInfoEvent.ToString(), OnGetAvailableMemoryInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetChannelInfoEventObserver", EventID.GetChannelInfoEvent.ToString(), OnGetChannelInfo, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::GetInstrumentModeEventObserver", EventID.GetInstrumentModeEvent.ToString(), OnGetInstrumentMode, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareDataLoggingEventObserver", EventID.PrepareDataLoggingEvent.ToString(), OnPrepareDataLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartDataLoggingEventObserver", EventID.StartDataLoggingEvent.ToString(), OnStartDataLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopDataLoggingEventObserver", EventID.StopDataLoggingEvent.ToString(), OnStopDataLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::PrepareWaveformLoggingEventObserver", EventID.PrepareWaveformLoggingEvent.ToString(), OnPrepareWaveformLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartWaveformLoggingEventObserver", EventID.StartWaveformLoggingEvent.ToString(), OnStartWaveformLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopWaveformLoggingEventObserver", EventID.StopWaveformLoggingEvent.ToString(), OnStopWaveformLogging, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StartRemoteControlEventObserver", EventID.StartRemoteControlEvent.ToString(), OnStartRemoteControl, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::StopRemoteControlEventObserver", EventID.StopRemoteControlEvent.ToString(), OnStopRemoteControl, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::RemoteKeyPressedEventObserver", EventID.RemoteKeyPressedEvent.ToString(), OnRemoteKeyPressed, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReportList", EventID.DownloadReportListEvent.ToString(), OnDownloadReportList, EventDispatcher);
+            ControlCenter.EventControl.CreateObserver(subsystemID + "::OnDownloadReport", EventID.DownloadReportEvent.ToString(), OnDownloadReport, EventDispatcher);
 
             log.Debug($"Constructed");
         }
@@ -124,7 +125,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // Cancels whatever operation the active device is running. If no device is active,
             // ActiveDeviceId is DeviceIdLegacy.NULL.
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             device.Cancel ();
         }
         /// <summary>
@@ -138,7 +139,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // The same event arguments are passed on unchanged under the logging packet event,
             // with this subsystem as the source.
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_NewLoggingDataPacketReceived.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventArgs);
+            ControlCenter.EventControl.TriggerEvent(EventID.NewDataPacketEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventArgs);
         }
 
         public void OnConnect(object sender, ParameterEventArgs eventArgs)
@@ -159,14 +160,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         public void OnDownloadActive(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             
             // Success is reported through the event system. Failure is reported only as a
             // DownloadFailedMsg on the default weak-reference messenger, so event observers never
             // see a failure event.
             if (device.DownloadActiveSnapshot())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemId.DeviceManagementSubsystem, null);
             }
             else
             {
@@ -177,10 +178,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         public void OnDownloadReplay(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             if (device.DownloadReplaySnapshot())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString (), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString (), SubsystemId.DeviceManagementSubsystem, null);
             }
             else
             {
@@ -198,7 +199,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             Assert.IsTrue(eventArgs.Parameters.Length == 2 || eventArgs.Parameters.Length == 3, "Event parameters out of range");
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             if (eventArgs.Parameters.Length == 2)
             {
                 int identifier = eventArgs.Parameters.GetInt(0);
@@ -206,8 +207,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
                 if (device.DownloadStoredSnapshot(identifier, psSelmetraPath))
                 {
-                    ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString(),
-                        SubsystemIDs.DeviceManagementSubsystem, null);
+                    ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(),
+                        SubsystemId.DeviceManagementSubsystem, null);
                 }
                 else
                 {
@@ -243,8 +244,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 // id list also ends up as a failure.
                 if (downloadTemsSuccessed >0)
                 {
-                    ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString(),
-                         SubsystemIDs.DeviceManagementSubsystem, null);
+                    ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(),
+                         SubsystemId.DeviceManagementSubsystem, null);
                 }
                 else
                 {
@@ -260,14 +261,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 DeviceConfiguration deviceConfiguration = DM_ComponentContainer.DeviceConfiguration;
                 // A missing device throws here, and the catch below only logs the exception. The
                 // caller gets neither a complete event nor a failure message.
-                ISelmetraDevice device = deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
+                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
 
                 // The report list is passed on as the only event parameter.
                 var reports = device.DownloadReportList();
 
                 ControlCenter.EventControl.TriggerEvent(
-                    EventID.EVT_DownloadReportListComplete.ToString(), 
-                    SubsystemIDs.DeviceManagementSubsystem, 
+                    EventID.ReportListDownloadedEvent.ToString(), 
+                    SubsystemId.DeviceManagementSubsystem, 
                     new ParameterEventArgs(new object[] { reports }));
             }
             catch (Exception exception)
@@ -290,7 +291,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             try
             {
                 DeviceConfiguration deviceConfiguration = DM_ComponentContainer.DeviceConfiguration;
-                ISelmetraDevice device = deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
+                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice(ActiveDeviceId) ?? throw new Exception($"device {ActiveDeviceId} is null");
 
                 // On success, the same report object is passed on with the complete event so the
                 // receiver knows which report finished.
@@ -300,8 +301,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 {
                     var eventArg = new ParameterEventArgs(new object[] { report });
                     ControlCenter.EventControl.TriggerEvent(
-                        EventID.EVT_DownloadReportComplete.ToString(),
-                        SubsystemIDs.DeviceManagementSubsystem,
+                        EventID.ReportDownloadedEvent.ToString(),
+                        SubsystemId.DeviceManagementSubsystem,
                         eventArg);
                 }
                 else
@@ -330,7 +331,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             SelmetraWaveform waveform = (SelmetraWaveform)eventArgs.Parameters.GetObject(1);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             int success = 0;
             int failed = 0;
@@ -359,14 +360,14 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // offline event.
             if (failed > 0)
             {
-                eventID = EventID.EVT_UploadReferenceTraceFailed;
+                eventID = EventID.UploadFailedEvent;
             }
             else
             {
-                eventID = success > 0 ? EventID.EVT_UploadReferenceTraceComplete : EventID.EVT_UploadTraceInstrumentOffline;
+                eventID = success > 0 ? EventID.UploadReadyEvent : EventID.UploadCanceledEvent;
             }
 
-            ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemId.DeviceManagementSubsystem, null);
 
         }
 
@@ -380,17 +381,17 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             SelmetraSetup setup = (SelmetraSetup)eventArgs.Parameters.GetObject(1);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // A setup upload reports its result through the reference trace complete or failed
             // events. No setup-specific event is used.
-            ControlCenter.EventControl.TriggerEvent(device.UploadSetup (storageLocation, setup) ? EventID.EVT_UploadReferenceTraceComplete.ToString() : EventID.EVT_UploadReferenceTraceFailed.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(device.UploadSetup (storageLocation, setup) ? EventID.UploadReadyEvent.ToString() : EventID.UploadFailedEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
         }
 
         public void OnGetMeasurementInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice(ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice(ActiveDeviceId);
             // The device's repeater is stored as the active repeater. The data logging start and
             // stop handlers use it later without fetching the device again.
             DM_ComponentContainer.ActiveDeviceRepeater = device.Repeater;
@@ -400,80 +401,80 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             var eventParams = new ParameterEventArgs(new object[]
             {   measurementInfo    });           
 
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetMeasurementInfoComplete.ToString(),
-                SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateMeasurementInfoEvent.ToString(),
+                SubsystemId.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetUsedMemoryInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // Used-memory and available-memory queries both read the same setup store info. Only
             // the event they fire differs.
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetUsedMemoryInfoComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateUsedMemoryInfoEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetAvailableMemoryInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetAvailableMemoryInfoComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
         }
         public void OnGetAvailableMemoryInfoS(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             device.GetSetupInfo(out SelmetraSetupStoreInfo storeInfo);
             var eventParams = new ParameterEventArgs(new object[] { storeInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetAvailableMemoryInfoComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateAvailableMemoryInfoEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
 
         }
 
         public void OnGetChannelInfo(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // Initialised to null only to satisfy the out parameter. GetChannelInfo sets the value
             // that is sent.
             SelmetraChannelInfo channelInfo = null;
             device.GetChannelInfo(out channelInfo);
             var eventParams = new ParameterEventArgs(new object[] { channelInfo });
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetChannelInfoComplete.ToString(),
-                                                    SubsystemIDs.DeviceManagementSubsystem, eventParams);
+            ControlCenter.EventControl.TriggerEvent(EventID.UpdateChannelInfoEvent.ToString(),
+                                                    SubsystemId.DeviceManagementSubsystem, eventParams);
         }
 
         public void OnGetInstrumentMode(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // The event fires only when the call returns true. On false, no reply event of any
             // kind is raised.
             if (device.GetInstrumentMode(out SelmetraInstrumentModeID instrumentMode, true))
             {
                 var eventParams = new ParameterEventArgs(new object[] { instrumentMode });
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_GetInstrumentModeComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, eventParams);
+                ControlCenter.EventControl.TriggerEvent(EventID.UpdateInstrumentModeEvent.ToString(), SubsystemId.DeviceManagementSubsystem, eventParams);
             }
         }
         
         public void OnPrepareDataLogging(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // Preparing starts logging on the device itself. Only failure raises an event. Success
             // is silent and is followed by a separate start event that sets the interval.
             if (!device.StartDataLogging())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_PrepareDataLoggingFailed.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
             }
         }
 
@@ -499,12 +500,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement
         public void OnPrepareWaveformLogging(object sender, ParameterEventArgs eventArgs)
         {
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice deviceConnector = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice deviceConnector = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // A waveform logging preparation failure reuses the data logging failed event.
             if (!deviceConnector.StartWaveformLogging())
             {
-                ControlCenter.EventControl.TriggerEvent(EventID.EVT_PrepareDataLoggingFailed.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                ControlCenter.EventControl.TriggerEvent(EventID.PrepareLoggingFailedEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
             }
         }
 
@@ -517,7 +518,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             int logInterval = eventArgs.Parameters.GetInt(0);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice deviceConnector = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice deviceConnector = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
             // The repeater is refreshed from the active device before logging starts, so a
             // repeater cached from an earlier device is not used.
@@ -532,7 +533,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
 
             // Stopping waveform logging is announced with the snapshot complete event, so
             // listeners treat the logged data like a finished download.
-            ControlCenter.EventControl.TriggerEvent(EventID.EVT_DownloadSnapshotComplete.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReadyEvent.ToString(), SubsystemId.DeviceManagementSubsystem, null);
         }
 
         public void OnStartRemoteControl(object sender, ParameterEventArgs eventArgs)
@@ -544,7 +545,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             int nInterval = eventArgs.Parameters.GetInt(0);
 
             DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-            ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+            ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
             DM_ComponentContainer.ActiveDeviceRepeater = device.Repeater;
             DM_ComponentContainer.ActiveDeviceRepeater.StartRemoteControl(nInterval);
         }
@@ -575,12 +576,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 SelmetraKeyID key = (SelmetraKeyID)eventArgs.Parameters.GetObject(0);
 
                 DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-                ISelmetraDevice device = deviceConfiguration.GetDevice (ActiveDeviceId);
+                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
 
                 bool scheduled = false;
                 // In repeater key mode the key is handed to the repeater. If no repeater exists,
                 // or the device uses another key mode, the key is uploaded directly.
-                if (device.KeyMode == KeyMode.Repeater)
+                if (device.KeyMode == SelmetraDeviceKeyMode.Concurrent)
                 {
                     var repeater = device.Repeater;
                     if (repeater != null)
@@ -596,9 +597,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement
                 {
                     var success = device.UploadKeyPress(key);
 
-                    var eventID = success ? EventID.EVT_KeyPressSucceeded : EventID.EVT_KeyPressFailed;
+                    var eventID = success ? EventID.KeyPressedReadyEvent : EventID.KeyPressedFailedEvent;
 
-                    this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemIDs.DeviceManagementSubsystem, null);
+                    this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemId.DeviceManagementSubsystem, null);
                 }
 
                 // Clearing the flag allows the next key press. If anything above throws, this line

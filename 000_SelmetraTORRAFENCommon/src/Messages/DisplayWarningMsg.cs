@@ -3,8 +3,8 @@ using System;
 namespace Selmetra.TORRAFEN.Common.Messages
 {
     /// <summary>
-    /// Sent on the default messenger to show a warning dialog: MessageKey is the translation key
-    /// of the text, Error (if any) is appended to it.
+    /// Asks the user interface to show the warning its translation key names, with the error's
+    /// message when there is one.
     /// </summary>
     public class DisplayWarningMsg
     {
