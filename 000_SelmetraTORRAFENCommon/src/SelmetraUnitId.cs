@@ -10,6 +10,12 @@ namespace Selmetra.TORRAFEN.Common
         VOLT = 1,
         U_TIME = 7,
         U_HR = 8,
-        U_DAYS = 9
+        U_DAYS = 9,
+        // The names the user interface uses for the same codes (10 is hertz, see SelmetraUnit).
+        Second = U_TIME,
+        Time = U_TIME,
+        Hz = 10,
+        Frequency = Hz,
+        Unknown = FLUKEUNIT_NONE
     }
 }
