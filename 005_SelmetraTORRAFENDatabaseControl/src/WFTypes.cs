@@ -37,6 +37,11 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         REFERENCE_A = ReferenceTraceA, REFERENCE_B = ReferenceTraceB, REFERENCE_C = ReferenceTraceC, REFERENCE_D = ReferenceTraceD,
         TraceA = ScopeTraceA, TraceB = ScopeTraceB, TraceC = ScopeTraceC, TraceD = ScopeTraceD,
         TraceAEnvelope = PersistenceTraceA, TraceBEnvelope = PersistenceTraceB, TraceCEnvelope = PersistenceTraceC, TraceDEnvelope = PersistenceTraceD,
+        // The names the save-reference dialog uses: the channel's final (scope) trace and the
+        // instrument's reference memories 1 to 4
+        Unknown = None,
+        WaveformAFinal = ScopeTraceA, WaveformBFinal = ScopeTraceB, WaveformCFinal = ScopeTraceC, WaveformDFinal = ScopeTraceD,
+        Reference1 = ReferenceTraceA, Reference2 = ReferenceTraceB, Reference3 = ReferenceTraceC, Reference4 = ReferenceTraceD,
     }
 
     /// <summary>
