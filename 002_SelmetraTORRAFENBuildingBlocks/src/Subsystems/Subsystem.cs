@@ -87,6 +87,11 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Subsystems
         /// </summary>
         public string Identification { get; private set; }
 
+        /// <summary>
+        /// The identification under the name the subsystems send their events and messages with.
+        /// </summary>
+        public string SubsystemID => Identification;
+
         #endregion
 
         private readonly ILogger log = Log.ForContext<Subsystem>();
