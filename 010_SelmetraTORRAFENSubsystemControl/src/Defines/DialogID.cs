@@ -26,6 +26,32 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         MultiEditDialog,
         DownloadReplayFilter,
         Troubleshooting,
-        TrackingConsent
+        TrackingConsent,
+        ListView,
+        // The names the user interface shows the same dialogs under
+        About = HelpAbout,
+        DatabaseVacuum = DatabaseVaccuum,
+        DemoMode = Demo,
+        DeleteConfirmation = DeleteSnapshotInfo,
+        DeleteSnapshotDialog = DeleteSnapshotInfo,
+        DownloadSnapshot = StoredSnapshotList,
+        DownloadRecording = StoredFVRRecordingList,
+        DownloadRecordingRanges = RecordingRangeList,
+        DownloadReplaySnapshotFilter = DownloadReplayFilter,
+        DownloadReportQR = ReportsList,
+        SaveSetup = AvailableSetupList,
+        Simulate = SimulateData,
+        MessageBoxDeviceNotDetectedSwitchSimulator = SimulateData,
+        DifferentInstrument = DifferrentInstrument,
+        LongWaveform = LongWaveformWarning,
+        MultiEdit = MultiEditDialog,
+        // Warnings shown in the warning dialog with the text given along
+        UpgradeWarningDialog = Warning,
+        SnapshotSaveWarning = Warning,
+        SaveSetupCantBeUsedOnTargetInstrument = Warning,
+        ConfigurationChangedWarning = Warning,
+        MessageBoxDeviceNotDetectedData = Warning,
+        MessageBoxCopyLongWaveformWarning = Warning,
+        User_1 = Warning
     }
 }
