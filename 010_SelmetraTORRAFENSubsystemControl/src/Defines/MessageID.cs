@@ -44,5 +44,18 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         InvalidCsvFormat,
         FftDataCopiedToClipboard,
         UnsterSnapshotsToExit,
+        // Keys of the messages the user interface reports (texts in Translation.xml)
+        COPY_TO_CLIPBOARD_FAILED,
+        FFT_COPY_SUCCESS,
+        IMAGECLIPBOARD,
+        MB_DatabaseConnectionFailed,
+        MB_DownloadFailed,
+        MB_KeyPressedFailed,
+        MB_UploadFailed,
+        MB_UploadReady,
+        MULTIPLEFILESNOTSUPPORTED,
+        MessageImageCopiedToClipboard,
+        MessageImageCannotBeCopiedToClipboard,
+        SetupUploadWithoutDownloadMessage,
     }
 }
