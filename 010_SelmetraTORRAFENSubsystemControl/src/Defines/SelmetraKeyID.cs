@@ -62,6 +62,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         USER17          = 54,
         USER18          = 55,
         USER19          = 56,
-        USER20          = 57
+        USER20          = 57,
+        NONE            = None
     }
 }

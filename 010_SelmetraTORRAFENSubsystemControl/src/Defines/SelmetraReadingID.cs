@@ -19,6 +19,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         ScopeCursorAbsAmplitudeMax  = 73,
         ScopeCursorAbsAmplitudeAvg  = 74,
         ScopeCursorAbsAmplitudeMin  = 75,
-        ScopeCursorFrequency        = 76
+        ScopeCursorFrequency        = 76,
+        // The names the data log uses: the time of a reading and its primary value
+        READING_TIME                = AbsoluteTime,
+        READING_PRIMARY_VALUE       = MeasurementReading1OrMeterAbsoluteReading
     }
 }
