@@ -1,4 +1,5 @@
 using System;
+using SciChart.Data.Model;
 
 namespace Selmetra.TORRAFEN.Common
 {
@@ -26,26 +27,69 @@ namespace Selmetra.TORRAFEN.Common
 
         /// <summary>
         /// The division size put on the 1-2-5 steps: Closest takes the nearest step (by ratio),
-        /// Increment the step above the closest one.
+        /// Increment the step above the closest one (Bookmark tells the other modes).
         /// </summary>
         public static YScale FromDivSize(double divSize, SelmetraUnitId unit, YScaleBookmarkMode mode)
         {
-            return new YScale(Step(ClosestStepIndex(divSize), unit).divSize, unit).Bookmark(mode);
+            return new YScale(divSize, unit).Bookmark(mode);
         }
 
         /// <summary>
         /// The division size with its unit and the prefix it is best shown with.
         /// </summary>
-        public Number Number =>
-            new Number(divSize, SelmetraUnit.For(unit), UnitPrefix.BestForExponent((int)Math.Floor(Math.Log10(Math.Abs(divSize)))));
+        public Number Number => Number.Beauty(divSize, SelmetraUnit.For(unit));
 
         /// <summary>
-        /// Closest gives this scale on its nearest step, Increment the next step up.
+        /// Closest (and Model, Clipboard) gives this scale on its nearest step, Increment (Squeeze)
+        /// the next step up, Inflate the next step down, RoundUp the smallest step not below it.
         /// </summary>
         public YScale Bookmark(YScaleBookmarkMode mode)
         {
             int index = ClosestStepIndex(divSize);
-            return Step(mode == YScaleBookmarkMode.Increment ? index + 1 : index, unit);
+            switch (mode)
+            {
+                case YScaleBookmarkMode.Increment:
+                    index++;
+                    break;
+                case YScaleBookmarkMode.Inflate:
+                    index--;
+                    break;
+                case YScaleBookmarkMode.RoundUp:
+                    if (Step(index, unit).divSize < Math.Abs(divSize) * (1 - 1e-9))
+                        index++;
+                    break;
+            }
+            return Step(index, unit);
+        }
+
+        /// <summary>
+        /// Set while the user keeps this scale: range changes then move the trace, not rescale it.
+        /// </summary>
+        public bool IsLocked { get; set; }
+
+        /// <summary>
+        /// A scale that stands for none (no trace selected); its number is not a number.
+        /// </summary>
+        public static YScale Dummy => new YScale(double.NaN, SelmetraUnitId.FLUKEUNIT_NONE);
+
+        /// <summary>
+        /// The scale for showing range over divisions, put on a step by mode; normalized is the
+        /// range of that scale around the same centre.
+        /// </summary>
+        public static YScale FromVisibleRange(DoubleRange range, int divisions, SelmetraUnitId unit, YScaleBookmarkMode mode, out DoubleRange normalized)
+        {
+            var scale = FromDivSize(range.Diff / divisions, unit, mode);
+            double half = scale.divSize * divisions / 2;
+            normalized = new DoubleRange(range.Avg() - half, range.Avg() + half);
+            return scale;
+        }
+
+        /// <summary>
+        /// This scale with another division size, given in the prefix it is shown with.
+        /// </summary>
+        public YScale ChangePrefixedValue(double prefixedValue)
+        {
+            return new YScale(Number.SetPrefixedValue(prefixedValue).Value, unit);
         }
 
         /// <summary>
