@@ -20,7 +20,7 @@ namespace Selmetra.TORRAFEN.Common
         /// <summary>
         /// The last tick of the day, e.g. 2019-03-04 23:59:59.9999999 for any time on 2019-03-04.
         /// </summary>
-        public static DateTime GetLastMomentOfDay(DateTime dateTime)
+        public static DateTime GetLastMomentOfDay(this DateTime dateTime)
         {
             return dateTime.Date.AddDays(1).AddTicks(-1);
         }

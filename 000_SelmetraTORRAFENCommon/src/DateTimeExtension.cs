@@ -24,5 +24,11 @@ namespace Selmetra.TORRAFEN.Common
         /// </summary>
         public static string ToIsoTimeString(this DateTime dateTime, bool withMilliseconds) =>
             dateTime.ToString(withMilliseconds ? "HH:mm:ss.fff" : "HH:mm:ss", CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// e.g. 2019-03-04T09:05:07, or 2019-03-04T09:05:07.250 with milliseconds.
+        /// </summary>
+        public static string ToIsoDateTimeString(this DateTime dateTime, bool withMilliseconds) =>
+            dateTime.ToIsoDateString() + "T" + dateTime.ToIsoTimeString(withMilliseconds);
     }
 }

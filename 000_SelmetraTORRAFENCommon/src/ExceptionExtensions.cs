@@ -28,6 +28,17 @@ namespace Selmetra.TORRAFEN.Common
         }
 
         /// <summary>
+        /// The exception a reflection call wrapped (the innermost below any
+        /// TargetInvocationException), or the exception itself.
+        /// </summary>
+        public static Exception StripTargetInvocationException(this Exception exception)
+        {
+            while (exception is System.Reflection.TargetInvocationException && exception.InnerException != null)
+                exception = exception.InnerException;
+            return exception;
+        }
+
+        /// <summary>
         /// The exception for a log line: type and message of it and of each inner exception, then
         /// its stack trace.
         /// </summary>

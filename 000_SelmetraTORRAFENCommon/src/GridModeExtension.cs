@@ -14,5 +14,9 @@ namespace Selmetra.TORRAFEN.Common
         {
             return mode == GridMode.Both ? GridMode.None : mode + 1;
         }
+
+        public static bool IsGridVisible(this GridMode mode) => mode == GridMode.Grid || mode == GridMode.Both;
+
+        public static bool IsAxisVisible(this GridMode mode) => mode == GridMode.Axis || mode == GridMode.Both;
     }
 }
