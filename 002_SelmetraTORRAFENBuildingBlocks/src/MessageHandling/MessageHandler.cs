@@ -32,7 +32,11 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.MessageHandling
         /// <summary>
         /// Retry and Cancel
         /// </summary>
-        RetryCancel
+        RetryCancel,
+        /// <summary>
+        /// No choice asked, only to be acknowledged: shown as OK (a message box needs a button)
+        /// </summary>
+        None = OK
     }
 
     /// <summary>
