@@ -37,6 +37,12 @@ namespace Selmetra.TORRAFEN.Logger
 
         public static void InitializeSerilog(string fileName, LogEventLevel level, int sizeLimit)
         {
+            if (level == LogEventLevel.Disabled)
+            {
+                DisableLogging();
+                return;
+            }
+
             var template = "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj} " +
                            "[Thread {ThreadId}-{ThreadName}] ({SourceContext} {Method}) {NewLine} {Exception}";
 

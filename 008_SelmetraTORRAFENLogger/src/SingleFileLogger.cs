@@ -51,7 +51,11 @@ namespace Selmetra.TORRAFEN.Logger
         // Summary:
         //     Designates very severe error events that will presumably lead the application
         //     to abort.
-        Fatal
+        Fatal,
+        //
+        // Summary:
+        //     Nothing is logged (the choice the troubleshooting dialog offers first).
+        Disabled
     }
 
     public enum LoggerMode
