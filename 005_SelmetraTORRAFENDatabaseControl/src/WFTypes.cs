@@ -42,6 +42,12 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         Unknown = None,
         WaveformAFinal = ScopeTraceA, WaveformBFinal = ScopeTraceB, WaveformCFinal = ScopeTraceC, WaveformDFinal = ScopeTraceD,
         Reference1 = ReferenceTraceA, Reference2 = ReferenceTraceB, Reference3 = ReferenceTraceC, Reference4 = ReferenceTraceD,
+        // Traces of other instrument kinds (calibrator, DMM, network) that the analyse view's data
+        // block names; no decoder here makes them, so their numbers are only kept apart from the others
+        CalibratorCurrentA = 20000, CalibratorCurrentB, CalibratorOutput, CalibratorSense, CalibratorVoltageA, CalibratorVoltageB,
+        CalibratorVoltageHighSense, CalibratorVoltageLowSense, CalibratorReference,
+        DmmCalibration, DmmCopy, DmmData, DmmFrequency, DmmFrequencyRef, DmmInputCalibration, DmmInput, DmmReference,
+        EthernetCopy, EthernetData, EthernetReference, EthernetCalibration, NetworkSideA, NetworkSideB,
     }
 
     /// <summary>
@@ -73,6 +79,9 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         // The names the CSV and the older file formats use for the same channels
         A = InputA, B = InputB, C = InputC, D = InputD, AB = InputABorCD, BA = InputBAorDC,
         Ch1 = InputA, Ch2 = InputB, Ch3 = InputC, Ch4 = InputD,
+        // Channels the chart colours list with channel A's; no decoder here makes them, so their
+        // numbers are only kept apart from the others
+        InternalOne = 100, InternalTwo = 101, Invalid = -1,
     }
 
 
@@ -86,6 +95,12 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         Waveform = 0,
         Envelope = 4,
         MinMaxAvg = 6,
-        MinMax = 7
+        MinMax = 7,
+        // Kinds the chart lists as not drawn; no decoder here makes them, so their numbers are only
+        // kept apart from the others
+        Multiacquire = 100,
+        Spectre = 101,
+        Fft = 102,
+        LoggingSnapshot = 103
     }
 }
