@@ -234,7 +234,7 @@ namespace Selmetra.TORRAFEN.UserInterface
 
                             ViewModelLocator.RemoteControlStatic.DeviceKeyLocation = null; // T190 DOES have the keys in the lower half of the screen for 8XT's, but we don't need them
 
-                            ViewModelLocator.RemoteControlStatic.ResetScopeMeterScreen(t190Spec.Series == T190Series.Hardware);
+                            ViewModelLocator.RemoteControlStatic.ResetScopeMeterScreen(t190Spec.Series == T190Series.Series3);
                         }
                         else
                         {

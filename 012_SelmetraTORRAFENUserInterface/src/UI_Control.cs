@@ -11,6 +11,7 @@ using Selmetra.TORRAFEN.Common.Messages;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.Common;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.DataStorage;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.UserInterface;
@@ -185,7 +186,7 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             ControlCenter.EventControl.CreateObserver(
                subsystemID + "::UpdateWaveformLoggingInfoEventObserver",
-               EventID.UpdateWaveformLoggingInfo.ToString(),
+               EventID.UpdateWaveformLoggingInfoEvent.ToString(),
                eventHandlers.OnUpdateWaveformLoggingInfo,
                EventDispatcher);
 
@@ -211,7 +212,7 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::ShowUnsavedSnapshotsEventObserver",
-                EventID.ShowUnsavedSnapshotsEvent.ToString(),
+                EventID.ShowUnsavedSnapshots.ToString(),
                 eventHandlers.OnShowUnsavedSnapshots,
                 EventDispatcher);
 
@@ -243,7 +244,7 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::ShowRecordingRangesListEvent",
-                EventID.ShowRecordingRangesListEvent.ToString(),
+                EventID.ShowRangesListEvent.ToString(),
                 eventHandlers.OnShowRecordingRangeList,
                 EventDispatcher);
 
@@ -255,31 +256,31 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::DatabaseUpdateEvent",
-                EventID.UpdateDatabase.ToString(),
+                EventID.DatabaseUpdateBeforeExitEvent.ToString(),
                 eventHandlers.DatabaseUpdateBeforeExit,
                 EventDispatcher);
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::DatabaseUpdatedEventDone",
-                EventID.UpdateDatabaseDone.ToString(),
+                EventID.DeleteUnsavedSnapshotsAndExitDoneEvent.ToString(),
                 eventHandlers.DatabaseUpdateBeforeExitDone,
                 EventDispatcher);
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::DatabaseVaccumDoneEvent",
-                EventID.DatabaseVaccumDone.ToString(),
+                EventID.DatabaseVaccumDoneEvent.ToString(),
                 eventHandlers.DatabaseVaccumDone,
                 EventDispatcher);
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::OnReportListDownloaded",
-                EventID.ReportListDownloaded.ToString(),
+                EventID.ReportListDownloadedEvent.ToString(),
                 eventHandlers.OnReportListDownloaded,
                 EventDispatcher);
 
             ControlCenter.EventControl.CreateObserver(
                 subsystemID + "::OnReportDownloaded",
-                EventID.ReportDownloaded.ToString(),
+                EventID.ReportDownloadedEvent.ToString(),
                 eventHandlers.OnReportDownloaded,
                 EventDispatcher);
 
@@ -464,7 +465,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             ViewModelLocator.HomePageStatic.SelectedSnapshotIDs.Clear();
             // The menu is disabled here, and nothing in this method enables it again.
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.ActiveEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadActiveSnapshotEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -492,7 +493,7 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             ViewModelLocator.HomePageStatic.SelectedSnapshotIDs.Clear();
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.ReplayEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReplaySnapshotEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -512,7 +513,7 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             ViewModelLocator.HomePageStatic.SelectedSnapshotIDs.Clear();
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.TrendSelectSnapshotEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.GetUsedMemoryInfoEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -520,11 +521,11 @@ namespace Selmetra.TORRAFEN.UserInterface
         /// </summary>
         public void DownloadReportList()
         {
-            // No demo branch here: ReportListEvent is always triggered, whatever DemoMode and
+            // No demo branch here: DownloadReportListEvent is always triggered, whatever DemoMode and
             // SimulateData are.
             ViewModelLocator.HomePageStatic.SelectedSnapshotIDs.Clear();
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.ReportListEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReportListEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -577,7 +578,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             // The event goes through ViewModelLocator.UserInterfaceControl, which the constructor
             // set to this instance.
             ViewModelLocator.UserInterfaceControl.ControlCenter.EventControl.TriggerEvent(
-                EventID.SelectedTrendSnapshotEvent.ToString(), SubsystemID, eventArgs);
+                EventID.DownloadStoredSnapshotEvent.ToString(), SubsystemID, eventArgs);
         }
 
         /// <summary>
@@ -594,7 +595,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             // Carries the list with start index, count and indexes per file. OpenFromFile sends
             // the same event with the file list alone.
             ParameterEventArgs eventArgs = new ParameterEventArgs(filesToOpen, startFile, filesCount, numIndexesPerFile);
-            ControlCenter.EventControl.TriggerEvent(EventID.OpenRangeFromFileReadyEvent.ToString(), SubsystemID, eventArgs);
+            ControlCenter.EventControl.TriggerEvent(EventID.OpenFromFileEvent.ToString(), SubsystemID, eventArgs);
         }
 
         /// <summary>
@@ -610,7 +611,7 @@ namespace Selmetra.TORRAFEN.UserInterface
                 ViewModelLocator.HomePageStatic.SelectedSnapshotIDs.Clear();
                 ViewModelLocator.MenuStatic.MenuEnabled = false;
                 ParameterEventArgs eventArgs = new ParameterEventArgs(filesToOpen);
-                ControlCenter.EventControl.TriggerEvent(EventID.OpenRangeFromFileReadyEvent.ToString(), SubsystemID, eventArgs);
+                ControlCenter.EventControl.TriggerEvent(EventID.OpenFromFileEvent.ToString(), SubsystemID, eventArgs);
             }
             else
             {
@@ -636,9 +637,9 @@ namespace Selmetra.TORRAFEN.UserInterface
             ParameterEventArgs eventArgs = new ParameterEventArgs(filesToOpen, ftpHost, username, password, startFile, filesCount);
             // The SEND and SENT lines bracket the trigger, so a log with SEND but no SENT shows
             // that TriggerEvent did not return.
-            log.Debug(string.Format("UI_Control::OpenFromFTPRange - SEND event {0}", EventID.OpenRangeFromFtpReadyEvent));
-            ControlCenter.EventControl.TriggerEvent(EventID.OpenRangeFromFtpReadyEvent.ToString(), SubsystemID, eventArgs);
-            log.Debug(string.Format("UI_Control::OpenFromFTPRange - event {0} SENT", EventID.OpenRangeFromFtpReadyEvent));
+            log.Debug(string.Format("UI_Control::OpenFromFTPRange - SEND event {0}", EventID.DownloadFTPRecordings));
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadFTPRecordings.ToString(), SubsystemID, eventArgs);
+            log.Debug(string.Format("UI_Control::OpenFromFTPRange - event {0} SENT", EventID.DownloadFTPRecordings));
         }
 
         /// <summary>
@@ -654,7 +655,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             ViewModelLocator.MenuStatic.MenuEnabled = false;
             ParameterEventArgs eventArgs = new ParameterEventArgs(filesToOpen, ftpHost, username, password);
             // Same event as OpenFromFtpRange, but without start file and count.
-            ControlCenter.EventControl.TriggerEvent(EventID.OpenRangeFromFtpReadyEvent.ToString(), SubsystemID, eventArgs);
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadFTPRecordings.ToString(), SubsystemID, eventArgs);
         }
 
         /// <summary>
@@ -665,7 +666,7 @@ namespace Selmetra.TORRAFEN.UserInterface
         {
             ViewModelLocator.HomePageStatic.SelectedSnapshotIDs.Clear();
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.ReportDownloadEvent.ToString(), SubsystemID, new ParameterEventArgs(report));
+            ControlCenter.EventControl.TriggerEvent(EventID.DownloadReportEvent.ToString(), SubsystemID, new ParameterEventArgs(report));
         }
 
         /// <summary>
@@ -673,7 +674,7 @@ namespace Selmetra.TORRAFEN.UserInterface
         /// </summary>
         public void DeleteUnsavedSnapshotsAndExit()
         {
-            ControlCenter.EventControl.TriggerEvent(EventID.DeleteUnsavedSnapshotsEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DeleteUnsavedSnapshotsAndExitEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -682,7 +683,7 @@ namespace Selmetra.TORRAFEN.UserInterface
         public void CheckDataLogfile()
         {
             // download the data logfile
-            ControlCenter.EventControl.TriggerEvent(EventID.CheckDataLogFileEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.CheckDataLogfile.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -700,7 +701,7 @@ namespace Selmetra.TORRAFEN.UserInterface
         public void GetSetupInfo()
         {
             // get setup info
-            ControlCenter.EventControl.TriggerEvent(EventID.GetSetupInfoEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.GetAvailableMemoryInfoEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -829,7 +830,7 @@ namespace Selmetra.TORRAFEN.UserInterface
         public void StartDatabaseVacuum()
         {
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.DatabaseVacuumEvent.ToString(), SubsystemID, null);
+            ControlCenter.EventControl.TriggerEvent(EventID.DatabaseVaccumEvent.ToString(), SubsystemID, null);
         }
 
         /// <summary>
@@ -880,7 +881,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             // The menu is disabled only after both storage reads, so a read that throws leaves it
             // enabled.
             ViewModelLocator.MenuStatic.MenuEnabled = false;
-            ControlCenter.EventControl.TriggerEvent(EventID.DeviceReferenceUploadEvent.ToString(), SubsystemID, eventArgs);
+            ControlCenter.EventControl.TriggerEvent(EventID.UploadReferenceWaveformEvent.ToString(), SubsystemID, eventArgs);
         }
 
         /// <summary>
@@ -897,7 +898,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             {
                 ParameterEventArgs eventArgs = new ParameterEventArgs(setupNr, fromSelmetraSetup);
                 ViewModelLocator.MenuStatic.MenuEnabled = false;
-                ControlCenter.EventControl.TriggerEvent(EventID.DeviceSetupUploadEvent.ToString(), SubsystemID, eventArgs);
+                ControlCenter.EventControl.TriggerEvent(EventID.UploadSetupEvent.ToString(), SubsystemID, eventArgs);
             }
             else
             {

@@ -283,7 +283,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
 
         public string DrawAxisTitle2020(SelmetraUnit unit, double oneDivisionSize)
         {
-            return $"{oneDivisionSize.GetString2020(unit.ToString(), true, true)}/div";
+            return $"{SmartNumber.GetString2020(oneDivisionSize, unit.ToString(), true, true)}/div";
         }
 
         public string GetXAxisTitle(SelmetraUnit unit, double scale)
@@ -295,7 +295,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             catch (Exception e)
             {
                 log.Error(e, $"failed to use {nameof(TimeSpanHiRes)} for scale {scale} and unit {unit}");
-                return scale.GetIntervalString2020(unit.Id == SelmetraUnitId.Second, unit.ToString(), true, true);
+                return SmartNumber.GetIntervalString2020(scale, unit.Id == SelmetraUnitId.Second, unit.ToString(), true, true);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmetra.TORRAFEN.Common;
-using Selmetra.TORRAFEN.SubsystemControl.UseCases.UC_SignalAcquisition;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Core.Extensions;

@@ -351,7 +351,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Model
 
 					return resultSubTitle;
 
-				case ExtraInfoType.Company:
+				case ExtraInfoType.CompanyName:
 					bool resultCompany = false;
 					if (snapshotModel.Snapshot.CompanyName != null)
 					{

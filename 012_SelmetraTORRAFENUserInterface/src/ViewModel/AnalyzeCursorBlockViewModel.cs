@@ -1,5 +1,4 @@
 using Selmetra.TORRAFEN.Common;
-using Selmetra.TORRAFEN.Common.DiskWaveform;
 using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.Tracking;
 using Selmetra.TORRAFEN.UserInterface.Components;

@@ -794,13 +794,13 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             {
                 ViewModelLocator.AnalyzeStatic.FftChart.CopyFftDataToClipboard();
                 ViewModelLocator.UserInterfaceControl.ControlCenter.MessageControl.ReportMessage(
-                    SubsystemID.UserInterfaceSubsystem.ToString(), MessageID.FFT_COPY_SUCCESS.ToString());
+                    SubsystemId.UserInterfaceSubsystem.ToString(), MessageID.FFT_COPY_SUCCESS.ToString());
             }
             catch (Exception ex)
             {
                 log.Error("Error set FFT data into clipboard. " + ex.Message);
                 ViewModelLocator.UserInterfaceControl.ControlCenter.MessageControl.ReportMessage(
-                    SubsystemID.UserInterfaceSubsystem.ToString(), MessageID.COPY_TO_CLIPBOARD_FAILED.ToString());
+                    SubsystemId.UserInterfaceSubsystem.ToString(), MessageID.COPY_TO_CLIPBOARD_FAILED.ToString());
             }
         });
 

@@ -13,7 +13,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             // Only these three levels have labels. Any other value throws.
             var key = compressionLevel switch
             {
-                CompressionLevel.NoCompression => "FileCompressionNone",
+                CompressionLevel.None => "FileCompressionNone",
                 CompressionLevel.BestSpeed => "FileCompressionBestSpeed",
                 CompressionLevel.BestCompression => "FileCompressionBestCompression",
                 _ => throw new System.ArgumentOutOfRangeException()

@@ -53,9 +53,9 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             // must match each compression level that can be stored.
             FileCompressionItems = new ObservableCollection<ConfigurationFileCompressionItem>
             {
-                new ConfigurationFileCompressionItem(CompressionLevel.Uncompressed),
-                new ConfigurationFileCompressionItem(CompressionLevel.Compressed),
-                new ConfigurationFileCompressionItem(CompressionLevel.CompressedSplit)
+                new ConfigurationFileCompressionItem(CompressionLevel.None),
+                new ConfigurationFileCompressionItem(CompressionLevel.BestSpeed),
+                new ConfigurationFileCompressionItem(CompressionLevel.BestCompression)
             };
         }
 

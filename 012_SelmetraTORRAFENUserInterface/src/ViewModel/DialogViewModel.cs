@@ -7,6 +7,7 @@ using Selmetra.TORRAFEN.Logger;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;

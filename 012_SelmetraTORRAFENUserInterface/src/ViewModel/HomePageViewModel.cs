@@ -170,7 +170,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
     /// the selected filter field.
     /// </summary>
     public Visibility TitleVisibility => !useExtraInfoFilter || filterField == ExtraInfoType.Title ? Visibility.Visible : Visibility.Collapsed;
-    public Visibility SubTitleVisibility => !useExtraInfoFilter || filterField == ExtraInfoType.Subtitle ? Visibility.Visible : Visibility.Collapsed;
+    public Visibility SubTitleVisibility => !useExtraInfoFilter || filterField == ExtraInfoType.SubTitle ? Visibility.Visible : Visibility.Collapsed;
     public Visibility CompanyNameVisibility => !useExtraInfoFilter || filterField == ExtraInfoType.CompanyName ? Visibility.Visible : Visibility.Collapsed;
     public Visibility CompanyInfoVisibility => !useExtraInfoFilter || filterField == ExtraInfoType.CompanyInfo ? Visibility.Visible : Visibility.Collapsed;
     public Visibility ContactPersonVisibility => !useExtraInfoFilter || filterField == ExtraInfoType.ContactPerson ? Visibility.Visible : Visibility.Collapsed;

@@ -13,21 +13,14 @@ using Selmetra.TORRAFEN.Common.Messages;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
-using Selmetra.TORRAFEN.DatabaseControl.FilterUtils;
-using Selmetra.TORRAFEN.DatabaseControl.Data;
-using Selmetra.TORRAFEN.Common.FilterUtils;
 using GalaSoft.MvvmLight.Messaging;
 using Selmetra.TORRAFEN.Logger;
-using Selmetra.TORRAFEN.BuildingBlocks.TimeUtils;
 using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.UserInterface.Components;
 using Selmetra.TORRAFEN.UserInterface.Model;
-using Selmetra.TORRAFEN.Common.Helpers;
 using Selmetra.TORRAFEN.Tracking;
 using System.Windows.Controls.Primitives;
-using DatabaseStats = Selmetra.TORRAFEN.DatabaseControl.Data.Stats;
 using System.Windows.Controls;
-using Selmetra.TORRAFEN.Common.NewInstrumentClasses;
 using CommunityToolkit.Mvvm.Messaging;
 
 

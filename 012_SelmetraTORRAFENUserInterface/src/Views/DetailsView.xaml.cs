@@ -51,7 +51,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
         private void ExtraInfo_FocusLost(object sender, RoutedEventArgs e)
         {
             AutoCompleteTextBox acTextBox;
-            SubsystemControl.Defines.ExtraInfoType infoType = SubsystemControl.Defines.ExtraInfoType.Engineer;
+            SubsystemControl.Defines.ExtraInfoType infoType = SubsystemControl.Defines.ExtraInfoType.ContactPerson;
             if (GetInfoFromAutoCompleteTextBox(sender, out acTextBox, out infoType, out var tag, out var measurement))
             {
                 Selmetra.TORRAFEN.UserInterface.ViewModel.ViewModelLocator.DetailsStatic.StoreExtraInfo(measurement.Snapshot.SnapshotId, infoType, acTextBox.Text);                    
@@ -68,7 +68,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
             // Throws unless the TextBox is placed directly by a ContentPresenter holding a
             // SnapshotModel.
             var snapshotModel = (SnapshotModel)((ContentPresenter)tb.TemplatedParent).Content;
-            Selmetra.TORRAFEN.UserInterface.ViewModel.ViewModelLocator.DetailsStatic.StoreExtraInfo(snapshotModel.Snapshot.SnapshotId, SubsystemControl.Defines.ExtraInfoType.Description, tb.Text);
+            Selmetra.TORRAFEN.UserInterface.ViewModel.ViewModelLocator.DetailsStatic.StoreExtraInfo(snapshotModel.Snapshot.SnapshotId, SubsystemControl.Defines.ExtraInfoType.Comments, tb.Text);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
             tag = 0;
             snapshotModel = null;
             acTextBox = null;
-            infoType = SubsystemControl.Defines.ExtraInfoType.Engineer;
+            infoType = SubsystemControl.Defines.ExtraInfoType.ContactPerson;
             try
             {
                 acTextBox = (AutoCompleteTextBox)sender;

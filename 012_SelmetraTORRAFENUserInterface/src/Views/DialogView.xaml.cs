@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Selmetra.TORRAFEN.DatabaseControl;
-using Selmetra.TORRAFEN.DatabaseControl.Entities;
-using Selmetra.TORRAFEN.DatabaseControl.Models;
 using Microsoft.Win32;
 
 namespace Selmetra.TORRAFEN.UserInterface.Views
@@ -57,7 +55,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
                     ViewModelLocator.DialogStatic.MeSnapshotSubTitle = textBox.Text;
                     break;
 
-                case ExtraInfoType.Company:
+                case ExtraInfoType.CompanyName:
 
                     ViewModelLocator.DialogStatic.MeSnapshotCompanyName = textBox.Text;
                     break;
@@ -67,7 +65,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
                     ViewModelLocator.DialogStatic.MeSnapshotCompanyInfo = textBox.Text;
                     break;
 
-                case ExtraInfoType.Contact:
+                case ExtraInfoType.ContactPerson:
 
                     ViewModelLocator.DialogStatic.MeSnapshotContactPerson = textBox.Text;
                     break;

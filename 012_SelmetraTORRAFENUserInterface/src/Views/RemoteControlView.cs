@@ -1,13 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using Selmetra.TORRAFEN.UserInterface.ViewModel;
-using Selmetra.TORRAFEN.SubsystemControl.Modules.BT650xx;
 using Selmetra.TORRAFEN.UserInterface.Views;
 using Selmetra.TORRAFEN.Logger;
-using Selmetra.TORRAFEN.SubsystemControl.Modules;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces;
 using Selmetra.TORRAFEN.UserInterface.Utils;
-using Selmetra.TORRAFEN.SubsystemControl.Modules.BT610xx;
 
 namespace Selmetra.TORRAFEN.UserInterface.Views
 {
