@@ -84,10 +84,25 @@ namespace Stubs
         }
 
         /// <summary>
-        /// Trace sample block: format byte, overload, underload and invalid values, sample count (2 bytes),
-        /// the samples; values big-endian in the width the format byte gives (low four bits).
+        /// Prism trace administration block: five bytes (process, result, misc setup, y unit, x unit),
+        /// y and x zero, y and x resolution as 3-byte floats, and the 14-character time.
         /// </summary>
-        public byte[] TraceSamples(int id)
+        public byte[] PrismTraceAdmin(int id)
+        {
+            var f = Get("trace " + id, "prism admin").Split(',').Select(s => s.Trim()).ToArray();
+            var b = new List<byte>(f.Take(5).Select(byte.Parse));
+            for (int i = 5; i <= 8; i++)
+                b.AddRange(Float(f[i]));
+            b.AddRange(Encoding.ASCII.GetBytes(f[9]));
+            return b.ToArray();
+        }
+
+        /// <summary>
+        /// Trace sample block: format byte, overload, underload and invalid values, sample count (2 bytes),
+        /// the samples; values big-endian in the width the format byte gives (low four bits). The Wi-Fi
+        /// Prism sends the samples (only they) little-endian.
+        /// </summary>
+        public byte[] TraceSamples(int id, bool littleEndian = false)
         {
             var section = "trace " + id;
             byte format = Convert.ToByte(Get(section, "format"), 16);
@@ -99,7 +114,7 @@ namespace Stubs
                 b.AddRange(Value(v, width));
             b.AddRange(Int16(samples.Length));
             foreach (var v in samples)
-                b.AddRange(Value(v, width));
+                b.AddRange(littleEndian ? Value(v, width).Reverse() : Value(v, width));
             return b.ToArray();
         }
 

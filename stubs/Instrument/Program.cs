@@ -1,7 +1,9 @@
 // Stand-in instrument written for TORRAFEN's tests (no part of the program): a plain measuring
 // instrument that answers the project's own protocols from the data in its data folder.
-// Run: mono Instrument.exe serial <device> [data folder]   T190/Selmetra serial protocol, e.g. on /tmp/ttyB
-//      mono Instrument.exe http [port] [data folder]       Wi-Fi HTTP endpoints on http://127.0.0.1:<port>/ (default 8080)
+// Run: mono Instrument.exe serial <device> [data folder]        T190/Selmetra serial protocol, e.g. on /tmp/ttyB
+//      mono Instrument.exe serial-prism <device> [data folder]  the same as the Prism
+//      mono Instrument.exe http [port] [data folder]            Wi-Fi HTTP endpoints on http://127.0.0.1:<port>/ (default 8080)
+//      mono Instrument.exe wprism [port] [data folder]          Wi-Fi Prism packets on TCP 127.0.0.1:<port> (default 5432)
 // The data folder defaults to "data" beside the exe. Key presses and uploads received go to stdout.
 using System;
 using System.IO;
@@ -15,7 +17,7 @@ namespace Stubs
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: Instrument.exe serial <device> [data] | http [port] [data]");
+                Console.Error.WriteLine("usage: Instrument.exe serial|serial-prism <device> [data] | http|wprism [port] [data]");
                 return 2;
             }
             var folder = args.Length > 2 ? args[2] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
@@ -23,16 +25,18 @@ namespace Stubs
             switch (args[0])
             {
                 case "serial":
+                case "serial-prism":
                     using (var port = new FileStream(args[1], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
                     {
                         MakeRaw(port);
                         Console.Error.WriteLine($"instrument stand-in on {args[1]}");
                         try
                         {
-                            new SerialInstrument(port, data).Run();
+                            new SerialInstrument(port, data, args[0] == "serial-prism").Run();
                         }
-                        catch (EndOfStreamException)
+                        catch (IOException e)
                         {
+                            Console.Error.WriteLine("line closed: " + e.Message);
                         }
                     }
                     return 0;
@@ -40,6 +44,9 @@ namespace Stubs
                     var prefix = $"http://127.0.0.1:{(args.Length > 1 ? args[1] : "8080")}/";
                     Console.Error.WriteLine($"instrument stand-in on {prefix}");
                     new HttpInstrument(prefix, data).Run();
+                    return 0;
+                case "wprism":
+                    new WPrismInstrument(args.Length > 1 ? int.Parse(args[1]) : 5432, data).Run();
                     return 0;
                 default:
                     Console.Error.WriteLine("unknown mode " + args[0]);

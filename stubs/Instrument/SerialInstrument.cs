@@ -1,6 +1,8 @@
 // Stand-in instrument written for TORRAFEN's tests (no part of the program): answers the T190 /
 // Selmetra serial protocol (as T190Protocol and T190Device in DeviceManagement speak it) on a serial
-// device, e.g. one end of a pseudo-terminal pair, from the data it holds (InstrumentData).
+// device, e.g. one end of a pseudo-terminal pair, from the data it holds (InstrumentData). As the
+// Prism (PrismPlugin's SelmetraPrismProtocol and SelmetraPrismDevice) it gives its Prism
+// identification and Prism trace administration blocks; its other commands are the same.
 // Commands are ASCII, parameters after ' ' and separated by ',', ended by CR. Every reply starts with
 // a status byte and CR ('0' acknowledge, '1'..'6' not acknowledged), then per command: nothing, ASCII
 // text and CR, a list (count CR, then key ',' value CR each), or a block '#' '0' header data checksum
@@ -21,6 +23,7 @@ namespace Stubs
 
         private readonly Stream port;
         private readonly InstrumentData data;
+        private readonly bool prism;
         private byte[] activeSetup;
 
         // rest of a screen or report file, sent block by block on "0"
@@ -30,10 +33,11 @@ namespace Stubs
         // "PS" or "PW" when a prepare command announced the binary upload that follows
         private string upload;
 
-        public SerialInstrument(Stream port, InstrumentData data)
+        public SerialInstrument(Stream port, InstrumentData data, bool prism)
         {
             this.port = port;
             this.data = data;
+            this.prism = prism;
             activeSetup = data.InstrumentFile("setup");
         }
 
@@ -45,7 +49,19 @@ namespace Stubs
                 if (first == Bst && upload != null)
                     ReceiveUpload();
                 else
-                    Answer(ReadLine(first));
+                {
+                    var line = ReadLine(first);
+                    try
+                    {
+                        Answer(line);
+                    }
+                    catch (Exception e) when (!(e is IOException))
+                    {
+                        // parameters it can't read: as an instrument, a syntax error
+                        Console.Error.WriteLine(e.Message);
+                        Status(SyntaxError);
+                    }
+                }
             }
         }
 
@@ -76,6 +92,7 @@ namespace Stubs
             {
                 case "":    // ping
                 case "SO":  // switch on
+                case "PC":  // port speed (Prism): nothing to change on this line
                 case "HO":  // hold
                 case "AT":  // arm trigger (run)
                     Status(Ack);
@@ -85,7 +102,7 @@ namespace Stubs
                     Status(Ack);
                     break;
                 case "ID":
-                    Text(data.Get("instrument", "id"));
+                    Text(prism ? data.Get("prism", "id") : data.Get("instrument", "id"));
                     break;
                 case "CV":
                     Text(data.Get("instrument", "cpl version"));
@@ -123,9 +140,12 @@ namespace Stubs
                         if (!data.HasTrace(id))
                             Status(ExecutionError);
                         else if (args[1] == "S")
-                            Block(new byte[] { 0x80 }, Int(data.TraceAdmin(id).Length, 2), data.TraceAdmin(id), true);
-                        else
-                            Block(new byte[] { 0x90 }, Int(data.TraceSamples(id).Length, 4), data.TraceSamples(id), true);
+                        {
+                            var admin = prism ? data.PrismTraceAdmin(id) : data.TraceAdmin(id);
+                            Block(new byte[] { 0x80 }, Int(admin.Length, 2), admin, true);
+                        }
+                        else // length in 4 bytes (T190), in 2 (Prism)
+                            Block(new byte[] { 0x90 }, Int(data.TraceSamples(id).Length, prism ? 2 : 4), data.TraceSamples(id), true);
                     }
                     break;
                 case "QP":
@@ -135,8 +155,18 @@ namespace Stubs
                         Console.Error.WriteLine("< " + ReadLine(ReadByte()));
                         FirstBlock(data.InstrumentFile("old screen"), (last, n) => Concat(Flag(last), Int(n, 2)), true);
                     }
-                    else
+                    else if (args.Length == 1)
                         FirstBlock(data.InstrumentFile("screen"), (last, n) => Concat(Flag(last), Int(n, 4)), true);
+                    else
+                    {
+                        // Prism: the PNG's length, ',', the PNG, CR
+                        var png = data.InstrumentFile("screen");
+                        Write(Concat(Encoding.ASCII.GetBytes($"0\r{png.Length},"), png, new[] { Pmt }));
+                        Console.Error.WriteLine($"> 0 {png.Length},<png>");
+                    }
+                    break;
+                case "QD":
+                    Text(data.Get("prism", "drive"));
                     break;
                 case "0":
                     if (pending == null)
