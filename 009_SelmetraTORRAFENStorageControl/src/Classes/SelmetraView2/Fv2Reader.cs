@@ -81,7 +81,10 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
                     ReplayIndex = first + i,
                     ReplayId = 0,
                     TimeStamp = snapshot.TimeStamp,
-                    Title = snapshot.Title
+                    Title = snapshot.Title,
+                    // Replaced by ScreenFile.Load for the replays the file holds a screen for.
+                    HasScreen = false,
+                    Screen = File.ReadAllBytes(Path.Combine("Images", "default_screen.bmp"))
                 }).ToArray();
             }
 
