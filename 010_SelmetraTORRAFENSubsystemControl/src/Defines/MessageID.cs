@@ -43,5 +43,11 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         DiskFull,
         InvalidCsvFormat,
         FftDataCopiedToClipboard,
+        ReplayNotAvailable,
+        InstrumentComNotAvailable,
+        InstrumentComNotAvailableCancel,
+        F5X5X_NotAvailableForReplay,
+        F54_NotAvailableForReplay,
+        DeviceManagement_DecimationWarning,
     }
 }
