@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Selmetra.BuildingBlocks.Ports;
 using Selmetra.TORRAFEN.AppSettings;
 using Selmetra.TORRAFEN.BuildingBlocks.DataCollection;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;

@@ -197,7 +197,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             // A new map is built on every tick, so each raised event has its own map, holding this
             // tick's values only.
-            valueMap = new ValueMap<SelmetraReadingID, double>("LoggingData");
+            valueMap = new ValueMap<SelmetraReadingID, double>("LoggingData", 0);
 
             ((ISelmetraDevice)Device).DownloadValues(parameters, out var values);
 
@@ -213,7 +213,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 valueMap.AddOrReplace(parameters[i], values[i]);
 
             var age = DateTime.Now -  startTime;
-            valueMap.AddOrReplace(SelmetraReadingID.TimeStamp, age.TotalSeconds);
+            valueMap.AddOrReplace(SelmetraReadingID.AbsoluteTime, age.TotalSeconds);
 
             var args = new ParameterEventArgs(valueMap);
 

@@ -82,7 +82,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     CatchException.Invoke(() =>
                                    {
                                        activeTask?.Dispose();
-                                   }, null);
+                                   });
                     activeTask = null;
                 }
             }

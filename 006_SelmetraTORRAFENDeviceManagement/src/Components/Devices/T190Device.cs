@@ -3,6 +3,7 @@ using Selmetra.TORRAFEN.AppSettings;
 using Selmetra.TORRAFEN.BuildingBlocks;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.BuildingBlocks.Collections;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.BuildingBlocks.DataCollection;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
@@ -553,9 +554,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 try
                 {
                     info = new SelmetraSetupStoreInfo { CanOpenAllStored = true };
-                    if (GetInstrumentProperty(SelmetraPropertyID.StoredSetupSlotCount, out int StoredSetupSlotCount))
+                    if (GetInstrumentProperty(SelmetraPropertyID.SetupStoresNormal, out int StoredSetupSlotCount))
                     {
-                        if (GetInstrumentProperty(SelmetraPropertyID.PreConfiguredSetupCount, out int PreConfiguredSetupCount))
+                        if (GetInstrumentProperty(SelmetraPropertyID.SetupStoresRecord, out int PreConfiguredSetupCount))
                         {
                             int total = StoredSetupSlotCount + PreConfiguredSetupCount;
                             info.SetupsTotal = total;
@@ -630,7 +631,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     int progressCount = 0;
                     UpdateUIProgressBar(progressTotal, progressCount, true);
 
-                    if (ChannelEnabled(SourceChannelID.ChannelA))
+                    if (ChannelEnabled(SourceChannelID.InputA))
                     {
                         if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out SelmetraWaveform trace, true))
                         {
@@ -649,7 +650,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     // one. The final call below reports 4 of 4 and hides the bar.
                     UpdateUIProgressBar(progressTotal, progressCount++, true);
 
-                    if (ChannelEnabled(SourceChannelID.ChannelB))
+                    if (ChannelEnabled(SourceChannelID.InputB))
                     {
                         if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out SelmetraWaveform trace, true))
                         {
@@ -666,7 +667,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     }
                     UpdateUIProgressBar(progressTotal, progressCount++, true);
 
-                    if (ChannelEnabled(SourceChannelID.ChannelC))
+                    if (ChannelEnabled(SourceChannelID.InputC))
                     {
                         if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out SelmetraWaveform trace, true))
                         {
@@ -683,7 +684,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     }
 
                     UpdateUIProgressBar(progressTotal, progressCount++, true);
-                    if (ChannelEnabled(SourceChannelID.ChannelD))
+                    if (ChannelEnabled(SourceChannelID.InputD))
                     {
                         if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out SelmetraWaveform trace, true))
                         {
@@ -734,9 +735,9 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 {
                     GetInstrumentMode(out SelmetraInstrumentModeID instrumentMode, false);
 
-                    if ((instrumentMode == SelmetraInstrumentModeID.TrendWaveform)
-                        || (instrumentMode == SelmetraInstrumentModeID.TrendPlot)
-                        || (instrumentMode == SelmetraInstrumentModeID.Recording_Record))
+                    if ((instrumentMode == SelmetraInstrumentModeID.TrendPlotScopeMode)
+                        || (instrumentMode == SelmetraInstrumentModeID.TrendPlotMeterMode)
+                        || (instrumentMode == SelmetraInstrumentModeID.ScopeRecordMode))
                     {
                         controlCenter.MessageControl.ReportMessage(
                             SubsystemControl.Defines.SubsystemId.DeviceManagementSubsystem.ToString(),
@@ -744,7 +745,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                             true);
                         return false;
                     }
-                    else if (instrumentMode == SelmetraInstrumentModeID.ScopeFreeRun)
+                    else if (instrumentMode == SelmetraInstrumentModeID.MeterMode)
                     {
                         controlCenter.MessageControl.ReportMessage(
                             SubsystemControl.Defines.SubsystemId.DeviceManagementSubsystem.ToString(),
@@ -917,28 +918,28 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     SelmetraInstrumentStatus status = GetInstrumentStatus();
                     // Hold is only sent when live acquisition is running, so a replay or an
                     // already-held screen is not disturbed.
-                    if (status.HasFlag(SelmetraInstrumentStatus.Measurement_Active_Mode)
-                        && !status.HasFlag(SelmetraInstrumentStatus.Measurement_Replay_Mode))
+                    if (status.HasFlag(SelmetraInstrumentStatus.InstrumentOn)
+                        && !status.HasFlag(SelmetraInstrumentStatus.InstrumentInHoldMode))
                     {
                         Hold();
                     }
 
                     switch (instrumentMode)
                     {
-                        case SelmetraInstrumentModeID.ScopeTriggered:
-                        case SelmetraInstrumentModeID.ScopeFreeRun:
-                        case SelmetraInstrumentModeID.Recording_Record:
+                        case SelmetraInstrumentModeID.ScopeMode:
+                        case SelmetraInstrumentModeID.MeterMode:
+                        case SelmetraInstrumentModeID.ScopeRecordMode:
                             // Waveforms are skipped in free-run mode; only the screen and setup
                             // are captured.
-                            if (!DownloadScopeSnapshot(instrumentMode != SelmetraInstrumentModeID.ScopeFreeRun))
+                            if (!DownloadScopeSnapshot(instrumentMode != SelmetraInstrumentModeID.MeterMode))
                             {
                                 throw new Exception("DownloadScopeSnapshot");
                             }
 
                             break;
 
-                        case SelmetraInstrumentModeID.TrendWaveform:
-                        case SelmetraInstrumentModeID.TrendPlot:
+                        case SelmetraInstrumentModeID.TrendPlotScopeMode:
+                        case SelmetraInstrumentModeID.TrendPlotMeterMode:
                             if (!DownloadTrendSnapshot())
                             {
                                 throw new Exception("DownloadTrendSnapshot");
@@ -1136,7 +1137,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                             throw new Exception("GetInstrumentMode");
                         }
 
-                        if (instr != SelmetraInstrumentModeID.ScopeTriggered)
+                        if (instr != SelmetraInstrumentModeID.ScopeMode)
                         {
                             controlCenter.MessageControl
                                 .ReportMessage(SC.SubsystemId.DeviceManagementSubsystem.ToString(), SC.MessageID.ReplayNotAvailable.ToString(), true);
@@ -1166,10 +1167,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     var filter = SimpleIoc.Default.GetInstance<DownloadReplaySnapshotFilter.IFactory>()
                         .CreateDownloadReplaySnapshotFilter(
                             replayCount,
-                            ChannelEnabled(SourceChannelID.ChannelA),
-                            ChannelEnabled(SourceChannelID.ChannelB),
-                            ChannelEnabled(SourceChannelID.ChannelC),
-                            ChannelEnabled(SourceChannelID.ChannelD))
+                            ChannelEnabled(SourceChannelID.InputA),
+                            ChannelEnabled(SourceChannelID.InputB),
+                            ChannelEnabled(SourceChannelID.InputC),
+                            ChannelEnabled(SourceChannelID.InputD))
                         .Result;
 
                     if (filter is null)
@@ -1180,7 +1181,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     SelmetraInstrumentStatus status = GetInstrumentStatus();
                     // Remembers whether the instrument was already held in replay, so that only a
                     // run this method interrupted is resumed with Run.
-                    wasInHold = status.HasFlag(SelmetraInstrumentStatus.Measurement_Replay_Mode);
+                    wasInHold = status.HasFlag(SelmetraInstrumentStatus.InstrumentInHoldMode);
 
                     {
                         using var ready = SimpleIoc.Default.GetInstance<ICursors>().StartWait();
@@ -1259,7 +1260,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 SelmetraSetup activeSetup = null;
                 try
                 {
-                    if (!GetInstrumentProperty(SelmetraPropertyID.StoredSetupSlotCount, out int total))
+                    if (!GetInstrumentProperty(SelmetraPropertyID.SetupStoresNormal, out int total))
                     {
                         throw new Exception("get instrument property failed");
                     }
@@ -1294,11 +1295,11 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     switch (instrumentMode)
                     {
-                        case SelmetraInstrumentModeID.ScopeTriggered:
-                        case SelmetraInstrumentModeID.ScopeFreeRun:
-                        case SelmetraInstrumentModeID.Recording_Record:
+                        case SelmetraInstrumentModeID.ScopeMode:
+                        case SelmetraInstrumentModeID.MeterMode:
+                        case SelmetraInstrumentModeID.ScopeRecordMode:
                             return this.DownloadScopeSnapshot(
-                                instrumentMode != SelmetraInstrumentModeID.ScopeFreeRun,
+                                instrumentMode != SelmetraInstrumentModeID.MeterMode,
                                 setup =>
                                 {
                                     // The downloaded setup is labelled with the requested number,
@@ -1312,8 +1313,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                                     info.SnapshotTitle = recommendedTitle;
                                 });
 
-                        case SelmetraInstrumentModeID.TrendWaveform:
-                        case SelmetraInstrumentModeID.TrendPlot:
+                        case SelmetraInstrumentModeID.TrendPlotScopeMode:
+                        case SelmetraInstrumentModeID.TrendPlotMeterMode:
                             return this.DownloadTrendSnapshot(
                                 setup =>
                                 {
@@ -3037,10 +3038,10 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         {
             return new SourceChannelID[]
             {
-                SourceChannelID.ChannelA,
-                SourceChannelID.ChannelB,
-                SourceChannelID.ChannelC,
-                SourceChannelID.ChannelD,
+                SourceChannelID.InputA,
+                SourceChannelID.InputB,
+                SourceChannelID.InputC,
+                SourceChannelID.InputD,
             }.Where(ChannelEnabled);
         }
 
@@ -3053,7 +3054,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
             bool result = false;
             if (GetSettingValue(
-                SelmetraSettingID.ChannelState,
+                SelmetraSettingID.ChannelOnOff,
                 (int)channelId,
                 out int state))
             {
@@ -3076,7 +3077,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             int state = 0;
 
             if (GetSettingValue(
-                SelmetraSettingID.NumberReadingState,
+                SelmetraSettingID.ReadingOnOff,
                 readingId,
                 out state))
             {

@@ -10,6 +10,7 @@ using Selmetra.BuildingBlocks.Report;
 using Selmetra.TORRAFEN.BuildingBlocks.Subsystems;
 using Selmetra.TORRAFEN.DeviceDriver.FrameHandling;
 using Selmetra.TORRAFEN.Common;
+using Selmetra.TORRAFEN.Common.Messages;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.DeviceManagement.Interfaces;
@@ -201,8 +202,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         public bool GetInstrumentMode(out SelmetraInstrumentModeID instrumentMode, bool external = true)
         {
             // The mode is fixed rather than queried, so callers always see ScopeMeterMode.
-            log.Warning($"GetInstrumentMode DUMMY returning {instrumentMode = SelmetraInstrumentModeID.ScopeMeterMode}");
-            instrumentMode = SelmetraInstrumentModeID.ScopeMeterMode;
+            log.Warning($"GetInstrumentMode DUMMY returning {instrumentMode = SelmetraInstrumentModeID.ScopeMode}");
+            instrumentMode = SelmetraInstrumentModeID.ScopeMode;
             return true;
         }
 
@@ -405,7 +406,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 iWaveforms.Start();
                 var bytes = new ByteArrayReader (await client.GetSnapshotWave(trigger.TimestampEncoded));
                 iWaveforms.Complete();
-                var waves = SnapshotWaveDecoder.Get(bytes);
+                var waves = Decoders.SnapshotWaveDecoder.Get(bytes);
 
                 SelmetraWaveformID[] ids = GetSelmetraWaveformIds (channels).ToArray();
                 string[] labels = GetWaveformIds (channels).ToArray ();

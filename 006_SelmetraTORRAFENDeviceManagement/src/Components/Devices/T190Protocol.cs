@@ -282,13 +282,13 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                             responseBuilder.PushBack(received);
                             switch (selmetraSetupNodeCheck.CheckNodeByte(received))
                             {
-                                case SelmetraSetupNodeCheck.NodeCheckResult.Id:
-                                case SelmetraSetupNodeCheck.NodeCheckResult.Mask:
+                                case SelmetraSetupNodeCheck.NodeCheckResult.Busy:
+                                case SelmetraSetupNodeCheck.NodeCheckResult.Ok:
                                     break;
-                                case SelmetraSetupNodeCheck.NodeCheckResult.Invalid:
+                                case SelmetraSetupNodeCheck.NodeCheckResult.Error:
                                     throw new ArgumentException(
                                         $"Invalid node {selmetraSetupNodeCheck.NodeId} detected");
-                                case SelmetraSetupNodeCheck.NodeCheckResult.Return:
+                                case SelmetraSetupNodeCheck.NodeCheckResult.LastOk:
                                     State = SelmetraProtocolReceiveState.Terminator;
                                     break;
                                 default:
@@ -378,12 +378,12 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 
                     State = SelmetraProtocolReceiveState.Data;
                     break;
-                case SelmetraResponseStatus.SelmetraNotAck:
-                case SelmetraResponseStatus.SelmetraSyntaxError:
-                case SelmetraResponseStatus.SelmetraRangeError:
-                case SelmetraResponseStatus.SelmetraUnrecognized:
-                case SelmetraResponseStatus.SelmetraHardwareFailure:
-                case SelmetraResponseStatus.SelmetraNotInService:
+                case SelmetraResponseStatus.SelmetraNackCommError:
+                case SelmetraResponseStatus.SelmetraNackSyntaxError:
+                case SelmetraResponseStatus.SelmetraNackExecutionError:
+                case SelmetraResponseStatus.SelmetraNackUnknown:
+                case SelmetraResponseStatus.SelmetraNackTestFailed:
+                case SelmetraResponseStatus.SelmetraNackSyncError:
                     frame = new ResponseFrame((int)SelmetraResponses.ResponseNack, this.status.Status);
                     State = SelmetraProtocolReceiveState.Idle;
                     break;

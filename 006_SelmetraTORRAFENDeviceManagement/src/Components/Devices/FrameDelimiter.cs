@@ -1,0 +1,19 @@
+namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
+{
+    /// <summary>
+    /// Single bytes that delimit parts of a T190 command.
+    /// </summary>
+    public enum FrameDelimiter : byte
+    {
+        /// <summary>
+        /// Ends a command (Protocol.Pmt).
+        /// </summary>
+        CarriageReturn = 13,
+
+        /// <summary>
+        /// Follows the "#0" header of a binary block sent to the instrument, in the place of the
+        /// instrument's own block flag: one block, the last (flag 0x80).
+        /// </summary>
+        StartOfArbitraryBinary = 0x80
+    }
+}
