@@ -531,6 +531,22 @@ namespace Selmetra.TORRAFEN.AppSettings
             }
         }
 
+        /// <summary>
+        /// Base address of the instrument's Wi-Fi (HTTP) interface handed to the HTTP client; not
+        /// set (null) keeps the client's own address.
+        /// </summary>
+        public string InstrumentHttpUrl
+        {
+            get
+            {
+                return GetString(null, keyName: nameof(InstrumentHttpUrl));
+            }
+            set
+            {
+                SetString(value, keyName: nameof(InstrumentHttpUrl));
+            }
+        }
+
         public bool FftThumbnailCollapsed
         {
             get

@@ -20,8 +20,13 @@ namespace Selmetra.TORRAFEN.ObriTec
         /// </summary>
         private readonly Uri uri = new Uri("http://192.168.80.1");
 
-        public SelmetraHttpClient()
+        /// <param name="address">base address of the instrument; null or empty keeps uri's own</param>
+        public SelmetraHttpClient(string address = null)
         {
+            if (!string.IsNullOrEmpty(address))
+            {
+                uri = new Uri(address);
+            }
             http = new HttpClient
             {
                 BaseAddress = uri,

@@ -47,7 +47,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         private readonly ManualResetCancellationTokenSource cancel =
             new ManualResetCancellationTokenSource();
 
-        private readonly SelmetraHttpClient client = new SelmetraHttpClient();
+        private readonly SelmetraHttpClient client = new SelmetraHttpClient(AppSettings.AppSettings.AppRegistryEntries.InstrumentHttpUrl);
 
         private SelmetraIdentification selmetraIdentification;
         private readonly IControlCenter controlCenter;
