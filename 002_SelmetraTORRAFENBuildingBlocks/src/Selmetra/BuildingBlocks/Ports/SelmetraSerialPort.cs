@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.IO.Ports;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Selmetra.TORRAFEN.BuildingBlocks.Ports;
 using Selmetra.TORRAFEN.Logger;
@@ -11,6 +13,9 @@ namespace Selmetra.BuildingBlocks.Ports
     /// e.g. "COM3:19200,n,8,1" or "/dev/ttyUSB0:19200,n,8,1"; they take effect at the next Open.
     /// While open, a reader thread moves the received bytes into a queue, from which ReceiveByte
     /// takes them one at a time, waiting up to a second for one to arrive.
+    /// Under Mono, System.IO.Ports can't open a pseudo-terminal (it fails setting the modem lines,
+    /// which a pseudo-terminal lacks); there the port is opened as a plain terminal device through
+    /// the C library, the line settings being those the terminal already has.
     /// </summary>
     public class SelmetraSerialPort : IPort
     {
@@ -23,6 +28,7 @@ namespace Selmetra.BuildingBlocks.Ports
         private readonly object portLock = new object();
 
         private SerialPort serialPort;
+        private int terminal = -1;
         private Thread reader;
         private volatile bool reading;
         private bool isDisposed;
@@ -73,6 +79,16 @@ namespace Selmetra.BuildingBlocks.Ports
                     serialPort.Open();
                     serialPort.DiscardInBuffer();
                     serialPort.DiscardOutBuffer();
+                }
+                catch (IOException exception) when (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    CloseSerialPort();
+                    terminal = open(Identification.Substring(0, separator), ReadWrite | NoControllingTerminal | NonBlocking);
+                    if (terminal < 0)
+                    {
+                        log.Debug($"Unable to open port {Identification}: {exception.Message}");
+                        return false;
+                    }
                 }
                 catch (Exception exception)
                 {
@@ -131,6 +147,11 @@ namespace Selmetra.BuildingBlocks.Ports
         /// </summary>
         public bool SendData(int timeout, params byte[] data)
         {
+            if (terminal >= 0 && data != null)
+            {
+                return WriteTerminal(timeout, data);
+            }
+
             var port = serialPort;
             if (port == null || !port.IsOpen || data == null)
             {
@@ -157,7 +178,7 @@ namespace Selmetra.BuildingBlocks.Ports
 
         public bool IsOpen()
         {
-            return serialPort?.IsOpen ?? false;
+            return serialPort?.IsOpen ?? terminal >= 0;
         }
 
         /// <summary>
@@ -188,7 +209,7 @@ namespace Selmetra.BuildingBlocks.Ports
         {
             try
             {
-                if (IsOpen())
+                if (serialPort?.IsOpen == true)
                 {
                     serialPort.DiscardOutBuffer();
                 }
@@ -218,7 +239,7 @@ namespace Selmetra.BuildingBlocks.Ports
             {
                 try
                 {
-                    var count = port.Read(buffer, 0, buffer.Length);
+                    var count = port != null ? port.Read(buffer, 0, buffer.Length) : ReadTerminal(buffer);
                     if (count > 0)
                     {
                         queue.Enqueue(buffer, count);
@@ -251,7 +272,90 @@ namespace Selmetra.BuildingBlocks.Ports
                 log.Debug(exception, $"Unable to close port {Identification}");
             }
             serialPort = null;
+
+            if (terminal >= 0)
+            {
+                close(terminal);
+                terminal = -1;
+            }
         }
+
+        /// <summary>
+        /// Waits up to ReaderPollTimeout for bytes from the terminal; 0 when none came.
+        /// </summary>
+        private int ReadTerminal(byte[] buffer)
+        {
+            var fds = new[] { new PollFd { Fd = terminal, Events = PollIn } };
+            if (poll(fds, 1, ReaderPollTimeout) <= 0)
+            {
+                return 0;
+            }
+
+            var count = read(terminal, buffer, (IntPtr)buffer.Length);
+            if (count < 0 && Marshal.GetLastWin32Error() != TryAgain)
+            {
+                throw new IOException($"reading terminal failed ({Marshal.GetLastWin32Error()})");
+            }
+
+            return Math.Max(count, 0);
+        }
+
+        private bool WriteTerminal(int timeout, byte[] data)
+        {
+            var written = 0;
+            while (written < data.Length)
+            {
+                var rest = new byte[data.Length - written];
+                Array.Copy(data, written, rest, 0, rest.Length);
+                var count = write(terminal, rest, (IntPtr)rest.Length);
+                if (count > 0)
+                {
+                    written += count;
+                }
+                else if (count < 0 && Marshal.GetLastWin32Error() != TryAgain)
+                {
+                    log.Debug($"Unable to send data to port: {Identification} ({Marshal.GetLastWin32Error()})");
+                    return false;
+                }
+                else if (poll(new[] { new PollFd { Fd = terminal, Events = PollOut } }, 1, timeout > 0 ? timeout : -1) <= 0)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        // The C library on Linux (flags and error numbers as there)
+        private const int ReadWrite = 0x2;
+        private const int NoControllingTerminal = 0x100;
+        private const int NonBlocking = 0x800;
+        private const short PollIn = 0x1;
+        private const short PollOut = 0x4;
+        private const int TryAgain = 11;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct PollFd
+        {
+            public int Fd;
+            public short Events;
+            public short Revents;
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int open(string path, int flags);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int close(int fd);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int read(int fd, byte[] buffer, IntPtr count);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int write(int fd, byte[] buffer, IntPtr count);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int poll([In, Out] PollFd[] fds, uint count, int timeout);
 
         private static Parity ToParity(string parity)
         {
