@@ -11,9 +11,8 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
         CarriageReturn = 13,
 
         /// <summary>
-        /// Follows the "#0" header of a binary block sent to the instrument, in the place of the
-        /// instrument's own block flag: one block, the last (flag 0x80).
+        /// Follows the "#0" header of a binary block sent to the instrument, before its length.
         /// </summary>
-        StartOfArbitraryBinary = 0x80
+        StartOfArbitraryBinary = 0x81
     }
 }

@@ -5,6 +5,6 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
     /// </summary>
     public enum SelmetraGraphicsImageType : byte
     {
-        VectorMap = (byte)'0'
+        VectorMap = (byte)'B'
     }
 }

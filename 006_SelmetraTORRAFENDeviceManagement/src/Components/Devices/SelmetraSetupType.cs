@@ -1,11 +1,11 @@
 namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 {
     /// <summary>
-    /// Setup numbers of the setup commands: the active setup is -1 ("QS? -1"), stored setups count
+    /// Setup numbers of the setup commands (QS, PS): 0 is the active setup, stored setups count
     /// from 1.
     /// </summary>
     public enum SelmetraSetupType
     {
-        Active = -1
+        Active = 0
     }
 }

@@ -1,10 +1,10 @@
 namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 {
     /// <summary>
-    /// The data part of a waveform request (QW): its values; sent as one character.
+    /// The data part of a waveform request (QW), sent as one character: its values (V).
     /// </summary>
     public enum SelmetraWaveformRequestDataType : byte
     {
-        Value = (byte)'1'
+        Value = (byte)'V'
     }
 }

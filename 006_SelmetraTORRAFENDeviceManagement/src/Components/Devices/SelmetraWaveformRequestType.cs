@@ -1,12 +1,12 @@
 namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
 {
     /// <summary>
-    /// What a waveform request (QW) or waveform programming (PW) is about: the waveform's
-    /// administration or its values; sent as one character.
+    /// What a waveform request (QW) or waveform programming (PW) is about, sent as one character:
+    /// the waveform's administration (S) or its values (V).
     /// </summary>
     public enum SelmetraWaveformRequestType : byte
     {
-        Admin = (byte)'0',
-        Value = (byte)'1'
+        Admin = (byte)'S',
+        Value = (byte)'V'
     }
 }
