@@ -44,6 +44,12 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         InvalidCsvFormat,
         FftDataCopiedToClipboard,
         UnsterSnapshotsToExit,
+        ReplayNotAvailable,
+        InstrumentComNotAvailable,
+        InstrumentComNotAvailableCancel,
+        F5X5X_NotAvailableForReplay,
+        F54_NotAvailableForReplay,
+        DeviceManagement_DecimationWarning,
         // Keys of the messages the user interface reports (texts in Translation.xml)
         COPY_TO_CLIPBOARD_FAILED,
         FFT_COPY_SUCCESS,
