@@ -31,6 +31,14 @@ namespace Selmetra.TORRAFEN.Common
             return DeviceIdLegacy == DeviceIdLegacy.T190Http;
         }
 
+        /// <summary>
+        /// The Prism reached over USB (serial).
+        /// </summary>
+        public bool IsPrismSerial()
+        {
+            return DeviceIdLegacy == DeviceIdLegacy.SelmetraPrism;
+        }
+
         public string ToJson()
         {
             return JsonConvert.SerializeObject(this);
