@@ -376,7 +376,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 // Placement runs in reverse, so the last wave gets the lowest band. waveIndex
                 // advances only for waves whose data range could be read, which leaves no gaps for
                 // waves that are skipped.
-                foreach (var wave in waveforms.Reverse())
+                foreach (var wave in Enumerable.Reverse(waveforms))
                 {
                     if (wave.GetYDataRange(XAxis, out var waveRange))
                     {
