@@ -2214,6 +2214,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             // AnalyzeMenu
             AnalyzeOverviewCommand = new RelayCommand(AnalyzeOverview);
             AnalyzeWaveformCommand = new RelayCommand(AnalyzeWaveform);
+            AnalyzeFFTCommand = new RelayCommand(AnalyzeFFT);
             // LogMenu
             LogReadingsCommand = new RelayCommand(LogReadings);
             LogWaveformsCommand = new RelayCommand(LogWaveforms);
@@ -3034,6 +3035,22 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 // home resets all of the panes and brings up home.
                 this.Home();
                 WeakReferenceMessenger.Default.Send(new DisplayWarningMsg("InvalidData", ex));
+            }
+        }
+
+        /// <summary>
+        /// The FFT is the analyse view's FFT chart (the older separate FFT screen is gone): the
+        /// waveform view is shown and its FFT turned on as its FFT button does.
+        /// </summary>
+        private void AnalyzeFFT()
+        {
+            AnalyzeWaveform();
+            DeselectAllButtons();
+            AnalyzeFFTForeground = true;
+            if (ViewModelLocator.AnalyzeStatic.AnalyzeVisibility == Visibility.Visible && !ViewModelLocator.AnalyzeStatic.FftEnabled)
+            {
+                ViewModelLocator.AnalyzeStatic.FftEnabled = true;
+                ViewModelLocator.AnalyzeStatic.FftCommand.Execute(null);
             }
         }
 
