@@ -49,7 +49,7 @@ namespace TORRAFEN.Tests
             using (var db = Open(path))
             {
                 var snapshot = new Snapshot { TimeStamp = new DateTime(2024, 5, 6, 7, 8, 9), Title = "motor", Comments = "check", New = true, HasScreen = false, IsReplay = false, Screen = new byte[] { 1, 2, 3 } };
-                snapshot.SetInstrument(new DetectedDeviceInfo());
+                snapshot.SetInstrument(new DetectedDeviceInfo(null, null, DeviceIdLegacy.NULL));
                 snapshot.Setups.Add(new Setup { TimeStamp = DateTime.Now, Description = "setup 1", Number = 1, ContentType = 2, Data = new byte[] { 9, 8, 7 }, InstrumentType = "T190" });
                 var waveform = new Waveform();
                 waveform.Initialize();

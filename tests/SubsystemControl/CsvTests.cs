@@ -70,7 +70,7 @@ namespace TORRAFEN.Tests
         private static Snapshot NewSnapshot(params Waveform[] waveforms)
         {
             var snapshot = new Snapshot { TimeStamp = new DateTime(2024, 5, 6, 7, 8, 9), Title = "csv", New = true, HasScreen = false, IsReplay = false };
-            snapshot.SetInstrument(new DetectedDeviceInfo());
+            snapshot.SetInstrument(new DetectedDeviceInfo(null, null, DeviceIdLegacy.NULL));
             foreach (var waveform in waveforms)
                 snapshot.Waveforms.Add(waveform);
             return snapshot;
