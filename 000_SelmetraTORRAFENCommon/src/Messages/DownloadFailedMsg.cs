@@ -1,7 +1,7 @@
 namespace Selmetra.TORRAFEN.Common.Messages
 {
     /// <summary>
-    /// A download from the instrument failed.
+    /// Sent on the default messenger when a download from the instrument failed.
     /// </summary>
     public class DownloadFailedMsg
     {

@@ -43,6 +43,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         DiskFull,
         InvalidCsvFormat,
         FftDataCopiedToClipboard,
+        UnsterSnapshotsToExit,
         ReplayNotAvailable,
         InstrumentComNotAvailable,
         InstrumentComNotAvailableCancel,
