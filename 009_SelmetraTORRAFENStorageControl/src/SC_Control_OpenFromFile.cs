@@ -8,7 +8,6 @@ namespace Selmetra.TORRAFEN.StorageControl
     using Common.Messages;
     using Common.ProgressMonitoring;
     using DatabaseControl;
-    using DatabaseControl.DatabaseModels;
     using Interfaces;
     using Logger;
     using System;
@@ -20,15 +19,11 @@ namespace Selmetra.TORRAFEN.StorageControl
     using SubsystemControl.Classes;
     using SubsystemControl.Defines;
     using SubsystemControl.Interfaces;
-    using SubsystemControl.Interfaces.SubsystemControl;
     using SubsystemControl.Interfaces.UserInterface;
-    using BuildingBlocks.Communications;
     using BuildingBlocks.EventHandling;
     using BuildingBlocks.Subsystems;
-    using BuildingBlocks.TaskManagement;
     using BuildingBlocks.Translating;
-    using BuildingBlocks.UserInterface;
-    using Microsoft.Toolkit.Mvvm.Messaging;
+    using CommunityToolkit.Mvvm.Messaging;
     using System.Collections.ObjectModel;
     using LoadingResult = Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording.DataTypes.PrismRecordingUtils.LoadingResult;
 
@@ -157,7 +152,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                     Thread.Sleep(100);   // yield to DataAdapter to finish Commits
 
                     // Close progressbar 
-                    controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                    controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                             "StorageControlSubsystem",
                                                             new ParameterEventArgs(new Progress(0, 0, false, false)));
 
@@ -165,7 +160,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             }
 
             //Trigger event the Current Open View may have been changed
-            controlCenter.EventControl.TriggerEvent(EventID.OpenCurrentViewFinishedEvent.ToString(), 
+            controlCenter.EventControl.TriggerEvent(EventID.OpenFromFileReadyEvent.ToString(), 
                                                     "StorageControlSubsystem", 
                                                     null);
 
@@ -241,7 +236,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                 log.Debug("LoadSnapshotFromRecordingFile finished with LR_INVALID. Seems file is invalid");
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
             }
 
@@ -409,7 +404,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                 {
                     controlCenter.MessageControl.ReportMessage(
                         "StorageControlSubsystem",
-                        MessageID.DataFileInvalid.ToString(),
+                        MessageID.InvalidSelmetraViewFile.ToString(),
                         true);
                 }
             }
@@ -417,7 +412,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                         "StorageControlSubsystem",
-                        MessageID.InvalidCsvHeader.ToString(),
+                        MessageID.InvalidCsvFormat.ToString(),
                         true);
             }
             finally
@@ -519,10 +514,10 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
                 //Trigger event the Current Open View may have been changed
-                controlCenter.EventControl.TriggerEvent(EventID.OpenCurrentViewFinishedEvent.ToString(), 
+                controlCenter.EventControl.TriggerEvent(EventID.OpenFromFileReadyEvent.ToString(), 
                                                         "StorageControlSubsystem", 
                                                         null);
             }
@@ -570,7 +565,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
             }
         }
@@ -617,7 +612,7 @@ namespace Selmetra.TORRAFEN.StorageControl
             {
                 controlCenter.MessageControl.ReportMessage(
                     "StorageControlSubsystem",
-                    MessageID.DataFileInvalid.ToString(),
+                    MessageID.InvalidSelmetraViewFile.ToString(),
                     true);
             }
         }
@@ -668,10 +663,10 @@ namespace Selmetra.TORRAFEN.StorageControl
 
             //FOLDER
             string dataFolder = "";
-            // Keeps everything up to and including the last backslash, e.g.
-            // "C:\rec\x\MeterRecord.fvr" gives "C:\rec\x\". Only backslash separators are
-            // recognised.
-            string[] dirs = file.Split('\\');
+            // Keeps everything up to and including the last separator, e.g.
+            // "C:\rec\x\MeterRecord.fvr" gives "C:\rec\x\". A slash (paths under Mono) counts as a
+            // separator too; the folder is rebuilt with backslashes.
+            string[] dirs = file.Split('\\', '/');
             for (int i = 0; i < dirs.Length - 1; i++)
             {
                 dataFolder += dirs[i] + '\\';
@@ -791,7 +786,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         progressStep = 0;
                         // Send events to bring progress bar
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                     }
@@ -813,7 +808,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         meterOverviewFile.LoadOverview();
 
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                     }
@@ -851,7 +846,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             {
                                 progressStep = curr;
                                 ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep, true, false));
-                                controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                                controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                         "StorageControlSubsystem",
                                                                         eventArgs);
                             }
@@ -959,7 +954,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         progressStep = 0;
                         // Send events to bring progress bar
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                     }
@@ -979,7 +974,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         PrismScopeRecordingOverviewFile recordingOverview = new PrismScopeRecordingOverviewFile { DataFolder = dataFolder };
                         recordingOverview.LoadOverview();
                         ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-                        controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                        controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                 "StorageControlSubsystem",
                                                                 eventArgs);
                         log.Debug("SC_Control::LoadSnapshotFromRecordingFile - - scope recordingOverview.LoadOverview() end");
@@ -1014,7 +1009,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             {
                                 progressStep = curr;
                                 ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep, true, false));
-                                controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(),
+                                controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(),
                                                                         "StorageControlSubsystem",
                                                                         eventArgs);
                             }
@@ -1042,7 +1037,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         {
             // Sends the current step, then moves it on, so the next call shows one more.
             ParameterEventArgs eventArgs = new ParameterEventArgs(new Progress(progressSize, progressStep++, true, false));
-            controlCenter.EventControl.TriggerEvent(EventID.UpdateProgressBarEvent.ToString(), "StorageControlSubsystem", eventArgs);
+            controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), "StorageControlSubsystem", eventArgs);
         }
     }
 }
