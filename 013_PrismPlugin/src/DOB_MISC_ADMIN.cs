@@ -16,11 +16,11 @@ namespace PrismPlugin
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref this.status);
-            BinaryUtils.Read(input, ref offset, ref this.filledIndication);
-            BinaryUtils.Read(input, ref offset, ref this.triggerStatus);
-            BinaryUtils.Read(input, ref offset, ref this.triggerSlope);
-            BinaryUtils.Read(input, ref offset, ref this.coupling);
+            BinaryUtils.Read(input, ref offset, out this.status);
+            BinaryUtils.Read(input, ref offset, out this.filledIndication);
+            BinaryUtils.Read(input, ref offset, out this.triggerStatus);
+            BinaryUtils.Read(input, ref offset, out this.triggerSlope);
+            BinaryUtils.Read(input, ref offset, out this.coupling);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace PrismPlugin
             this.sampleAdmin.LoadFromBytes(input, ref offset);
             for (int i = 0; i < 1; i++)
             {
-                BinaryUtils.Read(input, ref offset, ref this.sampleValues[i]);
+                BinaryUtils.Read(input, ref offset, out this.sampleValues[i]);
             }
         }
     }

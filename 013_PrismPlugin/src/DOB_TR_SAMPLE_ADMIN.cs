@@ -21,15 +21,15 @@ namespace PrismPlugin
         /// </summary>
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref this.sampleSize);
-            BinaryUtils.Read(input, ref offset, ref this.sampleType);
-            BinaryUtils.Read(input, ref offset, ref this.maxNrOfSamples);
-            BinaryUtils.Read(input, ref offset, ref this.lastFilledLocation);
-            BinaryUtils.Read(input, ref offset, ref this.priviousFilledLocation);
-            BinaryUtils.Read(input, ref offset, ref this.isRefWave);
-            BinaryUtils.Read(input, ref offset, ref this.nrOfPosOverloadSamples);
-            BinaryUtils.Read(input, ref offset, ref this.nrOfNegOverloadSamples);
-            BinaryUtils.Read(input, ref offset, ref this.writePosition);
+            BinaryUtils.Read(input, ref offset, out this.sampleSize);
+            BinaryUtils.Read(input, ref offset, out this.sampleType);
+            BinaryUtils.Read(input, ref offset, out this.maxNrOfSamples);
+            BinaryUtils.Read(input, ref offset, out this.lastFilledLocation);
+            BinaryUtils.Read(input, ref offset, out this.priviousFilledLocation);
+            BinaryUtils.Read(input, ref offset, out this.isRefWave);
+            BinaryUtils.Read(input, ref offset, out this.nrOfPosOverloadSamples);
+            BinaryUtils.Read(input, ref offset, out this.nrOfNegOverloadSamples);
+            BinaryUtils.Read(input, ref offset, out this.writePosition);
             // miscAdmin is declared first but read last. The read order here, not the declaration
             // order, is what must match the input.
             this.miscAdmin.LoadFromBytes(input, ref offset);

@@ -35,13 +35,13 @@ namespace PrismPlugin
         /// </summary>
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref this.traceType);
-            BinaryUtils.Read(input, ref offset, ref this.channelId);
-            BinaryUtils.Read(input, ref offset, ref this.triggerSource);
-            BinaryUtils.Read(input, ref offset, ref this.horizontalUnit);
-            BinaryUtils.Read(input, ref offset, ref this.verticalUnit);
-            BinaryUtils.Read(input, ref offset, ref this.presentationType);
-            BinaryUtils.Read(input, ref offset, ref this.characteristic);
+            BinaryUtils.Read(input, ref offset, out this.traceType);
+            BinaryUtils.Read(input, ref offset, out this.channelId);
+            BinaryUtils.Read(input, ref offset, out this.triggerSource);
+            BinaryUtils.Read(input, ref offset, out this.horizontalUnit);
+            BinaryUtils.Read(input, ref offset, out this.verticalUnit);
+            BinaryUtils.Read(input, ref offset, out this.presentationType);
+            BinaryUtils.Read(input, ref offset, out this.characteristic);
             // Each nested LoadFromBytes moves the shared offset on. Inserting, removing or
             // reordering any read shifts all later fields and the caller's next read.
             this.horizontalOffset.LoadFromBytes(input, ref offset);
@@ -55,9 +55,9 @@ namespace PrismPlugin
             this.trendLowerScaleValue.LoadFromBytes(input, ref offset);
             this.noiseFloor.LoadFromBytes(input, ref offset);
             this.timeOfLastReset.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref this.nrOfSamplesInGateTime);
-            BinaryUtils.Read(input, ref offset, ref this.gainCorrection);
-            BinaryUtils.Read(input, ref offset, ref this.nrOfHorizontalScalings);
+            BinaryUtils.Read(input, ref offset, out this.nrOfSamplesInGateTime);
+            BinaryUtils.Read(input, ref offset, out this.gainCorrection);
+            BinaryUtils.Read(input, ref offset, out this.nrOfHorizontalScalings);
         }
     }
 }

@@ -6,7 +6,6 @@ using Selmetra.TORRAFEN.BuildingBlocks.Ports;
 using Selmetra.TORRAFEN.DeviceManagement;
 using Selmetra.TORRAFEN.DeviceManagement.Components;
 using Selmetra.TORRAFEN.DeviceManagement.Interfaces;
-using Selmetra.TORRAFEN.DeviceManagement.Pictures;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.KeyLocation;
 using Selmetra.TORRAFEN.SubsystemControl.Interfaces.Plugin;
 using Selmetra.TORRAFEN.UserInterface.ViewModel;

@@ -15,12 +15,12 @@ namespace PrismPlugin
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref underflow);
-            BinaryUtils.Read(input, ref offset, ref exponent);
+            BinaryUtils.Read(input, ref offset, out underflow);
+            BinaryUtils.Read(input, ref offset, out exponent);
             // One byte sits between exponent and mantissa. After 2 + 1 + 1 bytes, mantissa starts
             // at byte 4 of the record, which is 8 bytes in all.
             offset += 1;
-            BinaryUtils.Read(input, ref offset, ref mantissa);
+            BinaryUtils.Read(input, ref offset, out mantissa);
 
 
         }
@@ -39,10 +39,10 @@ namespace PrismPlugin
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref seconds);
-            BinaryUtils.Read(input, ref offset, ref milliseconds);
-            BinaryUtils.Read(input, ref offset, ref microseconds);
-            BinaryUtils.Read(input, ref offset, ref negative);
+            BinaryUtils.Read(input, ref offset, out seconds);
+            BinaryUtils.Read(input, ref offset, out milliseconds);
+            BinaryUtils.Read(input, ref offset, out microseconds);
+            BinaryUtils.Read(input, ref offset, out negative);
             offset += 3;
         }
 
@@ -58,7 +58,7 @@ namespace PrismPlugin
         public void LoadFromBytes(byte[] input, ref int offset)
         {
             value.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref status);
+            BinaryUtils.Read(input, ref offset, out status);
             offset += 1;
 
         }
@@ -78,7 +78,7 @@ namespace PrismPlugin
         public void LoadFromBytes(byte[] input, ref int offset)
         {
             value.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref status);
+            BinaryUtils.Read(input, ref offset, out status);
             timeStamp.LoadFromBytes(input, ref offset);
 
 
@@ -93,8 +93,8 @@ namespace PrismPlugin
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref minSample);
-            BinaryUtils.Read(input, ref offset, ref maxSample);
+            BinaryUtils.Read(input, ref offset, out minSample);
+            BinaryUtils.Read(input, ref offset, out maxSample);
 
         }
 
@@ -119,7 +119,7 @@ namespace PrismPlugin
             string[] tmpFn = fn.Split(new char[] { '\0' });
             if (tmpFn.Length > 0)
                 fn = tmpFn[0];
-            BinaryUtils.Read(input, ref offset, ref fd);
+            BinaryUtils.Read(input, ref offset, out fd);
         }
     }
 
@@ -140,10 +140,10 @@ namespace PrismPlugin
             horizontalScale.LoadFromBytes(input, ref offset);
             verticalOffset.LoadFromBytes(input, ref offset);
             verticalResolution.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref gainCorrection);
-            BinaryUtils.Read(input, ref offset, ref posOLValue);
-            BinaryUtils.Read(input, ref offset, ref negOLValue);
-            BinaryUtils.Read(input, ref offset, ref miscAdminStatus);
+            BinaryUtils.Read(input, ref offset, out gainCorrection);
+            BinaryUtils.Read(input, ref offset, out posOLValue);
+            BinaryUtils.Read(input, ref offset, out negOLValue);
+            BinaryUtils.Read(input, ref offset, out miscAdminStatus);
         }
     }
 
@@ -160,7 +160,7 @@ namespace PrismPlugin
         {
             main.LoadFromBytes(input, ref offset);
             mrTrace.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref stauts);
+            BinaryUtils.Read(input, ref offset, out stauts);
             secMax.LoadFromBytes(input, ref offset);
             secAvg.LoadFromBytes(input, ref offset);
             secMin.LoadFromBytes(input, ref offset);
@@ -187,12 +187,12 @@ namespace PrismPlugin
 
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref channel);
-            BinaryUtils.Read(input, ref offset, ref unit);
-            BinaryUtils.Read(input, ref offset, ref characteristic);
-            BinaryUtils.Read(input, ref offset, ref nrOfHorScalings);
-            BinaryUtils.Read(input, ref offset, ref pack1);
-            BinaryUtils.Read(input, ref offset, ref index);
+            BinaryUtils.Read(input, ref offset, out channel);
+            BinaryUtils.Read(input, ref offset, out unit);
+            BinaryUtils.Read(input, ref offset, out characteristic);
+            BinaryUtils.Read(input, ref offset, out nrOfHorScalings);
+            BinaryUtils.Read(input, ref offset, out pack1);
+            BinaryUtils.Read(input, ref offset, out index);
             time.LoadFromBytes(input, ref offset);
             normalValue.LoadFromBytes(input, ref offset);
             normalMaxValue.LoadFromBytes(input, ref offset);
@@ -201,7 +201,7 @@ namespace PrismPlugin
             offset += 2;
             normalMinValue.LoadFromBytes(input, ref offset);
             offset += 2;
-            BinaryUtils.Read(input, ref offset, ref stauts);
+            BinaryUtils.Read(input, ref offset, out stauts);
             offset += 1;
             mrSample.LoadFromBytes(input, ref offset);
             offset += 2;
@@ -238,30 +238,30 @@ namespace PrismPlugin
         {
             // Read order, not declaration order, follows the wire: eveLoc is declared first but
             // read after eveNum.
-            BinaryUtils.Read(input, ref offset, ref unit);
-            BinaryUtils.Read(input, ref offset, ref characteristic);
+            BinaryUtils.Read(input, ref offset, out unit);
+            BinaryUtils.Read(input, ref offset, out characteristic);
             // With two skipped bytes after unit and characteristic, eveNum starts 4 bytes in.
             offset += 2;
-            BinaryUtils.Read(input, ref offset, ref eveNum);
+            BinaryUtils.Read(input, ref offset, out eveNum);
             // All 1024 locations and all 500 file entries are read whatever eveNum and
             // actRcFileNum say, so the record always has the same size.
             for (int i = 0; i < 1024; i++)
-                BinaryUtils.Read(input, ref offset, ref eveLoc[i]);
+                BinaryUtils.Read(input, ref offset, out eveLoc[i]);
             eveThreshold.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref actRcFileNum);
+            BinaryUtils.Read(input, ref offset, out actRcFileNum);
             for (int i = 0; i < 500; i++)
             {
                 rcFile[i] = new RFM_IF_TYPE();
                 rcFile[i].LoadFromBytes(input, ref offset);
             }
-            BinaryUtils.Read(input, ref offset, ref pack);
-            BinaryUtils.Read(input, ref offset, ref lastDataIndex);
+            BinaryUtils.Read(input, ref offset, out pack);
+            BinaryUtils.Read(input, ref offset, out lastDataIndex);
             beginTime.LoadFromBytes(input, ref offset);
             lastTime.LoadFromBytes(input, ref offset);
             startupTime.LoadFromBytes(input, ref offset);
             intervalF10.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref intervalIndex);
-            BinaryUtils.Read(input, ref offset, ref nrOfHorScalings);
+            BinaryUtils.Read(input, ref offset, out intervalIndex);
+            BinaryUtils.Read(input, ref offset, out nrOfHorScalings);
             offset += 2;
             upScaleValue.LoadFromBytes(input, ref offset);
             lowScaleValue.LoadFromBytes(input, ref offset);
@@ -290,12 +290,12 @@ namespace PrismPlugin
         public void LoadFromBytes(byte[] input, ref int offset)
         {
             BinaryUtils.ReadArray(input, ref offset, ref idhObjectAdmin);
-            BinaryUtils.Read(input, ref offset, ref objectType);
-            BinaryUtils.Read(input, ref offset, ref memoryType);
-            BinaryUtils.Read(input, ref offset, ref objectSize);
-            BinaryUtils.Read(input, ref offset, ref modificationStatus);
-            BinaryUtils.Read(input, ref offset, ref segmentCount);
-            BinaryUtils.Read(input, ref offset, ref segmentWriteTicks);
+            BinaryUtils.Read(input, ref offset, out objectType);
+            BinaryUtils.Read(input, ref offset, out memoryType);
+            BinaryUtils.Read(input, ref offset, out objectSize);
+            BinaryUtils.Read(input, ref offset, out modificationStatus);
+            BinaryUtils.Read(input, ref offset, out segmentCount);
+            BinaryUtils.Read(input, ref offset, out segmentWriteTicks);
             timeOfLastUpdate.LoadFromBytes(input, ref offset);
             localStartupTime.LoadFromBytes(input, ref offset);
         }

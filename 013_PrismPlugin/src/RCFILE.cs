@@ -16,7 +16,7 @@ namespace PrismPlugin
         public void LoadFromBytes(byte[] input, ref int offset)
         {
             BinaryUtils.ReadArray(input, ref offset, ref this.fileName);
-            BinaryUtils.Read(input, ref offset, ref this.samNum);
+            BinaryUtils.Read(input, ref offset, out this.samNum);
             this.timeStart.LoadFromBytes(input, ref offset);
             this.timeEnd.LoadFromBytes(input, ref offset);
         }

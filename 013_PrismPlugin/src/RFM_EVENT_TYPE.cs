@@ -15,12 +15,12 @@ namespace PrismPlugin
         /// </summary>
         public void LoadFromBytes(byte[] input, ref int offset)
         {
-            BinaryUtils.Read(input, ref offset, ref this.len);
+            BinaryUtils.Read(input, ref offset, out this.len);
             for (int i = 0; i < 3; i++)
             {
-                BinaryUtils.Read(input, ref offset, ref this.pack1[i]);
+                BinaryUtils.Read(input, ref offset, out this.pack1[i]);
             }
-            BinaryUtils.Read(input, ref offset, ref this.begin);
+            BinaryUtils.Read(input, ref offset, out this.begin);
 
 
         }

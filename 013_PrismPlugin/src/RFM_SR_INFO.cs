@@ -38,17 +38,17 @@ namespace PrismPlugin
                 }
                 this.eveLoc[i].LoadFromBytes(input, ref offset);
             }
-            BinaryUtils.Read(input, ref offset, ref this.eveNum);
-            BinaryUtils.Read(input, ref offset, ref this.eveSumNum);
-            BinaryUtils.Read(input, ref offset, ref this.actRcFileNum);
+            BinaryUtils.Read(input, ref offset, out this.eveNum);
+            BinaryUtils.Read(input, ref offset, out this.eveSumNum);
+            BinaryUtils.Read(input, ref offset, out this.actRcFileNum);
             // The three pack1 words sit between actRcFileNum and totalSamNum and must be read to
             // keep later fields aligned.
             for(int i=0;i< 3;i++)
             {
-                BinaryUtils.Read(input, ref offset, ref this.pack1[i]);
+                BinaryUtils.Read(input, ref offset, out this.pack1[i]);
             }
 
-            BinaryUtils.Read(input, ref offset, ref this.totalSamNum);
+            BinaryUtils.Read(input, ref offset, out this.totalSamNum);
             
             for(int i=0;i< 500;i++)
             {
@@ -60,10 +60,10 @@ namespace PrismPlugin
             }
             this.beginTime.LoadFromBytes(input, ref offset);
             this.endTime.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref this.overSampleFactor);
+            BinaryUtils.Read(input, ref offset, out this.overSampleFactor);
             this.timeBaseAllIn1.LoadFromBytes(input, ref offset);
-            BinaryUtils.Read(input, ref offset, ref this.calZero);
-            BinaryUtils.Read(input, ref offset, ref this.realZero);
+            BinaryUtils.Read(input, ref offset, out this.calZero);
+            BinaryUtils.Read(input, ref offset, out this.realZero);
 
 
             // The trace header and its ten pairs follow the zero values directly.

@@ -57,6 +57,40 @@ namespace PrismPlugin
         TriggerAcquisition = 1038,
         WriteDate = 1039,
         WriteTime = 1040,
+        QueryDriveInfo = 1041,
+
+        // The command texts SelmetraPrismProtocol keys its command table by, under the ids the
+        // device sends (the table and the device must agree on the id of every command).
+        HO = Hold,
+        MD = CplFullModeScreen,
+        MS = ProgramWaveFormBlock,
+        KY = KeyPress,
+        AT = ArmTrigger,
+        CV = CplVersion,
+        ID = Identification,
+        IS = InstrumentStatus,
+        QM = QueryMeasurement,
+        QI = QueryInstrument,
+        RP = QueryActiveReplayScreenCount,
+        PP = SetActiveReplayScreen,
+        QV = QueryValue,
+        QW = QueryWaveformAdmin,
+        QW20 = QueryWaveformData,
+        QP = QueryPrintData,
+        QS = QueryActiveSetup,
+        QSv = QueryStoredSetup,
+        MAD = ProceedBlock,
+        SO = SwitchOn,
+        sh1200 = SpeedUp1,
+        sh19200 = SpeedUp,
+        PC = SetPortSpeed,
+        RS = RecallSetup,
+        SS = SaveSetup,
+        PS = ProgramSetupPrepare,
+        FF = ProgramSetupBlock,
+        PW = ProgramWaveFormPrepare,
+        NULL = Ping,
+        QD = QueryDriveInfo,
     }
 
     /// <summary>
@@ -102,5 +136,6 @@ namespace PrismPlugin
         BlockFixedLength = 4, //#1000
         BlockFixedLength1 = 5, //#320,240 -> needed for Saving snapshot   -----hack!!!!
         BlockDirty = 6,        //Bi`ý6ÌS±×¾'¥^»O^?\\õ
+        QdData = 7,            //data between the status terminator and the next terminator
     }
 }

@@ -20,6 +20,7 @@ using Selmetra.BuildingBlocks.Report;
 using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.DeviceDriver.FrameHandling;
 using Selmetra.TORRAFEN.DatabaseControl;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 
 namespace PrismPlugin
 {
@@ -114,7 +115,7 @@ namespace PrismPlugin
 
         /// <summary>
         /// With retry set, the ping is repeated once, but only when the first answer is
-        /// ACK_UNKNOWNCOMMAND. Any other non-OK answer or an exception returns false at once.
+        /// NotAcknowledge. Any other non-OK answer or an exception returns false at once.
         /// </summary>
         public bool IsConnected(bool retry)
         {
@@ -130,9 +131,9 @@ namespace PrismPlugin
                     {
                         response = HandleCommand(new CommandFrame(Commands.PING));
                     }
-                    while ((response == TAcknowledgeType.ACK_UNKNOWNCOMMAND) && (retries-- > 0));
+                    while ((response == TAcknowledgeType.NotAcknowledge) && (retries-- > 0));
 
-                    if (response == TAcknowledgeType.ACK_OK)
+                    if (response == TAcknowledgeType.Acknowledge)
                     {
                         log.Debug("device connected, ping succeeded");
                         return true;
@@ -196,7 +197,7 @@ namespace PrismPlugin
                     responseData = null;
                     TAcknowledgeType response = HandleCommand(new CommandFrame(Commands.IDENTIFICATION));
 
-                    if (response == TAcknowledgeType.ACK_OK)
+                    if (response == TAcknowledgeType.Acknowledge)
                     {
                         if (responseData != null)
                         {
@@ -299,7 +300,7 @@ namespace PrismPlugin
 
                     TAcknowledgeType response = HandleCommand(new CommandFrame(Commands.QUERY_MEASUREMENT));
 
-                    if (response == TAcknowledgeType.ACK_OK)
+                    if (response == TAcknowledgeType.Acknowledge)
                     {
                         if (responseData != null)
                         {
@@ -432,7 +433,7 @@ namespace PrismPlugin
 					// The drive is queried with the argument "0", and its entries are parsed as
 					// internal, so their ids get no 1000 offset. A non-OK reply still returns
 					// true, with zero setups.
-					if (HandleCommand(new CommandFrame(Commands.QUERY_DRIVE_INFO, new Object[] { externalMemory })) == TAcknowledgeType.ACK_OK)
+					if (HandleCommand(new CommandFrame(Commands.QUERY_DRIVE_INFO, new Object[] { externalMemory })) == TAcknowledgeType.Acknowledge)
 					{
 						String responseStr = Encoding.UTF8.GetString(responseData);
 
@@ -472,11 +473,11 @@ namespace PrismPlugin
                     UpdateUIProgressBar(updateId, updateStep, true);
                     // Channel A trace info comes from the first of the three waveforms that
                     // answers, using headers only. No other channel is filled in.
-                    if (GetActiveWaveform(SelmetraWaveformID.RMS1_A, out waveformInfo, true))
+                    if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveformInfo, true))
 						info.ChannelA = waveformInfo.TraceInfo; 
-					else if (GetActiveWaveform(SelmetraWaveformID.RMS1_A_PERSISTENCE, out waveformInfo, true))
+					else if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveformInfo, true))
 						info.ChannelA = waveformInfo.TraceInfo; 
-					else if (GetActiveWaveform(SelmetraWaveformID.CURRENT1_A, out waveformInfo, true))
+					else if (GetActiveWaveform(SelmetraWaveformID.ReferenceTraceA, out waveformInfo, true))
 						info.ChannelA = waveformInfo.TraceInfo; 
 				    UpdateUIProgressBar(updateId, updateStep++, true);
 
@@ -555,42 +556,42 @@ namespace PrismPlugin
 
                             SelmetraWaveform waveform = null;
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_A, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformA", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_A_PERSISTENCE, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformAPersistence", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_B, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformB", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_B_PERSISTENCE, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformBPersistence", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_C, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformC", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_C_PERSISTENCE, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformCPersistence", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_D, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformD", waveform);
                             }
 
-                            if (GetActiveWaveform(SelmetraWaveformID.RMS1_D_PERSISTENCE, out waveform))
+                            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out waveform))
                             {
                                 dataCollector.AddDataValue("WaveformDPersistence", waveform);
                             }
@@ -886,7 +887,7 @@ namespace PrismPlugin
 
                     TAcknowledgeType response = HandleCommand(new CommandFrame(Commands.QUERY_MEASUREMENT, new Object[] { buffer }));
 
-                    if (response == TAcknowledgeType.ACK_OK)
+                    if (response == TAcknowledgeType.Acknowledge)
                     {
                         if (responseData != null)
                         {
@@ -1052,7 +1053,7 @@ namespace PrismPlugin
                 byte[] keyCode = Encoding.UTF8.GetBytes(keyStr);
                 TAcknowledgeType response = HandleCommand(new CommandFrame(Commands.KEY_PRESS, new Object[] { keyCode }));
 
-                result = (response == TAcknowledgeType.ACK_OK);
+                result = (response == TAcknowledgeType.Acknowledge);
                 if (result == false)
                 {
 					if (!cancelled)
@@ -1086,7 +1087,7 @@ namespace PrismPlugin
         /// <summary>
         /// Every command in this class goes through this override, so a timeout or error from any
         /// request resets the protocol before the next request is sent. Other acknowledge values,
-        /// including ACK_UNKNOWNCOMMAND, leave the protocol untouched; callers treat that value as
+        /// including NotAcknowledge, leave the protocol untouched; callers treat that value as
         /// "not available" or retry it.
         /// </summary>
         public override TAcknowledgeType HandleCommand(CommandFrame command)
@@ -1094,7 +1095,7 @@ namespace PrismPlugin
             Assert.NotNull(command, "Command not specified");
 
 			TAcknowledgeType response = base.HandleCommand(command);
-            if (response == TAcknowledgeType.ACK_TIMEOUT || response == TAcknowledgeType.ACK_ERROR)
+            if (response == TAcknowledgeType.TimeOut || response == TAcknowledgeType.Error)
             {
                 protocol.Reset();
             }
@@ -1396,10 +1397,10 @@ namespace PrismPlugin
             lastBlock = false;
             //If we do the request very quickly we can get a dodgy ACK to it. To solve this we ignore the ACK_UNKNOWN command and retry
             TAcknowledgeType response = HandleCommand(new CommandFrame(1023));
-            if (response == TAcknowledgeType.ACK_UNKNOWNCOMMAND)
+            if (response == TAcknowledgeType.NotAcknowledge)
                 response = HandleCommand(new CommandFrame(1023));
 
-            if (response == TAcknowledgeType.ACK_OK)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 // The protocol is reset after every successful screen read, not only after a
                 // timeout or error as HandleCommand does.
@@ -1462,7 +1463,7 @@ namespace PrismPlugin
 
             log.Debug("GetActiveSetup");
             TAcknowledgeType response = HandleCommand(new CommandFrame(Commands.QUERY_SETUP, new Object[] { buffer }));
-            if (response == TAcknowledgeType.ACK_OK)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -1479,9 +1480,9 @@ namespace PrismPlugin
             }
             else if(!cancelled)
             {				
-				// Any non-OK reply other than ACK_UNKNOWNCOMMAND fails this assertion.
-				// ACK_UNKNOWNCOMMAND itself just means no setup is available.
-				Assert.IsTrue(response == TAcknowledgeType.ACK_UNKNOWNCOMMAND, "Failed to get active setup :: unexpected response");
+				// Any non-OK reply other than NotAcknowledge fails this assertion.
+				// NotAcknowledge itself just means no setup is available.
+				Assert.IsTrue(response == TAcknowledgeType.NotAcknowledge, "Failed to get active setup :: unexpected response");
 				log.Debug("Unable to get active setup :: setup not available");
             }
 
@@ -1513,15 +1514,15 @@ namespace PrismPlugin
             // are handled by OnQueryWaveform, so the header must be copied out of responseData
             // before the second request.
             TAcknowledgeType response = HandleCommand(new CommandFrame(1027, new Object[] { buffer1, buffer2 }));
-            // An ACK_UNKNOWNCOMMAND reply to the header request is taken to mean the channel is
+            // An NotAcknowledge reply to the header request is taken to mean the channel is
             // disabled. It returns false without an assertion and is remembered in
             // channelDisabled.
-            channelDisabled = (response == TAcknowledgeType.ACK_UNKNOWNCOMMAND);
+            channelDisabled = (response == TAcknowledgeType.NotAcknowledge);
 
             if (channelDisabled) return false;
 
             log.Information(String.Format("GetActiveWaveform. Response: {0}******************************", response));
-            if (response == TAcknowledgeType.ACK_OK)
+            if (response == TAcknowledgeType.Acknowledge)
             {
                 header = responseData;
                 // Cleared so that, if the value request returns no payload, values stays null
@@ -1535,7 +1536,7 @@ namespace PrismPlugin
                     if (!headerOnly)
                     {
                         response = HandleCommand(new CommandFrame(1028, new Object[] { buffer1, buffer3 }));
-                        if (response == TAcknowledgeType.ACK_OK)
+                        if (response == TAcknowledgeType.Acknowledge)
                             values = responseData;
                         else if(!cancelled)
 							throw new SmartException("Failed to get active waveform data :: invalid command response", this);
@@ -1549,7 +1550,7 @@ namespace PrismPlugin
             }
             else if(!cancelled)
             {
-				Assert.IsTrue(response == TAcknowledgeType.ACK_UNKNOWNCOMMAND, "Failed to get active waveform :: unexpected response");
+				Assert.IsTrue(response == TAcknowledgeType.NotAcknowledge, "Failed to get active waveform :: unexpected response");
 				log.Debug(String.Format("Unable to get active waveform header :: waveform not available '{0}'", waveformId));
             }
 
@@ -1598,28 +1599,28 @@ namespace PrismPlugin
 
                             // Each trend trace is read only when its reading is enabled. A
                             // disabled reading costs one setting query and no waveform request.
-                            if (ReadingEnabled(0) && (GetActiveWaveform(SelmetraWaveformID.RMS2_A_TREND, out waveform, false)))
+                            if (ReadingEnabled(0) && (GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingA, out waveform, false)))
                             {
                                 dataCollector.AddDataValue("TrendTraceReading1", waveform);
                             }
 
                             UpdateUIProgressBar(6, 3, true);
 
-                            if (ReadingEnabled(1) && (GetActiveWaveform(SelmetraWaveformID.RMS2_B_TREND, out waveform, false)))
+                            if (ReadingEnabled(1) && (GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingB, out waveform, false)))
                             {
                                 dataCollector.AddDataValue("TrendTraceReading2", waveform);
                             }
 
                             UpdateUIProgressBar(6, 4, true);
 
-                            if (ReadingEnabled(2) && (GetActiveWaveform(SelmetraWaveformID.RMS2_C_TREND, out waveform, false)))
+                            if (ReadingEnabled(2) && (GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingC, out waveform, false)))
                             {
                                 dataCollector.AddDataValue("TrendTraceReading3", waveform);
                             }
 
                             UpdateUIProgressBar(6, 5, true);
 
-                            if (ReadingEnabled(3) && (GetActiveWaveform(SelmetraWaveformID.RMS2_D_TREND, out waveform, false)))
+                            if (ReadingEnabled(3) && (GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingD, out waveform, false)))
                             {
                                 dataCollector.AddDataValue("TrendTraceReadingD", waveform);
                             }
@@ -1666,49 +1667,49 @@ namespace PrismPlugin
 
             SelmetraWaveform waveform = null;
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_A, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformA", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_A_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformAPersistence", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_B, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformB", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_B_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformBPersistence", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_C, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformC", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_C_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformCPersistence", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_D, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformD", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_D_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformDPersistence", waveform);
                 snapShotInfo.TimeStamp.Add(waveform);
@@ -1746,42 +1747,42 @@ namespace PrismPlugin
 
             SelmetraWaveform waveform = null;
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_A, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformA", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_A_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformAPersistence", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_B, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformB", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_B_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformBPersistence", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_C, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformC", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_C_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformCPersistence", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_D, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformD", waveform);
             }
 
-            if (GetActiveWaveform(SelmetraWaveformID.RMS1_D_PERSISTENCE, out waveform, false))
+            if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out waveform, false))
             {
                 dataCollector.AddDataValue("WaveformDPersistence", waveform);
             }
@@ -1811,7 +1812,7 @@ namespace PrismPlugin
             // Numbers of 0 or less throw, and this exception is not caught here.
             if (setupNumber > 0)
             {
-                if (HandleCommand(new CommandFrame(Commands.QUERY_INTERNAL_SETUP, new Object[] { setupNumberStr })) == TAcknowledgeType.ACK_OK)
+                if (HandleCommand(new CommandFrame(Commands.QUERY_INTERNAL_SETUP, new Object[] { setupNumberStr })) == TAcknowledgeType.Acknowledge)
                 {
                     if (responseData != null)
                     {
@@ -1851,7 +1852,7 @@ namespace PrismPlugin
             byte[] setupNumberStr = Encoding.UTF8.GetBytes(buffer);
 
             log.Debug(String.Format("RecallSetup({0})", setupNumber));
-            if (HandleCommand(new CommandFrame(Commands.REQ_LOAD_CONFIGURATION, new Object[] { setupNumberStr })) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.REQ_LOAD_CONFIGURATION, new Object[] { setupNumberStr })) == TAcknowledgeType.Acknowledge)
             {
                 result = true;
             }
@@ -1924,7 +1925,7 @@ namespace PrismPlugin
                 {
                     SelmetraWaveform waveform = null;
 
-                    if (GetActiveWaveform(SelmetraWaveformID.RMS1_A, out waveform))
+                    if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveform))
                     {
                         dataCollector.AddDataValue("WaveformA", waveform);
                         // The setup and screen take the channel A waveform's time stamp, so the
@@ -1942,7 +1943,7 @@ namespace PrismPlugin
 
                     if (!cancelled)
                     {
-                        if (GetActiveWaveform(SelmetraWaveformID.RMS1_B, out waveform))
+                        if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform))
                         {
                             dataCollector.AddDataValue("WaveformB", waveform);
                             retrievedCount++;
@@ -1982,7 +1983,7 @@ namespace PrismPlugin
 
             log.Debug("GetReplaySnapShotCount()");
             responseData = null;
-            if (HandleCommand(new CommandFrame(Commands.REQ_ACTIVE_REPLAY_FRAME_COUNT)) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.REQ_ACTIVE_REPLAY_FRAME_COUNT)) == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -2057,42 +2058,42 @@ namespace PrismPlugin
 
 				SelmetraWaveform waveform = null;
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_A, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformA", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_A_PERSISTENCE, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformAPersistence", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_B, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformB", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_B_PERSISTENCE, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformBPersistence", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_C, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformC", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_C_PERSISTENCE, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformCPersistence", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_D, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformD", waveform);
 				}
 
-				if (GetActiveWaveform(SelmetraWaveformID.RMS1_D_PERSISTENCE, out waveform))
+				if (GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out waveform))
 				{
 					dataCollector.AddDataValue("WaveformDPersistence", waveform);
 				}
@@ -2140,7 +2141,7 @@ namespace PrismPlugin
 
             log.Debug(String.Format("SetActiveReplaySnapShot({0})", snapShotNumber));
             responseData = null;
-            if (HandleCommand(new CommandFrame(Commands.SET_ACTIVE_REPLAY_FRAME, new Object[] { str })) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.SET_ACTIVE_REPLAY_FRAME, new Object[] { str })) == TAcknowledgeType.Acknowledge)
             {	
                 result = true;
             }
@@ -2165,7 +2166,7 @@ namespace PrismPlugin
             byte[] buffer2 = { (byte)'V' };
 
             log.Debug(String.Format("PrepareDeviceForReferenceTrace({0})", waveformId));
-            if (HandleCommand(new CommandFrame(Commands.REQ_PROG_WAVEFORM_PREP, new Object[] { buffer1, buffer2 })) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.REQ_PROG_WAVEFORM_PREP, new Object[] { buffer1, buffer2 })) == TAcknowledgeType.Acknowledge)
             {
                 result = true;
             }
@@ -2188,7 +2189,7 @@ namespace PrismPlugin
             byte[] setupStr = Encoding.UTF8.GetBytes(setup);
 
             log.Debug("PrepareDeviceForProgrammingSetup");
-            if (HandleCommand(new CommandFrame(Commands.REQ_PROG_SETUP_PREP, new Object[] { setupStr })) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.REQ_PROG_SETUP_PREP, new Object[] { setupStr })) == TAcknowledgeType.Acknowledge)
             {
                 result = true;
             }
@@ -2215,7 +2216,7 @@ namespace PrismPlugin
                 commandData.PushArray(setup.ValueBlock);
                 TAcknowledgeType response = HandleCommand(new CommandFrame(Commands.PROG_SETUP_BLOCK, new Object[] { commandData.PopArray() }));
 
-                result = (response == TAcknowledgeType.ACK_OK);
+                result = (response == TAcknowledgeType.Acknowledge);
                 if (result == true)
                 {
                     log.Debug("ProgramActiveSetup " + setup.Description + " successful");
@@ -2248,7 +2249,7 @@ namespace PrismPlugin
             byte[] setupNumberStr = Encoding.UTF8.GetBytes(strValue);
 
             log.Debug(String.Format("SaveActiveSetup {0}", setupNumber));
-            return HandleCommand(new CommandFrame(1036, new Object[] { setupNumberStr })) == TAcknowledgeType.ACK_OK;
+            return HandleCommand(new CommandFrame(1036, new Object[] { setupNumberStr })) == TAcknowledgeType.Acknowledge;
         }
 
         private bool GetSettingValue(SelmetraSettingID settingId, int subSettingId, out int value)
@@ -2268,7 +2269,7 @@ namespace PrismPlugin
             byte[] buffer2 = Encoding.UTF8.GetBytes(subSettingIdStr);
             String valueString = string.Empty;
 
-            if (HandleCommand(new CommandFrame(1026, new Object[] { buffer1, buffer2 })) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(1026, new Object[] { buffer1, buffer2 })) == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -2345,7 +2346,7 @@ namespace PrismPlugin
             byte[] buffer = Encoding.UTF8.GetBytes(propetyIdStr);
             String valueString = string.Empty;
 
-            if (HandleCommand(new CommandFrame(Commands.QUERY_INSTRUMENT, new Object[] { buffer })) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.QUERY_INSTRUMENT, new Object[] { buffer })) == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -2435,7 +2436,7 @@ namespace PrismPlugin
 
             bool result = false;
 
-            if (HandleCommand(new CommandFrame(1001)) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(1001)) == TAcknowledgeType.Acknowledge)
             {
                 result = true;
                 instrumentHeld = false;
@@ -2457,7 +2458,7 @@ namespace PrismPlugin
             // whatever the flag says.
             if (instrumentHeld)
             {
-                if (HandleCommand(new CommandFrame(1001)) == TAcknowledgeType.ACK_OK)
+                if (HandleCommand(new CommandFrame(1001)) == TAcknowledgeType.Acknowledge)
                 {
                     result = true;
                     instrumentHeld = false;
@@ -2476,7 +2477,7 @@ namespace PrismPlugin
 
             bool result = false;
 
-            if (HandleCommand(new CommandFrame(Commands.INSTRUMENT_STATUS)) == TAcknowledgeType.ACK_OK)
+            if (HandleCommand(new CommandFrame(Commands.INSTRUMENT_STATUS)) == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -2492,7 +2493,7 @@ namespace PrismPlugin
 
                     if (!instrumentHeld)
                     {
-                        if (HandleCommand(new CommandFrame(1010)) == TAcknowledgeType.ACK_OK)
+                        if (HandleCommand(new CommandFrame(1010)) == TAcknowledgeType.Acknowledge)
                         {
                             instrumentHeld = true;
                             result = true;

@@ -10,6 +10,7 @@ using Selmetra.TORRAFEN.BuildingBlocks.Subsystems;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.Common.ProgressMonitoring;
 using Selmetra.TORRAFEN.DatabaseControl;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
 using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.DeviceDriver.FrameHandling;
 using Selmetra.TORRAFEN.DeviceDriver.ProtocolHandling;
@@ -110,7 +111,7 @@ namespace PrismPlugin
 				@params
 			});
 			TAcknowledgeType radio = this.HandleCommand(command);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				allInOneData = this.responseData;
 				this.responseData = null;
@@ -126,8 +127,8 @@ namespace PrismPlugin
 		/// </summary>
 		public SelmetraPrismWaveForm ExtractWaveForm(byte[] binaryBlock, ref int offset, DateTime timeStamp, bool channelA = true)
 		{
-			SelmetraPrismWaveForm selmetraWav = new SelmetraPrismWaveForm(channelA ? SelmetraWaveformID.A : SelmetraWaveformID.B);
-			SelmetraWaveformID waveId = channelA ? SelmetraWaveformID.A : SelmetraWaveformID.B;
+			SelmetraPrismWaveForm selmetraWav = new SelmetraPrismWaveForm(channelA ? SelmetraWaveformID.ScopeTraceA : SelmetraWaveformID.ScopeTraceB);
+			SelmetraWaveformID waveId = channelA ? SelmetraWaveformID.ScopeTraceA : SelmetraWaveformID.ScopeTraceB;
 			this.log.Debug(string.Format("SelmetraWPrismDevice::ExtractWaveForm - going extract data from {0} binaryBlock.Length={1}. Initial offset is {2}", waveId, binaryBlock.Length, offset));
 			if (!selmetraWav.DecodeAdminAndSamplesData(binaryBlock, ref offset, timeStamp))
 			{
@@ -150,13 +151,13 @@ namespace PrismPlugin
 			try
 			{
 				this.responseData = null;
-				if (this.log.IsEnabled(LogEventLevel.debug))
+				if (this.log.IsEnabled(LogEventLevel.Debug))
 				{
 					this.log.Debug("SendTriggerCommand");
 				}
 				CommandFrame commandFrame = new CommandFrame(50L, new object[0]);
 				TAcknowledgeType radio = this.HandleCommand(commandFrame);
-				if (radio != TAcknowledgeType.Acknowledged)
+				if (radio != TAcknowledgeType.Acknowledge)
 				{
 					result = false;
 				}
@@ -164,7 +165,7 @@ namespace PrismPlugin
 				{
 					commandFrame = new CommandFrame(51L, new object[0]);
 					radio = this.HandleCommand(commandFrame);
-					if (radio != TAcknowledgeType.Acknowledged)
+					if (radio != TAcknowledgeType.Acknowledge)
 					{
 						result = false;
 					}
@@ -200,7 +201,7 @@ namespace PrismPlugin
 
 		public void SwitchOn()
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("SwitchOn");
 			}
@@ -236,7 +237,7 @@ namespace PrismPlugin
 						this.responseData = null;
 						CommandFrame commandFrame = new CommandFrame(1011L, new object[0]);
 						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledged)
+						if (radio == TAcknowledgeType.Acknowledge)
 						{
 							if (this.responseData != null)
 							{
@@ -299,7 +300,7 @@ namespace PrismPlugin
 			}
 			bool result = false;
 			instrumentMode = SelmetraInstrumentModeID.Unknown;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetInstrumentMode");
 			}
@@ -309,14 +310,14 @@ namespace PrismPlugin
 				{
 					int temp = 0;
 					this.responseData = null;
-					if (this.log.IsEnabled(LogEventLevel.debug))
+					if (this.log.IsEnabled(LogEventLevel.Debug))
 					{
 						this.log.Debug("GetInstrumentMode()");
 					}
 					if (this.GetInstrumentProperty(SelmetraPropertyID.InstrumentMode, out temp) && this.responseData != null)
 					{
 						instrumentMode = (SelmetraInstrumentModeID)temp;
-						if (this.log.IsEnabled(LogEventLevel.debug))
+						if (this.log.IsEnabled(LogEventLevel.Debug))
 						{
 							this.log.Debug(string.Format("Selmetra Instrument Mode : {0}", instrumentMode));
 						}
@@ -332,7 +333,7 @@ namespace PrismPlugin
 			this.cancelled = false;
 			bool result = false;
 			info = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetMeasurementInfo");
 			}
@@ -348,7 +349,7 @@ namespace PrismPlugin
 						};
 						CommandFrame commandFrame = new CommandFrame(57L, new object[0]);
 						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledged)
+						if (radio == TAcknowledgeType.Acknowledge)
 						{
 							char[] delimiterChars = new char[]
 							{
@@ -436,7 +437,7 @@ namespace PrismPlugin
 			this.cancelled = false;
 			bool result = false;
 			info = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetSetupInfo");
 			}
@@ -458,7 +459,7 @@ namespace PrismPlugin
 							dataBlock
 						});
 						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledged)
+						if (radio == TAcknowledgeType.Acknowledge)
 						{
 							Encoding.UTF8.GetString(this.responseData);
 						}
@@ -467,7 +468,7 @@ namespace PrismPlugin
 							storageParam
 						});
 						radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledged)
+						if (radio == TAcknowledgeType.Acknowledge)
 						{
 							Encoding.UTF8.GetString(this.responseData);
 						}
@@ -489,7 +490,7 @@ namespace PrismPlugin
 			this.cancelled = false;
 			bool result = false;
 			info = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetChannelInfo");
 			}
@@ -509,7 +510,7 @@ namespace PrismPlugin
 						// false, so ChannelB stays unset.
 						if (this.ChannelEnabled(0))
 						{
-							wav = new SelmetraPrismWaveForm(SelmetraWaveformID.A);
+							wav = new SelmetraPrismWaveForm(SelmetraWaveformID.ScopeTraceA);
 							TraceInfoType trace = new TraceInfoType
 							{
 								TimeStamp = DateTime.Now
@@ -518,7 +519,7 @@ namespace PrismPlugin
 							info.ChannelA = wav.TraceInfo;
 						}
 						this.UpdateUIProgressBar(totalSteps, actualStep++, true);
-						if (this.ChannelEnabled(1) && this.GetActiveWaveform(SelmetraWaveformID.B, out wav, true))
+						if (this.ChannelEnabled(1) && this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out wav, true))
 						{
 							info.ChannelB = wav.TraceInfo;
 						}
@@ -541,7 +542,7 @@ namespace PrismPlugin
 		{
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("StartWaveformLogging");
 			}
@@ -590,35 +591,35 @@ namespace PrismPlugin
 									capture.TimeStamp.Add(screen);
 									capture.TimeStamp.Add(setup);
 									SelmetraWaveform wav = null;
-									if (this.GetActiveWaveform(SelmetraWaveformID.A, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformA", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceA, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformAPersistence", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.B, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformB", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceB, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformBPersistence", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.C, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformC", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceC, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformCPersistence", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.D, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformD", wav);
 									}
-									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceD, out wav, false))
+									if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out wav, false))
 									{
 										this.dataCollector.AddDataValue("WaveformDPersistence", wav);
 									}
@@ -643,7 +644,7 @@ namespace PrismPlugin
 		{
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("StartDataLogging");
 			}
@@ -707,7 +708,7 @@ namespace PrismPlugin
 		{
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadActiveSnapshot");
 			}
@@ -751,7 +752,7 @@ namespace PrismPlugin
 		{
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadReplaySnapshot");
 			}
@@ -791,7 +792,7 @@ namespace PrismPlugin
 		{
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadStoredSnapshot");
 			}
@@ -860,7 +861,7 @@ namespace PrismPlugin
 		public bool DownloadWaveformLoggingSnapshot(int index, int count)
 		{
 			this.cancelled = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadWaveformLoggingSnapshot");
 			}
@@ -889,7 +890,7 @@ namespace PrismPlugin
 			this.cancelled = false;
 			bool result = false;
 			readingValue = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadValues");
 			}
@@ -905,7 +906,7 @@ namespace PrismPlugin
 						Encoding.UTF8.GetBytes(text);
 						CommandFrame commandFrame = new CommandFrame(57L, new object[0]);
 						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledged)
+						if (radio == TAcknowledgeType.Acknowledge)
 						{
 							if (this.responseData != null)
 							{
@@ -980,7 +981,7 @@ namespace PrismPlugin
 			this.cancelled = false;
 			bool result = false;
 			screen = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadActiveScreen");
 			}
@@ -1011,7 +1012,7 @@ namespace PrismPlugin
 		{
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("UploadSetup {0}", setupNumber));
 			}
@@ -1114,7 +1115,7 @@ namespace PrismPlugin
 			Assert.IsTrue(keyId != SelmetraKeyID.None, "KeyId invalid");
 			this.cancelled = false;
 			bool result = false;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("UploadKeyPress " + keyId.ToString());
 			}
@@ -1133,10 +1134,10 @@ namespace PrismPlugin
 							keyCode
 						});
 						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						result = (radio == TAcknowledgeType.Acknowledged);
+						result = (radio == TAcknowledgeType.Acknowledge);
 						if (result)
 						{
-							if (this.log.IsEnabled(LogEventLevel.debug))
+							if (this.log.IsEnabled(LogEventLevel.Debug))
 							{
 								this.log.Debug("UploadKeyPress " + keyId.ToString() + " failed :: invalid command response " + radio.ToString());
 							}
@@ -1156,7 +1157,7 @@ namespace PrismPlugin
 		/// </summary>
 		public void ChangeSpeed(int idx)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("ChangeSpeed");
 			}
@@ -1179,14 +1180,14 @@ namespace PrismPlugin
 		}
 
 		/// <summary>
-		/// Any NotOperational or Busy reply resets the protocol, so the next command starts from a
+		/// Any Error or TimeOut reply resets the protocol, so the next command starts from a
 		/// clean protocol state. The original result is still returned to the caller.
 		/// </summary>
 		public override TAcknowledgeType HandleCommand(CommandFrame command)
 		{
 			Assert.NotNull(command, "Command not specified");
 			TAcknowledgeType result = base.HandleCommand(command);
-			if (result == TAcknowledgeType.NotOperational || result == TAcknowledgeType.Busy)
+			if (result == TAcknowledgeType.Error || result == TAcknowledgeType.TimeOut)
 			{
 				this.protocol.Reset();
 			}
@@ -1195,7 +1196,7 @@ namespace PrismPlugin
 
 		public bool OnAck(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnAck");
 			}
@@ -1204,7 +1205,7 @@ namespace PrismPlugin
 
 		public bool OnKeyPress(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnKeyPress");
 			}
@@ -1213,7 +1214,7 @@ namespace PrismPlugin
 
 		public bool OnPostCpl(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnPostCpl");
 			}
@@ -1223,7 +1224,7 @@ namespace PrismPlugin
 
 		public bool OnGetDriveInfo(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnGetDriveInfo");
 			}
@@ -1233,7 +1234,7 @@ namespace PrismPlugin
 
 		public bool OnQueryActiveReplayFrameCount(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQueryActiveReplayFrameCount");
 			}
@@ -1243,7 +1244,7 @@ namespace PrismPlugin
 
 		public bool OnSetActiveReplayFrame(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnSetActiveReplayFrame");
 			}
@@ -1253,7 +1254,7 @@ namespace PrismPlugin
 
 		public bool OnNack(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnNack");
 			}
@@ -1262,7 +1263,7 @@ namespace PrismPlugin
 
 		public bool OnTrigger(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnTrigger");
 			}
@@ -1272,7 +1273,7 @@ namespace PrismPlugin
 
 		public bool OnGetSnapshotTime(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnGetSnapshotTime");
 			}
@@ -1282,7 +1283,7 @@ namespace PrismPlugin
 
 		public bool OnGetLiveReadings(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnGetLiveReadings");
 			}
@@ -1320,7 +1321,7 @@ namespace PrismPlugin
 
 		public bool OnProgramWaveFormPrepare(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnProgramWaveFormPrepare");
 			}
@@ -1330,7 +1331,7 @@ namespace PrismPlugin
 
 		public bool OnProgramSetupPrepare(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnProgramSetupPrepare");
 			}
@@ -1340,7 +1341,7 @@ namespace PrismPlugin
 
 		public bool OnProgramSetupBlock(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnProgramSetupBlock");
 			}
@@ -1355,7 +1356,7 @@ namespace PrismPlugin
 		{
 			this.responseData = parameters.GetByteArray(0);
 			this.lastBlock = parameters.GetBool(1);
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnBlock - Last=" + this.lastBlock.ToString());
 			}
@@ -1364,7 +1365,7 @@ namespace PrismPlugin
 
 		public bool OnIdentification(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnIdentification");
 			}
@@ -1374,7 +1375,7 @@ namespace PrismPlugin
 
 		public bool OnInstrumentStatus(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnInstrumentStatus");
 			}
@@ -1384,7 +1385,7 @@ namespace PrismPlugin
 
 		public bool OnArmTrigger(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnArmTrigger");
 			}
@@ -1394,7 +1395,7 @@ namespace PrismPlugin
 
 		public bool OnCplVersion(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnCplVersion");
 			}
@@ -1407,7 +1408,7 @@ namespace PrismPlugin
 		/// </summary>
 		public bool OnQueryPrintData(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQueryPrintData");
 			}
@@ -1418,7 +1419,7 @@ namespace PrismPlugin
 
 		public bool OnQuerySetup(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQuerySetup");
 			}
@@ -1428,7 +1429,7 @@ namespace PrismPlugin
 
 		public bool OnQueryMeasurement(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQueryMeasurement");
 			}
@@ -1438,7 +1439,7 @@ namespace PrismPlugin
 
 		public bool OnQueryInstrument(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQueryInstrument");
 			}
@@ -1448,7 +1449,7 @@ namespace PrismPlugin
 
 		public bool OnQueryValue(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQueryValue");
 			}
@@ -1458,7 +1459,7 @@ namespace PrismPlugin
 
 		public bool OnQueryWaveform(Params parameters)
 		{
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("OnQueryWaveform");
 			}
@@ -1518,13 +1519,13 @@ namespace PrismPlugin
 			}
 			screen = new SelmetraPrismScreen();
 			SelmetraPrismScreen s = screen as SelmetraPrismScreen;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetActiveScreen");
 			}
 			CommandFrame commandFrame = new CommandFrame(1023L, new object[0]);
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				// The screen gets its own copy of the reply before decoding, so later replies that
 				// replace responseData do not affect it.
@@ -1551,7 +1552,7 @@ namespace PrismPlugin
 			string waveformRequestParams = string.Format("{0}", this.utcTimeI);
 			screen = new SelmetraPrismScreen();
 			SelmetraPrismScreen s = screen as SelmetraPrismScreen;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("GetScreen {0}", screenNumber));
 			}
@@ -1562,7 +1563,7 @@ namespace PrismPlugin
 			bool result = false;
 			CommandFrame commandFrame = new CommandFrame(52L, waveformRequestParams);
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				int length = this.responseData.Length;
 				byte[] block = new byte[length];
@@ -1589,7 +1590,7 @@ namespace PrismPlugin
 			setup = s;
 			setup.TimeStamp = this.snapshotTimeStamp;
 			this.responseData = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetActiveSetup");
 			}
@@ -1599,11 +1600,11 @@ namespace PrismPlugin
 			string waveformRequestParams = string.Format("{0}", this.utcTimeI);
 			CommandFrame commandFrame = new CommandFrame(53L, waveformRequestParams);
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				if (this.responseData != null && !this.cancelled)
 				{
-					if (this.log.IsEnabled(LogEventLevel.verbose))
+					if (this.log.IsEnabled(LogEventLevel.Verbose))
 					{
 						this.log.Verbose("setup " + string.Join(" ", from r in this.responseData
 						select string.Format("{0:X2}", r)));
@@ -1616,10 +1617,10 @@ namespace PrismPlugin
 			}
 			else if (!this.cancelled)
 			{
-				// Rejected is the only refusal expected here. Any other code that was not caused
+				// NotAcknowledge is the only refusal expected here. Any other code that was not caused
 				// by Cancel trips the assertion.
-				Assert.IsTrue(radio == TAcknowledgeType.Rejected, "Failed to get active setup :: unexpected response");
-				if (this.log.IsEnabled(LogEventLevel.debug))
+				Assert.IsTrue(radio == TAcknowledgeType.NotAcknowledge, "Failed to get active setup :: unexpected response");
+				if (this.log.IsEnabled(LogEventLevel.Debug))
 				{
 					this.log.Debug("Unable to get active setup :: setup not available");
 				}
@@ -1645,13 +1646,13 @@ namespace PrismPlugin
 			byte[] responseData = null;
 			string waveformRequestParams = string.Format("{0}", this.utcTimeI);
 			this.responseData = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("GetActiveWaveform({0})", waveformId));
 			}
 			CommandFrame commandFrame = new CommandFrame(54L, waveformRequestParams);
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				this.responseData = null;
 				if (!this.cancelled)
@@ -1666,7 +1667,7 @@ namespace PrismPlugin
 							readMask
 						});
 						radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledged)
+						if (radio == TAcknowledgeType.Acknowledge)
 						{
 							responseData = this.responseData;
 						}
@@ -1684,10 +1685,10 @@ namespace PrismPlugin
 			}
 			else if (!this.cancelled)
 			{
-				// A Rejected reply means the waveform is not available and is only logged. Any
+				// A NotAcknowledge reply means the waveform is not available and is only logged. Any
 				// other failure that was not caused by Cancel trips the assertion.
-				Assert.IsTrue(radio == TAcknowledgeType.Rejected, "Failed to get active waveform :: unexpected response");
-				if (this.log.IsEnabled(LogEventLevel.debug))
+				Assert.IsTrue(radio == TAcknowledgeType.NotAcknowledge, "Failed to get active waveform :: unexpected response");
+				if (this.log.IsEnabled(LogEventLevel.Debug))
 				{
 					this.log.Debug(string.Format("Unable to get active waveform header :: waveform not available '{0}'", waveformId));
 				}
@@ -1707,7 +1708,7 @@ namespace PrismPlugin
 				return false;
 			}
 			bool result = true;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("DownloadTrendPlotSnapshot");
 			}
@@ -1734,22 +1735,22 @@ namespace PrismPlugin
 							setup.TimeStamp = screen.TimeStamp;
 							SelmetraWaveform wav = null;
 							this.UpdateUIProgressBar(6, 2, true);
-							if (this.ReadingEnabled(0) && this.GetActiveWaveform(SelmetraWaveformID.Reading1, out wav, false))
+							if (this.ReadingEnabled(0) && this.GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingA, out wav, false))
 							{
 								this.dataCollector.AddDataValue("TrendTraceReading1", wav);
 							}
 							this.UpdateUIProgressBar(6, 3, true);
-							if (this.ReadingEnabled(1) && this.GetActiveWaveform(SelmetraWaveformID.Reading2, out wav, false))
+							if (this.ReadingEnabled(1) && this.GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingB, out wav, false))
 							{
 								this.dataCollector.AddDataValue("TrendTraceReading2", wav);
 							}
 							this.UpdateUIProgressBar(6, 4, true);
-							if (this.ReadingEnabled(2) && this.GetActiveWaveform(SelmetraWaveformID.Reading3, out wav, false))
+							if (this.ReadingEnabled(2) && this.GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingC, out wav, false))
 							{
 								this.dataCollector.AddDataValue("TrendTraceReading3", wav);
 							}
 							this.UpdateUIProgressBar(6, 5, true);
-							if (this.ReadingEnabled(3) && this.GetActiveWaveform(SelmetraWaveformID.ReadingD, out wav, false))
+							if (this.ReadingEnabled(3) && this.GetActiveWaveform(SelmetraWaveformID.TrendTraceReadingD, out wav, false))
 							{
 								this.dataCollector.AddDataValue("TrendTraceReadingD", wav);
 							}
@@ -1788,22 +1789,22 @@ namespace PrismPlugin
 			};
 			this.dataCollector.AddDataValue("SnapShotInfo", capture);
 			SelmetraWaveform wav = null;
-			if (this.GetActiveWaveform(SelmetraWaveformID.A, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformA", wav);
 				capture.TimeStamp.Add(wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceA, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformAPersistence", wav);
 				capture.TimeStamp.Add(wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.B, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformB", wav);
 				capture.TimeStamp.Add(wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceB, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformBPersistence", wav);
 				capture.TimeStamp.Add(wav);
@@ -1836,35 +1837,35 @@ namespace PrismPlugin
 				capture.TimeStamp.Add(screen);
 			}
 			SelmetraWaveform wav = null;
-			if (this.GetActiveWaveform(SelmetraWaveformID.A, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformA", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceA, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformAPersistence", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.B, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformB", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceB, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformBPersistence", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.C, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformC", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceC, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformCPersistence", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.D, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformD", wav);
 			}
-			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceD, out wav, false))
+			if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out wav, false))
 			{
 				this.dataCollector.AddDataValue("WaveformDPersistence", wav);
 			}
@@ -1885,7 +1886,7 @@ namespace PrismPlugin
 			string temp = string.Format("{0}", setupNumber);
 			byte[] dataBlock = Encoding.UTF8.GetBytes(temp);
 			this.responseData = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("GetStoredSetupHeader({0})", setupNumber));
 			}
@@ -1898,7 +1899,7 @@ namespace PrismPlugin
 					dataBlock
 				});
 				TAcknowledgeType radio = this.HandleCommand(commandFrame);
-				if (radio == TAcknowledgeType.Acknowledged)
+				if (radio == TAcknowledgeType.Acknowledge)
 				{
 					if (this.responseData != null)
 					{
@@ -1927,7 +1928,7 @@ namespace PrismPlugin
 			bool result = false;
 			string temp = string.Format("{0}", setupNumber);
 			byte[] dataBlock = Encoding.UTF8.GetBytes(temp);
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("RecallSetup({0})", setupNumber));
 			}
@@ -1936,7 +1937,7 @@ namespace PrismPlugin
 				dataBlock
 			});
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				result = true;
 			}
@@ -2055,14 +2056,14 @@ namespace PrismPlugin
 				','
 			};
 			string[] parameters = null;
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetReplaySnapShotCount()");
 			}
 			this.responseData = null;
 			CommandFrame commandFrame = new CommandFrame(1032L, new object[0]);
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged && this.responseData != null)
+			if (radio == TAcknowledgeType.Acknowledge && this.responseData != null)
 			{
 				parameters = Encoding.UTF8.GetString(this.responseData).Split(delimiterChars);
 				if (parameters != null)
@@ -2116,42 +2117,42 @@ namespace PrismPlugin
 					info.TimeStamp.Add(screen);
 				}
 				SelmetraWaveform wav = null;
-				if (this.GetActiveWaveform(SelmetraWaveformID.A, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceA, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformA", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceA, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceA, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformAPersistence", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.B, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceB, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformB", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceB, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceB, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformBPersistence", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.C, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceC, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformC", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceC, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceC, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformCPersistence", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.D, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.ScopeTraceD, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformD", wav);
 					info.TimeStamp.Add(wav);
 				}
-				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceD, out wav, false))
+				if (this.GetActiveWaveform(SelmetraWaveformID.PersistenceTraceD, out wav, false))
 				{
 					this.dataCollector.AddDataValue("WaveformDPersistence", wav);
 					info.TimeStamp.Add(wav);
@@ -2186,7 +2187,7 @@ namespace PrismPlugin
 			bool result = false;
 			string temp = string.Format("{0}", snapShotNumber);
 			byte[] dataBlock = Encoding.UTF8.GetBytes(temp);
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("SetActiveReplaySnapShot({0})", snapShotNumber));
 			}
@@ -2196,7 +2197,7 @@ namespace PrismPlugin
 				dataBlock
 			});
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				result = true;
 			}
@@ -2234,10 +2235,10 @@ namespace PrismPlugin
 					argument
 				});
 				TAcknowledgeType radio = this.HandleCommand(commandFrame);
-				result = (radio == TAcknowledgeType.Acknowledged);
+				result = (radio == TAcknowledgeType.Acknowledge);
 				if (result)
 				{
-					if (this.log.IsEnabled(LogEventLevel.debug))
+					if (this.log.IsEnabled(LogEventLevel.Debug))
 					{
 						this.log.Debug("ProgramActiveSetup " + setup.Description + " successful");
 					}
@@ -2266,7 +2267,7 @@ namespace PrismPlugin
 			}
 			string temp = string.Format("{0}", setupNumber);
 			byte[] dataBlock = Encoding.UTF8.GetBytes(temp);
-			if (this.log.IsEnabled(LogEventLevel.debug))
+			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug(string.Format("SaveActiveSetup {0}", setupNumber));
 			}
@@ -2274,7 +2275,7 @@ namespace PrismPlugin
 			{
 				dataBlock
 			});
-			return this.HandleCommand(commandFrame) == TAcknowledgeType.Acknowledged;
+			return this.HandleCommand(commandFrame) == TAcknowledgeType.Acknowledge;
 		}
 
 		private bool GetSettingValue(SelmetraSettingID settingId, int subSettingId, out int value)
@@ -2295,7 +2296,7 @@ namespace PrismPlugin
 				subSettingIDParam
 			});
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				if (this.responseData != null)
 				{
@@ -2357,7 +2358,7 @@ namespace PrismPlugin
 				propIDParam
 			});
 			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledged)
+			if (radio == TAcknowledgeType.Acknowledge)
 			{
 				if (this.responseData != null)
 				{

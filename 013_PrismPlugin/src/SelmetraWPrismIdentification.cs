@@ -1,4 +1,4 @@
-using Selmetra.TORRAFEN.SubsystemControl.Classes;
+using Selmetra.TORRAFEN.Common;
 using System;
 using System.Text;
 
