@@ -44,5 +44,11 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         InvalidCsvFormat,
         FftDataCopiedToClipboard,
         UnsterSnapshotsToExit,
+        ReplayNotAvailable,
+        InstrumentComNotAvailable,
+        InstrumentComNotAvailableCancel,
+        F5X5X_NotAvailableForReplay,
+        F54_NotAvailableForReplay,
+        DeviceManagement_DecimationWarning,
     }
 }
