@@ -18,6 +18,14 @@ namespace Selmetra.TORRAFEN.Common
         }
 
         /// <summary>
+        /// True when both hold the same bytes in the same order.
+        /// </summary>
+        public static bool ContentEquals(this byte[] data, byte[] other)
+        {
+            return data == other || (data != null && other != null && data.SequenceEqual(other));
+        }
+
+        /// <summary>
         /// Printable ASCII as it is, carriage return, line feed and tab escaped, any other byte as \xNN.
         /// </summary>
         public static string ToEscapedAsciiString(this IEnumerable<byte> data)
