@@ -50,5 +50,16 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         F5X5X_NotAvailableForReplay,
         F54_NotAvailableForReplay,
         DeviceManagement_DecimationWarning,
+        // the Prism plug-in's instruments
+        MSG_STARTLOGGING_NOT_POSSIBLE,
+        MSG_STARTLOGGING_OR_RANGECHECK,
+        MSG_NO_STORED_SNAPSHOTS,
+        MSG_LOST_CONNECTION,
+        MSG_RECONNECTED,
+        CANNOT_SAVE_AS_TREND_RECALL,
+        COULD_NOT_LOAD_SNAPSHOT,
+        COULD_NOT_LOAD_REPLAY,
+        NOT_CONNECTED_TRY_AGAIN,
+        EXTERNAL_DATA_ACQ_PLUGGED_AGAIN,
     }
 }
