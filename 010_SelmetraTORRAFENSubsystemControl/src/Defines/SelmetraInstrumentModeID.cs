@@ -10,6 +10,18 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         MeterMode,
         TrendPlotScopeMode = 10,
         ScopeRecordMode,
-        TrendPlotMeterMode
+        TrendPlotMeterMode,
+        // modes of the Prism plug-in's instruments, as they report them: the Prism (serial)
+        FAULT_TRAP_MODE = 20,
+        RANGE_CHECK_MODE,
+        REPLAY_MODE,
+        // and the Wi-Fi Prism
+        Acquisition = 30,
+        VibWaveform,
+        VibTrending,
+        LoopWaveform,
+        LoopTrending,
+        VibLoopWaveform,
+        VibLoopTrending
     }
 }
