@@ -16,6 +16,7 @@ using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
 using Selmetra.TORRAFEN.BuildingBlocks.MessageHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Collections;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.BuildingBlocks.Report;
 using Selmetra.TORRAFEN.DeviceDriver.DeviceHandling;
 using Selmetra.TORRAFEN.DeviceDriver.FrameHandling;
@@ -61,7 +62,7 @@ namespace PrismPlugin
 		/// </summary>
 		/// <param name="dataCollector"></param>
 		public SelmetraPrismDevice(IDataCollector<object> dataCollector,  SelmetraPrismProtocol protocol, IControlCenter controlCenter)
-			: base(DeviceIdLegacy.Custom1, protocol, controlCenter.MessageControl)
+			: base(DeviceIdLegacy.SelmetraPrism, protocol, controlCenter.MessageControl)
         {
 			Assert.NotNull(dataCollector, "DataCollector not specified");
 			Assert.NotNull(protocol, "Protocol not specified");
@@ -108,7 +109,7 @@ namespace PrismPlugin
         {
             get
             {
-                return Selmetra.TORRAFEN.DeviceManagement.SelmetraDeviceKeyMode.SerialKeystroke;
+                return Selmetra.TORRAFEN.DeviceManagement.SelmetraDeviceKeyMode.Synchronized;
             }
         }
 
@@ -252,7 +253,7 @@ namespace PrismPlugin
             }
 
             bool result = false;
-            instrumentMode = SelmetraInstrumentModeID.MODE_DEFAULT;
+            instrumentMode = SelmetraInstrumentModeID.Undefined;
             int intValue = 0;
 
 			log.Debug("GetInstrumentMode");
@@ -269,7 +270,7 @@ namespace PrismPlugin
 
                 // The mode is only accepted when the reply has a payload, so a parse failure
                 // leaves MODE_DEFAULT.
-                if (GetInstrumentProperty(SelmetraPropertyID.INSTRUMENT_MODE, out intValue) && (responseData != null))
+                if (GetInstrumentProperty(SelmetraPropertyID.InstrumentMode, out intValue) && (responseData != null))
                 {
                     instrumentMode = (SelmetraInstrumentModeID)intValue;
                     log.Debug(String.Format("Selmetra Instrument Mode : {0}", instrumentMode));
@@ -512,13 +513,13 @@ namespace PrismPlugin
             {
                 try
                 {
-                    SelmetraInstrumentModeID modeID = SelmetraInstrumentModeID.MODE_DEFAULT;
+                    SelmetraInstrumentModeID modeID = SelmetraInstrumentModeID.Undefined;
                     GetInstrumentMode(out modeID, false);
 
                     // Logging is refused in trend plot, fault trap, recorder and range-check
                     // modes, each with its own user message, before anything is added to the
                     // collector.
-                    if ((modeID == SelmetraInstrumentModeID.TREND_PLOT_MODE) || (modeID == SelmetraInstrumentModeID.FAULT_TRAP_MODE) || (modeID == SelmetraInstrumentModeID.RECORDER_MODE))
+                    if ((modeID == SelmetraInstrumentModeID.TrendPlotScopeMode) || (modeID == SelmetraInstrumentModeID.FAULT_TRAP_MODE) || (modeID == SelmetraInstrumentModeID.ScopeRecordMode))
                     {
                         controlCenter.MessageControl.ReportMessage("DeviceManagementSubsystem", MessageID.MSG_STARTLOGGING_NOT_POSSIBLE.ToString(), true);
                         return false;
@@ -695,7 +696,7 @@ namespace PrismPlugin
                     switch (modeID)
                     {
                         case SelmetraInstrumentModeID.REPLAY_MODE:
-                        case SelmetraInstrumentModeID.RECORDER_MODE:
+                        case SelmetraInstrumentModeID.ScopeRecordMode:
                         case SelmetraInstrumentModeID.RANGE_CHECK_MODE:
                         {
 							SelmetraSetup setup = null;
@@ -704,7 +705,7 @@ namespace PrismPlugin
 						}
                         break;
 
-                        case SelmetraInstrumentModeID.TREND_PLOT_MODE:
+                        case SelmetraInstrumentModeID.TrendPlotScopeMode:
                         case SelmetraInstrumentModeID.FAULT_TRAP_MODE:
                         {
 						    result = DownloadTrendPlotSnapshot(null);
@@ -741,7 +742,7 @@ namespace PrismPlugin
             {
                 try
                 {
-                    SelmetraInstrumentModeID modeID = SelmetraInstrumentModeID.MODE_DEFAULT;
+                    SelmetraInstrumentModeID modeID = SelmetraInstrumentModeID.Undefined;
                     GetInstrumentMode(out modeID, false);
 
                     // Only replay mode has stored frames. Any other mode reports that no snapshots
@@ -803,7 +804,7 @@ namespace PrismPlugin
 						// and returns false.
 						if (snapshotNumber < 1000)
 						{
-							SelmetraInstrumentModeID modeID = SelmetraInstrumentModeID.MODE_DEFAULT;
+							SelmetraInstrumentModeID modeID = SelmetraInstrumentModeID.Undefined;
 							GetInstrumentMode(out modeID, false);
 
 							SelmetraSetup setup = new SelmetraSetup();
@@ -1039,7 +1040,7 @@ namespace PrismPlugin
         /// </summary>
         public bool UploadKeyPress(SelmetraKeyID keyId)
         {
-            Assert.IsTrue(keyId != SelmetraKeyID.NOT_A_KEY, "KeyId invalid");
+            Assert.IsTrue(keyId != SelmetraKeyID.None, "KeyId invalid");
 
             cancelled = false;			// ensure + reset all command processing is start scenario
             bool result = false;
@@ -2302,7 +2303,7 @@ namespace PrismPlugin
             bool result = false;
             int value = 0;
 
-            if (GetSettingValue(SelmetraSettingID.CHANNELS_ENABLED, channelId, out value))
+            if (GetSettingValue(SelmetraSettingID.ChannelOnOff, channelId, out value))
             {
                 result = (value > 0);
             }
@@ -2324,7 +2325,7 @@ namespace PrismPlugin
             bool result = false;
             int value = 0;
 
-            if (GetSettingValue(SelmetraSettingID.READINGS_FT_ENABLED, readingId, out value))
+            if (GetSettingValue(SelmetraSettingID.ReadingOnOff, readingId, out value))
             {
                 result = (value > 0);
             }
@@ -2373,7 +2374,7 @@ namespace PrismPlugin
 			}
 
 			ParameterEventArgs args = new ParameterEventArgs(new Object[] { new Progress(progressTotal, progressActual, show, true) });
-            controlCenter.EventControl.TriggerEvent(EventID.UPDATE_UIPROGESSBAR.ToString(), "DeviceManagementSubsystem", args);
+            controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), "DeviceManagementSubsystem", args);
         }
 
         /// <summary>
@@ -2410,7 +2411,7 @@ namespace PrismPlugin
 
                 // Reached only once the dialog returns something other than Retry. It always
                 // raises the lost-connection event and returns false.
-                controlCenter.EventControl.TriggerEvent(EventID.LOST_CONNECTION.ToString(), "DeviceManagementSubsystem", null);
+                controlCenter.EventControl.TriggerEvent(EventID.DeviceDisconnectedEvent.ToString(), "DeviceManagementSubsystem", null);
 
                 result = false;
             }

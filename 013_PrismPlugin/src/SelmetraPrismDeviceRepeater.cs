@@ -188,7 +188,7 @@ namespace PrismPlugin
             } 
 
             var eventArgs = new ParameterEventArgs(selmetraScreen);
-            eventControl.TriggerEvent(EventID.EvRemoteControlScreenData.ToString(),
+            eventControl.TriggerEvent(EventID.UpdateRemoteScreenEvent.ToString(),
                                       "DeviceManagementSubsystem",
                                       eventArgs);
 
@@ -204,7 +204,7 @@ namespace PrismPlugin
             }
 
             // A new map is built for every poll, so each event carries its own instance.
-            valueMap = new ValueMap<SelmetraReadingID, double>("LoggingData");
+            valueMap = new ValueMap<SelmetraReadingID, double>("LoggingData", 0);
             double[] values;
             ((ISelmetraDevice)Device).DownloadValues(parameters, out values);
 
@@ -223,10 +223,10 @@ namespace PrismPlugin
 
             TimeSpan timeDifference = DateTime.Now - startTime;
             // Added after the readings, so it replaces any reading with the same ID.
-            valueMap.AddOrReplace(SelmetraReadingID.ScpiLoggingTime, timeDifference.TotalSeconds);
+            valueMap.AddOrReplace(SelmetraReadingID.AbsoluteTime, timeDifference.TotalSeconds);
 
             var eventArgs = new ParameterEventArgs(valueMap);
-            eventControl.TriggerEvent(EventID.EvLoggingData.ToString(),
+            eventControl.TriggerEvent(EventID.UpdateDataLoggingEvent.ToString(),
                                       "DeviceManagementSubsystem",
                                       eventArgs);
 

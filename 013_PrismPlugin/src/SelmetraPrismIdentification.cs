@@ -33,7 +33,7 @@ namespace PrismPlugin
             {
                 // Any exception, such as one from null rawData, is logged and turned into a false
                 // result instead of being thrown.
-                log.Error("Exception in decoding device identification : " + totalString, exception);
+                log.Error(exception, "Exception in decoding device identification : " + totalString);
             }
             return decodedIdString;
         }

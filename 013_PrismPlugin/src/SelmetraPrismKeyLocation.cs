@@ -46,7 +46,7 @@ namespace PrismPlugin
             // Widens each rectangle by one original pixel on every side, so clicks right on an
             // edge still hit.
             var fudge = 1; // avoid touching edges hacks
-            var id = SelmetraKeyID.KeyNone;
+            var id = SelmetraKeyID.None;
 
             // Width alone sets the factor for both axes, so the image must keep its aspect ratio.
             // For example, width 601 gives about 0.4996, so F1's left bound of 325 becomes about
@@ -78,7 +78,7 @@ namespace PrismPlugin
                 }
             }
 
-            // KeyNone is returned when no rectangle contains the point.
+            // None is returned when no rectangle contains the point.
             return id;
         }
     }

@@ -506,9 +506,9 @@ namespace PrismPlugin {
                                 // expects the terminator, and a failed node aborts the reply.
                                 responseData.PushBack(dataFromAsync);
                                 SelmetraSetupNodeCheck.NodeCheckResult rslt = selmetraSetupNodeCheck.CheckNodeByte(dataFromAsync);
-                                if (rslt == SelmetraSetupNodeCheck.NodeCheckResult.NodeCompleted) {
+                                if (rslt == SelmetraSetupNodeCheck.NodeCheckResult.LastOk) {
                                     receiveState = ReceiveState.TerminatorReceiving;
-                                } else if (rslt == SelmetraSetupNodeCheck.NodeCheckResult.NodeFailed) {
+                                } else if (rslt == SelmetraSetupNodeCheck.NodeCheckResult.Error) {
                                     throw new SmartException(string.Format("Invalid node detected, id={0}", selmetraSetupNodeCheck.NodeId), this);
                                 }
                                 break;

@@ -16,24 +16,24 @@ namespace PrismPlugin
         /// <returns><see cref="SelmetraReadingID"/></returns>
         public static SelmetraReadingID GetFromPrismReadingID(SelmetraPrismReadingIDs id)
         {
-            SelmetraReadingID flid = SelmetraReadingID.NoReading;
-            // The four scope readings map in order to the main reading and sub readings 1 to 3;
+            SelmetraReadingID flid = SelmetraReadingID.None;
+            // The four scope readings map in order to measurement readings 1 to 4;
             // GetFromReadingID is the exact inverse.
             switch (id)
             {
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading1:
-                    flid = SelmetraReadingID.MainReading;
+                    flid = SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading;
                     break;
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading2:
-                    flid = SelmetraReadingID.SubReading1;
+                    flid = SelmetraReadingID.ScopeMeasurementReading2;
                     break;
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading3:
-                    flid = SelmetraReadingID.SubReading2;
+                    flid = SelmetraReadingID.ScopeMeasurementReading3;
                     break;
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading4:
-                    flid = SelmetraReadingID.SubReading3;
+                    flid = SelmetraReadingID.ScopeMeasurementReading4;
                     break;
-                // Every other Prism reading yields NoReading.
+                // Every other Prism reading yields None.
                 default:
                     break;
             }
@@ -48,16 +48,16 @@ namespace PrismPlugin
             SelmetraPrismReadingIDs prid = SelmetraPrismReadingIDs.None;
             switch (id)
             {
-                case SelmetraReadingID.MainReading:
+                case SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading:
                     prid = SelmetraPrismReadingIDs.ScopeMeasurementReading1;
                     break;
-                case SelmetraReadingID.SubReading1:
+                case SelmetraReadingID.ScopeMeasurementReading2:
                     prid = SelmetraPrismReadingIDs.ScopeMeasurementReading2;
                     break;
-                case SelmetraReadingID.SubReading2:
+                case SelmetraReadingID.ScopeMeasurementReading3:
                     prid = SelmetraPrismReadingIDs.ScopeMeasurementReading3;
                     break;
-                case SelmetraReadingID.SubReading3:
+                case SelmetraReadingID.ScopeMeasurementReading4:
                     prid = SelmetraPrismReadingIDs.ScopeMeasurementReading4;
                     break;
                 default:

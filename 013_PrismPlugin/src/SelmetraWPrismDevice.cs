@@ -1,6 +1,7 @@
 using Selmetra.BuildingBlocks.Report;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.BuildingBlocks.Collections;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.BuildingBlocks.DataCollection;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
@@ -69,7 +70,7 @@ namespace PrismPlugin
 		{
 			get
 			{
-				return SelmetraDeviceKeyMode.Latched;
+				return SelmetraDeviceKeyMode.Concurrent;
 			}
 		}
 
@@ -299,7 +300,7 @@ namespace PrismPlugin
 				this.cancelled = false;
 			}
 			bool result = false;
-			instrumentMode = SelmetraInstrumentModeID.Unknown;
+			instrumentMode = SelmetraInstrumentModeID.Undefined;
 			if (this.log.IsEnabled(LogEventLevel.Debug))
 			{
 				this.log.Debug("GetInstrumentMode");
@@ -376,8 +377,8 @@ namespace PrismPlugin
 								// any further reading keeps the defaults.
 								if (i == 0)
 								{
-									measurement.Id = SelmetraReadingID.Reading1;
-									measurement.SourceChannel = SourceChannelID.ChannelA;
+									measurement.Id = SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading;
+									measurement.SourceChannel = SourceChannelID.InputA;
 									// Resolution follows the digits after "E" plus two more
 									// characters. For example, "1.23E-003" gives exponent 3 and
 									// resolution 0.001. A value without "E" gets 0.01.
@@ -394,8 +395,8 @@ namespace PrismPlugin
 								}
 								else if (i == 1)
 								{
-									measurement.Id = SelmetraReadingID.Reading2;
-									measurement.SourceChannel = SourceChannelID.ChannelB;
+									measurement.Id = SelmetraReadingID.ScopeMeasurementReading2;
+									measurement.SourceChannel = SourceChannelID.InputB;
 									int pos = linesFromBlocks[i * 3].IndexOf("E");
 									if (pos > -1)
 									{
@@ -412,7 +413,7 @@ namespace PrismPlugin
 								measurement.Characteristic = (SelmetraCharacteristicID)int.Parse(value, NumberStyles.Any, CustomFormatProvider.NumberFormat);
 								value = linesFromBlocks[actualLine++];
 								measurement.Unit = (SelmetraUnitId)int.Parse(value, NumberStyles.Any, CustomFormatProvider.NumberFormat);
-								measurement.Presentation = SelmetraPresentationID.Automatic;
+								measurement.Presentation = SelmetraPresentationID.Absolute;
 								info.ReadingList.Add(measurement);
 							}
 							result = true;
@@ -552,7 +553,7 @@ namespace PrismPlugin
 				{
 					try
 					{
-						SelmetraInstrumentModeID modeId = SelmetraInstrumentModeID.Unknown;
+						SelmetraInstrumentModeID modeId = SelmetraInstrumentModeID.Undefined;
 						this.GetInstrumentMode(out modeId, false);
 						// Trending modes and LoopWaveform cannot be logged as waveforms, so the
 						// user is told and nothing is sent to the collector.
@@ -762,7 +763,7 @@ namespace PrismPlugin
 				{
 					try
 					{
-						SelmetraInstrumentModeID modeId = SelmetraInstrumentModeID.Unknown;
+						SelmetraInstrumentModeID modeId = SelmetraInstrumentModeID.Undefined;
 						this.GetInstrumentMode(out modeId, false);
 						// A replay is downloaded only in Acquisition mode. In any other mode the
 						// user gets COULD_NOT_LOAD_REPLAY.
@@ -803,7 +804,7 @@ namespace PrismPlugin
 					try
 					{
 						int temp;
-						if (this.GetInstrumentProperty(SelmetraPropertyID.NumberOfSetups, out temp))
+						if (this.GetInstrumentProperty(SelmetraPropertyID.SetupStoresNormal, out temp))
 						{
 							// Numbers above the device's NumberOfSetups are moved into the range
 							// from 1000 up. For example, with 20 setups, number 23 becomes 1003.
@@ -822,7 +823,7 @@ namespace PrismPlugin
 							{
 								if (snapshotNumber < 1000)
 								{
-									SelmetraInstrumentModeID modeId = SelmetraInstrumentModeID.Unknown;
+									SelmetraInstrumentModeID modeId = SelmetraInstrumentModeID.Undefined;
 									this.GetInstrumentMode(out modeId, false);
 									SelmetraSetup setupInfo = new SelmetraSetup
 									{
@@ -929,14 +930,14 @@ namespace PrismPlugin
 									// every value stays 0 and the method still returns true.
 									if (readingId.Length == 1)
 									{
-										if (readingId[0] == SelmetraReadingID.Reading1)
+										if (readingId[0] == SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading)
 										{
 											if (!double.TryParse(values[0], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
 											{
 												readingValue[0] = double.NaN;
 											}
 										}
-										else if (readingId[0] == SelmetraReadingID.Reading2 && !double.TryParse(values[3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
+										else if (readingId[0] == SelmetraReadingID.ScopeMeasurementReading2 && !double.TryParse(values[3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
 										{
 											readingValue[0] = double.NaN;
 										}
@@ -2332,7 +2333,7 @@ namespace PrismPlugin
 			}
 			bool result = false;
 			int value = 0;
-			if (this.GetSettingValue(SelmetraSettingID.VIB_MEASUREMENT_ACTIVE, readingId, out value))
+			if (this.GetSettingValue(SelmetraSettingID.ReadingOnOff, readingId, out value))
 			{
 				result = (value > 0);
 			}
@@ -2386,13 +2387,13 @@ namespace PrismPlugin
 			{
 				new Progress(progressTotal, progressActual, show, true)
 			});
-			this.controlCenter.EventControl.TriggerEvent(EventID.DEVICE_MANAGEMENT_UPDATE_PROGRESS.ToString(), "DeviceManagementSubsystem", eventArgs);
+			this.controlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), "DeviceManagementSubsystem", eventArgs);
 		}
 
 		/// <summary>
 		/// Loops while the port is closed, asking Retry or Cancel each time. Any answer other than
 		/// Retry gives up. A give-up after the first prompt also shows the re-plug message. Giving
-		/// up raises REACHED_EXTERNAL_DATA_ACQ and returns false.
+		/// up raises DeviceDisconnectedEvent and returns false.
 		/// </summary>
 		private bool CheckConnection()
 		{
@@ -2407,13 +2408,13 @@ namespace PrismPlugin
 				while (!this.IsConnected(true) && !this.cancelled)
 				{
 					attempts++;
-					if (this.controlCenter.MessageControl.HandleMessage("DeviceManagementSubsystem", MessageID.NOT_CONNECTED_TRY_AGAIN.ToString(), MessageButtons.RetryCancel, MessageIcon.WarningOctagon, true) != MessageResult.Retry)
+					if (this.controlCenter.MessageControl.HandleMessage("DeviceManagementSubsystem", MessageID.NOT_CONNECTED_TRY_AGAIN.ToString(), MessageButtons.RetryCancel, MessageIcon.Warning, true) != MessageResult.Retry)
 					{
 						if (attempts > 1)
 						{
-							this.controlCenter.MessageControl.HandleMessage("DeviceManagementSubsystem", MessageID.EXTERNAL_DATA_ACQ_PLUGGED_AGAIN.ToString(), MessageButtons.OK, MessageIcon.WarningOctagon, true);
+							this.controlCenter.MessageControl.HandleMessage("DeviceManagementSubsystem", MessageID.EXTERNAL_DATA_ACQ_PLUGGED_AGAIN.ToString(), MessageButtons.OK, MessageIcon.Warning, true);
 						}
-						this.controlCenter.EventControl.TriggerEvent(EventID.REACHED_EXTERNAL_DATA_ACQ.ToString(), "DeviceManagementSubsystem", null);
+						this.controlCenter.EventControl.TriggerEvent(EventID.DeviceDisconnectedEvent.ToString(), "DeviceManagementSubsystem", null);
 						result = false;
 						break;
 					}

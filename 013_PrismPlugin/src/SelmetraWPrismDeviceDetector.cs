@@ -92,7 +92,7 @@ namespace PrismPlugin
 
         protected override DeviceIdLegacy GetDeviceIdLegacy()
         {
-            return DeviceIdLegacy.SelmetraPrism;
+            return DeviceIdLegacy.ID_SELMETRA_PRISM_PLUGIN;
         }
 
         protected override bool IsSupported(SelmetraIdentification id)

@@ -222,7 +222,7 @@ namespace PrismPlugin
             }
 
             ParameterEventArgs args = new ParameterEventArgs(new object[] { selmetraScreen });
-            eventControl.TriggerEvent(EventID.RemoteControl.ToString(), "DeviceManagementSubsystem", args);
+            eventControl.TriggerEvent(EventID.UpdateRemoteScreenEvent.ToString(), "DeviceManagementSubsystem", args);
 
             return true;
         }
@@ -240,7 +240,7 @@ namespace PrismPlugin
             }
 
             // Get reading values
-            valueMap = new ValueMap<SelmetraReadingID,double>("LoggingData");
+            valueMap = new ValueMap<SelmetraReadingID,double>("LoggingData", 0);
             double[] values;
             ((ISelmetraDevice)Device).DownloadValues(parameters, out values);
             if (values == null)
@@ -261,13 +261,13 @@ namespace PrismPlugin
             // Seconds since StartDataLogging, e.g. 90.5 for a sample taken 1 min 30.5 s after
             // start. Written after the readings, so it replaces any TimeOffset requested in
             // parameters.
-            valueMap.AddOrReplace(SelmetraReadingID.TimeOffset, timeOffset.TotalSeconds);
+            valueMap.AddOrReplace(SelmetraReadingID.AbsoluteTime, timeOffset.TotalSeconds);
 
             // Signal new data has arrived
             ParameterEventArgs args = new ParameterEventArgs(new object[] { valueMap });
             // valueMap is a new instance each tick, so a map already sent is not changed by later
             // ticks.
-            eventControl.TriggerEvent(EventID.LoggingData.ToString(), "DeviceManagementSubsystem", args);
+            eventControl.TriggerEvent(EventID.UpdateDataLoggingEvent.ToString(), "DeviceManagementSubsystem", args);
 
             return true;
         }

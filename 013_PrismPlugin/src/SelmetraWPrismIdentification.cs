@@ -55,7 +55,7 @@ namespace PrismPlugin
             {
                 // Any parse error is logged and the method returns false. Model may already have
                 // been set by then.
-                SelmetraWPrismIdentification.log.Error("Exception in decoding device identification : " + totalString, e);
+                SelmetraWPrismIdentification.log.Error(e, "Exception in decoding device identification : " + totalString);
             }
  
             return returnValue;

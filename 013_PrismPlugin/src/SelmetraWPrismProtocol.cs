@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Selmetra.TORRAFEN.BuildingBlocks.Collections;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
@@ -16,7 +17,7 @@ namespace PrismPlugin
     /// time. Sending a command arms the receiver. A reply is accepted only while that command is
     /// outstanding, and each command yields at most one response frame.
     /// </summary>
-    public class SelmetraWPrismProtocol : IProtocol<byte>, IDentifialble
+    public class SelmetraWPrismProtocol : IProtocol<byte>, IProtocol, IDentifialble
     {
         private static readonly ILogger Log = Logger.GetLogger(2);
 
@@ -574,18 +575,18 @@ namespace PrismPlugin
                     {
                         // When the placeholder is filled, no data items are appended for these
                         // commands.
-                        if (info.CommandStr.Contains("1234") && commandToSend.Data.Length > 0)
+                        if (info.CommandStr.Contains("1234") && commandToSend.Params.Length > 0)
                         {
-                            var strCh = (commandToSend.Data[0] as string);
+                            var strCh = (commandToSend.Params.GetObject(0) as string);
                             cmdStr = info.CommandStr.Replace("1234", strCh);
                             payloadDataLength = cmdStr.Length;
                         }
 
-                        if (commandToSend.Data != null && commandToSend.Data.Length > 0 && !info.CommandStr.Contains("1234"))
+                        if (commandToSend.Params != null && commandToSend.Params.Length > 0 && !info.CommandStr.Contains("1234"))
                         {
                             // Each data item must be a byte[]; any other element type throws
                             // InvalidCastException here.
-                            foreach (byte[] data in commandToSend.Data)
+                            foreach (byte[] data in Enumerable.Range(0, commandToSend.Params.Length).Select(commandToSend.Params.GetObject))
                             {
                                 payloadDataLength += data.Length;
                                 buffer.PushArray(data);
@@ -594,7 +595,7 @@ namespace PrismPlugin
                     }
                     else
                     {
-                        foreach (byte[] data in commandToSend.Data)
+                        foreach (byte[] data in Enumerable.Range(0, commandToSend.Params.Length).Select(commandToSend.Params.GetObject))
                         {
                             payloadDataLength += data.Length;
                             buffer.PushArray(data);
@@ -647,5 +648,28 @@ namespace PrismPlugin
             return response;
         }
 
+        // IProtocol, as the Device that SelmetraWPrismDevice derives from calls it: the same
+        // processing under the names that interface gives it.
+        public bool IsDecoding => IsProcessingInput;
+
+        public ResponseFrame Decode(byte[] receivedData, ref int offset)
+        {
+            ResponseFrame frame = ProcessInputMultiData(receivedData, ref offset);
+            // A one-byte array leaves offset where it was; the caller reads on while offset is
+            // short of the length, so it is moved past that byte here.
+            if (receivedData.Length == 1)
+            {
+                offset = 1;
+            }
+            return frame;
+        }
+
+        public ResponseFrame Decode(byte received)
+        {
+            int offset = 0;
+            return ProcessInputMultiData(new[] { received }, ref offset);
+        }
+
+        public byte[] Encode(CommandFrame frame) => ProcessOutputData(frame);
     }
 }

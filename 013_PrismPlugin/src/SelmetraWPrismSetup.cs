@@ -7,8 +7,10 @@ namespace PrismPlugin
     /// </summary>
     public class SelmetraWPrismSetup : SelmetraSetup
     {
-        public SelmetraWPrismSetup(int setupNumber, string instrumentType) : base(setupNumber, instrumentType)
+        public SelmetraWPrismSetup(int setupNumber, string instrumentType)
         {
+            Number = setupNumber;
+            InstrumentType = instrumentType;
         }
 
         public SelmetraWPrismSetup(byte[] databaseBlob, string setupDescription = null) : base(databaseBlob, setupDescription)
