@@ -61,5 +61,18 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         COULD_NOT_LOAD_REPLAY,
         NOT_CONNECTED_TRY_AGAIN,
         EXTERNAL_DATA_ACQ_PLUGGED_AGAIN,
+        // Keys of the messages the user interface reports (texts in Translation.xml)
+        COPY_TO_CLIPBOARD_FAILED,
+        FFT_COPY_SUCCESS,
+        IMAGECLIPBOARD,
+        MB_DatabaseConnectionFailed,
+        MB_DownloadFailed,
+        MB_KeyPressedFailed,
+        MB_UploadFailed,
+        MB_UploadReady,
+        MULTIPLEFILESNOTSUPPORTED,
+        MessageImageCopiedToClipboard,
+        MessageImageCannotBeCopiedToClipboard,
+        SetupUploadWithoutDownloadMessage,
     }
 }

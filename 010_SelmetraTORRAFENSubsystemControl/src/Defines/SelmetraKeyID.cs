@@ -135,6 +135,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         Plot2                   = 197,
         Acc                     = 198,
         Proc                    = 199,
-        Plot3                   = 200
+        Plot3                   = 200,
+        NONE            = None
     }
 }
