@@ -1,12 +1,14 @@
+using Selmetra.TORRAFEN.Common;
+
 namespace PrismPlugin
 {
     /// <summary>
-    /// These strings are the keys passed to AddDevice, Attach and GetDevice and stored in
-    /// ActiveDeviceID. Changing one changes every lookup.
+    /// These ids are the keys passed to AddDevice, Attach and GetDevice and stored in
+    /// ActiveDeviceId (the ids the devices give their base class). Changing one changes every lookup.
     /// </summary>
     public static class DeviceId
     {
-        public const string SelmetraPrismDevice = "SelmetraPrismDevice";
-        public const string SelmetraPrismDeviceW = "SelmetraPrismDeviceW";
+        public const DeviceIdLegacy SelmetraPrismDevice = DeviceIdLegacy.SelmetraPrism;
+        public const DeviceIdLegacy SelmetraPrismDeviceW = DeviceIdLegacy.ID_SELMETRA_PRISM_PLUGIN;
     }
 }

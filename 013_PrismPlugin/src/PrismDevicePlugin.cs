@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Selmetra.TORRAFEN.BuildingBlocks.Logging;
 using Selmetra.TORRAFEN.BuildingBlocks.Ports;
+using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.DeviceManagement;
 using Selmetra.TORRAFEN.DeviceManagement.Components;
 using Selmetra.TORRAFEN.DeviceManagement.Interfaces;
@@ -78,10 +79,10 @@ namespace PrismPlugin
 
             //adding ports
             string devicePortId = "SelmetraPort";
-            // The serial device is registered under its DeviceId key and attached at index 0 of
+            // The serial device is registered under its DeviceId key and attached to
             // devicePortId.
             container.DeviceConfiguration.AddDevice(DeviceId.SelmetraPrismDevice, new SelmetraPrismDevice(container.DataCollector, new SelmetraPrismProtocol("SelmetraPrismProtocol"), container.ControlCenter));
-            container.DeviceConfiguration.Attach(DeviceId.SelmetraPrismDevice, devicePortId, 0);
+            container.DeviceConfiguration.Attach(DeviceId.SelmetraPrismDevice, devicePortId);
 
             // The device is read back from the configuration, so the detector and repeater work on
             // the registered instance. If it is not a SelmetraPrismDevice, the as cast leaves device
@@ -90,7 +91,7 @@ namespace PrismPlugin
             device = tmpDevice as SelmetraPrismDevice;
             detector = new SelmetraPrismDeviceDetector("SelmetraPrismDeviceDetector", tmpDevice, container.ControlCenter);
             //add detector not active
-            container.AddDeviceDetector(detector, false);
+            container.AddDeviceDetector(detector);
 
             // The repeater is both set on the device and registered with the container.
             repeater = new SelmetraPrismDeviceRepeater(container.DeviceConfiguration.GetDevice(DeviceId.SelmetraPrismDevice) as ISelmetraDevice, container.ControlCenter.EventControl);
@@ -100,9 +101,9 @@ namespace PrismPlugin
             string socketPortId = "SelmetraSocketPort";
             // The socket port must be added before the Attach call below, which refers to it by
             // socketPortId.
-            container.DeviceConfiguration.AddPort(socketPortId, new SocketPort<byte>("Not yet specified"));
+            container.DeviceConfiguration.AddPort(socketPortId, new SocketPort("Not yet specified"));
             container.DeviceConfiguration.AddDevice(DeviceId.SelmetraPrismDeviceW, new SelmetraWPrismDevice(container.DataCollector, new SelmetraWPrismProtocol("SelmetraWPrismProtocol"), container.ControlCenter));
-            container.DeviceConfiguration.Attach(DeviceId.SelmetraPrismDeviceW, socketPortId, 0);
+            container.DeviceConfiguration.Attach(DeviceId.SelmetraPrismDeviceW, socketPortId);
 
             // Same steps as for the serial device, using the socket device's key, detector and
             // repeater.
@@ -110,7 +111,7 @@ namespace PrismPlugin
             deviceW = tmpDeviceW as SelmetraWPrismDevice;
             detectorW = new SelmetraWPrismDeviceDetector("SelmetraWPrismDeviceDetector", tmpDeviceW, container.ControlCenter);
             //add detector not active
-            container.AddDeviceDetector(detectorW, false);
+            container.AddDeviceDetector(detectorW);
 
             repeaterW = new SelmetraWPrismDeviceRepeater(container.DeviceConfiguration.GetDevice(DeviceId.SelmetraPrismDeviceW) as ISelmetraDevice, container.ControlCenter.EventControl);
             tmpDeviceW.Repeater = repeaterW;
@@ -140,7 +141,7 @@ namespace PrismPlugin
             if (devType == "Selmetra 125b")
             {
                 //detect active device
-                DmControl.ActiveDeviceID = DeviceId.SelmetraPrismDeviceW;
+                DmControl.ActiveDeviceId = DeviceId.SelmetraPrismDeviceW;
                 //set active device for GUI elements
                 ViewModelLocator.ConnectedDevice = deviceW as ISelmetraDevice;
 
@@ -219,7 +220,7 @@ namespace PrismPlugin
             {
                 // Serial device branch. Recordings and the other capabilities keep the false
                 // defaults set above.
-                DmControl.ActiveDeviceID = DeviceId.SelmetraPrismDevice;
+                DmControl.ActiveDeviceId = DeviceId.SelmetraPrismDevice;
                 ViewModelLocator.ConnectedDevice = device as ISelmetraDevice;
                 ViewModelLocator.MenuStatic.InstrumentCanUseRemoteControl = false;
             }
@@ -230,8 +231,8 @@ namespace PrismPlugin
         /// </summary>
         public void DeactivateDevice()
         {
-            // An empty ID means no device is active until the next ActivateDevice.
-            DmControl.ActiveDeviceID = string.Empty;
+            // DeviceIdLegacy.NULL means no device is active until the next ActivateDevice.
+            DmControl.ActiveDeviceId = DeviceIdLegacy.NULL;
 
             // default settings and capabilities for all instruments
             ViewModelLocator.MenuStatic.ResetCapabilites();
@@ -261,7 +262,7 @@ namespace PrismPlugin
             {
                 string devType = ViewModelLocator.DialogStatic.DeviceTypeStr;
                 // Looked up by the ActiveDeviceID chosen in ActivateDevice.
-                ISelmetraDevice device = DmControl.DM_ComponentContainer.DeviceConfiguration.GetDevice(DmControl.ActiveDeviceID) as ISelmetraDevice;
+                ISelmetraDevice device = DmControl.DM_ComponentContainer.DeviceConfiguration.GetDevice(DmControl.ActiveDeviceId) as ISelmetraDevice;
 
                 // default settings and capabilities
                 ViewModelLocator.DialogStatic.SetupLocations = new ObservableCollection<string> { "Active", "Setup1" };
@@ -272,16 +273,16 @@ namespace PrismPlugin
                 // InjectDeviceCompomentsContainer picks which pictures and key layout to show.
                 if (device == deviceW)
                 {
-                    ViewModelLocator.MainStatic.DeviceImageSource = detectorW.DevicePictures[0];
-                    ViewModelLocator.RemoteControlStatic.DeviceImageSource = detectorW.DevicePictures[0];
+                    ViewModelLocator.MainStatic.DeviceImageSource = detectorW.DevicePicture;
+                    ViewModelLocator.RemoteControlStatic.DeviceImageSource = detectorW.DevicePicture;
                     ViewModelLocator.RemoteControlStatic.DeviceKeyLocation = keyLocationW;
                     ViewModelLocator.MenuStatic.InstrumentCanDownloadSaved = false;
                     ViewModelLocator.MenuStatic.InstrumentCanDownloadReplay = false;
                 }
                 else if (device == this.device)
                 {
-                    ViewModelLocator.MainStatic.DeviceImageSource = detector.DevicePictures[0];
-                    ViewModelLocator.RemoteControlStatic.DeviceImageSource = detector.DevicePictures[0];
+                    ViewModelLocator.MainStatic.DeviceImageSource = detector.DevicePicture;
+                    ViewModelLocator.RemoteControlStatic.DeviceImageSource = detector.DevicePicture;
                     ViewModelLocator.RemoteControlStatic.DeviceKeyLocation = keyLocation;
                     ViewModelLocator.MenuStatic.InstrumentCanDownloadSaved = false;
                     ViewModelLocator.MenuStatic.InstrumentCanDownloadReplay = false;
@@ -292,7 +293,7 @@ namespace PrismPlugin
                     ViewModelLocator.MenuStatic.InstrumentCanDownloadSaved = true;
                 }
 
-                ViewModelLocator.RemoteControlStatic.SetScopeMeterScreen(1203f , 1912f, 286f, 924f, 285f, 1115f, 320f, 240f);
+                ViewModelLocator.RemoteControlStatic.SetScopeMeterScreen(1203f , 1912f, 286f, 285f, 924f, 1115f);
 
             }
 
