@@ -246,8 +246,8 @@ namespace Selmetra.TORRAFEN.StorageControl
         {
             string fileDir = "";
             // The parent folder name becomes the replay title, e.g. "...\Run7\info.fvs" gives
-            // "Run7".
-            string[] dirs = file.Split('\\');
+            // "Run7". A slash (paths under Mono) counts as a separator too.
+            string[] dirs = file.Split('\\', '/');
             if (dirs.Length > 1)
             {
                 string replayTitle = dirs[dirs.Length - 2];
@@ -301,7 +301,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                         if (snapshot != null)
                         {
                             snapshot.Title = replayTitle;
-                            string[] items = screenFileName.Split('\\');
+                            string[] items = screenFileName.Split('\\', '/');
                             if (items.Length > 0)
                             {
                                 string[] name = items[items.Length - 1].Split('.');

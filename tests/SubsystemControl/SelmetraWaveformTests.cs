@@ -11,7 +11,7 @@ namespace TORRAFEN.Tests
     /// <summary>A trace as the instrument sends it: an admin block and a data block, built here.</summary>
     public class SelmetraWaveformTests
     {
-        private static byte[] AdminBlock(string timeStamp)
+        internal static byte[] AdminBlock(string timeStamp)
         {
             var block = new List<byte> { 1, (byte)SelmetraUnitId.VOLT, (byte)SelmetraUnitId.U_TIME };
             void UShort(ushort value)
@@ -40,7 +40,7 @@ namespace TORRAFEN.Tests
             return block.ToArray();
         }
 
-        private static byte[] DataBlock(params int[] samples)
+        internal static byte[] DataBlock(params int[] samples)
         {
             var block = new List<byte> { new SampleFormat(true, 2, TraceType.Waveform).Value };
             foreach (var value in new[] { 32000, -32000, -32768 }) // overload, underload, invalid
