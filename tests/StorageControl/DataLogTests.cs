@@ -29,7 +29,7 @@ namespace TORRAFEN.Tests
             var trend = new SelmetraWaveform(SelmetraWaveformID.TrendTraceReadingA);
             trend.AddBlock(SelmetraWaveformTests.AdminBlock("20240506070809"), SelmetraWaveformTests.DataBlock(0, 0));
             Assert.True(trend.Decode());
-            var info = new SelmetraSnapShotInfo(new DetectedDeviceInfo()) { Logging = true, First = true, SnapshotTitle = "log" };
+            var info = new SelmetraSnapShotInfo(new DetectedDeviceInfo(null, null, DeviceIdLegacy.NULL)) { Logging = true, First = true, SnapshotTitle = "log" };
             info.TimeStamp.Add(trend);
             var packet = new DataPacket<object>("packet");
             packet.AddOrReplace("SnapShotInfo", info);

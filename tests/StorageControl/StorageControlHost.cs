@@ -179,7 +179,7 @@ namespace TORRAFEN.Tests
                 TimeStamp = time, Title = "motor", Comments = "check", New = true, HasScreen = true,
                 Screen = Image(Color.Red, ImageFormat.Png), IsReplay = replay, ReplayIndex = 0, ReplayId = 0
             };
-            snapshot.SetInstrument(new DetectedDeviceInfo());
+            snapshot.SetInstrument(new DetectedDeviceInfo(null, null, DeviceIdLegacy.NULL));
             snapshot.Waveforms.Add(NewWaveform(time, Samples(200, 1)));
             Storage.AddSnapshot(snapshot, false);
             Storage.SaveChanges();
