@@ -43,12 +43,6 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
         /// <returns></returns>
         public static bool Exists()
         {
-            // Any existing file is deleted first, so this returns false unless the delete failed
-            // or another process recreated the file in between.
-            if (File.Exists(LocationId.CommonFolderDatabase + "LogData.csv"))
-            {
-                File.Delete(LocationId.CommonFolderDatabase + "LogData.csv");
-            }
             return File.Exists(LocationId.CommonFolderDatabase + "LogData.csv");
         }
 

@@ -245,7 +245,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 						column += columnStep;
 					}
 				}
-				catch (Exception ex)
+				catch (Exception ex) when (!(ex is FileLoadException))
 				{
 					log.Error($"Failed to parse waveform meta: {ex.Format()}{Environment.NewLine}line: {line}");
 					return false;
