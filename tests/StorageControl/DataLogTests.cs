@@ -23,8 +23,7 @@ namespace TORRAFEN.Tests
 
         public void Dispose() => host.Dispose();
 
-        [Fact]
-        public void ReadingsLoggedUntilTheStopBecomeTheWaveformOfTheLogsSnapshot()
+        private void StartLog()
         {
             var trend = new SelmetraWaveform(SelmetraWaveformID.TrendTraceReadingA);
             trend.AddBlock(SelmetraWaveformTests.AdminBlock("20240506070809"), SelmetraWaveformTests.DataBlock(0, 0));
@@ -34,17 +33,25 @@ namespace TORRAFEN.Tests
             var packet = new DataPacket<object>("packet");
             packet.AddOrReplace("SnapShotInfo", info);
             packet.AddOrReplace("TrendTraceReading1", trend);
-            var file = LocationId.CommonFolderDatabase + "LogData.csv";
-
             host.Control.OnDataPacket(null, new ParameterEventArgs(packet));
             host.Control.OnStartDataLogging(null, new ParameterEventArgs("start", new[] { SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading }));
+        }
+
+        private static ValueMap<SelmetraReadingID, double> Readings(int i)
+        {
+            var readings = new ValueMap<SelmetraReadingID, double>("readings", i);
+            readings.AddOrReplace(SelmetraReadingID.AbsoluteTime, 0.5 * i);
+            readings.AddOrReplace(SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading, 10 + i);
+            return readings;
+        }
+
+        [Fact]
+        public void ReadingsLoggedUntilTheStopBecomeTheWaveformOfTheLogsSnapshot()
+        {
+            var file = LocationId.CommonFolderDatabase + "LogData.csv";
+            StartLog();
             for (var i = 0; i < 5; i++)
-            {
-                var readings = new ValueMap<SelmetraReadingID, double>("readings", i);
-                readings.AddOrReplace(SelmetraReadingID.AbsoluteTime, 0.5 * i);
-                readings.AddOrReplace(SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading, 10 + i);
-                host.Control.OnUpdateDataLogging(null, new ParameterEventArgs(readings));
-            }
+                host.Control.OnUpdateDataLogging(null, new ParameterEventArgs(Readings(i)));
 
             Assert.True(File.Exists(file));
             host.Control.OnStopDataLogging(null, null);
@@ -57,6 +64,20 @@ namespace TORRAFEN.Tests
             var waveform = snapshot.Waveforms.Single();
             Assert.Equal((5L, (short)SelmetraWaveformID.TrendTraceReadingA), (waveform.NumberOfSamples, waveform.TraceId));
             Assert.Equal(new[] { 10f, 11f, 12f, 13f, 14f }, StorageControlHost.SamplesOf(snapshot));
+        }
+
+        [Fact]
+        public void ALogLeftByAnEndedSessionIsImportedAtTheNextStart()
+        {
+            StartLog();
+            for (var i = 0; i < 3; i++)
+                host.Control.OnUpdateDataLogging(null, new ParameterEventArgs(Readings(i)));
+
+            host.Load(); // the program ended without stopping the log
+            host.Control.OnCheckDataLogfile(null, null); // answered Yes by the host
+
+            Assert.False(File.Exists(LocationId.CommonFolderDatabase + "LogData.csv"));
+            Assert.Equal(new[] { 10f, 11f, 12f }, StorageControlHost.SamplesOf(host.All().Single()));
         }
     }
 }

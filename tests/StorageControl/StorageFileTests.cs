@@ -176,6 +176,7 @@ namespace TORRAFEN.Tests
                 ("half.fvf", StorageTestFiles.Fvf().Take(600).ToArray()),
                 ("half.bin", StorageTestFiles.Setup().Take(30).ToArray()),
                 ("none.csv", Encoding.UTF8.GetBytes("Title\n")),
+                ("old.csv", Encoding.UTF8.GetBytes("Title;Input A\nVersion V1\n")),
                 // a recording without its info and data files
                 (Path.Combine("rec", "meterrecord.fvr"), Encoding.UTF8.GetBytes("meter recording")),
             };
@@ -187,7 +188,7 @@ namespace TORRAFEN.Tests
             Assert.Empty(host.Open(files.Select(f => Path.Combine(host.Folder, f.name)).ToArray()));
 
             StorageControlHost.WaitFor(() => host.Messages.Count == files.Length, "a message per file");
-            Assert.All(host.Messages, m => Assert.Equal("InvalidSelmetraViewFile", m));
+            Assert.Equal(new[] { "InvalidCsvFormat" }, host.Messages.Where(m => m != "InvalidSelmetraViewFile"));
         }
 
         [Fact]
