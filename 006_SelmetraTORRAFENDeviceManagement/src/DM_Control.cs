@@ -570,41 +570,45 @@ namespace Selmetra.TORRAFEN.DeviceManagement
             // Events without parameters are ignored, and the flag is left untouched.
             if (eventArgs.Parameters.Length > 0)
             {
-                // The flag is set before the device lookup, and it is cleared only at the end of
-                // this block.
+                // The flag is set before the device lookup, and it is cleared when this block ends,
+                // also when it throws.
                 keyProcessing = true;
-                SelmetraKeyID key = (SelmetraKeyID)eventArgs.Parameters.GetObject(0);
-
-                DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
-                ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
-
-                bool scheduled = false;
-                // In repeater key mode the key is handed to the repeater. If no repeater exists,
-                // or the device uses another key mode, the key is uploaded directly.
-                if (device.KeyMode == SelmetraDeviceKeyMode.Concurrent)
+                try
                 {
-                    var repeater = device.Repeater;
-                    if (repeater != null)
+                    SelmetraKeyID key = (SelmetraKeyID)eventArgs.Parameters.GetObject(0);
+
+                    DeviceConfiguration deviceConfiguration  = DM_ComponentContainer.DeviceConfiguration;
+                    ISelmetraDevice device = (ISelmetraDevice)deviceConfiguration.GetDevice (ActiveDeviceId);
+
+                    bool scheduled = false;
+                    // In repeater key mode the key is handed to the repeater. If no repeater exists,
+                    // or the device uses another key mode, the key is uploaded directly.
+                    if (device.KeyMode == SelmetraDeviceKeyMode.Concurrent)
                     {
-                        repeater.ScheduleKeyPress(key);
-                        scheduled = true;
+                        var repeater = device.Repeater;
+                        if (repeater != null)
+                        {
+                            repeater.ScheduleKeyPress(key);
+                            scheduled = true;
+                        }
+                    }
+
+                    // Only a direct upload fires a succeeded or failed event. A key scheduled on the
+                    // repeater gets no event here.
+                    if (!scheduled)
+                    {
+                        var success = device.UploadKeyPress(key);
+
+                        var eventID = success ? EventID.KeyPressedReadyEvent : EventID.KeyPressedFailedEvent;
+
+                        this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemId.DeviceManagementSubsystem, null);
                     }
                 }
-
-                // Only a direct upload fires a succeeded or failed event. A key scheduled on the
-                // repeater gets no event here.
-                if (!scheduled)
+                finally
                 {
-                    var success = device.UploadKeyPress(key);
-
-                    var eventID = success ? EventID.KeyPressedReadyEvent : EventID.KeyPressedFailedEvent;
-
-                    this.ControlCenter.EventControl.TriggerEvent(eventID.ToString(), SubsystemId.DeviceManagementSubsystem, null);
+                    // Clearing the flag allows the next key press.
+                    keyProcessing = false;
                 }
-
-                // Clearing the flag allows the next key press. If anything above throws, this line
-                // is not reached.
-                keyProcessing = false;
             }
         }
         #endregion
