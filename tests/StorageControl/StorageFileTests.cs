@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -9,6 +10,7 @@ using System.Threading;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.DatabaseControl;
 using ExtraInfoTypeHelper = Selmetra.TORRAFEN.SubsystemControl.Defines.ExtraInfoTypeHelper;
+using SnapshotCsvWriter = Selmetra.TORRAFEN.SubsystemControl.Classes.SnapshotCsvWriter;
 using Xunit;
 
 namespace TORRAFEN.Tests
@@ -150,6 +152,26 @@ namespace TORRAFEN.Tests
             Assert.Equal(("Run7", "Hidden"), (master.Title, master.Location));
             Assert.Equal("run 7 of the pump", ExtraInfoTypeHelper.ExtractYorktownReport(master.Comments));
             Assert.Equal(children.Select(c => c.SnapshotId), ExtraInfoTypeHelper.ExtractYorktownReportChildren(master.Comments).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void AWaveformCopiedToTheClipboardIsTheCursorRangeAsTabSeparatedCsvRows()
+        {
+            var snapshot = host.AddSnapshot(false);
+            var output = new MemoryStream();
+
+            // the text CopyWaveformsToClipboard.Run(snapshot, 100, 51) puts on the clipboard: the analyse
+            // page's copy with the cursors on samples 100 and 150
+            new SnapshotCsvWriter(snapshot, output, null, null, CancellationToken.None,
+                separator: '\t', skip: 100, take: 51, writePreamble: false).Execute();
+
+            var text = Encoding.UTF8.GetString(output.ToArray());
+            var lines = text.TrimEnd('\r', '\n').Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            Assert.StartsWith("Title\t", text);
+            var rows = lines.Skip(18).Select(l => l.Split('\t')).ToArray();
+            Assert.Equal(51, rows.Length);
+            var expected = StorageControlHost.Samples(200, 1).Skip(100).ToArray();
+            Assert.All(rows.Select((r, i) => Math.Abs(expected[i] - float.Parse(r[1], CultureInfo.InvariantCulture))), d => Assert.True(d < 1e-6));
         }
 
         [Fact]
