@@ -52,9 +52,10 @@ namespace Selmetra.TORRAFEN.Common
         public string SerialNumber { get; set; }
 
         /// <summary>
-        /// The model without the maker's name, e.g. "190-104" for "SELMETRA 190-104".
+        /// The model without the maker's name, e.g. "190-104" for "SELMETRA 190-104", "125b" for the
+        /// Wi-Fi Prism's "Selmetra 125b".
         /// </summary>
-        public string ModelNumber => Model?.Replace("SELMETRA", string.Empty).Trim();
+        public string ModelNumber => Model?.Replace("SELMETRA", string.Empty).Replace("Selmetra", string.Empty).Trim();
 
         /// <summary>
         /// True when the device is a T190; spec then tells which one.

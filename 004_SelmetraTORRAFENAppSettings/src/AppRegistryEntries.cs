@@ -547,6 +547,22 @@ namespace Selmetra.TORRAFEN.AppSettings
             }
         }
 
+        /// <summary>
+        /// Address ("host:port") of the Wi-Fi Prism instrument handed to its detector; not set (null)
+        /// keeps the detector's own address.
+        /// </summary>
+        public string InstrumentWPrismAddress
+        {
+            get
+            {
+                return GetString(null, keyName: nameof(InstrumentWPrismAddress));
+            }
+            set
+            {
+                SetString(value, keyName: nameof(InstrumentWPrismAddress));
+            }
+        }
+
         public bool FftThumbnailCollapsed
         {
             get

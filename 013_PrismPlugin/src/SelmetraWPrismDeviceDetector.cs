@@ -21,9 +21,11 @@ namespace PrismPlugin
         private readonly string[] validDeviceIds = new string[] { "123b", "124b", "125b" };
         private readonly ISelmetraDevice selmetraDevice;
         /// <summary>
-        /// The only candidate address, used by both AvailablePorts and GetPortSettings.
+        /// The only candidate address, used by both AvailablePorts and GetPortSettings, unless the
+        /// setting InstrumentWPrismAddress names another (Address).
         /// </summary>
         private const string Port = "192.168.80.1:5432";
+        private static string Address => Selmetra.TORRAFEN.AppSettings.AppSettings.AppRegistryEntries.InstrumentWPrismAddress ?? Port;
 
         public string[] ValidDevicesFillDevices
         {
@@ -63,7 +65,7 @@ namespace PrismPlugin
 
         protected override string[] AvailablePorts()
         {
-            return new string[] { Port };
+            return new string[] { Address };
         }
 
         /// <summary>
@@ -71,7 +73,7 @@ namespace PrismPlugin
         /// </summary>
         protected override IEnumerable<PortSettings> GetPortSettings(string r)
         {
-            yield return new PortSettings(Port, Port);
+            yield return new PortSettings(Address, Address);
         }
 
         protected override Selmetra.DeviceDriver.DeviceHandling.SetMaxSpeedResponse SetMaxSpeed(PortSettings currentPortSettings)

@@ -124,13 +124,13 @@ namespace PrismPlugin
             Flawless = true;
 
             //new Commands
-            commandDictionary.Add(0x3EB, new SelmetraWPrismCommandInfo(0x03EB, "GET /DEVICE", SelmetraWPrismResponseFormat.JsonAscii, 0));
+            commandDictionary.Add(0x3F3, new SelmetraWPrismCommandInfo(0x03F3, "GET /DEVICE", SelmetraWPrismResponseFormat.JsonAscii, 0));
             // NoData replies end after the status code. BinaryData and JsonAscii replies carry a
             // second header and then the payload.
             commandDictionary.Add(0x32, new SelmetraWPrismCommandInfo(0x0032, "TRIGGER", SelmetraWPrismResponseFormat.NoData, 0));
             commandDictionary.Add(0x33, new SelmetraWPrismCommandInfo(0x0033, "GET SNAPSHOT/TIME", SelmetraWPrismResponseFormat.BinaryData, 0));
-            // "1234" is a placeholder that ProcessOutputData replaces with the first data item, so
-            // these commands need a string as Data[0].
+            // "1234" is a placeholder that ProcessOutputData replaces with the first data item (a
+            // string or its bytes), so these commands need one.
             commandDictionary.Add(0x34, new SelmetraWPrismCommandInfo(0x0034, "GET SNAPSHOT/1234/SCREEN", SelmetraWPrismResponseFormat.BinaryData, 0));
             commandDictionary.Add(0x35, new SelmetraWPrismCommandInfo(0x0035, "GET SNAPSHOT/1234/SETUP", SelmetraWPrismResponseFormat.BinaryData, 0));
             commandDictionary.Add(0x36, new SelmetraWPrismCommandInfo(0x0036, "GET SNAPSHOT/1234/WAVE", SelmetraWPrismResponseFormat.BinaryData, 0));
@@ -574,10 +574,10 @@ namespace PrismPlugin
                     if (textCmd)
                     {
                         // When the placeholder is filled, no data items are appended for these
-                        // commands.
+                        // commands. The first data item may be a string or its bytes.
                         if (info.CommandStr.Contains("1234") && commandToSend.Params.Length > 0)
                         {
-                            var strCh = (commandToSend.Params.GetObject(0) as string);
+                            var strCh = commandToSend.Params.GetString(0);
                             cmdStr = info.CommandStr.Replace("1234", strCh);
                             payloadDataLength = cmdStr.Length;
                         }

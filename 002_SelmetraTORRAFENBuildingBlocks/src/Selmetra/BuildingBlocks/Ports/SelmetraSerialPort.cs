@@ -111,7 +111,7 @@ namespace Selmetra.BuildingBlocks.Ports
         {
             lock (portLock)
             {
-                if (serialPort == null)
+                if (serialPort == null && terminal < 0)
                 {
                     return;
                 }
