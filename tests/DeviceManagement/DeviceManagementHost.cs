@@ -25,12 +25,12 @@ namespace TORRAFEN.Tests
     /// The DeviceManagement subsystem as SubsystemControl loads it (an event for every EventID, the
     /// real control center and subsystem container), with an observer on each event a test waits
     /// for, and what the user interface supplies: the wait cursor, the replay range dialog, the
-    /// active device id. The detector tried first and the Wi-Fi address are registry settings: set
+    /// active device id. The detector tried first and the Wi-Fi addresses are registry settings: set
     /// before the subsystem is made and put back, with the detector a connection records, on Dispose.
     /// </summary>
-    internal sealed class DeviceManagementHost : IDisposable
+    internal class DeviceManagementHost : IDisposable
     {
-        private static readonly string[] Settings = { "PreferredDeviceDetector", "InstrumentHttpUrl" };
+        private static readonly string[] Settings = { "PreferredDeviceDetector", "InstrumentHttpUrl", "InstrumentWPrismAddress" };
 
         private readonly TempDataDir data = new TempDataDir();
         private readonly object[] settings;
@@ -39,11 +39,24 @@ namespace TORRAFEN.Tests
             new BlockingCollection<(EventID, ParameterEventArgs)>();
 
         public DeviceManagementHost(DeviceDetectorId preferred, string httpUrl, params EventID[] watched)
+            : this(preferred, httpUrl, null, watched)
+        {
+        }
+
+        /// <summary>
+        /// An address given as null leaves its setting as it is. With the Wi-Fi Prism's address, the
+        /// Prism plug-in too, as SubsystemControl sets it up: after the subsystem, the plug-ins are loaded by
+        /// DefaultPluginSystem from the Plugins folder of the output (the build copies PrismPlugin.dll
+        /// there) and started with the container, so that the Prism devices and detectors join
+        /// DeviceManagement's.
+        /// </summary>
+        protected DeviceManagementHost(DeviceDetectorId preferred, string httpUrl, string wprismAddress, EventID[] watched)
         {
             var key = AppSettings.AppRegistryEntries.RegKeySettings;
             settings = Settings.Select(e => key.GetValue(e)).ToArray();
             AppSettings.AppRegistryEntries.PreferredDeviceDetector = preferred;
-            AppSettings.AppRegistryEntries.InstrumentHttpUrl = httpUrl;
+            if (httpUrl != null)
+                AppSettings.AppRegistryEntries.InstrumentHttpUrl = httpUrl;
             SimpleIoc.Default.Register<ICursors>(() => new WaitCursor());
             SimpleIoc.Default.Register<DownloadReplaySnapshotFilter.IFactory>(() => new ReplayDialog(this));
             WeakReferenceMessenger.Default.Register<DeviceManagementHost, DownloadFailedMsg>(this, (r, m) => DownloadFailed.Set());
@@ -54,8 +67,24 @@ namespace TORRAFEN.Tests
             var setting = new TORRAFEN_SettingControl();
             setting.LoadSettings();
             Container = new TORRAFEN_SubsystemContainer(new TORRAFEN_ControlCenter(
-                new DefaultPluginSystem(), Events, messages, setting, new TranslationControl()));
+                Plugins, Events, messages, setting, new TranslationControl()));
             Container.LoadSubsystem("DeviceManagementSubsystem", "Selmetra.TORRAFEN.DeviceManagement");
+            if (wprismAddress != null)
+            {
+                AppSettings.AppRegistryEntries.InstrumentWPrismAddress = wprismAddress;
+                // "Plugins" is relative to the working folder, the program's own folder
+                var start = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                try
+                {
+                    Plugins.LoadPlugins("Plugins");
+                    Plugins.StartPlugins(Container);
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = start;
+                }
+            }
 
             foreach (var id in watched)
                 Events.CreateObserver("Test::" + id, id.ToString(), (s, e) => received.Add((id, e)));
@@ -65,6 +94,8 @@ namespace TORRAFEN.Tests
         }
 
         public EventControl Events { get; }
+
+        public DefaultPluginSystem Plugins { get; } = new DefaultPluginSystem();
 
         public TORRAFEN_SubsystemContainer Container { get; }
 
@@ -97,13 +128,22 @@ namespace TORRAFEN.Tests
         }
 
         /// <summary>
+        /// The next watched event, or (null, null) after the timeout.
+        /// </summary>
+        public (EventID? Id, ParameterEventArgs Args) Next(int timeoutMs)
+        {
+            return received.TryTake(out var e, timeoutMs) ? (e.Id, e.Args) : ((EventID?)null, null);
+        }
+
+        /// <summary>
         /// The next watched event, which must be the expected one.
         /// </summary>
         public ParameterEventArgs Next(EventID expected, int timeoutMs = 5000)
         {
-            Assert.True(received.TryTake(out var e, timeoutMs), $"no event, {expected} expected");
-            Assert.Equal(expected, e.Id);
-            return e.Args;
+            var (id, args) = Next(timeoutMs);
+            Assert.True(id.HasValue, $"no event, {expected} expected");
+            Assert.Equal(expected, id);
+            return args;
         }
 
         public DataPacket<object> NextPacket(int timeoutMs = 5000)
@@ -114,7 +154,7 @@ namespace TORRAFEN.Tests
         /// <summary>
         /// True if no watched event comes within the time.
         /// </summary>
-        public bool Quiet(int ms) => !received.TryTake(out _, ms);
+        public bool Quiet(int ms) => Next(ms).Id == null;
 
         /// <summary>
         /// Connects and makes the detected device the active one, as the user interface does on

@@ -16,31 +16,14 @@ namespace TORRAFEN.Tests
     /// ObriTec's SelmetraHttpClient) against the stand-in instrument's HTTP endpoints on 127.0.0.1,
     /// which the InstrumentHttpUrl setting points the device at.
     /// </summary>
-    public class HttpInstrumentTests : IDisposable
+    public class HttpInstrumentTests : DeviceManagementTests
     {
-        private readonly StandInInstrument instrument = StandInInstrument.Http();
-        private readonly DeviceManagementHost host;
-
         public HttpInstrumentTests()
+            : base("http", address => new DeviceManagementHost(DeviceDetectorId.Http, "http://" + address,
+                EventID.DeviceConnectedEvent, EventID.NoDeviceDetectedEvent, EventID.NewDataPacketEvent,
+                EventID.DownloadReadyEvent, EventID.KeyPressedReadyEvent, EventID.KeyPressedFailedEvent,
+                EventID.UpdateRemoteScreenEvent))
         {
-            try
-            {
-                host = new DeviceManagementHost(DeviceDetectorId.Http, instrument.Address,
-                    EventID.DeviceConnectedEvent, EventID.NoDeviceDetectedEvent, EventID.NewDataPacketEvent,
-                    EventID.DownloadReadyEvent, EventID.KeyPressedReadyEvent, EventID.KeyPressedFailedEvent,
-                    EventID.UpdateRemoteScreenEvent);
-            }
-            catch
-            {
-                instrument.Dispose();
-                throw;
-            }
-        }
-
-        public void Dispose()
-        {
-            host.Dispose();
-            instrument.Dispose();
         }
 
         [Fact]
@@ -88,17 +71,8 @@ namespace TORRAFEN.Tests
         [Fact]
         public void SendsAKeyPressAndReadsTheScreenOverHttp()
         {
-            host.Connect();
-
-            host.Trigger(EventID.RemoteKeyPressedEvent, SelmetraKeyID.HoldRun);
-            host.Next(EventID.KeyPressedReadyEvent);
             // the Wi-Fi instrument takes the Series 3 key numbers
-            Assert.Equal($"KEY {(int)SelmetraKeyID3.HoldRun}", instrument.WaitFor("KEY").Single());
-
-            host.Trigger(EventID.StartRemoteControlEvent, 200);
-            var screen = (SelmetraScreen)host.Next(EventID.UpdateRemoteScreenEvent).Parameters.GetObject(0);
-            host.Trigger(EventID.StopRemoteControlEvent);
-            Assert.Equal((32, 24), (screen.Image.Width, screen.Image.Height));
+            AssertKeyPressSentAndScreenRead($"KEY {(int)SelmetraKeyID3.HoldRun}", (32, 24));
         }
     }
 }

@@ -23,37 +23,20 @@ namespace TORRAFEN.Tests
     /// pseudo-terminal, as the user interface starts them: by event, answered by event. What the
     /// instrument received is checked on the lines it prints.
     /// </summary>
-    public class SerialInstrumentTests : IDisposable
+    public class SerialInstrumentTests : DeviceManagementTests
     {
         private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
 
-        private readonly StandInInstrument instrument = StandInInstrument.Serial();
-        private readonly DeviceManagementHost host;
-
         public SerialInstrumentTests()
+            // the Wi-Fi detector, tried after the serial one, finds nothing at once there
+            : base("serial", address => new DeviceManagementHost(DeviceDetectorId.Hybrid, "http://127.0.0.1:9",
+                EventID.DeviceConnectedEvent, EventID.NoDeviceDetectedEvent, EventID.NewDataPacketEvent,
+                EventID.DownloadReadyEvent, EventID.UploadReadyEvent, EventID.UploadFailedEvent,
+                EventID.UploadCanceledEvent, EventID.KeyPressedReadyEvent, EventID.KeyPressedFailedEvent,
+                EventID.UpdateRemoteScreenEvent, EventID.UpdateMeasurementInfoEvent,
+                EventID.UpdateDataLoggingEvent, EventID.PrepareLoggingFailedEvent,
+                EventID.ReportListDownloadedEvent, EventID.ReportDownloadedEvent))
         {
-            try
-            {
-                // the Wi-Fi detector, tried after the serial one, finds nothing at once there
-                host = new DeviceManagementHost(DeviceDetectorId.Hybrid, "http://127.0.0.1:9",
-                    EventID.DeviceConnectedEvent, EventID.NoDeviceDetectedEvent, EventID.NewDataPacketEvent,
-                    EventID.DownloadReadyEvent, EventID.UploadReadyEvent, EventID.UploadFailedEvent,
-                    EventID.UploadCanceledEvent, EventID.KeyPressedReadyEvent, EventID.KeyPressedFailedEvent,
-                    EventID.UpdateRemoteScreenEvent, EventID.UpdateMeasurementInfoEvent,
-                    EventID.UpdateDataLoggingEvent, EventID.PrepareLoggingFailedEvent,
-                    EventID.ReportListDownloadedEvent, EventID.ReportDownloadedEvent);
-            }
-            catch
-            {
-                instrument.Dispose();
-                throw;
-            }
-        }
-
-        public void Dispose()
-        {
-            host.Dispose();
-            instrument.Dispose();
         }
 
         private static string Hex(byte[] bytes) => string.Join(" ", bytes.Select(e => e.ToString("X2")));
@@ -171,16 +154,7 @@ namespace TORRAFEN.Tests
         [Fact]
         public void SendsAKeyPressAndReadsTheScreen()
         {
-            host.Connect();
-
-            host.Trigger(EventID.RemoteKeyPressedEvent, SelmetraKeyID.HoldRun);
-            host.Next(EventID.KeyPressedReadyEvent);
-            Assert.Equal($"KEY {(int)SelmetraKeyID.HoldRun}", instrument.WaitFor("KEY").Single());
-
-            host.Trigger(EventID.StartRemoteControlEvent, 200);
-            var screen = (SelmetraScreen)host.Next(EventID.UpdateRemoteScreenEvent).Parameters.GetObject(0);
-            host.Trigger(EventID.StopRemoteControlEvent);
-            Assert.Equal((320, 240), (screen.Image.Width, screen.Image.Height));
+            AssertKeyPressSentAndScreenRead($"KEY {(int)SelmetraKeyID.HoldRun}", (320, 240));
         }
 
         [Fact]

@@ -11,17 +11,21 @@ using System.Threading;
 namespace TORRAFEN.Tests
 {
     /// <summary>
-    /// The stand-in instrument (stubs/Instrument, built beside the tests) run under Mono: serial on
-    /// one end of a socat pseudo-terminal pair, or HTTP on a free 127.0.0.1 port. The serial
-    /// detector tries the ports SerialPort.GetPortNames() lists, under Mono /dev/ttyS*, /dev/ttyUSB*
+    /// The stand-in instrument (stubs/Instrument, built beside the tests) run under Mono in one of its
+    /// modes: serial ("serial", or "serial-prism" as the Prism) on one end of a socat pseudo-terminal
+    /// pair, or on a free 127.0.0.1 port (HTTP "http", or the Wi-Fi Prism "wprism"). The serial
+    /// detectors try the ports SerialPort.GetPortNames() lists, under Mono /dev/ttyS*, /dev/ttyUSB*
     /// and /dev/ttyACM*, so the program's end is linked as a free /dev/ttyUSB&lt;n&gt; (the tests
     /// run as root); Dispose removes the link and ends the processes. The lines the instrument
-    /// prints (KEY, SETUP, REFERENCE, RECALL, SAVE, REPLAY) are kept for WaitFor.
+    /// prints on stdout (KEY, SETUP, REFERENCE, RECALL, SAVE, REPLAY) are kept for WaitFor, the
+    /// requests it receives (stderr "&lt; ...") in Requests.
     /// </summary>
     internal sealed class StandInInstrument : IDisposable
     {
         private readonly List<Process> processes = new List<Process>();
         private readonly ConcurrentQueue<string> output = new ConcurrentQueue<string>();
+        private readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
+        private volatile bool listening;
         private string folder;
         private string link;
         private Process instrument;
@@ -31,73 +35,72 @@ namespace TORRAFEN.Tests
         }
 
         /// <summary>
-        /// The /dev/ttyUSB&lt;n&gt; link to the program's end, or the http://127.0.0.1:&lt;port&gt;
-        /// address.
+        /// The port the program is to use: the /dev/ttyUSB&lt;n&gt; link or "127.0.0.1:&lt;port&gt;".
         /// </summary>
         public string Address { get; private set; }
 
-        public static StandInInstrument Serial()
+        public IEnumerable<string> Requests => requests;
+
+        public static StandInInstrument Start(string mode)
         {
-            var stub = new StandInInstrument();
+            var standIn = new StandInInstrument();
             try
             {
-                stub.folder = Path.Combine(Path.GetTempPath(), "torrafen-pty-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(stub.folder);
-                string program = Path.Combine(stub.folder, "A"), line = Path.Combine(stub.folder, "B");
-                stub.Start("socat", $"-d -d pty,raw,echo=0,link={program} pty,raw,echo=0,link={line}");
-                stub.Until(() => File.Exists(program) && File.Exists(line));
-                for (int n = 0; stub.link == null; n++)
-                {
-                    using var ln = Process.Start(new ProcessStartInfo("ln", $"-s {program} /dev/ttyUSB{n}")
-                    {
-                        UseShellExecute = false,
-                        RedirectStandardError = true,
-                    });
-                    ln.WaitForExit();
-                    if (ln.ExitCode == 0)
-                        stub.link = $"/dev/ttyUSB{n}";
-                }
-                stub.Address = stub.link;
-                stub.StartInstrument("serial", line);
-                return stub;
+                if (mode.StartsWith("serial", StringComparison.Ordinal))
+                    standIn.StartOnSerialLine(mode);
+                else
+                    standIn.StartOnLocalPort(mode);
+                return standIn;
             }
             catch
             {
-                stub.Dispose();
+                standIn.Dispose();
                 throw;
             }
         }
 
-        public static StandInInstrument Http()
+        private void StartOnSerialLine(string mode)
         {
-            var stub = new StandInInstrument();
-            try
+            folder = Path.Combine(Path.GetTempPath(), "torrafen-pty-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string program = Path.Combine(folder, "A"), line = Path.Combine(folder, "B");
+            Run("socat", $"-d -d pty,raw,echo=0,link={program} pty,raw,echo=0,link={line}");
+            Until(() => File.Exists(program) && File.Exists(line));
+            for (int n = 0; link == null; n++)
             {
-                var free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                int port = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
-                stub.Address = $"http://127.0.0.1:{port}";
-                stub.StartInstrument("http", port.ToString());
-                stub.Until(() =>
+                var ln = Run("ln", $"-s {program} /dev/ttyUSB{n}");
+                ln.WaitForExit();
+                if (ln.ExitCode == 0)
+                    link = $"/dev/ttyUSB{n}";
+            }
+            Address = link;
+            StartInstrument(mode, line);
+            // ready when it says where it listens (the serial line then set raw), so that no request
+            // is sent before
+            Until(() => listening);
+        }
+
+        private void StartOnLocalPort(string mode)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Address = $"127.0.0.1:{port}";
+            StartInstrument(mode, port.ToString());
+            // ready when it takes a connection (the HTTP one says where it listens before it does)
+            Until(() =>
+            {
+                try
                 {
-                    try
-                    {
-                        using var client = new TcpClient("127.0.0.1", port);
-                        return true;
-                    }
-                    catch (SocketException)
-                    {
-                        return false;
-                    }
-                });
-                return stub;
-            }
-            catch
-            {
-                stub.Dispose();
-                throw;
-            }
+                    using var client = new TcpClient("127.0.0.1", port);
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
+            });
         }
 
         /// <summary>
@@ -126,10 +129,16 @@ namespace TORRAFEN.Tests
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Instrument.exe");
             string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-            instrument = Start("mono", $"\"{exe}\" {mode} {where} \"{data}\"", output.Enqueue);
+            instrument = Run("mono", $"\"{exe}\" {mode} {where} \"{data}\"", output.Enqueue, line =>
+            {
+                if (line.StartsWith("< ", StringComparison.Ordinal))
+                    requests.Enqueue(line.Substring(2));
+                else if (line.StartsWith("instrument stand-in", StringComparison.Ordinal))
+                    listening = true;
+            });
         }
 
-        private Process Start(string file, string arguments, Action<string> lines = null)
+        private Process Run(string file, string arguments, Action<string> outputLine = null, Action<string> errorLine = null)
         {
             var process = Process.Start(new ProcessStartInfo(file, arguments)
             {
@@ -141,7 +150,12 @@ namespace TORRAFEN.Tests
             process.OutputDataReceived += (s, e) =>
             {
                 if (e.Data != null)
-                    lines?.Invoke(e.Data);
+                    outputLine?.Invoke(e.Data);
+            };
+            process.ErrorDataReceived += (s, e) =>
+            {
+                if (e.Data != null)
+                    errorLine?.Invoke(e.Data);
             };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();

@@ -24,7 +24,7 @@ namespace TORRAFEN.Tests
             EventID.UpdateRemoteScreenEvent, EventID.UpdateMeasurementInfoEvent, EventID.UpdateDataLoggingEvent,
         };
 
-        internal PrismConnection(PrismStandIn standIn, DeviceDetectorId detector)
+        internal PrismConnection(StandInInstrument standIn, DeviceDetectorId detector)
         {
             StandIn = standIn;
             try
@@ -42,7 +42,7 @@ namespace TORRAFEN.Tests
             }
         }
 
-        internal PrismStandIn StandIn { get; }
+        internal StandInInstrument StandIn { get; }
 
         internal PrismPluginHost Host { get; }
 
@@ -59,14 +59,14 @@ namespace TORRAFEN.Tests
 
     public sealed class SerialPrismConnection : PrismConnection
     {
-        public SerialPrismConnection() : base(PrismStandIn.Serial(), DeviceDetectorId.Prism)
+        public SerialPrismConnection() : base(StandInInstrument.Start("serial-prism"), DeviceDetectorId.Prism)
         {
         }
     }
 
     public sealed class WPrismConnection : PrismConnection
     {
-        public WPrismConnection() : base(PrismStandIn.WPrism(), DeviceDetectorId.SelmetraDevice)
+        public WPrismConnection() : base(StandInInstrument.Start("wprism"), DeviceDetectorId.SelmetraDevice)
         {
         }
     }
@@ -85,7 +85,7 @@ namespace TORRAFEN.Tests
 
         internal PrismPluginHost Host => connection.Host;
 
-        internal PrismStandIn StandIn => connection.StandIn;
+        internal StandInInstrument StandIn => connection.StandIn;
 
         protected void AssertIdentified(string model, string modelNumber, DeviceIdLegacy deviceId, string portSettings)
         {
@@ -102,9 +102,10 @@ namespace TORRAFEN.Tests
 
         /// <summary>
         /// Downloads the active snapshot and checks its screen (the stand-in's 32x24 PNG), setup (the
-        /// stand-in's active setup) and waveforms (its traces A and B, 100 samples each).
+        /// stand-in's active setup) and waveforms (its traces A and B, 100 samples each), and that the
+        /// instrument received each of the requests.
         /// </summary>
-        protected DataPacket<object> AssertActiveSnapshotDownloaded()
+        protected DataPacket<object> AssertActiveSnapshotDownloaded(params string[] requests)
         {
             var (id, args) = Host.Trigger(EventID.DownloadActiveSnapshotEvent, 20000);
             Assert.Equal(EventID.NewDataPacketEvent, id);
@@ -122,6 +123,8 @@ namespace TORRAFEN.Tests
             Assert.Equal(new[] { 0, 125, 248, 368 }, a.TraceData.Samples.Take(4));
             Assert.Equal(100, b.TraceData.Samples.Length);
             Assert.Equal(new[] { 420, 474, 498, 491 }, b.TraceData.Samples.Take(4));
+            foreach (var request in requests)
+                Assert.Contains(request, StandIn.Requests);
             return packet;
         }
 
@@ -160,18 +163,14 @@ namespace TORRAFEN.Tests
         [Fact]
         public void TheActiveSnapshotIsDownloadedWithScreenSetupAndWaveforms()
         {
-            AssertActiveSnapshotDownloaded();
-            Assert.Contains("QP", StandIn.Requests);
-            Assert.Contains("QS 0", StandIn.Requests);
-            Assert.Contains("QW 10,V", StandIn.Requests);
-            Assert.Contains("QW 20,V", StandIn.Requests);
+            AssertActiveSnapshotDownloaded("QP", "QS 0", "QW 10,V", "QW 20,V");
         }
 
         [Fact]
         public void AKeyIsSentToTheInstrument()
         {
             Assert.Equal(EventID.KeyPressedReadyEvent, Host.Trigger(EventID.RemoteKeyPressedEvent, 10000, SelmetraKeyID.ENTER_KEY).Id);
-            Assert.Equal("KEY 7", StandIn.WaitFor("KEY"));
+            Assert.Equal("KEY 7", StandIn.WaitFor("KEY").FirstOrDefault());
         }
 
         [Fact]
@@ -198,12 +197,9 @@ namespace TORRAFEN.Tests
         [Fact]
         public void TheActiveSnapshotIsDownloadedWithScreenSetupAndWaveforms()
         {
-            AssertActiveSnapshotDownloaded();
             // each part asked for the snapshot time the instrument gave (1200392430)
-            Assert.Contains("GET SNAPSHOT/TIME", StandIn.Requests);
-            Assert.Contains("GET SNAPSHOT/1200392430/WAVE", StandIn.Requests);
-            Assert.Contains("GET SNAPSHOT/1200392430/SETUP", StandIn.Requests);
-            Assert.Contains("GET SNAPSHOT/1200392430/SCREEN", StandIn.Requests);
+            AssertActiveSnapshotDownloaded("GET SNAPSHOT/TIME", "GET SNAPSHOT/1200392430/WAVE",
+                "GET SNAPSHOT/1200392430/SETUP", "GET SNAPSHOT/1200392430/SCREEN");
         }
 
         [Fact]
@@ -216,7 +212,7 @@ namespace TORRAFEN.Tests
                 Assert.Equal(EventID.UpdateRemoteScreenEvent, id);
                 Assert.Equal(32, ((SelmetraScreen)args.Parameters.GetObject(0)).Image.Width);
                 Host.Trigger(EventID.RemoteKeyPressedEvent, 0, SelmetraKeyID.Vel);
-                Assert.Equal("KEY 23", StandIn.WaitFor("KEY", 10000));
+                Assert.Equal("KEY 23", StandIn.WaitFor("KEY", timeoutMs: 10000).FirstOrDefault());
             }
             finally
             {
