@@ -183,6 +183,23 @@ namespace TORRAFEN.Tests
         }
 
         [Fact]
+        public void ADataLogSendsNoReadingsOnceTheInstrumentStopsAnswering()
+        {
+            host.Connect();
+            var readings = new[] { SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading };
+            host.Trigger(EventID.GetMeasurementInfoEvent);
+            host.Next(EventID.UpdateMeasurementInfoEvent);
+            host.Trigger(EventID.StartDataLoggingEvent, 200, readings);
+            host.Next(EventID.UpdateDataLoggingEvent);
+
+            instrument.StopAnswering();
+            // a reading already on its way may still come; none made up of a failed download, and the
+            // log ends
+            for (var e = host.Next(3000); e.Id != null; e = host.Next(3000))
+                Assert.Equal(1.234, ((ValueMap<SelmetraReadingID, double>)e.Args.Parameters.GetObject(0)).GetValue(readings[0], double.NaN));
+        }
+
+        [Fact]
         public void DownloadsAReportWithItsFiles()
         {
             host.Connect();

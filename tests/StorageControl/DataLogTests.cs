@@ -7,9 +7,12 @@ using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.DatabaseControl;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
+using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Xunit;
 using LocationId = Selmetra.TORRAFEN.SubsystemControl.Defines.LocationId;
 using SelmetraReadingID = Selmetra.TORRAFEN.SubsystemControl.Defines.SelmetraReadingID;
+using SelmetraWaveformID = Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID;
+using DbConverter = Selmetra.TORRAFEN.DatabaseControl.DbConverter;
 
 namespace TORRAFEN.Tests
 {
@@ -23,25 +26,50 @@ namespace TORRAFEN.Tests
 
         public void Dispose() => host.Dispose();
 
+        private static readonly SelmetraReadingID[] ReadingIds =
+            { SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading, SelmetraReadingID.ScopeMeasurementReading2 };
+
+        /// <summary>
+        /// Starts a log as the data-log screen does: the first logging packet (screen and setup only, as
+        /// the instruments send it) becomes the parent snapshot; on UpdateDataLoggingInfoEvent the screen
+        /// adds one waveform per checked channel (made here as DataLogViewModel.CreateWaveforms makes them,
+        /// channels A and B), then starts the log with the interval and the reading ids.
+        /// </summary>
         private void StartLog()
         {
-            var trend = new SelmetraWaveform(SelmetraWaveformID.TrendTraceReadingA);
-            trend.AddBlock(SelmetraWaveformTests.AdminBlock("20240506070809"), SelmetraWaveformTests.DataBlock(0, 0));
-            Assert.True(trend.Decode());
             var info = new SelmetraSnapShotInfo(new DetectedDeviceInfo(null, null, DeviceIdLegacy.NULL)) { Logging = true, First = true, SnapshotTitle = "log" };
-            info.TimeStamp.Add(trend);
             var packet = new DataPacket<object>("packet");
             packet.AddOrReplace("SnapShotInfo", info);
-            packet.AddOrReplace("TrendTraceReading1", trend);
+            packet.AddOrReplace("Screen", null);
+            packet.AddOrReplace("Setup", new SelmetraSetup());
             host.Control.OnDataPacket(null, new ParameterEventArgs(packet));
-            host.Control.OnStartDataLogging(null, new ParameterEventArgs("start", new[] { SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading }));
+            Assert.Contains("UpdateDataLoggingInfoEvent", host.Raised);
+
+            var parentSnapshot = host.Storage.GetFatSnapshot(host.All().Single().SnapshotId);
+            foreach (var channel in new[] { SourceChannelID.InputA, SourceChannelID.InputB })
+            {
+                var waveform = new Waveform
+                {
+                    SnapshotId = parentSnapshot.SnapshotId, TraceType = (short)TraceChartID.MAIN, TimeStamp = DateTime.Now,
+                    TraceResult = (short)TraceResultID.VALID, MiscSetup = (short)TraceMiscSetupID.NORMAL,
+                    OverLoad = (int)SelmetraValues.ValueOutOfRange, UnderLoad = (int)SelmetraValues.ValueUnderRange, Invalid = (int)SelmetraValues.ValueInvalid,
+                    XUnit = (short)SelmetraUnitId.Second, YUnit = (short)SelmetraUnitId.VOLT, XDivisions = 12, YDivisions = 8,
+                    XScale = null, YScale = null, XStep = 1, YStep = 1, XZero = null, YZero = null,
+                    XResolution = 1, YResolution = 0.001, Xat0 = 0, Yat0 = 0
+                };
+                waveform.SetChannel(channel);
+                host.Storage.AddWaveform(waveform);
+            }
+
+            host.Control.OnStartDataLogging(null, new ParameterEventArgs(2000, ReadingIds));
         }
 
         private static ValueMap<SelmetraReadingID, double> Readings(int i)
         {
             var readings = new ValueMap<SelmetraReadingID, double>("readings", i);
             readings.AddOrReplace(SelmetraReadingID.AbsoluteTime, 0.5 * i);
-            readings.AddOrReplace(SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading, 10 + i);
+            readings.AddOrReplace(ReadingIds[0], 10 + i);
+            readings.AddOrReplace(ReadingIds[1], 20 + i);
             return readings;
         }
 
@@ -61,9 +89,12 @@ namespace TORRAFEN.Tests
             host.Load();
             var snapshot = host.All().Single();
             Assert.Equal(("log", "LogReadings"), (snapshot.Title, snapshot.SubTitle));
-            var waveform = snapshot.Waveforms.Single();
-            Assert.Equal((5L, (short)SelmetraWaveformID.TrendTraceReadingA), (waveform.NumberOfSamples, waveform.TraceId));
-            Assert.Equal(new[] { 10f, 11f, 12f, 13f, 14f }, StorageControlHost.SamplesOf(snapshot));
+            // each channel's waveform holds its own reading
+            var waveforms = snapshot.Waveforms.OrderBy(e => e.TraceId).ToArray();
+            Assert.Equal(new short?[] { (short)SelmetraWaveformID.TrendTraceReadingA, (short)SelmetraWaveformID.TrendTraceReadingB },
+                waveforms.Select(e => e.TraceId));
+            Assert.Equal(new[] { new[] { 10f, 11f, 12f, 13f, 14f }, new[] { 20f, 21f, 22f, 23f, 24f } },
+                waveforms.Select(e => DbConverter.ByteArrayToFloatArray(e.GetDecompressedSamples())));
         }
 
         [Fact]
@@ -77,7 +108,8 @@ namespace TORRAFEN.Tests
             host.Control.OnCheckDataLogfile(null, null); // answered Yes by the host
 
             Assert.False(File.Exists(LocationId.CommonFolderDatabase + "LogData.csv"));
-            Assert.Equal(new[] { 10f, 11f, 12f }, StorageControlHost.SamplesOf(host.All().Single()));
+            Assert.Equal(new[] { 10f, 11f, 12f }, DbConverter.ByteArrayToFloatArray(
+                host.All().Single().Waveforms.Single(e => e.TraceId == (short)SelmetraWaveformID.TrendTraceReadingA).GetDecompressedSamples()));
         }
     }
 }

@@ -314,10 +314,11 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
             }
 
             // Only the last waveform's XZero and XResolution are kept. These set the x grid used
-            // by the LogData methods.
+            // by the LogData methods; a waveform without an XZero (as the data-log screen makes
+            // them) keeps the default.
             foreach (var w in parentSnapshot.Waveforms)
             {
-                xZero = w.XZero.Value;
+                xZero = w.XZero ?? xZero;
                 w.Xat0 = 2;
                 xResolution = w.XResolution.Value;
             }

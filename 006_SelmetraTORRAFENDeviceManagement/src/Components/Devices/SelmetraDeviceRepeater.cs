@@ -172,9 +172,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                     return false;
                 }
 
-            ((ISelmetraDevice)Device).DownloadActiveScreen(null, out var screen);
-
-            if (screen == null)
+            if (!((ISelmetraDevice)Device).DownloadActiveScreen(null, out var screen) || screen == null)
             {
                 numFails++;
                 return false;
@@ -199,9 +197,7 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
             // tick's values only.
             valueMap = new ValueMap<SelmetraReadingID, double>("LoggingData", 0);
 
-            ((ISelmetraDevice)Device).DownloadValues(parameters, out var values);
-
-            if (values == null)
+            if (!((ISelmetraDevice)Device).DownloadValues(parameters, out var values) || values == null)
             {
                 numFails++;
                 return false;
