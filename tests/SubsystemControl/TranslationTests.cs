@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 using TranslationControl = Selmetra.TORRAFEN.TranslationControl.TranslationControl;
 
@@ -23,6 +25,19 @@ namespace TORRAFEN.Tests
             var translation = new TranslationControl();
             Assert.False(translation.LoadTranslation(@"Translating\Missing.xml", "GER"));
             Assert.Equal("Setup", translation.Translate("Setup"));
+        }
+
+        [Fact]
+        public void EachLanguageHasTheAboutModePlaceholderAndTheManualHelpOpensIsShipped()
+        {
+            var translation = new TranslationControl();
+            Assert.True(translation.LoadTranslation(@"Translating\Translation.xml", "ENU"));
+            foreach (var language in new[] { "ENU", "FRA", "GER" })
+            {
+                translation.LanguageId = language;
+                Assert.Contains("[mode]", translation.Translate("HelpAboutInfo"));
+                Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help", translation.Translate("SelmetraHelp"))));
+            }
         }
     }
 }
