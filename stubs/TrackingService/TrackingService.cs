@@ -1,13 +1,18 @@
 // Stand-in for the usage-tracking upload service that Uploader posts to (its TrackUrl). It is no part
-// of the program: it listens on 127.0.0.1, records the body of every POST it receives (printed to
-// stdout, and appended to a file when one is named) and answers as the service does on success,
-// status 200 with the body "1". The registry setting TrackingUrl points the program at it.
+// of the program: it listens on 127.0.0.1 and takes an upload as Uploader sends it: a POST to "track"
+// below its prefix, a form (application/x-www-form-urlencoded) whose field "data" is a JSON array of
+// events, each with "event" and "properties". It records the body of each upload it takes (printed to
+// stdout, and appended to a file when one is named) and answers as the service does on success, status
+// 200 with the body "1"; anything else it refuses (405 another method, 404 another path, 400 another
+// body) and records nothing. The registry setting TrackingUrl points the program at it.
 // Run: mono TrackingService.exe [prefix] [file]      (prefix default http://127.0.0.1:8765/)
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 
 namespace Stubs
@@ -15,22 +20,19 @@ namespace Stubs
     public class TrackingService : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
+        private readonly string path;
 
         /// <summary>
-        /// Bodies of the POSTs received so far, as sent (form-encoded).
+        /// Bodies of the uploads taken so far, as sent (form-encoded).
         /// </summary>
         public readonly List<string> Received = new List<string>();
 
-        /// <summary>
-        /// Status answered; 200 with "1" is what the uploader takes for success.
-        /// </summary>
-        public int Status = 200;
-
         public event Action<string> BodyReceived;
 
-        /// <param name="prefix">e.g. http://127.0.0.1:8765/ (any path below it is answered)</param>
+        /// <param name="prefix">e.g. http://127.0.0.1:8765/ (uploads go to http://127.0.0.1:8765/track)</param>
         public TrackingService(string prefix)
         {
+            path = new Uri(prefix).AbsolutePath + "track";
             listener.Prefixes.Add(prefix);
             listener.Start();
             listener.BeginGetContext(OnContext, null);
@@ -54,16 +56,45 @@ namespace Stubs
             {
                 body = reader.ReadToEnd();
             }
-            if (ctx.Request.HttpMethod == "POST")
+            int status = ctx.Request.HttpMethod != "POST" ? 405
+                : ctx.Request.Url.AbsolutePath != path ? 404
+                : ctx.Request.ContentType?.Split(';')[0] != "application/x-www-form-urlencoded" || !HasEvents(body) ? 400
+                : 200;
+            if (status == 200)
             {
                 lock (Received) Received.Add(body);
                 BodyReceived?.Invoke(body);
             }
 
-            byte[] answer = Encoding.UTF8.GetBytes("1");
-            ctx.Response.StatusCode = Status;
-            ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+            ctx.Response.StatusCode = status;
+            if (status == 200)
+                ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes("1"), 0, 1);
             ctx.Response.Close();
+        }
+
+        /// <summary>
+        /// True if the form's field "data" is a JSON array of one or more events, each an object with
+        /// the event's name and its properties.
+        /// </summary>
+        private static bool HasEvents(string form)
+        {
+            string data = form.Split('&').Select(e => e.Split('='))
+                .Where(e => e.Length == 2 && e[0] == "data").Select(e => WebUtility.UrlDecode(e[1])).FirstOrDefault();
+            try
+            {
+                using (var json = JsonDocument.Parse(data ?? ""))
+                {
+                    var events = json.RootElement;
+                    return events.ValueKind == JsonValueKind.Array && events.GetArrayLength() > 0 &&
+                        events.EnumerateArray().All(e => e.ValueKind == JsonValueKind.Object &&
+                            e.TryGetProperty("event", out var name) && name.ValueKind == JsonValueKind.String &&
+                            e.TryGetProperty("properties", out var properties) && properties.ValueKind == JsonValueKind.Object);
+                }
+            }
+            catch (JsonException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()

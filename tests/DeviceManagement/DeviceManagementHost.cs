@@ -44,8 +44,8 @@ namespace TORRAFEN.Tests
         }
 
         /// <summary>
-        /// An address given as null leaves its setting as it is. With the Wi-Fi Prism's address, the
-        /// Prism plug-in too, as SubsystemControl sets it up: after the subsystem, the plug-ins are loaded by
+        /// The Wi-Fi address is always set, so no detector reaches the code's own. With the Wi-Fi Prism's
+        /// address, the Prism plug-in too, as SubsystemControl sets it up: after the subsystem, the plug-ins are loaded by
         /// DefaultPluginSystem from the Plugins folder of the output (the build copies PrismPlugin.dll
         /// there) and started with the container, so that the Prism devices and detectors join
         /// DeviceManagement's.
@@ -55,8 +55,7 @@ namespace TORRAFEN.Tests
             var key = AppSettings.AppRegistryEntries.RegKeySettings;
             settings = Settings.Select(e => key.GetValue(e)).ToArray();
             AppSettings.AppRegistryEntries.PreferredDeviceDetector = preferred;
-            if (httpUrl != null)
-                AppSettings.AppRegistryEntries.InstrumentHttpUrl = httpUrl;
+            AppSettings.AppRegistryEntries.InstrumentHttpUrl = httpUrl;
             SimpleIoc.Default.Register<ICursors>(() => new WaitCursor());
             SimpleIoc.Default.Register<DownloadReplaySnapshotFilter.IFactory>(() => new ReplayDialog(this));
             WeakReferenceMessenger.Default.Register<DeviceManagementHost, DownloadFailedMsg>(this, (r, m) => DownloadFailed.Set());

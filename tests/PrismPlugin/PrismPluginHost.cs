@@ -7,13 +7,14 @@ using Xunit;
 namespace TORRAFEN.Tests
 {
     /// <summary>
-    /// DeviceManagement and the Prism plug-in (DeviceManagementHost with the Wi-Fi Prism's address),
+    /// DeviceManagement and the Prism plug-in (DeviceManagementHost with the Wi-Fi Prism's address, and
+    /// the Wi-Fi address at a closed local port, where the HTTP detector finds nothing at once),
     /// each event triggered returning the first watched event that follows it.
     /// </summary>
     internal sealed class PrismPluginHost : DeviceManagementHost
     {
         public PrismPluginHost(DeviceDetectorId preferred, string wprismAddress, params EventID[] watched)
-            : base(preferred, null, wprismAddress, watched)
+            : base(preferred, "http://127.0.0.1:9", wprismAddress, watched)
         {
         }
 

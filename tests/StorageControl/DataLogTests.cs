@@ -63,6 +63,8 @@ namespace TORRAFEN.Tests
             Assert.Equal(("log", "LogReadings"), (snapshot.Title, snapshot.SubTitle));
             var waveform = snapshot.Waveforms.Single();
             Assert.Equal((5L, (short)SelmetraWaveformID.TrendTraceReadingA), (waveform.NumberOfSamples, waveform.TraceId));
+            // 10 to 14 over the 7 of 8 divisions above zero: 2 per division (a 1-2-5 step), zero one division up
+            Assert.Equal((2.0, -2.0), (waveform.YScale.Value, waveform.Yat0.Value));
             Assert.Equal(new[] { 10f, 11f, 12f, 13f, 14f }, StorageControlHost.SamplesOf(snapshot));
         }
 

@@ -87,17 +87,17 @@ namespace TORRAFEN.Tests
         }
 
         [Fact]
-        public async Task FailedUploadKeepsTheEvent()
+        public async Task RefusedUploadKeepsTheEvent()
         {
-            service.Status = 503;
-            using (var tracker = new Tracker(Tracker.GenerateTrackingId(), TrackingConsent.Yes, url))
+            // an address where the service takes no uploads: refused (404)
+            using (var tracker = new Tracker(Tracker.GenerateTrackingId(), TrackingConsent.Yes, url + "s"))
             {
                 await tracker.StartAsync(CancellationToken.None);
                 await tracker.OnAppClose(TimeSpan.FromSeconds(42));
                 await tracker.StopAsync();
             }
 
-            Assert.Contains("\"event\":\"AppClose\"", Sent);
+            Assert.Empty(service.Received);
             Assert.Equal(1, Query("SELECT COUNT(*) FROM Event"));
             Assert.Equal(0, Query("SELECT Sent FROM About"));
         }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TORRAFEN.Tests
 {
-    /// <summary>The labels and ticks of the waveform charts' axes (CustomLabelFormatter, CustomTickProvider).</summary>
+    /// <summary>The labels and ticks of the waveform charts' axes (CustomLabelFormatter, CustomTickProvider, SciWaveformYAxisHelper).</summary>
     public class AxisLabelAndTickTests
     {
         private sealed class Axis : IAxisParams
@@ -59,6 +59,22 @@ namespace TORRAFEN.Tests
         {
             var axis = new Axis { VisibleRange = null };
             Assert.Empty(CustomTickProvider.NumberOfDivs(4).GetMajorTicks(axis));
+        }
+
+        [Fact]
+        public void ARangeOverZeroIsScrolledSoThatTheTickNearestZeroLandsOnIt()
+        {
+            var range = new SciWaveformYAxisHelper().ScrollYForPrettyLabels(new DoubleRange(-4.3, 5.7), 10, YScale.FromDivSize(1, SelmetraUnitId.VOLT));
+            Assert.Equal(-4.0, range.Min, 9);
+            Assert.Equal(6.0, range.Max, 9);
+        }
+
+        [Fact]
+        public void ARangeBesideZeroHasBothEndsFlooredInTheScalePrefix()
+        {
+            var range = new SciWaveformYAxisHelper().ScrollYForPrettyLabels(new DoubleRange(0.0017, 0.0112), 10, YScale.FromDivSize(0.002, SelmetraUnitId.VOLT));
+            Assert.Equal(0.001, range.Min, 12);
+            Assert.Equal(0.011, range.Max, 12);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Charting.Numerics.TickProviders;
 using SciChart.Charting.Themes;
@@ -194,7 +195,7 @@ namespace SciChart.Charting.Visuals.Axes
         public ISciChartSurface ParentSurface { get; set; }
 
         /// <summary>True when the axis is the chart's x axis; set by SciChartSurface.</summary>
-        public bool IsXAxis { get; set; }
+        internal bool IsXAxis { get; set; }
 
         public bool IsHorizontalAxis
         {
@@ -235,7 +236,8 @@ namespace SciChart.Charting.Visuals.Axes
                     string seriesAxisId = IsXAxis ? series.XAxisId : series.YAxisId;
                     if ((seriesAxisId ?? DefaultAxisId) != (Id ?? DefaultAxisId))
                         continue;
-                    var range = (IsXAxis ? dataSeries.XRange : dataSeries.YRange)?.AsDoubleRange();
+                    var ranges = dataSeries as IDataRanges;
+                    var range = (IsXAxis ? ranges?.XRange : ranges?.YRange)?.AsDoubleRange();
                     if (range == null || !range.IsDefined)
                         continue;
                     result = result == null

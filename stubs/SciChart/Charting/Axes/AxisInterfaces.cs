@@ -46,8 +46,6 @@ namespace SciChart.Charting.Visuals.Axes
     {
         string Id { get; set; }
 
-        bool IsXAxis { get; }
-
         bool IsHorizontalAxis { get; }
 
         /// <summary>Min..Max of the data drawn against this axis; null when there is none.</summary>

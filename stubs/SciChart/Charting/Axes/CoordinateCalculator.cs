@@ -10,8 +10,6 @@ namespace SciChart.Charting.Numerics.CoordinateCalculators
         double ViewportSize { get; }
 
         double GetCoordinate(T dataValue);
-
-        T GetDataValue(double pixelCoordinate);
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace SciChart.Charting.Model.DataSeries
     /// Holds the points of a series in memory: one x column and a fixed number of y columns.
     /// Ranges are worked out over the values converted to double.
     /// </summary>
-    public abstract class DataSeries<TX, TY> : IDataSeries<TX, TY>, IParentSurfaceHolder
+    public abstract class DataSeries<TX, TY> : IDataSeries<TX, TY>, IParentSurfaceHolder, IDataRanges
         where TX : IComparable
         where TY : IComparable
     {
@@ -66,9 +66,9 @@ namespace SciChart.Charting.Model.DataSeries
         /// <summary>The chart that shows this series; set by the surface when the series is drawn there.</summary>
         Action<RangeMode> IParentSurfaceHolder.InvalidateParentSurface { get; set; }
 
-        public IRange XRange => Count == 0 ? null : RangeOf(new IEnumerable<double>[] { xValues.Select(ToDouble) });
+        IRange IDataRanges.XRange => Count == 0 ? null : RangeOf(new IEnumerable<double>[] { xValues.Select(ToDouble) });
 
-        public IRange YRange => Count == 0 ? null : RangeOf(yColumns.Select(c => c.Select(ToDouble)));
+        IRange IDataRanges.YRange => Count == 0 ? null : RangeOf(yColumns.Select(c => c.Select(ToDouble)));
 
         public IComparable YMin => YExtreme(-1);
 
@@ -321,5 +321,16 @@ namespace SciChart.Charting.Model.DataSeries
     internal interface IParentSurfaceHolder
     {
         Action<RangeMode> InvalidateParentSurface { get; set; }
+    }
+
+    /// <summary>
+    /// What an axis's DataRange reads from a data series: Min..Max of the x values, or over all y
+    /// columns; null when the series is empty.
+    /// </summary>
+    internal interface IDataRanges
+    {
+        IRange XRange { get; }
+
+        IRange YRange { get; }
     }
 }

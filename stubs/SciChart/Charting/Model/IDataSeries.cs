@@ -37,12 +37,6 @@ namespace SciChart.Charting.Model.DataSeries
 
         IList YValues { get; }
 
-        /// <summary>Min..Max of the x values; null when the series is empty.</summary>
-        IRange XRange { get; }
-
-        /// <summary>Min..Max over all y columns; null when the series is empty.</summary>
-        IRange YRange { get; }
-
         /// <summary>Smallest y value over all y columns (NaN skipped); the default y value when there is none.</summary>
         IComparable YMin { get; }
 

@@ -1,6 +1,7 @@
 // Stand-in for the SciChart charting library (SciChart.Charting.ChartModifiers), written for TORRAFEN.
 using System;
 using System.Windows;
+using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Core.Utility.Mouse;
 using SciChart.Data.Model;
@@ -55,7 +56,7 @@ namespace SciChart.Charting.ChartModifiers
             {
                 return;
             }
-            var calc = axis.GetCurrentCoordinateCalculator();
+            var calc = (LinearCoordinateCalculator)axis.GetCurrentCoordinateCalculator();
             double a = calc.GetDataValue(from);
             double b = calc.GetDataValue(to);
             axis.VisibleRange = new DoubleRange(Math.Min(a, b), Math.Max(a, b));

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using SciChart.Charting.Common.Extensions;
 using SciChart.Charting.Model.DataSeries;
+using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Core.Utility.Mouse;
 
@@ -43,7 +44,7 @@ namespace SciChart.Charting.ChartModifiers
             {
                 return false;
             }
-            double x = xAxis.GetCurrentCoordinateCalculator().GetDataValue(e.MousePoint.X);
+            double x = ((LinearCoordinateCalculator)xAxis.GetCurrentCoordinateCalculator()).GetDataValue(e.MousePoint.X);
             int index = data.FindIndex(x, SearchMode.Nearest);
             if (index < 0)
             {

@@ -168,7 +168,7 @@ namespace SciChart.Charting.Visuals.RenderableSeries
             return rangeMode =>
             {
                 if (rangeMode == RangeMode.ZoomToFit)
-                    surface.ZoomExtents();
+                    (surface as SciChartSurface)?.ZoomExtents();
                 surface.InvalidateElement();
             };
         }

@@ -39,9 +39,6 @@ namespace SciChart.Charting.Visuals
 
         /// <summary>Asks for a redraw: Rendered is raised.</summary>
         void InvalidateElement();
-
-        /// <summary>Sets every axis to the range that shows all data.</summary>
-        void ZoomExtents();
     }
 
     /// <summary>
@@ -173,7 +170,8 @@ namespace SciChart.Charting.Visuals
             }));
         }
 
-        public void ZoomExtents()
+        /// <summary>Sets every axis to the range that shows all data (InvalidateParentSurface with ZoomToFit).</summary>
+        internal void ZoomExtents()
         {
             if (XAxis?.GetMaximumRange() is IRange x)
             {
