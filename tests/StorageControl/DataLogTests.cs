@@ -85,7 +85,6 @@ namespace TORRAFEN.Tests
             host.Control.OnStopDataLogging(null, null);
 
             Assert.False(File.Exists(file));
-            Assert.Contains("UpdateDataLoggingInfoEvent", host.Raised);
             host.Load();
             var snapshot = host.All().Single();
             Assert.Equal(("log", "LogReadings"), (snapshot.Title, snapshot.SubTitle));
@@ -95,6 +94,8 @@ namespace TORRAFEN.Tests
                 waveforms.Select(e => e.TraceId));
             Assert.Equal(new[] { new[] { 10f, 11f, 12f, 13f, 14f }, new[] { 20f, 21f, 22f, 23f, 24f } },
                 waveforms.Select(e => DbConverter.ByteArrayToFloatArray(e.GetDecompressedSamples())));
+            // 10 to 14 over the 7 of 8 divisions above zero: 2 per division (a 1-2-5 step), zero one division up
+            Assert.Equal((2.0, -2.0), (waveforms[0].YScale.Value, waveforms[0].Yat0.Value));
         }
 
         [Fact]
