@@ -45,12 +45,12 @@ namespace TORRAFEN.Tests
             host.Control.OnDataPacket(null, new ParameterEventArgs(packet));
             Assert.Contains("UpdateDataLoggingInfoEvent", host.Raised);
 
-            var parentSnapshot = host.Storage.GetFatSnapshot(host.All().Single().SnapshotId);
+            var parentSnapshotId = host.All().Single().SnapshotId;
             foreach (var channel in new[] { SourceChannelID.InputA, SourceChannelID.InputB })
             {
                 var waveform = new Waveform
                 {
-                    SnapshotId = parentSnapshot.SnapshotId, TraceType = (short)TraceChartID.MAIN, TimeStamp = DateTime.Now,
+                    SnapshotId = parentSnapshotId, TraceType = (short)TraceChartID.MAIN, TimeStamp = DateTime.Now,
                     TraceResult = (short)TraceResultID.VALID, MiscSetup = (short)TraceMiscSetupID.NORMAL,
                     OverLoad = (int)SelmetraValues.ValueOutOfRange, UnderLoad = (int)SelmetraValues.ValueUnderRange, Invalid = (int)SelmetraValues.ValueInvalid,
                     XUnit = (short)SelmetraUnitId.Second, YUnit = (short)SelmetraUnitId.VOLT, XDivisions = 12, YDivisions = 8,
