@@ -54,8 +54,8 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Customization
         {
             if (!isRunning)
             {
-                isRunning = true;
                 thread = new Thread(Run) { Name = Identification, Priority = priority };
+                isRunning = true;
                 thread.Start();
                 Log.Debug("Thread started - " + Identification);
             }
@@ -115,7 +115,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Customization
         {
             var sleepTime = 0;
 
-            while (isRunning)
+            while (isRunning && ReferenceEquals(thread, Thread.CurrentThread))
             {
                 if (!isSuspended)
                 {
