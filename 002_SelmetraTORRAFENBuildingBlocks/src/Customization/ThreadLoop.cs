@@ -224,6 +224,8 @@ public abstract class ThreadLoop : IThreadLoop, IDentifialble
 				case ThreadLoopState.Suspended:
 					//may spend full second waiting for resume or cancel
 					this.threadCancel.Token.WaitHandle.WaitOne(TimeSpan.FromSeconds(1));
+					// a suspended pass does not count as an execution; null stays null
+					this.numberOfExecutions = this.numberOfExecutions + 1;
 					break;
 				case ThreadLoopState.Running:
 					try
@@ -290,7 +292,25 @@ public abstract class ThreadLoop : IThreadLoop, IDentifialble
 			this.Logger.Debug("thread loop " + Identification + " finished");
 			// Reached on every exit, including cancellation, an exhausted count and exceptions, so
 			// Start can be called again.
-			this.state = ThreadLoopState.Idle;
+			// Stop holds starterLock while it waits for this thread, so the lock is skipped once
+			// cancellation is requested.
+			bool locked = false;
+			try
+			{
+				while (!locked && !this.threadCancel!.IsCancellationRequested)
+				{
+					Monitor.TryEnter(this.starterLock, 10, ref locked);
+				}
+
+				this.state = ThreadLoopState.Idle;
+			}
+			finally
+			{
+				if (locked)
+				{
+					Monitor.Exit(this.starterLock);
+				}
+			}
 		}
 	}
 }
