@@ -22,7 +22,7 @@ public abstract class AbstractDataProvider
 
 	public virtual void AddBytes(byte[] bytes)
 	{
-		int position = this.GetLength() - 1;
+		int position = this.GetLength();
 		AppendBytes(bytes);
 		if (DataHasChanged != null)
 		{
@@ -33,7 +33,7 @@ public abstract class AbstractDataProvider
 
 	public virtual void AddBytes(byte[] bytes, int offset, int count)
 	{
-		int position = this.GetLength() - 1;
+		int position = this.GetLength();
 		AppendBytes(bytes, offset, count);
 		if (DataHasChanged != null)
 		{
