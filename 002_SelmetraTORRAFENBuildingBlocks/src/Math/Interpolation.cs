@@ -29,8 +29,8 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Math
             Assert.IsTrue(System.Math.Abs(y1 - y2) > this.TOLERANCE, null);
 
             this.a = (y2 - y1) / (x2 - x1);
-            // The offset is y1 itself, not an intercept computed from x1.
-            this.b = y1;
+            // The offset is the intercept computed from x1 and y1.
+            this.b = y1 - (this.a * x1);
         }
 
         /// <summary>
