@@ -475,7 +475,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                             // TDataword is a reference type.
                             Assert.NotNull(data[i]);
                             // Values outside 0 to 255 throw OverflowException, which the catch
-                            // below swallows, so nothing is sent.
+                            // below rethrows as SmartException, so nothing is sent.
                             buffer[i] = (byte)Convert.ChangeType(data[i], typeof(byte));
 
                             if (Log.IsDebugEnabled)
@@ -496,12 +496,14 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                 }
                 catch (Exception e)
                 {
-                    // Send failures are not reported to the caller and are logged only at debug
-                    // level.
+                    // Send failures are logged at debug level and rethrown as SmartException
+                    // with the cause attached.
                     if (Log.IsDebugEnabled)
                     {
                         Log.Debug("Unable to send data to port: " + this.Identification, e);
                     }
+
+                    throw new SmartException("SendData failed", e, this);
                 }
             }
             else
