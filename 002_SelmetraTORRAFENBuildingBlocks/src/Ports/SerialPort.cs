@@ -665,11 +665,11 @@ namespace  Selmetra.TORRAFEN.BuildingBlocks.Ports
                                 return false;
                             }
 
-                            if (r != nrOfBytes)
-                                log.Warning(Identification + " count of readed bytes " + r + " is different like bytesToRead = " + nrOfBytes);
+                            if (read != nrOfBytes)
+                                log.Warning(Identification + " count of readed bytes " + read + " is different like bytesToRead = " + nrOfBytes);
 
                             // push the received data bytes into the data in buffer
-                            inputData.PushBuffer(bytes, r);
+                            inputData.PushBuffer(bytes, read);
                         }
                     }
 
@@ -765,6 +765,7 @@ namespace  Selmetra.TORRAFEN.BuildingBlocks.Ports
                 catch (Exception e)
                 {
                     log.Warning(Identification + ". Problem read data. exception " + e.Message);
+                    ResetDataIn();
                     return false;
                 }
 
