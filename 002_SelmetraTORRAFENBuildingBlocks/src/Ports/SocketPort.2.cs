@@ -419,12 +419,15 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
             bool succes = false;
 
             // A concurrent call returns false at once instead of waiting.
-            if (this.IsBusy)
+            lock (this.mutex)
             {
-                return false;
-            }
+                if (this.isInReadProcedure)
+                {
+                    return false;
+                }
 
-            this.IsBusy = true;
+                this.isInReadProcedure = true;
+            }
 
             if (this.IsOpen())
             {
@@ -477,8 +480,8 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                                 return false;
                             }
 
-                            // A short read is dropped rather than queued.
-                            if (bytesRead == bytesToRead)
+                            // Whatever a read returns is queued, a short read included.
+                            if (bytesRead > 0)
                             {
                                 // Input data synch queue
                                 inputData.PushBuffer(values, bytesRead);
@@ -630,12 +633,15 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
             bool succes = false;
 
             // A concurrent call returns false at once instead of waiting.
-            if (this.IsBusy)
+            lock (this.mutex)
             {
-                return false;
-            }
+                if (this.isInReadProcedure)
+                {
+                    return false;
+                }
 
-            this.IsBusy = true;
+                this.isInReadProcedure = true;
+            }
 
             bool canceled = false;
             if (dataIn == null)
