@@ -213,6 +213,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                 {
                     // Read failures are logged and not rethrown to ReceiveByte or ReceiveBytes.
                     log.Warning($"{Identification}. Problem read data. exception {e.Message}");
+                    ResetDataIn();
                 }
             }
         }
@@ -247,11 +248,16 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
             }
             else if (dataIn != null)
             {
-                // The buffer array passes to the caller and the port forgets it, so the next read
-                // allocates a new one.
-                data = dataIn;
+                // The unread bytes pass to the caller and the port forgets the buffer, so the next
+                // read allocates a new one.
+                var count = dataInLength - dataInOffset;
+                if (count > 0)
+                {
+                    data = new byte[count];
+                    Array.Copy(dataIn, dataInOffset, data, 0, count);
+                    retVal = true;
+                }
                 ResetDataIn();
-                retVal = true;
             }
 
             IsBusy = false;
@@ -302,6 +308,10 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                         }
                         retVal = true;
                     }
+                }
+                else
+                {
+                    ResetDataIn();
                 }
             }
             IsBusy = false;
