@@ -380,12 +380,15 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
         /// <param name="disposing">true when called from "Dispose", false when called from the finalizer</param>
         protected virtual void Dispose(bool disposing)
         {
-            // Only commandHandler is disposed, and only from Dispose. The finalizer path just
-            // logs, and threads are not stopped here.
+            // Only commandHandler is disposed, and only from Dispose, which first stops a started
+            // device. The finalizer path just logs.
             if (!isDisposed)
             {
                 if (disposing)
                 {
+                    // Stop threads and handlers while stopping is still allowed
+                    Stop();
+
                     // Release disposable objects
 					commandHandler.Dispose();
                 }
