@@ -22,12 +22,11 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
     public abstract class Device : IDevice
     {
         /// <summary>
-        /// Instance logger; the start/stop lock below is per device, while runningDevices is shared
-        /// by all devices.
+        /// Instance logger; the start/stop lock below is shared by all devices, like runningDevices.
         /// </summary>
         private readonly ILogger log = Log.ForContext<Device>();
         private readonly IMessageControl messageControl;
-        private readonly object startStopLock = new object();
+        private static readonly object startStopLock = new object();
         private bool flawless = true;
 
         // helpers:
@@ -479,8 +478,9 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling
             {
                 if (disposing)
                 {
-                    // Only the command handler is disposed, and only on the explicit Dispose path;
-                    // the finalizer path just marks the device disposed.
+                    // The device is stopped and the command handler disposed only on the explicit
+                    // Dispose path; the finalizer path just marks the device disposed.
+                    Stop();
                     commandHandler.Dispose();
                 }
 
