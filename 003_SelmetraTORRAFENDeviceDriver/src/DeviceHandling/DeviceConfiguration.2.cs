@@ -153,7 +153,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
 
         /// <summary>
         /// Devices start only if every port opened; a failed open skips all devices. An exception
-        /// from a device start is logged, and the result can still be true.
+        /// from a device start is logged, and the result is false.
         /// </summary>
         public bool Start() {
             bool isFlawless = true;
@@ -165,6 +165,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
             }
             catch (Exception e) {
                 log.Warning(string.Format("Exception '{0}' caught by {1}", e.Message, Identification));
+                isFlawless = false;
             }
             return isFlawless;
         }
