@@ -230,7 +230,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
                                 log.Debug("Adding device " + deviceType + " to detectedDevices array");
                                 // Dictionary.Add throws if the same device type was already found
                                 // on an earlier port.
-                                detectedDevices.Add(deviceType, portID);
+                                detectedDevices.Add(detectedDevices.ContainsKey(deviceType) ? deviceType + " " + portID : deviceType, portID);
                             }
                         }
                     } else {
@@ -248,6 +248,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
             }
 
             // A cancelled scan fires no event and drops back to WaitingToScan.
+            detectionMode = Mode.WaitingToScan;
             if (this.cancelExecute == false) {
                 // Exactly one device leads to monitoring; zero or several only fire their events
                 // and leave the detector waiting for a new TryToConnect.
@@ -267,7 +268,6 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
                     NoDeviceDetectedEvent.Fire(Identification, null);
                 }
             }
-            detectionMode = Mode.WaitingToScan;
             return waitTime;
         }
 
