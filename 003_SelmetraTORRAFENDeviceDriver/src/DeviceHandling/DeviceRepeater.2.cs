@@ -66,9 +66,11 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
             Assert.IsFalse(isDisposed, "Repeater already disposed");
             Assert.NotNull(command, "Commando not specified");
 
-            // Adding a command ID that is already registered throws. Calls are not locked against
+            // Adding a command ID that is already registered throws. Calls take the same lock as
             // OnTimer, which enumerates the same map.
-            commandMap.Add(command.ID, command);
+            lock(this) {
+                commandMap.Add(command.ID, command);
+            }
             
             if(log.IsDebugEnabled) {
                 log.Debug(string .Format( CustomFormatProvider.CultureInfo, 
@@ -80,7 +82,9 @@ namespace Selmetra.TORRAFEN.DeviceDriver.DeviceHandling {
         public void RemoveCommand(long commandID) {
             Assert.IsFalse(isDisposed, "Repeater already disposed");
 
-            commandMap.Remove(commandID);
+            lock(this) {
+                commandMap.Remove(commandID);
+            }
             
             if (log.IsDebugEnabled) {
                 log.Debug("Removed command to repeat: " + commandID.ToString(CustomFormatProvider.CultureInfo));
