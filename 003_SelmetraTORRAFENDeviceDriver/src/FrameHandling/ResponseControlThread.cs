@@ -366,10 +366,12 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
                             {
                                 int offset = 0;
 
-                                // This loop depends on ProcessInputMultiData advancing offset; the
-                                // base FrameProtocol does not for arrays longer than one.
+                                // This loop depends on ProcessInputMultiData advancing offset; a
+                                // protocol that does not is left after one call.
                                 while (offset < receivedData.Length)
                                 {
+                                    int previousOffset = offset;
+
                                     // Protocol reads
                                     ResponseFrame receivedFrame = this.protocol.ProcessInputMultiData(receivedData, ref offset);
 
@@ -379,6 +381,11 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
                                         this.responseQueue.Push(receivedFrame);
                                     }
 
+                                    if (offset <= previousOffset)
+                                    {
+                                        log.Warning(string.Format("Protocol did not advance offset in '{0}'", Identification));
+                                        break;
+                                    }
                                 }
                             }
 
