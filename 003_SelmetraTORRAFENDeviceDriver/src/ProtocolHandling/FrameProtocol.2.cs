@@ -1,3 +1,4 @@
+using System;
 using Selmetra.TORRAFEN.BuildingBlocks;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
 using Selmetra.TORRAFEN.BuildingBlocks.Collections;
@@ -150,15 +151,25 @@ namespace Selmetra.TORRAFEN.DeviceDriver.ProtocolHandling
         }
 
         /// <summary>
-        /// Only a single-word array is handled, and it is passed to ProcessInputData. Longer arrays
-        /// return null without moving offset, so a caller that loops until offset reaches the
-        /// length would never leave the loop unless an override advances it.
+        /// A single-word array is passed to ProcessInputData. Longer arrays are fed from offset in
+        /// chunks of InputDataSize, advancing offset, until a frame is built or the array ends.
         /// </summary>
         public virtual ResponseFrame ProcessInputMultiData(DATAWORD[] receivedData, ref int offset)
         {
             if (receivedData.Length == 1)
             {
                 return ProcessInputData(receivedData);
+            }
+            while (offset < receivedData.Length)
+            {
+                DATAWORD[] chunk = new DATAWORD[Math.Min(this.InputDataSize, receivedData.Length - offset)];
+                Array.Copy(receivedData, offset, chunk, 0, chunk.Length);
+                offset += chunk.Length;
+                ResponseFrame frame = ProcessInputData(chunk);
+                if (frame != null)
+                {
+                    return frame;
+                }
             }
             return null;
         }
