@@ -351,9 +351,12 @@ public class Database : IDisposable
 
     private void Update2DbVersion12()
     {
-        // Rewrites every waveform's samples from raw int32 counts to float values; runs on the
-        // Entity Framework context, which must already exist.
-        foreach (var waveform in SelmetraDb.Waveforms)
+        // Rewrites every waveform's samples from raw int32 counts to float values; runs on a
+        // short-lived Entity Framework context of its own, released when the step ends.
+        CreateConnection();
+        using var upgradeConnection = entityConnection!;
+        using var upgradeDb = new selmetraEntities(upgradeConnection);
+        foreach (var waveform in upgradeDb.Waveforms)
         {
             var samples = ByteToInt32Array(waveform.Samples);
             var waveFormData = new float[samples.Length];
@@ -383,7 +386,7 @@ public class Database : IDisposable
             waveform.SetSamples(convertedSamples);
         }
         // A single save at the end writes all rewritten waveforms together.
-        SelmetraDb.SaveChanges();
+        upgradeDb.SaveChanges();
     }
 
     /// <summary>
