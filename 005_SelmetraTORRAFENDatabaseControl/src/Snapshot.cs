@@ -21,11 +21,9 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         /// </summary>
         public IEnumerable<(Waveform, int)> WaveformsIndexed()
         {
-            int index = 0;
-            // The counter is captured by the lambda, so indices restart at 0 only per call and
-            // advance as the sequence is enumerated; enumerating the same result twice continues
-            // counting (e.g. 3 waveforms give 0,1,2 then 3,4,5).
-            return Waveforms.Select(waveform => (waveform, index++));
+            // Indices come from the position in the sequence, so every enumeration of the
+            // result starts again at 0 (e.g. 3 waveforms give 0,1,2 each time).
+            return Waveforms.Select((waveform, index) => (waveform, index));
         }
         public bool HasWaveforms
         {
