@@ -142,15 +142,21 @@ namespace Selmetra.TORRAFEN.DeviceManagement.Components.Devices
                 case Mode.RemoteControl:
                     // A session stops only when a handler fails and the fail count is above one,
                     // so a single failed tick is tolerated.
-                    if (!HandleRemoteControl() && numFails > 1)
+                    if (HandleRemoteControl())
+                        numFails = 0;
+                    else if (numFails > 1)
                         StopRemoteControl();
                     break;
                 case Mode.DataLogging:
-                    if (!HandleDataLogging() && numFails > 1)
+                    if (HandleDataLogging())
+                        numFails = 0;
+                    else if (numFails > 1)
                         StopDataLogging();
                     break;
                 case Mode.WaveformLogging:
-                    if (!HandleWaveformLogging() && numFails > 1)
+                    if (HandleWaveformLogging())
+                        numFails = 0;
+                    else if (numFails > 1)
                         StopWaveformLogging();
                     break;
                 // Idle is placed after default but still matches by value; default only catches
