@@ -10,8 +10,9 @@ namespace Selmetra.TORRAFEN.ObriTec
         public static DateTime FromOffset(int offset, DateTimeKind kind)
         {
             // Negative offsets give dates before 1970; an int offset tops out in 2038.
-            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, kind);
-            return epoch.AddSeconds(offset);
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var utc = epoch.AddSeconds(offset);
+            return kind == DateTimeKind.Local ? utc.ToLocalTime() : DateTime.SpecifyKind(utc, kind);
         }
     }
 }
