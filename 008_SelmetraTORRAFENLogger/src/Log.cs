@@ -26,6 +26,9 @@ namespace Selmetra.TORRAFEN.Logger
         public static void CloseAndFlush()
         {
             factory.CloseAndFlush();
+            // The global Serilog logger may still hold buffered entries even when the current
+            // factory is a different one.
+            Serilog.Log.CloseAndFlush();
         }
 
         public static void DisableLogging()
