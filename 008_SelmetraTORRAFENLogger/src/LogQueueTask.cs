@@ -106,7 +106,14 @@ namespace Selmetra.TORRAFEN.Logger
                 while (!cancel.IsCancellationRequested)
                 {
                     while (TryDequeue(out var level, out var message))
-                        contextLog.Write(level, message);
+                        try
+                        {
+                            contextLog.Write(level, message);
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Error(ex, nameof(Loop));
+                        }
 
                     // Wakes on Set from Enqueue, or after 1 second so that cancellation is
                     // noticed.
