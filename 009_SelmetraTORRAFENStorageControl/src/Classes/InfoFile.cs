@@ -115,9 +115,9 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
                 // If viewing a LOG from a previous release...
                 log.Warning("InfoFile has no HasScreen field!");
                 parentSnapshot.HasScreen = false;
-                // The path is relative to the current working directory, so this throws if the
+                // The path is relative to the application base directory, so this throws if the
                 // file cannot be found there.
-                parentSnapshot.Screen = File.ReadAllBytes(@".\Images\default_screen.bmp");
+                parentSnapshot.Screen = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Images\default_screen.bmp"));
             }
 
             // Clean up...
