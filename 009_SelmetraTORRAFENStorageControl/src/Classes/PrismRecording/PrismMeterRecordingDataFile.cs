@@ -155,7 +155,15 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
         /// </summary>
         private void RunFillSnapshot()
         {
-            LoadingResult = FillSnapshot(info, overviewInfo, parentSnapshot, startDataIndex);
+            try
+            {
+                LoadingResult = FillSnapshot(info, overviewInfo, parentSnapshot, startDataIndex);
+            }
+            catch (Exception ex)
+            {
+                log.Debug("PrismMeterRecordingDataFile::RunFillSnapshot - load failed: " + ex.Message);
+                LoadingResult = false;
+            }
 
             IsLoading = false;
 
