@@ -47,12 +47,20 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
         private void RunFillSnapshot()
         {
-            LoadingResult = FillSnapshot(info, parentSnapshot, startDataIndex);
+            try
+            {
+                LoadingResult = FillSnapshot(info, parentSnapshot, startDataIndex);
+            }
+            catch (Exception ex)
+            {
+                log.Debug("PrismScopeRecordingDataFile::RunFillSnapshot - load failed: " + ex);
+                LoadingResult = false;
+            }
 
             IsLoading = false;
             // Cleared only after the result is stored, so LoadDataFile can still reach this
             // instance through the static field during the whole load.
-            dataParser = null;
+            Interlocked.CompareExchange(ref dataParser, null, this);
         }
 
         public void StartFillSnapshot(PrismScopeRecordingInfoFile info, Selmetra.TORRAFEN.DatabaseControl.Snapshot parentSnapshot, int startDataIndex)
@@ -231,9 +239,10 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 {
                     allValues.Add(NanBytes);
                 }
-                // Uses the static instance set by StartFillSnapshot, so calling this method
-                // directly without a running load throws on null.
-                dataParser.LoadCounter++;
+                // Uses the static instance set by StartFillSnapshot; without a running load no
+                // progress is counted.
+                PrismScopeRecordingDataFile parser = dataParser;
+                if (parser != null) parser.LoadCounter++;
             }
             // These lists receive the running extremes after each file, not the extremes of that
             // file alone, because minValue and maxValue carry over between calls.
