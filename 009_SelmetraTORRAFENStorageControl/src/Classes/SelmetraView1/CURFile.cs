@@ -612,10 +612,11 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView1
                     tempSpecification = curve.Specification;
                     do
                     {
-                        // The search starts at originalCount+1, which skips the first new
-                        // snapshot.
-                        Snapshot snapshot = FindOrCreateReplaySnapshot(parentSnapshot.SnapshotId, replayIndex++, originalCount + 1, snapshots);
-                        CreateWaveform(trimmedTitle, tempSpecification, winCurve.DisplayPreference, snapshot, snapshots, waveforms);
+                        // The search starts after the window snapshots, so only replay snapshots
+                        // are found.
+                        Snapshot snapshot = FindOrCreateReplaySnapshot(parentSnapshot.SnapshotId, replayIndex++, originalCount + snapshotCount, snapshots);
+                        if (!CreateWaveform(trimmedTitle, tempSpecification, winCurve.DisplayPreference, snapshot, snapshots, waveforms))
+                            return false;
                         tempSpecification = tempSpecification.NextSpecification;
                     } while (tempSpecification != null);
                 }
@@ -656,7 +657,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView1
             for (int index = snapshotOffset; index < snapshots.Count; ++index)
             {
                 Snapshot snapshot = snapshots[index];
-                if (snapshot.ReplayIndex == replayIndex)
+                if (snapshot.ReplayIndex == replayIndex && snapshot.ReplayId == parentSnapshotId)
                 {
                     replaySnapshot = snapshot;
                     break;
@@ -759,6 +760,8 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView1
             // V RMS x phase def for 4 dims only the seconds and third dims contain sample data
             var noOfDims = curveSpecification.DimensionList.Length - 1;
             int[] samples = null;
+            if (curveSpecification.DimensionList[1].Values == null)
+                return false;
             if (noOfDims == 1)
             {
                 samples = curveSpecification.DimensionList[1].Values;
@@ -787,6 +790,8 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView1
                     samples[i * 3 + 2] = zData[i];
                 }
             }
+            if (samples == null)
+                return false;
             var ysamples = new float[samples.Length];
             var yZero = (float)waveform.YZero;
             var yResolution = (float)waveform.YResolution;
