@@ -106,7 +106,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
             // Assumes replays are ordered by ReplayIndex and numbered contiguously. The loop runs
             // from the first index to the last, matching files to replays by position, so a gap in
             // the numbering pairs a file with the wrong replay.
-            if (replays != null && replays[0] != null)
+            if (replays != null && replays.Length > 0 && replays[0] != null)
             {
                 if (replays[0].ReplayIndex != null)
                 {
