@@ -12,7 +12,20 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
         public static bool Open(string zipFile, out Snapshot parentSnapshot)
         {
             Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFile);
-            zip.ExtractAll(LocationID.CommonFolderTemp, ExtractExistingFileAction.OverwriteSilently);
+            string tempRoot = Path.GetFullPath(LocationID.CommonFolderTemp);
+            if (!tempRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                tempRoot += Path.DirectorySeparatorChar;
+            }
+            foreach (ZipEntry entry in zip)
+            {
+                string target = Path.GetFullPath(Path.Combine(tempRoot, entry.FileName));
+                if (!target.StartsWith(tempRoot, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                entry.Extract(LocationID.CommonFolderTemp, ExtractExistingFileAction.OverwriteSilently);
+            }
             parentSnapshot = new Snapshot();
             // force new info file
             parentSnapshot.New = true;
