@@ -443,9 +443,11 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
                 }
                 catch (Exception ex)
                 {
-                    // A failed save is logged and not rethrown, so the caller cannot tell it
-                    // failed; the waveform stays pending in the context.
+                    // A failed save is logged, the waveform is removed from the context and the
+                    // exception is passed on to the caller.
                     log.Error("Error save database after waveform add. ex:" + ex.Message);
+                    SelmetraDb.Waveforms.Detach(waveform);
+                    throw;
                 }
             }
         }
