@@ -149,9 +149,9 @@ namespace Selmetra.TORRAFEN.StorageControl.Components
         //
         public Snapshot[] GetReplaySnapshots(Int32 replayId)
         {
-            // Unlike CreateSnapshotList, this uses .Value, so it throws if any snapshot has a null
-            // ReplayId.
-            return collectionOfSnapshots.Where(s => s.ReplayId.Value == replayId).ToArray();
+            // Like CreateSnapshotList, this compares ReplayId as a nullable, so snapshots without
+            // a replay parent never match.
+            return collectionOfSnapshots.Where(s => s.ReplayId == replayId).ToArray();
         }
 
         #endregion
