@@ -641,7 +641,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                     ftpClient.Username = (string)eventArgs.Parameters.GetString(2);
                     ftpClient.Password = (string)eventArgs.Parameters.GetString(3);
 
-                    string ftpFolderAsString = (string)eventArgs.Parameters.GetString(1) + ";" + (string)eventArgs.Parameters.GetString(3) + ";" + (string)eventArgs.Parameters.GetString(3) + ";";
+                    string ftpFolderAsString = (string)eventArgs.Parameters.GetString(1) + ";" + (string)eventArgs.Parameters.GetString(2) + ";" + (string)eventArgs.Parameters.GetString(3) + ";";
 
                     if (recordingdebugenabled)
                         log.Debug("SC_Control::DownloadFTPRecordings - going download files from " + ftpClient.Host);
