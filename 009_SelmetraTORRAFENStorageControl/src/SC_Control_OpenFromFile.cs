@@ -173,15 +173,15 @@ namespace Selmetra.TORRAFEN.StorageControl
             int progressStep = -1;
             int fileSelectedIdx = -1;
 
-            // Parameters index 3 exists only with 4 parameters; with exactly 3, GetInt(3) reads
-            // past the end.
+            // Parameters index 3 exists only with 4 parameters; with exactly 3 it is not read.
             if (eventArgs.Parameters.Length == 3 ||
                 eventArgs.Parameters.Length == 4)
             {
                 //we have a selection of config.txt options
                 progressSize = eventArgs.Parameters.GetInt(1);
                 fileSelectedIdx = eventArgs.Parameters.GetInt(2);
-                progressStep = eventArgs.Parameters.GetInt(3);
+                if (eventArgs.Parameters.Length == 4)
+                    progressStep = eventArgs.Parameters.GetInt(3);
             }
 
             List<string> ranges = null;
@@ -655,9 +655,8 @@ namespace Selmetra.TORRAFEN.StorageControl
             }
             catch (Exception ex)
             {
-                // ex.InnerException can be null here, so building this message can itself throw
-                // from inside the catch.
-                log.Error(string.Format("SC_Control::LoadSnapshotFromRecordingFile - maxfiles read from registry failed. max file now is set to {0} exception message is {1}", maxfiles, ex.InnerException.Message));
+                // ex.InnerException can be null here, so the outer message is used in that case.
+                log.Error(string.Format("SC_Control::LoadSnapshotFromRecordingFile - maxfiles read from registry failed. max file now is set to {0} exception message is {1}", maxfiles, ex.InnerException?.Message ?? ex.Message));
                 maxfiles = 1; //No split by default if SplitRecordingFiles() goes wrong
             }
 
