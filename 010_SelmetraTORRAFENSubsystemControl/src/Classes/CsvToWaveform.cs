@@ -97,6 +97,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             }
             int waveformColumns = 0;
             List<string> dateList = null;
+            var waveformColumnsList = new List<int>();
             int lineCounter = 0;
             // loop over 17 lines in the CSV file
             while (lineCounter < 17 && curLine != null)
@@ -132,6 +133,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 
                         case "Type":                    // "Type".
                             ExtractTraceType(listTokens[arrayIndex], waveform, out waveformColumns);
+                            waveformColumnsList.Add(waveformColumns);
                             break;
 
                         // expect the date to be set. We extract the values on the line with time
@@ -297,6 +299,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     continue;
                 }
                 waveformCount = 0;
+                int columnOffset = 0;
                 foreach (var waveform in waveforms)
                 {
                     float yValue = 0;
@@ -304,22 +307,23 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     float yValueMin = 0;
                     float ymax = 0;
                     float ymin = 0;
-                    if ((waveformCount * waveformColumns) < listTokens.Count)
+                    if ((columnOffset) < listTokens.Count)
                     {
-                        float.TryParse(listTokens[waveformCount * waveformColumns], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValue);
+                        float.TryParse(listTokens[columnOffset], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValue);
                     }
-                    if ((waveformCount * waveformColumns + 1) < listTokens.Count)
+                    if ((columnOffset + 1) < listTokens.Count)
                     {
-                        float.TryParse(listTokens[waveformCount * waveformColumns + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValueMin);
+                        float.TryParse(listTokens[columnOffset + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValueMin);
                     }
-                    if ((waveformCount * waveformColumns + 2) < listTokens.Count)
+                    if ((columnOffset + 2) < listTokens.Count)
                     {
-                        float.TryParse(listTokens[waveformCount * waveformColumns + 2], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymax);
+                        float.TryParse(listTokens[columnOffset + 2], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymax);
                     }
-                    if ((waveformCount * waveformColumns + 3) < listTokens.Count)
+                    if ((columnOffset + 3) < listTokens.Count)
                     {
-                        float.TryParse(listTokens[waveformCount * waveformColumns + 3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymin);
+                        float.TryParse(listTokens[columnOffset + 3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymin);
                     }
+                    columnOffset += waveformColumnsList.ElementAtOrDefault(waveformCount);
                     switch ((int?)waveform.TraceType)
                     {
                         case (int)TraceType.Waveform:
@@ -564,7 +568,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                                 Assert.IsPositive((int)xDivisions, "Invalid X Div");
                                 waveform.XDivisions = xDivisions;
                             }
-                            arrayIndexIncrement = stringOfTokens.Count / 2;
+                            arrayIndexIncrement = stringOfTokens.Count / nrOfWaveforms;
                             break;
 
                         case "X Unit":                  // "X Unit".
@@ -601,7 +605,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                                 Assert.IsPositive((int)yDivisions, "Invalid Y Div");
                                 waveform.YDivisions = yDivisions;
                             }
-                            arrayIndexIncrement = stringOfTokens.Count / 2;
+                            arrayIndexIncrement = stringOfTokens.Count / nrOfWaveforms;
                             break;
 
                         case "Y Unit":                  // "Y Unit".
@@ -846,13 +850,13 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 waveform.TraceId = (short)(channelNumIndex <= 2 ? (1 + channelNumIndex * 10) : (21 + channelNumIndex * 10));
                 waveform.Channel = (short)(channelNumIndex - 1);
             }
-            else if (partA == "Persistance" || partA == "Envelope")
+            else if (ToEnglish(partA) == "Persistance" || ToEnglish(partA) == "Envelope")
             {
                 int channelIndex = char.Parse(partB) - 'A' + 1;
                 waveform.TraceId = (short)(channelIndex <= 2 ? (2 + channelIndex * 10) : (22 + channelIndex * 10));
                 waveform.Channel = (short)(channelIndex - 1);
             }
-            else if (partA == "Reference")
+            else if (ToEnglish(partA) == "Reference")
             {
                 int channelIndex = char.Parse(partB) - 'A' + 1;
                 waveform.TraceId = (short)(channelIndex <= 2 ? (3 + channelIndex * 10) : (23 + channelIndex * 10));
@@ -865,17 +869,17 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             }
             else if (partA == "B:" || partA == "2:")
             {
-                waveform.TraceId = (short)11;
+                waveform.TraceId = (short)21;
                 waveform.Channel = (short)1;
             }
             else if (partA == "C:" || partA == "3:")
             {
-                waveform.TraceId = (short)11;
+                waveform.TraceId = (short)51;
                 waveform.Channel = (short)2;
             }
             else if (partA == "D:" || partA == "4:")
             {
-                waveform.TraceId = (short)11;
+                waveform.TraceId = (short)61;
                 waveform.Channel = (short)3;
             }
             else if ((partA == "1.A:") || (partA == "2.A:") || (partA == "3.A:") || (partA == "4.A:") || (partA == "A:"))
@@ -969,7 +973,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         /// <remarks>Double quotes are stripped</remarks>
         private static List<string> ExtractItems(string line)
         {
-            var listOfSplitSymbols = new char[] { '\x2C', '\x3B', '\x9' };
+            var listOfSplitSymbols = (line.IndexOf('\x3B') >= 0 || line.IndexOf('\x9') >= 0) ? new char[] { '\x3B', '\x9' } : new char[] { '\x2C', '\x3B', '\x9' };
             var result = new List<string>();
             var splittedLine = line.Split(listOfSplitSymbols);
             foreach (var token in splittedLine)
