@@ -50,9 +50,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 string msg;
                 try
                 {
-                    // Names are relative, so they resolve against the process's current directory,
-                    // not the executable's folder.
-                    var vInfo = FileVersionInfo.GetVersionInfo(assemblyNames[i]);
+                    // Names are relative, so they are resolved against the application's base
+                    // directory, not the process's current directory.
+                    var vInfo = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyNames[i]));
                     // The message passed to the assertion still describes a missing version
                     // resource.
                     Assert.NotNull(vInfo, "VersionInfo not available");
