@@ -22,6 +22,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             if (r > .99)        {r = 1;}
             else if(r > .499)   {r = .5;}            
             else if (r > .249)  {r = .25;}
+            else                {r = 0;}
             
 
             m = rm + r;
