@@ -92,8 +92,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 if (screen.Length != 0)
                 {
                     using (var stream = new MemoryStream(screen))
+                    using (var decoded = Image.FromStream(stream))
                     {
-                        image = Image.FromStream(stream);
+                        image = new Bitmap(decoded);
                     }
                 }
 
@@ -165,8 +166,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     if (rawScreen != null)
                     {
                         using (var stream = new MemoryStream(rawScreen))
+                        using (var decoded = Image.FromStream(stream))
                         {
-                            image = Image.FromStream(stream);
+                            image = new Bitmap(decoded);
                         }
                         // timestamp not supported
                         timeStamp = DateTime.Now;
