@@ -504,7 +504,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                             decoded = parts[0] + "\0" + parts[1] + "\0\0";
                             break;
                         case 3:
-                            decoded = parts[0] + "\0" + parts[1] + "\0" + parts[2] + "\0\0";
+                            decoded = parts[0] + "\0" + parts[1] + "\0" + parts[2] + "\0";
                             break;
                         default:
                             decoded = parts[0] + "\0" + parts[1] + "\0" + parts[2] + "\0" + parts[3];
