@@ -100,7 +100,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             rawNode = new byte[4 + dataLength + 1];
             rawNode[0] = nodeHeader;
             rawNode[1] = nodeId;
-            rawNode[2] = (byte)(dataLength << 8);
+            rawNode[2] = (byte)(dataLength >> 8);
             rawNode[3] = (byte)dataLength;
 
             byte chksum = 0;
