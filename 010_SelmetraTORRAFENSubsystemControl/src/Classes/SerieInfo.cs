@@ -114,7 +114,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 if (UnitPrefix.BestForExponent(exp).Exponent == exp)     // cannot display .5mV... uses full value to ticks
                 {
                     OneDivisionExponent = exp;
-                    OneDivsionTickMultiplierExponent = -exp;
+                    OneDivsionTickMultiplierExponent = 0;
                 }
                 else
                 {
