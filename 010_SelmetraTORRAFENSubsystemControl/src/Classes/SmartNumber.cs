@@ -726,9 +726,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             // otherwise.
             unit = Math.Abs(val) < 1.0 ? downret.PrefixString : upret.PrefixString;
             showMan = Math.Abs(val) < 1.0 ? downretMan : upretMan;
-            // The neighbouring prefix is kept only when its mantissa falls outside 0.001 to 1000.
+            // The neighbouring prefix is kept only when its mantissa is 0.001 or less.
             // Otherwise the value falls back to the prefix that FindPrefix picked.
-            if ((Math.Abs(showMan) >= 1.0 && Math.Abs(showMan) <= 1000.0) || (Math.Abs(showMan) < 1.0 && Math.Abs(showMan) > 0.001))
+            if (Math.Abs(showMan) >= 1.0 || (Math.Abs(showMan) < 1.0 && Math.Abs(showMan) > 0.001))
             {
                 showMan = retMan;
                 unit = ret.PrefixString;
