@@ -178,10 +178,10 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 								if (xSize > stream.Length)
 									throw new InvalidDataException("Invalid X Size");
 								waveform.NumberOfSamples = xSize;
-								// A divisions cell is expected only when the item count is a
-								// multiple of 3. For one waveform that is "X Size, n, div", which
+								// A divisions cell is expected only when the row holds three cells
+								// per waveform. For one waveform that is "X Size, n, div", which
 								// is 3 items.
-								Math.DivRem(itemList.Count, 3, out var xRemainder);
+								var xRemainder = itemList.Count - 3 * waveformCount;
 								if (xRemainder == 0)
 								{
 									var divisions = short.Parse(itemList[column + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
@@ -225,7 +225,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 								waveform.YResolution = waveform.YScale / yResolution;
 								break;
 							case "Y Size":
-								Math.DivRem(itemList.Count, 3, out var yRemainder);
+								var yRemainder = itemList.Count - 3 * waveformCount;
 								if (yRemainder == 0)
 								{
 									var divisions = short.Parse(itemList[column + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
