@@ -15,8 +15,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 
         public override string ToString()
         {
-            // Min and Max throw on an empty array, so only a null Samples array is handled here.
-            var minmax = Samples == null ? "null" : $"min={Samples.Min()} max={Samples.Max()}";
+            // Min and Max throw on an empty array, so null and empty Samples arrays are handled here.
+            var minmax = Samples == null ? "null" : Samples.Length == 0 ? "empty" : $"min={Samples.Min()} max={Samples.Max()}";
             return $"SampleFormat={SampleFormat} NumberOfSamples={NumberOfSamples} OverLoad={OverLoad} UnderLoad={UnderLoad} Invalid={Invalid} Samples={minmax}";
         }
     }
