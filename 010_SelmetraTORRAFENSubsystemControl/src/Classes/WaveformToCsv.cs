@@ -103,7 +103,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 var lineTemplate = 0;
                 var yMax = 0;
                 // The last decimal digit of TraceId selects the trace kind: 0 Input, 1 TrendPlot,
-                // 2 Persistance, 3 Reference. Other values leave "undefined" with template 0.
+                // 2 Persistance, 3 Reference. Other values leave "undefined".
                 if ((traceNr % 10) == 0)
                 {
                     type = @"Input";
@@ -134,6 +134,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     lineTemplate = 3;
                     yMax = 0x100;
                 }
+
+                lineTemplate = traceType == TraceType.Waveform ? 2 : 4;
 
                 // An envelope always gets the 3-column template, whatever its trace kind.
                 if (traceType == TraceType.Envelope)
@@ -234,7 +236,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 int waveformIxd;
                 for (waveformIxd = 0; waveformIxd < snapshot.Waveforms.Count; waveformIxd++)
                 {
-                    // A waveform shorter than maxSamples writes only one separator for each
+                    // A waveform shorter than maxSamples writes empty cells for each
                     // missing row.
                     if (sampleIxd < numberOfSamples1[waveformIxd])
                     {
@@ -253,7 +255,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     }
                     else
                     {
-                        lineToWrite += string.Empty + separator;
+                        lineToWrite += new string(separator, traceTypes[waveformIxd] == TraceType.Envelope ? 2 : (traceTypes[waveformIxd] == TraceType.MinAvgMax ? 3 : 1));
                     }
 
                     // A blank column sits between waveforms and is left out after the last one.
@@ -463,12 +465,12 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 {
                     // numberOfSamples11 is overwritten by GetXandYvalues, so it is the decoded
                     // count, not the stored one.
-                    if (sampleCounter < numberOfSamples11)
+                    if (fromIndex + sampleCounter < numberOfSamples11)
                     {
                         if (traceType == TraceType.Waveform)
                         {
-                            // fromIndex shifts the source index but not the bound check, so
-                            // fromIndex plus the row count must stay within the decoded arrays.
+                            // fromIndex shifts the source index, and the bound check above
+                            // includes it.
                             linesToWrite[waveformHeaderlines + sampleCounter] += string.Format(CustomFormatProvider.NumberFormat, "{0}{1}{2}", xValues[fromIndex + sampleCounter].ToString("0.######E-00", CustomFormatProvider.NumberFormat), separator, yValues[fromIndex + sampleCounter].ToString("0.######E-00", CustomFormatProvider.NumberFormat));
                         }
                         else if (traceType == TraceType.Envelope)
@@ -482,7 +484,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     }
                     else
                     {
-                        linesToWrite[waveformHeaderlines + sampleCounter] += string.Empty + separator;
+                        linesToWrite[waveformHeaderlines + sampleCounter] += new string(separator, lineTemplate - 1);
                     }
 
                     if (nrOfType1 < totalNumberOfWaveforms)
