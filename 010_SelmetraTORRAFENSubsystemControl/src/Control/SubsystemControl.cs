@@ -225,6 +225,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Control
                 }
                 catch
                 {
+                    lastActiveMode = "Error";
                     // Only if not already in error state try activating it
                     if (Flawless && !ActivateMode("Error"))
                     {
