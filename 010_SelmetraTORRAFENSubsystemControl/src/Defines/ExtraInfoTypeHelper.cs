@@ -171,6 +171,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 }
                 catch (Exception e)
                 {
+                    jimot.Add(ExtraInfoType.Comments.ToString(), currentjson);
                 }
             }
             jimot.Add(ExtraInfoType.YorktownReport.ToString(), report);
@@ -210,6 +211,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 }
                 catch (Exception e)
                 {
+                    jimot.Add(ExtraInfoType.Comments.ToString(), currentjson);
                 }
             }
             jimot.Add(ExtraInfoType.YorktownReportMaster.ToString(), snapshotid);
@@ -267,6 +269,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 }
                 catch (Exception e)
                 {
+                    jimot.Add(ExtraInfoType.Comments.ToString(), currentjson);
                 }
             }
             // A null or empty id array removes the children key entirely instead of writing an
