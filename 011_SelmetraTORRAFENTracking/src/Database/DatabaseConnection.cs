@@ -52,7 +52,17 @@ namespace Selmetra.TORRAFEN.Tracking.Database
 
                 if (newlyCreated)
                 {
-                    await CreateTablesAsync(conn, cancel);
+                    try
+                    {
+                        await CreateTablesAsync(conn, cancel);
+                    }
+                    catch
+                    {
+                        // Remove the half-built file so the next open starts from scratch.
+                        conn.Dispose();
+                        File.Delete(FilePath);
+                        throw;
+                    }
                 }
                 else
                 {
