@@ -80,7 +80,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             if(pos.Index1 < 0)
                 pos.Index1 = 0;
 
-            if(pos.Index2 < 0 || pos.Index2 > series.Wave.SamplesXy.Size)
+            if(pos.Index2 < 0 || pos.Index2 >= series.Wave.SamplesXy.Size)
                 pos.Index2 = series.Wave.SamplesXy.Size - 1;
 
             if (pos == null)
