@@ -106,7 +106,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
 
         public int NumScreensPerPage
         {
-            // Values above 5 read as 5. The report grid layouts cover 2 to 5.
+            // Values above 5 read as 5. The report grid layouts cover 1 to 5.
             get { return Math.Min(5, numScreensPerPage); }
             set { numScreensPerPage = value; }
         }
@@ -382,6 +382,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 // per page uses 3 rows by 2 columns in either orientation.
                 switch (NumScreensPerPage)
                 {
+                    case 1: DGenerateGrid(1, 1); break;
                     case 2: if (Landscape) DGenerateGrid(1, 2); else DGenerateGrid(2, 1); break;
                     case 3: if (Landscape) DGenerateGrid(1, 3); else DGenerateGrid(3, 1); break;
                     case 4: if (Landscape) DGenerateGrid(1, 4); else DGenerateGrid(2, 2); break;
