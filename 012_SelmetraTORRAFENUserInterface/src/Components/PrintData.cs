@@ -333,6 +333,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 // portrait use a 2x2 grid, and five use a 3x2 grid with one cell left empty.
                 switch (NumScreensPerPage)
                 {
+                    case 1: DGenerateGrid(1, 1); break;
                     case 2: if (landscape) DGenerateGrid(1, 2); else DGenerateGrid(2, 1); break;
                     case 3: if (landscape) DGenerateGrid(1, 3); else DGenerateGrid(3, 1); break;
                     case 4: if (landscape) DGenerateGrid(1, 4); else DGenerateGrid(2, 2); break;
@@ -860,6 +861,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                     snapshotModels = snapshotsModels;
                     pagesToPrint = snapshotsModels.Count;
                     pageNr = 0;
+                    reportSnapshotIndex = 0;
 
                     PrintDocument pd = new PrintDocument();
                     pd.PrinterSettings = printDialog1.PrinterSettings;
