@@ -82,6 +82,8 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 IsEnabled = false
             };
 
+            ChartModifier.ChildModifiers.Add(drag);
+
             return new XAxisData(xAxis, zoom, drag);
         }
 
