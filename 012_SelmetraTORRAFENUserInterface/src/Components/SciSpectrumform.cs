@@ -729,11 +729,15 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
 
             if (yAxes != null)
                 YAxes.Clear();
-            if (renderableSeries != null && renderableSeries.Count >= 1)
+            while (renderableSeries != null && renderableSeries.Count >= 1)
             {
                 var renseries = renderableSeries[0];
                 renderableSeries.Remove(renseries);
             }
+
+            fftwaveformMapping.Clear();
+            fftwaveformDataBlockMapping.Clear();
+            yAxisMapping.Clear();
 
         }
 
