@@ -220,6 +220,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 ReceiveHandledEvents = true,
                 IsEnabled = false
             };
+            ChartModifier.ChildModifiers.Add(xAxisDragModifier);
 
           
             rubberBandXyZoomModifier.MouseUp += new MouseButtonEventHandler(RubberBandXyZoomModifier_MouseUp);
@@ -255,11 +256,14 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             {
                 yAxes.Clear();
             }
-            if (renderableSeries != null && renderableSeries.Count >= 1)
+            while (renderableSeries != null && renderableSeries.Count >= 1)
             {
                 IRenderableSeries axis = this.renderableSeries[0];
                 this.renderableSeries.Remove(axis);
             }
+            waveformMapping.Clear();
+            waveformDataBlockMapping.Clear();
+            yAxisMapping.Clear();
         }
 
         /// <summary>
@@ -330,6 +334,8 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             // axisCount goes back to -1 so axis ids restart at AxisId0 for the new set.
             axisCount = -1;
             YAxes.Clear();
+            foreach (var dragModifier in ChartModifier.ChildModifiers.OfType<YAxisDragModifier>().ToList())
+                ChartModifier.ChildModifiers.Remove(dragModifier);
             renderableSeries.Clear();
             waveformMapping.Clear();
             waveformDataBlockMapping.Clear();
@@ -411,7 +417,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 double minVisibleRange = Math.Min(min - offset, yZero);
                 double maxVisibleRange = Math.Max(max + offset, yZero + divisionValue);
 
-                if ( !WaveformIsReferenceTrace(waveformMapping[i]) ) {
+                if ( !WaveformIsReferenceTrace(waveformMapping[i]) && !WaveformIsPersistanceTrace(waveformMapping[i]) ) {
                     yAxisMapping[i].VisibleRange = new DoubleRange(yZero, (yZero + divisionValue));
                 }
             }
@@ -1120,7 +1126,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                     int index = FindCorrectWaveform(yAxes[aIndex].Id);
                     if (index >= 0 && yAxes[index] != null && yAxes[index].VisibleRange != null)
                     {
-                        int unitY = waveformMapping[index].YUnit.Value;
+                        int unitY = waveformMapping[RenderableSeries.IndexOf(RenderableSeries.First(r => r.YAxisId == yAxes[aIndex].Id))].YUnit.Value;
 
                         string divStr = DrawAxisTitle(unitY, divScale);
                         YAxes[aIndex].AxisTitle = divStr;
