@@ -379,7 +379,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                     else
                     {
                         scale = YScale.FromVisibleRange(scrollRange, aNumberOfYDivisions, Waveform.YUnitOrNone().Id, YScaleBookmarkMode.Clipboard, out scrollRange);
-                        scrollRange = yHelper.ScrollYForPrettyLabels(scrollRange, aNumberOfYDivisions, YScale);
+                        scrollRange = yHelper.ScrollYForPrettyLabels(scrollRange, aNumberOfYDivisions, scale);
                     }
 
                     log.Verbose($"{nameof(SetYPlacing)} {LogId} is going to change y range to {scrollRange}");
@@ -454,7 +454,10 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             selectedSeriesStyle.Setters.Add(new Setter(FastBandRenderableSeries.FillY1Property, Color.FromArgb(128, 255, 194, 12)));
             selectedSeriesStyle.Setters.Add(new Setter(FastBandRenderableSeries.StrokeThicknessProperty, 2));
             series1.SelectedSeriesStyle = selectedSeriesStyle;
-            series2.SelectedSeriesStyle = selectedSeriesStyle;
+            var selectedLineStyle = new Style(typeof(FastLineRenderableSeries));
+            selectedLineStyle.Setters.Add(new Setter(FastLineRenderableSeries.StrokeProperty, Color.FromArgb(255, 255, 194, 12)));
+            selectedLineStyle.Setters.Add(new Setter(FastLineRenderableSeries.StrokeThicknessProperty, 2));
+            series2.SelectedSeriesStyle = selectedLineStyle;
 
             yield return series1;
             yield return series2;
@@ -588,7 +591,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             {
                 yRng = yRng.Resize(1.15);
                 var yScale = YScale.FromVisibleRange(yRng, numberOfYDivisions, Waveform.YUnitOrNone().Id, YScaleBookmarkMode.Model, out yRng);
-                yRng = yHelper.ScrollYForPrettyLabels(yRng, numberOfYDivisions, YScale);
+                yRng = yHelper.ScrollYForPrettyLabels(yRng, numberOfYDivisions, yScale);
                 SetYVisibleRange(yRng, yScale);
             }
             
