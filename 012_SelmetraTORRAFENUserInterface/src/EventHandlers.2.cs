@@ -418,9 +418,10 @@ namespace Selmetra.TORRAFEN.UserInterface
 
             List<string> recordings = (List<string>)((Object[])eventArgs.Parameters)[0];
             // The minimum and maximum must be boxed ints; a boxed value of another numeric type
-            // makes the unboxing cast throw InvalidCastException.
-            int min = (int)((Object[])eventArgs.Parameters)[1];
-            int max = (int)((Object[])eventArgs.Parameters)[2];
+            // makes the unboxing cast throw InvalidCastException. Without them both are 0.
+            bool hasRange = ((Object[])eventArgs.Parameters).Length == 3;
+            int min = hasRange ? (int)((Object[])eventArgs.Parameters)[1] : 0;
+            int max = hasRange ? (int)((Object[])eventArgs.Parameters)[2] : 0;
             ViewModelLocator.DialogStatic.ShowRecordingRangeList(recordings, min, max);
         }
 
