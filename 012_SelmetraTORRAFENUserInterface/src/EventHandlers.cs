@@ -472,12 +472,12 @@ namespace Selmetra.TORRAFEN.UserInterface
             Assert.NotNull(eventArgs.Parameters, "Event parameters not specified");
             Assert.IsTrue(eventArgs.Parameters.Length == 1 || eventArgs.Parameters.Length == 3, "Event parameters out of range");
 
-            // Parameter 0 must be a List<string>. Parameters 1 and 2 are read as the start and end
-            // ids passed on to the dialog.
+            // Parameter 0 must be a List<string>. When present, parameters 1 and 2 are read as the
+            // start and end ids passed on to the dialog; otherwise both are 0.
             var rangeList = (List<string>)eventArgs.Parameters.GetObject(0);
 
-            int fIdStart = eventArgs.Parameters.GetInt(1);
-            int fIdEnd = eventArgs.Parameters.GetInt(2);
+            int fIdStart = eventArgs.Parameters.Length == 3 ? eventArgs.Parameters.GetInt(1) : 0;
+            int fIdEnd = eventArgs.Parameters.Length == 3 ? eventArgs.Parameters.GetInt(2) : 0;
 
             ViewModelLocator.DialogStatic.ShowRecordingRangeList(rangeList, fIdStart, fIdEnd);
         }
