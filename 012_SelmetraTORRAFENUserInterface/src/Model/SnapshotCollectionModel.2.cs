@@ -137,10 +137,10 @@ namespace Selmetra.TORRAFEN.UserInterface.Model
                 {
                     log.Debug(" Snapshots needs to be recalculated");
                     var startDate = this.startDateFilter;
-                    // The end filter sits at 23:59:59 of the last day, so adding a day passes
-                    // 23:59:59 of the following day to storage. GetSnapshots takes both dates by
+                    // The end filter is cut to its date and moved one day on, so storage gets
+                    // midnight after the last chosen day. GetSnapshots takes both dates by
                     // ref and may write back the range it used.
-                    var endDate = this.endDateFilter.AddDays(1);
+                    var endDate = this.endDateFilter.Date.AddDays(1);
 
                     this.snapshots = new ObservableCollection<SnapshotModel>(
                         from s in this.DataStorage.GetSnapshots(ref startDate, ref endDate)
@@ -208,7 +208,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Model
                         this.snapshots.Clear();
 
                         var startDateLocalFilter = this.startDateFilter;
-                        var endDateLocalFilter = this.endDateFilter.AddDays(1);
+                        var endDateLocalFilter = this.endDateFilter.Date.AddDays(1);
                         // Compared against the unshifted end filter, so the start is never later
                         // than 23:59:59 of the end day.
                         if (startDateLocalFilter > endDateFilter)
