@@ -1,11 +1,15 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 
 namespace Selmetra.TORRAFEN.UserInterface.Utils
 {
     public static class ImageUtils
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static Image GetImageFromPngStream(byte[] pngStream)
         {
             Image retVal = null;
@@ -50,8 +54,16 @@ namespace Selmetra.TORRAFEN.UserInterface.Utils
                         g.Save();
                     }
 
-                    retVal = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    newImage.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    IntPtr hBitmap = newImage.GetHbitmap();
+                    try
+                    {
+                        retVal = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
                 }
             }
 
