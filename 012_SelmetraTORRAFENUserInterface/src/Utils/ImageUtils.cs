@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -10,6 +11,9 @@ namespace Selmetra.TORRAFEN.UserInterface.Utils
 {
     public static class ImageUtils
     {
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// LEGACY METHOD
         /// </summary>
@@ -95,11 +99,20 @@ namespace Selmetra.TORRAFEN.UserInterface.Utils
                     
                     // The BitmapSource keeps its own copy of the pixels, so disposing image when
                     // the using block ends does not affect the returned value.
-                    BitmapSource bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    image.GetHbitmap(),
+                    IntPtr hBitmap = image.GetHbitmap();
+                    BitmapSource bs;
+                    try
+                    {
+                    bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap,
                     IntPtr.Zero,
                     System.Windows.Int32Rect.Empty,
                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
                     
                     return bs;
                 }
