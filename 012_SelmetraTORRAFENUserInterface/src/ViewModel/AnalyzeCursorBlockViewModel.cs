@@ -158,6 +158,10 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             X1 = null;
             X2 = null;
             Dx = null;
+            X1ShortLabel = string.Empty;
+            X2ShortLabel = string.Empty;
+            X1LongLabel = null;
+            X2LongLabel = null;
 
             Y1Min = value;
             Y1Max = value;
