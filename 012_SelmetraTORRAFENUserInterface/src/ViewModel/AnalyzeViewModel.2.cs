@@ -1624,7 +1624,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 ViewModelLocator.UserInterfaceControl.ControlCenter.MessageControl.ReportMessage("UserInterfaceSubsystem", MessageID.MsgConfirmCopyAmountOfData.ToString(), true);
                 xCount = ViewModelLocator.GetMaximumEnabledSamplesToCopy();
             }
-            string csvData = WaveformToCsv.Convert(snapshot, '\t', xCount, iLeft); // skipped left
+            string csvData = WaveformToCsv.Convert(snapshot, '\t', xCount, Math.Min(iLeft, iRight)); // skipped left
 
             // A null result means there is nothing to copy. It is reported and the clipboard is
             // left untouched.
