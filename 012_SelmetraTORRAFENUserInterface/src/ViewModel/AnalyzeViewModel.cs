@@ -602,9 +602,12 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     }
                     else
                     {
-                        // While the axes differ, the last canvas child is removed on every call.
-                        if (XAxis.ModifierAxisCanvas.Children.Count > 0)
-                            XAxis.ModifierAxisCanvas.Children.RemoveAt(XAxis.ModifierAxisCanvas.Children.Count - 1);
+                        // While the axes differ, the x-at-origin label is removed if it is there.
+                        if (xat0Index > -1)
+                        {
+                            XAxis.ModifierAxisCanvas.Children.RemoveAt(xat0Index);
+                            xat0Index = -1;
+                        }
                     }
                 }
             }
