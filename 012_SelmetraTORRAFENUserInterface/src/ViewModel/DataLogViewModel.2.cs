@@ -2174,6 +2174,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             if (nrChecked > 4)
             {
                 channelChecked[lastChannelChecked] = false;
+                RaisePropertyChanged("Channel" + lastChannelChecked + "Checked");
             }
             if (nrChecked == 0)
             {
