@@ -970,11 +970,13 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                                 try
                                 {
                                     StopLogging();
-                                    // This removes the last annotation, which is the
-                                    // "Initializing" text only if no data packet has arrived yet.
-                                    // If the collection is empty, RemoveAt throws and the catch
-                                    // reports the error.
-                                    Annotations.RemoveAt(Annotations.Count - 1); // delete annotation text
+                                    // This removes the last annotation when it is the
+                                    // "Initializing" text, which is there only if no data packet
+                                    // has arrived yet.
+                                    if (Annotations.Count > 0 && Annotations[Annotations.Count - 1] is TextAnnotation)
+                                    {
+                                        Annotations.RemoveAt(Annotations.Count - 1); // delete annotation text
+                                    }
                                 }
                                 catch (Exception ex)
                                 {
@@ -1477,7 +1479,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     var xScale = sciChart.Waveforms[0].Waveform.XScale.Value;
                     double scaleFactorX = sciChart.CalculateScalingFactor(xScale);
                     xZero = sciChart.Waveforms[0].Waveform.GetRawXZero();
-                    double xZeroS = xZero != null ? xZero.Value : 0 * scaleFactorX;
+                    double xZeroS = (xZero != null ? xZero.Value : 0) * scaleFactorX;
 
                     SelmetraUnitId unitId = sciChart.Waveforms[0].Waveform.XUnitOrNone().Id;
                     string unit = sciChart.GetHumanReadableUnitName(unitId, xScale);
