@@ -527,7 +527,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             {
                 // Only the first selected snapshot is enlarged. Nothing happens if it has no
                 // screen.
-                if(selectedSnapshotModels[0].HasScreen)
+                if(selectedSnapshotModels.Count > 0 && selectedSnapshotModels[0].HasScreen)
                 {
                     // Hiding the list and checkboxes while the image shows is undone by
                     // CloseImage.
