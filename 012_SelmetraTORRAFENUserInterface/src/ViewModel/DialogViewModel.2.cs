@@ -1116,9 +1116,8 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 default:
                     break;
 
-                // Only the common overlay is made visible for this id, and
-                // LongWaveformWarningVisibility is left unchanged.
                 case DialogID.LongWaveformWarning:
+                    LongWaveformWarningVisibility = newVisibility;
                     break;
 
                 case DialogID.ReportsList:
