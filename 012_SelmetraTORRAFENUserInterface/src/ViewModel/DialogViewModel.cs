@@ -966,7 +966,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     }
                 case DialogID.LongWaveform:
                     {
-                        DifferentInstrumentVisibility = visible;
+                        LongWaveformWarningVisibility = visible;
                         break;
                     }
                 case DialogID.UpdateDatabaseBeforeExit:
