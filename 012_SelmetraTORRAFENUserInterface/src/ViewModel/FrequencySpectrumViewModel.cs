@@ -2191,7 +2191,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             }
 
             // This is the number of samples between the two nearest indices, and the export starts
-            // at indexMin. Example: indices 100 and 350 give 250 samples starting at index 100.
+            // at the lower of them. Example: indices 100 and 350 give 250 samples starting at index 100.
             // For a series type other than line or band, both indices stay 0 and the count is 0.
             int sampleCount = Math.Abs(indexMax - indexMin);
 
@@ -2204,7 +2204,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 sampleCount = ViewModelLocator.GetMaximumEnabledSamplesToCopy();
             }
 
-            string text = WaveformToCsv.Convert(snapshot, '\t', sampleCount, indexMin);
+            string text = WaveformToCsv.Convert(snapshot, '\t', sampleCount, Math.Min(indexMin, indexMax));
             // A null result means the referenced data could not be produced. The user is told, and
             // the clipboard is left as it was.
             if (text == null)
@@ -2313,7 +2313,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             }
             else
             {
-                var series = RenderableSeries.ElementAt(waveFormNumber * 2);
+                var series = RenderableSeries.ElementAt(sciWaveform.LeftChannels + waveFormNumber - 4);
                 if (!series.IsSelected)
                 {
                     isSelected = false;
