@@ -2768,13 +2768,16 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 
             PrintData printData = new PrintData();
             CheckCustomPrintParameters(ref printData);
+            int screensPerPage = 1;
+            int.TryParse(ViewModelLocator.UserInterfaceControl.TORRAFEN_ControlCenter.TORRAFEN_SettingControl.ScreensPerPageValue, System.Globalization.NumberStyles.Any, CustomFormatProvider.NumberFormat, out screensPerPage);
+            printData.NumScreensPerPage = Math.Min(Math.Max(1, screensPerPage), 3);
             if (ViewModelLocator.HomePageStatic.HomePageVisibility == Visibility.Visible)
             {
-                printData.PrintWaveform(ViewModelLocator.HomePageStatic.SelectedSnapshotModels, false);
+                printData.PrintWaveform(ViewModelLocator.HomePageStatic.SelectedSnapshotModels, true);
             }
             else if (ViewModelLocator.DetailsStatic.DetailsVisibility == Visibility.Visible)
             {
-                printData.PrintWaveform(ViewModelLocator.HomePageStatic.SelectedSnapshotModels, false);
+                printData.PrintWaveform(ViewModelLocator.HomePageStatic.SelectedSnapshotModels, true);
             }
             else if (ViewModelLocator.AnalyzeStatic.AnalyzeVisibility == Visibility.Visible)
             {
