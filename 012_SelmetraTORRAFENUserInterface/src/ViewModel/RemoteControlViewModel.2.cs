@@ -80,7 +80,6 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                         break;
                     case DeviceType.XX40:
                         ImageSource = imageXX4;
-                        ImageSource = imageXX4MDA;
                         activeKeyLocation = null;
                         break;
                     case DeviceType.XXTI:
