@@ -38,6 +38,9 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
     {
         private static readonly ILogger Log = Logger.GetLogger(LogClasses.UserInterface);
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Each view model is built once, on first read of its Static property, and then shared by
         /// every locator instance and static caller. Only the main view model can be dropped again,
@@ -446,25 +449,25 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                                 if (pts.Length > 1)
                                     mn = int.Parse(pts[1]);
                                 if (pts.Length > 0)
-                                    mj = int.Parse(pts[0])-1;
+                                    mj = int.Parse(pts[0]);
 
                                 if (fvi.FileMajorPart < mj)
                                 {
                                     IsWebVersionNewer = true;
                                 }
-                                else
+                                else if (fvi.FileMajorPart == mj)
                                 {
                                     if (fvi.FileMinorPart < mn)
                                     {
                                         IsWebVersionNewer = true;
                                     }
-                                    else
+                                    else if (fvi.FileMinorPart == mn)
                                     {
                                         if (fvi.FileBuildPart < bl)
                                         {
                                             IsWebVersionNewer = true;
                                         }
-                                        else
+                                        else if (fvi.FileBuildPart == bl)
                                         {
                                             if (fvi.FilePrivatePart < rs)
                                             {
@@ -616,10 +619,18 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     // "image copied" message is reported only when SetImage succeeds.
                     try
                     {
-                        System.Windows.Clipboard.SetImage(
-                        System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                        newImage.GetHbitmap(), IntPtr.Zero,
-                        Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()));
+                        IntPtr hBitmap = newImage.GetHbitmap();
+                        try
+                        {
+                            System.Windows.Clipboard.SetImage(
+                            System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                            hBitmap, IntPtr.Zero,
+                            Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()));
+                        }
+                        finally
+                        {
+                            DeleteObject(hBitmap);
+                        }
 
                         UserInterfaceControl.ControlCenter.MessageControl.ReportMessage("UserInterfaceSubsystem", MessageID.ImageCopied.ToString(), true);
                     }
