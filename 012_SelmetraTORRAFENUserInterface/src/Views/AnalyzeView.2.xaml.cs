@@ -167,15 +167,27 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
         public void PrintSciChart()
         {
             // Same temporary white background and hidden menu as the clipboard copy, restored
-            // after the file is written.
+            // after the file is written or the write fails.
             Brush oldColor = gridSciChart.Background;
             gridSciChart.Background = Brushes.White;
             borderMenu.Visibility = Visibility.Hidden;
-            // No separator is inserted, so the folder string has to end with one. The same file
-            // name is used every time.
-            ExportElementToPng(gridSciChart, LocationID.CommonFolderDatabase + "SciChartScreenDump.png");
-            borderMenu.Visibility = Visibility.Visible;
-            gridSciChart.Background = oldColor;
+            try
+            {
+                // No separator is inserted, so the folder string has to end with one. The same file
+                // name is used every time.
+                ExportElementToPng(gridSciChart, LocationID.CommonFolderDatabase + "SciChartScreenDump.png");
+            }
+            catch (Exception)
+            {
+                ViewModelLocator.UserInterfaceControl.ControlCenter.MessageControl.ReportMessage("UserInterfaceSubsystem",
+                                                                                                 MessageID.SNAPSHOT_FAILED.ToString(),
+                                                                                                 true);
+            }
+            finally
+            {
+                borderMenu.Visibility = Visibility.Visible;
+                gridSciChart.Background = oldColor;
+            }
         }
 
         /// <summary>
