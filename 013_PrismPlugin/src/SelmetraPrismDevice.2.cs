@@ -212,19 +212,23 @@ namespace PrismPlugin
         public void Cancel()
         {
             // The flag is set before CancelCommand, so every helper that checks it stops issuing
-            // commands. Cancel takes no lock, so it can run while another operation holds the
-            // lock.
+            // commands. The flag is set without the lock, so it takes effect while another
+            // operation holds the lock.
             cancelled = true;
             CancelCommand();
             // The bar is hidden whatever the arguments, because cancelled is already set.
             UpdateUIProgressBar(0, 0, false);
             // Run returns at once while cancelled is set. The flag is lowered just for the call
             // that releases the hold, then raised again so the interrupted operation still stops.
-            if (instrumentHeld)
+            // The hold is released under the lock, once the interrupted operation has returned.
+            lock (this)
             {
-                cancelled = false;
-                Run();
-                cancelled = true;
+                if (instrumentHeld)
+                {
+                    cancelled = false;
+                    Run();
+                    cancelled = true;
+                }
             }
         }
         /// <summary>
