@@ -19,7 +19,7 @@ namespace PrismPlugin
     public class SelmetraPrismDeviceRepeater : DeviceRepeater<byte>, ISelmetraDeviceRepeater
     {
         /// <summary>
-        /// Failed updates, counted across all modes. Once it is above zero, a tick with a closed
+        /// Failed updates, cleared when remote control starts or updates successfully. Once it is above zero, a tick with a closed
         /// port fails without contacting the device.
         /// </summary>
         private int numFails;
@@ -51,6 +51,7 @@ namespace PrismPlugin
             Assert.IsTrue(intervalTime > 0, "IntervalTime out of range");
 
             repeaterMode = RepeaterMode.RemoteControl;
+            numFails = 0;
             // A failure here only raises numFails. The mode keeps running until a later tick fails
             // with numFails above one.
             HandleRemoteControl(); // Don't wait for first timeout to occur.
@@ -194,6 +195,7 @@ namespace PrismPlugin
                 ++numFails;
                 return false;
             }
+            numFails = 0;
             var eventArgs = new ParameterEventArgs(selmetraScreen);
             eventControl.TriggerEvent(EventID.UpdateScreen.ToString(), "DeviceManagementSubsystem", eventArgs);
             return true;
