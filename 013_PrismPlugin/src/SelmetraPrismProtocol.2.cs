@@ -161,7 +161,7 @@ namespace PrismPlugin
             commandDictionary.Add((long)SelmetraPrismCommands.RpOperate, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.RpOperate, "RP", SelmetraPrismResponseFormat.NoData, 0));
             commandDictionary.Add((long)SelmetraPrismCommands.Qv, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.Qv, "QV", SelmetraPrismResponseFormat.Ascii, 0));
             commandDictionary.Add((long)SelmetraPrismCommands.QwDirectFormat, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.QwDirectFormat, "QW", SelmetraPrismResponseFormat.BlockVarLength, 2));
-            commandDictionary.Add((long)SelmetraPrismCommands.QwTextFormat, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.QwTextFormat, "QW", SelmetraPrismResponseFormat.BlockVarLength, 2));
+            commandDictionary.Add((long)SelmetraPrismCommands.QwTextFormat, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.QwTextFormat, "QW", SelmetraPrismResponseFormat.Ascii, 2));
             commandDictionary.Add((long)SelmetraPrismCommands.Qp, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.Qp, "QP", SelmetraPrismResponseFormat.Ascii1, 0));
             commandDictionary.Add((long)SelmetraPrismCommands.QsDirty, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.QsDirty, "QS", SelmetraPrismResponseFormat.BlockDirty, 0));
             commandDictionary.Add((long)SelmetraPrismCommands.QsBlock, new SelmetraPrismCommandInfo((long)SelmetraPrismCommands.QsBlock, "QS", SelmetraPrismResponseFormat.BlockVarLength, 3));
@@ -273,7 +273,7 @@ namespace PrismPlugin
             // then written back one past the last position counted.
             while (result == null && inputOffset < receivedData.Length)
             {
-                result = ProcessInputData(receivedData);
+                result = ProcessInputData(new byte[1] { receivedData[inputOffset] });
                 inputOffset++;
             }
 
