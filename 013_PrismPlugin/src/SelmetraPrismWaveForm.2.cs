@@ -305,7 +305,7 @@ namespace PrismPlugin
                 byte checksumLow = binaryBlock[offset];//1byte
                 byte calcCecksum = 0;
                 ushort calcCecksum1 = 0;
-                for (count = 0x2B; count < 1972; count++)
+                for (count = 0x2B; count < Math.Min(1972, binaryBlock.Length); count++)
                 {
                     calcCecksum1 += binaryBlock[count];
                     calcCecksum += binaryBlock[count];
