@@ -1426,7 +1426,7 @@ namespace PrismPlugin
 
                             SelmetraSetup lastSetup = null;
                             // The current setup is read first and programmed back at the end,
-                            // because RecallSetup changes the active setup. The exceptions thrown
+                            // because RecallSetup changes the active setup. Other exceptions thrown
                             // in between jump to the catch and skip that restore.
                             this.GetActiveSetup(out lastSetup);
 
@@ -1446,6 +1446,7 @@ namespace PrismPlugin
                                 }
                                 else
                                 {
+                                    this.ProgramActiveSetup(lastSetup);
                                     throw new SmartException("Unable to load a snapshot from deep memory", this);
                                 }
                             }
@@ -1584,13 +1585,13 @@ namespace PrismPlugin
                                     }
                                     else if (readingId.Length == 2)
                                     {
-                                        // With two ids their order is not looked at: slot 0 always
-                                        // gets the first value and slot 1 the second.
-                                        if (!double.TryParse(readings[0], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
+                                        // With two ids, a slot asking for B gets the second value
+                                        // and a slot asking for A gets the first value.
+                                        if (!double.TryParse(readings[readingId[0] == SelmetraReadingID.READING_ID_B_1 ? 3 : 0], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
                                         {
                                             readingValue[0] = double.NaN;
                                         }
-                                        if (!double.TryParse(readings[3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[1]))
+                                        if (!double.TryParse(readings[readingId[1] == SelmetraReadingID.READING_ID_A_1 ? 0 : 3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[1]))
                                         {
                                             readingValue[1] = double.NaN;
                                         }
@@ -2853,6 +2854,7 @@ namespace PrismPlugin
 
             if (cmdResult == TAcknowledgeType.ACK)
             {
+                headerData = this.responseData;
                 this.responseData = null;
                 if (!cancelled)
                 {
@@ -3811,25 +3813,28 @@ namespace PrismPlugin
             {
                 int count = 0;
                 // The loop repeats while the port stays closed and the user picks Retry. Any other
-                // answer returns false after raising the connected event. A cancel during the loop
+                // answer returns false. A cancel during the loop
                 // ends it with true, and the callers then stop at their own cancelled checks.
                 while (!this.Detect() && (!cancelled))
                 {
                     count++;
                     if (this.controlCenter.MessageControl.HandleMessage(DeviceManagementSubsystem.SubsystemID, MessageID.MESSAGE_DEVICE_NOT_CONNECTED.ToString(), MessageButtons.BUTTONS_RETRY_CANCEL, MessageIcon.ICON_MESSAGE_INFORMATION, true) != MessageResult.RESULT_RETRY)
                     {
-                        // The "connected successfully" message is shown only when the prompt
-                        // appeared more than once.
-                        if (count > 1)
-                        {
-                            this.controlCenter.MessageControl.HandleMessage(DeviceManagementSubsystem.SubsystemID, MessageID.MESSAGE_DEVICE_CONNECTED_SUCCESSFULLY.ToString(), MessageButtons.BUTTONS_OK, MessageIcon.ICON_MESSAGE_INFORMATION, true);
-                        }
-
-                        this.controlCenter.EventControl.TriggerEvent(EventID.EVENT_DM_DEVICE_CONNECTED.ToString(), DeviceManagementSubsystem.SubsystemID, null);
-
                         connected = false;
                         break;
                     }
+                }
+
+                if (connected && count > 0 && !cancelled)
+                {
+                    // The "connected successfully" message is shown only when the prompt
+                    // appeared more than once.
+                    if (count > 1)
+                    {
+                        this.controlCenter.MessageControl.HandleMessage(DeviceManagementSubsystem.SubsystemID, MessageID.MESSAGE_DEVICE_CONNECTED_SUCCESSFULLY.ToString(), MessageButtons.BUTTONS_OK, MessageIcon.ICON_MESSAGE_INFORMATION, true);
+                    }
+
+                    this.controlCenter.EventControl.TriggerEvent(EventID.EVENT_DM_DEVICE_CONNECTED.ToString(), DeviceManagementSubsystem.SubsystemID, null);
                 }
             }
             catch (Exception ex)
