@@ -880,6 +880,10 @@ namespace PrismPlugin
 						return false;
 					}
 				}
+				else
+				{
+					return false;
+				}
 			}
 			return true;
 		}
