@@ -194,7 +194,8 @@ namespace PrismPlugin
 
         public ResponseFrame SaveInputData(byte[] receivedData)
         {
-            return ProcessInputData(receivedData);
+            inputBuffer.PushArray(receivedData);
+            return null;
         }
 
         /// <summary>
