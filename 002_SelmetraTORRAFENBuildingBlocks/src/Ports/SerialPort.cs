@@ -607,10 +607,13 @@ namespace  Selmetra.TORRAFEN.BuildingBlocks.Ports
             bool retVal = false;
             // Returns at once while another read holds the busy flag; every exit path below must
             // clear isInReadProcedure again.
-            if (IsBusy)
-                return false;
+            lock (mutex)
+            {
+                if (isInReadProcedure)
+                    return false;
 
-            isInReadProcedure = true;
+                isInReadProcedure = true;
+            }
             if (IsOpen())
             {
                 byte[] bytes = null;
@@ -792,11 +795,14 @@ namespace  Selmetra.TORRAFEN.BuildingBlocks.Ports
             // initialize the response buffer to return
             data = null;
             bool retVal = false;
-            if (IsBusy)
-                return false;
-            // The busy flag keeps a second caller out. Unlike ReceiveData3, exceptions cannot
-            // leave it set, because CheckSerialPortInput catches its own errors.
-            IsBusy = true;
+            lock (mutex)
+            {
+                if (isInReadProcedure)
+                    return false;
+                // The busy flag keeps a second caller out. Unlike ReceiveData3, exceptions cannot
+                // leave it set, because CheckSerialPortInput catches its own errors.
+                isInReadProcedure = true;
+            }
 
             {
                 {
