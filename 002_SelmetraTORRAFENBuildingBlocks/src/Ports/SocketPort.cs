@@ -226,12 +226,15 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
             var retVal = false;
 
             // A second caller while a read is in progress gets false at once instead of waiting.
-            if (IsBusy)
+            lock (mutex)
             {
-                return false;
-            }
+                if (isInReadProcedure)
+                {
+                    return false;
+                }
 
-            IsBusy = true;
+                isInReadProcedure = true;
+            }
 
             var swCanceled = false;
             // Bytes left over from earlier single-byte reads are served before the socket is
@@ -272,12 +275,15 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
             data = 0;
             var retVal = false;
 
-            if (IsBusy)
+            lock (mutex)
             {
-                return false;
-            }
+                if (isInReadProcedure)
+                {
+                    return false;
+                }
 
-            IsBusy = true;
+                isInReadProcedure = true;
+            }
 
             var swCanceled = false;
             if (dataIn == null)
