@@ -609,6 +609,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                     // Read errors are logged as a warning but not thrown, and the caller sees no
                     // data.
                     log.Warning(this.Identification + ". Problem read data. exception " + e.Message);
+                    ResetDataIn();
                     return false;
                 }
             }
