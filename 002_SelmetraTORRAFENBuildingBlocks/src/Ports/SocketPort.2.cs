@@ -735,7 +735,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                             Assert.NotNull(data[i]);
 
                             // Values outside 0 to 255 throw OverflowException, which the catch
-                            // below swallows, so nothing is sent.
+                            // below rethrows as SmartException, so nothing is sent.
                             buffer[i] = (byte)Convert.ChangeType(data[i], typeof(byte));
                             bufferString += string.Format("[{0}] ", buffer[i]);
                         }
@@ -753,6 +753,8 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Ports
                     {
                         log.Debug("Unable to send data to port: " + this.Identification, e);
                     }
+
+                    throw new SmartException("SendData failed", e, this);
                 }
             }
             else
