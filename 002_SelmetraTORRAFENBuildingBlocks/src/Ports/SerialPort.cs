@@ -890,6 +890,8 @@ namespace  Selmetra.TORRAFEN.BuildingBlocks.Ports
                     {
                         log.Debug("Unable to send data to port: " + this.Identification, e);
                     }
+
+                    throw new SmartException("SendData failed", e, this);
                 }
             }
             else
