@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
 using Selmetra.TORRAFEN.BuildingBlocks.FFT;
@@ -82,6 +83,45 @@ namespace TORRAFEN.Tests
             // From version 5 on, a file without it gets the screens per page.
             Assert.Equal("3", loaded.GetSetting("ScreensPerPageValue").Value);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void AThreadRestartedWhileSleepingLeavesNoOldWorkerRunning()
+        {
+            var worker = new SleepingThread();
+            worker.Start();
+            Assert.True(worker.Executed.Wait(5000));
+            worker.Retired = worker.Last;
+            Thread.Sleep(50); // the worker now sleeps its 300 ms, so Stop doesn't join it
+            worker.Stop();
+            worker.Start();
+            Thread.Sleep(1000);
+            worker.Stop();
+
+            Assert.Equal(0, worker.CallsOnRetired);
+        }
+
+        private sealed class SleepingThread : CustomThread
+        {
+            public readonly ManualResetEventSlim Executed = new ManualResetEventSlim();
+            public volatile Thread Last;
+            public volatile Thread Retired;
+            public int CallsOnRetired;
+
+            public SleepingThread() : base("sleeping", ThreadPriority.Normal) { }
+
+            protected override int Execute()
+            {
+                Last = Thread.CurrentThread;
+                if (Last == Retired)
+                {
+                    Interlocked.Increment(ref CallsOnRetired);
+                }
+                Executed.Set();
+                return 300;
+            }
+
+            protected override void CancelExecute() { }
         }
     }
 }
