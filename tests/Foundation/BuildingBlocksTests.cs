@@ -101,6 +101,27 @@ namespace TORRAFEN.Tests
             Assert.Equal(0, worker.CallsOnRetired);
         }
 
+        [Fact]
+        public void ALimitedLoopRunsEveryExecutionAlthoughSuspendedMeanwhile()
+        {
+            var loop = new GatedLoop();
+            loop.Start(2);
+            try
+            {
+                Assert.True(loop.Entered.Wait(5000));
+                loop.Suspend();
+                loop.Gate.Set();
+                Thread.Sleep(1500); // one or two suspended passes
+                loop.Resume();
+
+                Assert.True(loop.Entered.Wait(5000));
+            }
+            finally
+            {
+                loop.Stop();
+            }
+        }
+
         private sealed class SleepingThread : CustomThread
         {
             public readonly ManualResetEventSlim Executed = new ManualResetEventSlim();
@@ -122,6 +143,26 @@ namespace TORRAFEN.Tests
             }
 
             protected override void CancelExecute() { }
+        }
+
+        private sealed class GatedLoop : ThreadLoop
+        {
+            public readonly SemaphoreSlim Entered = new SemaphoreSlim(0);
+            public readonly ManualResetEventSlim Gate = new ManualResetEventSlim();
+
+            public GatedLoop() : base("gated", ThreadPriority.Normal) { }
+
+            protected override int Execute()
+            {
+                Entered.Release();
+                Gate.Wait();
+                return 0;
+            }
+
+            protected override void CancelExecute()
+            {
+                Gate.Set();
+            }
         }
     }
 }
