@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
@@ -86,6 +87,30 @@ namespace TORRAFEN.Tests
                 var versions = db.Context.Versions.Select(v => v.Number).ToList();
                 Assert.Contains(12, versions);
                 Assert.Equal(14, versions.Max());
+            }
+        }
+
+        [Fact]
+        public void AVersion11DatabaseIsUpgradedAndItsCountsBecomeValues()
+        {
+            var path = Path.Combine(folder, "old.sqlite");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "selmetra.sqlite"), path);
+            var counts = new[] { 2, -100, 4, 1000 }.SelectMany(BitConverter.GetBytes).ToArray();
+            // a file of version 11: its samples are raw int32 counts
+            using (var conn = new SQLiteConnection($"Data Source={path}"))
+            using (var cmd = new SQLiteCommand("UPDATE Version SET Number = 11; INSERT INTO Snapshot(SnapshotId, Title) VALUES (1, 'old'); " +
+                                               "INSERT INTO Waveform(SnapshotId, YZero, YResolution, Invalid, UnderLoad, OverLoad, NumberOfSamples, Samples) VALUES (1, 0.5, 0.25, 7, -100, 1000, 4, @samples)", conn))
+            {
+                conn.Open();
+                cmd.Parameters.AddWithValue("@samples", counts);
+                cmd.ExecuteNonQuery();
+            }
+
+            using (var db = Open(path))
+            {
+                var samples = DbConverter.ByteArrayToFloatArray(db.Context.Waveforms.Single().GetSamples());
+                Assert.Equal(new[] { 1.0f, float.NaN, 1.5f, float.NaN }, samples);
+                Assert.Equal(14, db.Context.Versions.Max(v => v.Number));
             }
         }
 
