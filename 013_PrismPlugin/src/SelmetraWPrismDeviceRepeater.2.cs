@@ -18,7 +18,7 @@ namespace PrismPlugin
     public class SelmetraWPrismDeviceRepeater : DeviceRepeater<byte>, ISelmetraDeviceRepeater
     {
         /// <summary>
-        /// Counts failures since the current mode started and is never reset on success. OnTimer
+        /// Counts failures in a row since the current mode started; a success resets it. OnTimer
         /// stops the mode once a failed tick leaves it above 1, so the second failure ends polling.
         /// </summary>
         private int numFails;
@@ -152,8 +152,7 @@ namespace PrismPlugin
                     break;
 
                 case RepeaterMode.RemoteControl:
-                    // A failure stops this mode only when it is at least the second since
-                    // StartRemoteControl.
+                    // A failure stops this mode only when it is at least the second in a row.
                     if (!HandleRemoteControl() && numFails > 1)
                     {
                         StopRemoteControl();
@@ -197,6 +196,7 @@ namespace PrismPlugin
 
             ParameterEventArgs args = new ParameterEventArgs(new object[] { selmetraScreen });
             eventControl.TriggerEvent(EventID.SelmetraScreen_Updated.ToString(), "DeviceManagementSubsystem", args);
+			numFails = 0;
 			return true;
 		}
 		#endregion
@@ -238,6 +238,7 @@ namespace PrismPlugin
 
             ParameterEventArgs args = new ParameterEventArgs(new object[] { valueMap });
             eventControl.TriggerEvent(EventID.LoggingData_Updated.ToString(), "DeviceManagementSubsystem", args);
+            numFails = 0;
             return true;
 		}
 		#endregion
@@ -261,6 +262,7 @@ namespace PrismPlugin
 				return false;
 			}
 
+			numFails = 0;
 			return true;
 		}
         #endregion
