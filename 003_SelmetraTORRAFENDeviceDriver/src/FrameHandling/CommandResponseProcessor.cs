@@ -58,8 +58,8 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
 						if (socketPort.ReceiveBytes(out byte[] recData))
 						{
 							int offset = 0;
-							// This loop terminates only if Decode advances offset; the base Decode
-							// does not.
+							// This loop terminates only if Decode advances offset, as the base Decode
+							// does for arrays longer than one.
 							while (offset < recData.Length)
 							{
 								ResponseFrame frame = protocol.Decode(recData, ref offset);

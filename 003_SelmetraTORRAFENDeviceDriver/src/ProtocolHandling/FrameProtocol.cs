@@ -45,14 +45,19 @@ namespace Selmetra.TORRAFEN.DeviceDriver.ProtocolHandling
 
         public virtual ResponseFrame Decode(byte[] receivedData, ref int offset)
         {
-            // Only a single byte is decoded here, and offset is left unchanged. A caller that
-            // loops until offset reaches the array length needs an override that advances offset.
+            // A single byte is decoded with offset left unchanged. Longer arrays are decoded from
+            // offset, advancing it, until a frame is built or the array ends.
             if (receivedData.Length == 1)
             {
                 return Decode(receivedData[0]);
             }
 
-            return null;
+            ResponseFrame frame = null;
+            while (frame == null && offset < receivedData.Length)
+            {
+                frame = Decode(receivedData[offset++]);
+            }
+            return frame;
         }
 
         /// <summary>
