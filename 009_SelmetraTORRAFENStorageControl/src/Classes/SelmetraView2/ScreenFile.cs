@@ -83,7 +83,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
 
         private static byte[] GetDefaultScreen()
         {
-            return File.ReadAllBytes(".\\Images\\default_screen.bmp");
+            return File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images", "default_screen.bmp"));
         }
 
         /// <summary>
@@ -197,8 +197,8 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
             else
             {
                 snapshot.HasScreen = false;
-                // Loading the default image is a file read relative to the working directory; a
-                // missing file throws here.
+                // Loading the default image is a file read from the program's folder; a missing
+                // file throws here.
                 snapshot.Screen = ScreenFile.GetDefaultScreen();
             }
 
