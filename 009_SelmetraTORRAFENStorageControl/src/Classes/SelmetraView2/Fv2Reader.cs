@@ -84,7 +84,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
                     Title = snapshot.Title,
                     // Replaced by ScreenFile.Load for the replays the file holds a screen for.
                     HasScreen = false,
-                    Screen = File.ReadAllBytes(Path.Combine("Images", "default_screen.bmp"))
+                    Screen = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images", "default_screen.bmp"))
                 }).ToArray();
             }
 
