@@ -87,6 +87,24 @@ namespace TORRAFEN.Tests
         }
 
         [Fact]
+        public async Task AFirstStartCancelledWhileTheDatabaseIsMadeLeavesNoBrokenDatabase()
+        {
+            using (var cancelled = new Tracker(Tracker.GenerateTrackingId(), TrackingConsent.Yes, url))
+            {
+                await cancelled.StartAsync(new CancellationToken(true));
+            }
+
+            using (var tracker = new Tracker(Tracker.GenerateTrackingId(), TrackingConsent.Yes, url))
+            {
+                await tracker.StartAsync(CancellationToken.None);
+                await tracker.OnAppClose(TimeSpan.FromSeconds(42));
+                await tracker.StopAsync();
+            }
+
+            Assert.Contains("\"event\":\"AppClose\"", Sent);
+        }
+
+        [Fact]
         public async Task RefusedUploadKeepsTheEvent()
         {
             // an address where the service takes no uploads: refused (404)
