@@ -477,6 +477,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             }
             int waveformColumns = 0;
             List<string> dateList = null;
+            var waveformColumnsList = new List<int>();
             for (int lineCounter = 0; lineCounter < 17; lineCounter++)
             {
                 stringOfTokens = ExtractItems(csvLines[lineCounter]);
@@ -500,6 +501,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 
                         case "Type":                    // "Type".
                             ExtractTraceType(stringOfTokens[arrayIndex], waveform, out waveformColumns);
+                            waveformColumnsList.Add(waveformColumns);
                             break;
 
                         // expect the date to be set. We extract the values on the line with time
@@ -657,6 +659,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             for (int lineCounter = 18; lineCounter < csvLines.Count(); lineCounter++)
             {
                 waveformCount = 0;
+                int columnOffset = 0;
                 foreach (var waveform in waveforms)
                 {
                     stringOfTokens = ExtractItems(csvLines[lineCounter]);
@@ -665,22 +668,23 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     float yValueMin = 0;
                     float ymax = 0;
                     float ymin = 0;
-                    if ((waveformCount * waveformColumns) < stringOfTokens.Count)
+                    if ((columnOffset) < stringOfTokens.Count)
                     {
-                        float.TryParse(stringOfTokens[waveformCount * waveformColumns], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValue);
+                        float.TryParse(stringOfTokens[columnOffset], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValue);
                     }
-                    if ((waveformCount * waveformColumns + 1) < stringOfTokens.Count)
+                    if ((columnOffset + 1) < stringOfTokens.Count)
                     {
-                        float.TryParse(stringOfTokens[waveformCount * waveformColumns + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValueMin);
+                        float.TryParse(stringOfTokens[columnOffset + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValueMin);
                     }
-                    if ((waveformCount * waveformColumns + 2) < stringOfTokens.Count)
+                    if ((columnOffset + 2) < stringOfTokens.Count)
                     {
-                        float.TryParse(stringOfTokens[waveformCount * waveformColumns + 2], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymax);
+                        float.TryParse(stringOfTokens[columnOffset + 2], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymax);
                     }
-                    if ((waveformCount * waveformColumns + 3) < stringOfTokens.Count)
+                    if ((columnOffset + 3) < stringOfTokens.Count)
                     {
-                        float.TryParse(stringOfTokens[waveformCount * waveformColumns + 3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymin);
+                        float.TryParse(stringOfTokens[columnOffset + 3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out ymin);
                     }
+                    columnOffset += waveformColumnsList.ElementAtOrDefault(waveformCount);
                     switch ((int?)waveform.TraceType)
                     {
                         case (int)TraceType.Waveform:
