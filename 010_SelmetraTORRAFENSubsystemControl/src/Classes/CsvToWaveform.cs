@@ -195,7 +195,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                             }
                             waveform.NumberOfSamples = xSize * frequencyTimes;
                             int fremder;
-                            Math.DivRem(listTokens.Count, 3, out  fremder);
+                            fremder = listTokens.Count - 3 * nrOfWaveforms;
                             if (fremder == 0)
                             {
                                 var xDivisions = short.Parse(listTokens[arrayIndex + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
@@ -232,7 +232,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                         case "Y Size":                 // "Y Size".
                             // This is an optional value, only set for newer waveforms. 
                             int ydiv;
-                            Math.DivRem(listTokens.Count, 3, out ydiv);
+                            ydiv = listTokens.Count - 3 * nrOfWaveforms;
                             if (ydiv == 0)
                             {
                                 var yDivisions = short.Parse(listTokens[arrayIndex + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
@@ -563,7 +563,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                             }
                             waveform.NumberOfSamples = xSize * frequencyTimes;
                             int fremder;
-                            Math.DivRem(stringOfTokens.Count, 3, out  fremder);
+                            fremder = stringOfTokens.Count - 3 * nrOfWaveforms;
                             if (fremder == 0)   
                             {
                                 var xDivisions = short.Parse(stringOfTokens[arrayIndex + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
@@ -600,7 +600,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                         case "Y Size":                 // "Y Size".
                             // This is an optional value, only set for newer waveforms. 
                             int ydiv;
-                            Math.DivRem(stringOfTokens.Count, 3, out ydiv);
+                            ydiv = stringOfTokens.Count - 3 * nrOfWaveforms;
                             if (ydiv == 0)
                             {
                                 var yDivisions = short.Parse(stringOfTokens[arrayIndex + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
