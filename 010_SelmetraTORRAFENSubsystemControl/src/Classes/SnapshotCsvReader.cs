@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Selmetra.TORRAFEN.BuildingBlocks.Assertion;
@@ -93,6 +94,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 				InitializeWaveform(waveform);
 
 			int waveformColumns = 0;
+			var waveformColumnsList = new List<int>();
 			List<string> monthsAsNumbers = null;
 			int lineIndex = 0;
 			// The header is at most 17 rows. itemList holds the row read before this pass, and
@@ -134,6 +136,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 								break;
 							case "Type":
 								ExtractTraceType(itemList[column], waveform, out waveformColumns);
+								waveformColumnsList.Add(waveformColumns);
 								break;
 							case "Date":
 								// The Date row is kept so the later Time row can pair each date
@@ -306,10 +309,10 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 						float firstValue = 0;
 						float secondValue = 0;
 						float thirdValue = 0;
-						// waveformColumns comes from the last Type value parsed, so all channels
-						// are assumed to share one width. The +1 skips a leading column. For
-						// example, MinMax (width 3) for waveform 1 reads columns 4 and 5.
-						var firstColumn = waveformIndex * waveformColumns;
+						// Each waveform starts after the widths of the waveforms before it. The +1
+						// skips a leading column. For example, MinMax (width 3) for waveform 1
+						// after a Waveform (width 2) reads columns 3 and 4.
+						var firstColumn = waveformColumnsList.Take(waveformIndex).Sum();
 						// A failed parse or a missing column leaves the value at 0 before the
 						// validity check.
 						if (firstColumn + 1 < itemList.Count)
