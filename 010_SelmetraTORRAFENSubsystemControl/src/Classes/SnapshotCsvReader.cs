@@ -39,6 +39,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 			'\t'
 		};
 
+		// A line holding semicolons or tabs is not split at commas, which are then decimal commas.
+		private static readonly char[] ExtractItemsSeparatorsWithoutComma = new char[2] { ';', '\t' };
+
 		public SnapshotCsvReader(string filePath, Snapshot snapshot, CancellationToken cancellation)
 		{
 			FilePath = filePath;
@@ -446,7 +449,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 		private static List<string> ExtractItems(string line)
 		{
 			var list = new List<string>();
-			foreach (var item in line.Split(ExtractItemsSeparators))
+			foreach (var item in line.Split(line.IndexOf(';') >= 0 || line.IndexOf('\t') >= 0 ? ExtractItemsSeparatorsWithoutComma : ExtractItemsSeparators))
 			{
 				var cleaned = item.Replace('"', ' ').Trim().Replace(',', '.');
 				if(string.IsNullOrWhiteSpace(cleaned))
