@@ -540,21 +540,21 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 				channelId = DecodeChannelFromNumber(channelNr);
 				return true;
 			}
-			if (type == "Persistance" || type == "Envelope")
+			if (ToEnglish(type) == "Persistance" || ToEnglish(type) == "Envelope")
 			{
 				int channelNr = char.Parse(str) - 'A' + 1;
 				traceId = channelNr <= 2 ? (short)(2 + channelNr * 10) : (short)(22 + channelNr * 10);
 				channelId = DecodeChannelFromNumber(channelNr);
 				return true;
 			}
-			if (type == "Reference")
+			if (ToEnglish(type) == "Reference")
 			{
 				int channelNr = char.Parse(str) - 'A' + 1;
 				traceId = channelNr <= 2 ? (short)(3 + channelNr * 10) : (short)(23 + channelNr * 10);
 				channelId = DecodeChannelFromNumber(channelNr);
 				return true;
 			}
-			// Short prefixes name a channel directly with trace 11.
+			// Short prefixes name a channel directly with its trend plot trace.
 			if (type == "A:" || type == "1:")
 			{
 				traceId = 11;
@@ -563,19 +563,19 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 			}
 			if (type == "B:" || type == "2:")
 			{
-				traceId = 11;
+				traceId = 21;
 				channelId = SourceChannelID.Ch2;
 				return true;
 			}
 			if (type == "C:" || type == "3:")
 			{
-				traceId = 11;
+				traceId = 51;
 				channelId = SourceChannelID.Ch3;
 				return true;
 			}
 			if (type == "D:" || type == "4:")
 			{
-				traceId = 11;
+				traceId = 61;
 				channelId = SourceChannelID.Ch4;
 				return true;
 			}
