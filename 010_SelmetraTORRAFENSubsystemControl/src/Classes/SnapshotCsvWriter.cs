@@ -123,7 +123,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         /// <summary>
         /// One row per sample index. Each waveform contributes its X value, its Y values and an
         /// empty spacer column, except that the last waveform has no spacer. A waveform that has
-        /// run out of samples gets a single empty cell for that row.
+        /// run out of samples gets an empty cell for each of its columns in that row.
         /// </summary>
         private int SaveSnapshot(SlimSnapshot snapshot, Stream stream)
         {
@@ -166,7 +166,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                         }
                         else
                         {
-                            row.Add(string.Empty);
+                            row.AddRange(Enumerable.Repeat(string.Empty, 1 + sample.YSeriesCount));
                         }
 
                         if (j < waveforms.Count - 1)
@@ -311,6 +311,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                 // For example, yAt0 = -5, 10 divisions and a scale of 1 give -5 + 10 × 1 / 2 = 0.
                 var yAt50Prct = yAt0 + (yDivisions * yScale) / 2;
                 var encodedTitle = EncodeTitle(waveform.TraceId.Value, i, out var ySize, out var columnSpan);
+                // The padding follows the data width: the X column and the trace type's Y columns.
+                columnSpan = 1 + traceType.NumberOfValuesPerSample();
                 var ySamples = waveform.NumberOfSamples.GetValueOrDefault();
 
                 AddColumns(0, new[] { "Title", encodedTitle });
