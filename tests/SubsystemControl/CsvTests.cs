@@ -95,6 +95,18 @@ namespace TORRAFEN.Tests
             }
         }
 
+        /// <summary>A file read by both readers: CsvToWaveform (the program's own files) and SnapshotCsvReader (Open file).</summary>
+        private static Snapshot[] ReadWithBothReaders(string file)
+        {
+            var byCsvToWaveform = new Snapshot();
+            using (var input = File.OpenRead(file))
+                Assert.True(CsvToWaveform.LoadSnapshotFromStream(input, byCsvToWaveform));
+            var bySnapshotCsvReader = new Snapshot();
+            using (var reader = new SnapshotCsvReader(file, bySnapshotCsvReader, CancellationToken.None))
+                Assert.True(reader.Load());
+            return new[] { byCsvToWaveform, bySnapshotCsvReader };
+        }
+
         [Fact]
         public void ASnapshotWrittenBySnapshotCsvWriterIsReadBackBySnapshotCsvReader()
         {
@@ -139,6 +151,21 @@ namespace TORRAFEN.Tests
             using (var input = File.OpenRead(file))
                 Assert.True(CsvToWaveform.LoadSnapshotFromStream(input, read));
             AssertSameWaveforms(snapshot, read);
+        }
+
+        [Fact]
+        public void WaveformsOfDifferentTraceTypesAreReadFromTheirOwnColumns()
+        {
+            var envelope = NewWaveform(SelmetraWaveformID.PERSISTANCE_PLOT_B, SourceChannelID.B, Samples(1));
+            envelope.TraceType = (short)TraceType.Envelope;
+            envelope.NumberOfSamples = 20; // a minimum and a maximum per sample
+            var snapshot = NewSnapshot(NewWaveform(SelmetraWaveformID.INPUTA, SourceChannelID.A, Samples(-2)), envelope);
+            var file = Path.Combine(folder, "mixed.csv");
+            using (var output = File.Create(file))
+                Assert.True(WaveformToCsv.SaveSnaphostToStream(output, snapshot, ','));
+
+            foreach (var read in ReadWithBothReaders(file))
+                AssertSameWaveforms(snapshot, read);
         }
 
         [Theory]
