@@ -168,6 +168,17 @@ namespace TORRAFEN.Tests
                 AssertSameWaveforms(snapshot, read);
         }
 
+        [Fact]
+        public void ACsvFileWithDecimalCommasAndSemicolonSeparatorsIsRead()
+        {
+            var snapshot = TwoWaveforms();
+            var file = Path.Combine(folder, "decimal-commas.csv");
+            File.WriteAllText(file, WaveformToCsv.Convert(snapshot, ';').Replace('.', ','));
+
+            foreach (var read in ReadWithBothReaders(file))
+                AssertSameWaveforms(snapshot, read);
+        }
+
         [Theory]
         [InlineData("Type,Waveform", "Colour,Waveform")]
         [InlineData("X Scale,5E-01", "X Scale,-5E-01")]
