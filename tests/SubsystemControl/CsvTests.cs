@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Ioc;
@@ -177,6 +178,21 @@ namespace TORRAFEN.Tests
 
             foreach (var read in ReadWithBothReaders(file))
                 AssertSameWaveforms(snapshot, read);
+        }
+
+        [Fact]
+        public void ThreeWaveformsWithoutDivisionsCellsAreRead()
+        {
+            var csv = WaveformToCsv.Convert(NewSnapshot(
+                NewWaveform(SelmetraWaveformID.INPUTA, SourceChannelID.A, Samples(0)),
+                NewWaveform(SelmetraWaveformID.INPUTB, SourceChannelID.B, Samples(1)),
+                NewWaveform(SelmetraWaveformID.INPUTC, SourceChannelID.C, Samples(2))), ',');
+            var file = Path.Combine(folder, "no-divisions.csv");
+            // the X Size and Y Size rows of an older file: no divisions cells
+            File.WriteAllText(file, Regex.Replace(csv, "([XY] Size,[^,]+),[^,\n]+", "$1"));
+
+            foreach (var read in ReadWithBothReaders(file))
+                Assert.All(read.Waveforms, w => Assert.Equal((12, 10), (w.XDivisions, w.YDivisions)));
         }
 
         [Theory]
