@@ -883,7 +883,10 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                 style.Setters.Add(new Setter(FastBandRenderableSeries.StrokeThicknessProperty, 2));
                 dataset.SelectedSeriesStyle = style;
 
-                bar.SelectedSeriesStyle = style;
+                Style barStyle = new Style(typeof(FastLineRenderableSeries));
+                barStyle.Setters.Add(new Setter(BaseRenderableSeries.StrokeProperty, Color.FromArgb((byte)255, (byte)(255), (byte)(194), (byte)(12))));
+                barStyle.Setters.Add(new Setter(BaseRenderableSeries.StrokeThicknessProperty, 2));
+                bar.SelectedSeriesStyle = barStyle;
                 this.renderableSeries.Add(dataset);
 
                 int index = renderableSeries.IndexOf(dataset);
