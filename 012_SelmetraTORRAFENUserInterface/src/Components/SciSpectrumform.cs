@@ -860,6 +860,8 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
 
             axisCount = -1;
             YAxes.Clear();
+            foreach (var dragModifier in ChartModifier.ChildModifiers.OfType<YAxisDragModifier>().ToList())
+                ChartModifier.ChildModifiers.Remove(dragModifier);
             renderableSeries.Clear();
 
             fftwaveformMapping.Clear();
