@@ -1232,11 +1232,12 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 
                     else
                     {
-                        // With differing X axes there is no shared start value. The last canvas
-                        // child, where the label was appended, is removed.
-                        if (XAxis.ModifierAxisCanvas.Children.Count > 0)
+                        // With differing X axes there is no shared start value. The x-at-origin
+                        // label is removed if it is there.
+                        if (xat0index > -1)
                         {
-                            XAxis.ModifierAxisCanvas.Children.RemoveAt(XAxis.ModifierAxisCanvas.Children.Count - 1);
+                            XAxis.ModifierAxisCanvas.Children.RemoveAt(xat0index);
+                            xat0index = -1;
                         }
                     }
                 }
