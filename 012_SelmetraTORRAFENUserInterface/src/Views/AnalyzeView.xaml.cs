@@ -101,8 +101,14 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
             GridSciChart.Background = Brushes.White;
             // The file name is fixed and FileMode.Create overwrites it, so each print replaces the
             // previous dump.
-            ExportElementToPng(GridSciChart, LocationId.CommonFolderDatabase + "SciChartScreenDump.png");
-            GridSciChart.Background = backgroundBrush;
+            try
+            {
+                ExportElementToPng(GridSciChart, LocationId.CommonFolderDatabase + "SciChartScreenDump.png");
+            }
+            finally
+            {
+                GridSciChart.Background = backgroundBrush;
+            }
         }
 
         public void ExportElementToPng(FrameworkElement element, string filename)
