@@ -1723,8 +1723,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 
         /// <summary>
         /// Stops logging and then removes the last annotation, which is the "Initializing" text
-        /// while no data has arrived. If the collection is empty, RemoveAt throws and the catch
-        /// below reports it.
+        /// while no data has arrived; once data has arrived it is left alone.
         /// </summary>
         public void CancelLogging()
         {
@@ -1733,7 +1732,10 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 try
                 {
                     StopLogging();
-                    Annotations.RemoveAt(Annotations.Count - 1);
+                    if (Annotations.Count > 0 && Annotations[Annotations.Count - 1] is TextAnnotation)
+                    {
+                        Annotations.RemoveAt(Annotations.Count - 1);
+                    }
                 }
                 catch (Exception e)
                 {
