@@ -23,5 +23,15 @@ namespace TORRAFEN.Tests
             Assert.Equal(string.Empty, block.DxLabel);
             Assert.Equal($"{0.0:0.0}", block.DyMin);
         }
+
+        [Fact]
+        public void ResettingTheCursorBlockClearsTheCursorTimes()
+        {
+            var block = new AnalyzeCursorBlockViewModel(null, null) { X1ShortLabel = "2 ms", X2LongLabel = "09:05:07.252" };
+
+            block.Reset();
+            Assert.Equal(string.Empty, block.X1ShortLabel);
+            Assert.Null(block.X2LongLabel);
+        }
     }
 }
