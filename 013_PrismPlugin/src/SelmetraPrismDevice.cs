@@ -173,13 +173,16 @@ namespace PrismPlugin
 			UpdateUIProgressBar(0,0,false);
 
 			// Run does nothing while cancelled is set, so the flag is cleared just long enough to
-			// release the hold and is then restored. Other steps already in progress still see
-			// cancelled as true.
-			if (instrumentHeld)
+			// release the hold and is then restored. The hold is released under the lock, once the
+			// interrupted operation has returned, so it still sees cancelled as true.
+			lock (this)
 			{
-				cancelled = false;
-				this.Run();		// run unit if progress has cancelled and it was left in HOLD mode
-				cancelled = true;
+				if (instrumentHeld)
+				{
+					cancelled = false;
+					this.Run();		// run unit if progress has cancelled and it was left in HOLD mode
+					cancelled = true;
+				}
 			}
         }
 
