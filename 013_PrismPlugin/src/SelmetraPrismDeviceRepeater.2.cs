@@ -19,7 +19,7 @@ namespace PrismPlugin
     public class SelmetraPrismDeviceRepeater : DeviceRepeater<byte>, ISelmetraDeviceRepeater
     {
         /// <summary>
-        /// Failed updates, cleared when remote control starts or updates successfully. Once it is above zero, a tick with a closed
+        /// Failed updates, cleared when a mode starts or updates successfully. Once it is above zero, a tick with a closed
         /// port fails without contacting the device.
         /// </summary>
         private int numFails;
@@ -83,6 +83,7 @@ namespace PrismPlugin
             Assert.NotNull(parametersParam, "Parameters not specified");
 
             repeaterMode = RepeaterMode.DataLogging;
+            numFails = 0;
             // The caller's array is kept by reference, not copied. Each tick reads its current
             // contents and length.
             parameters = parametersParam;
@@ -112,6 +113,7 @@ namespace PrismPlugin
             Assert.IsTrue(intervalTime > 0, "IntervalTime out of range");
 
             repeaterMode = RepeaterMode.WaveformLogging;
+            numFails = 0;
             // HandleWaveformLogging pre-decrements, so the first request uses sequence number -2,
             // then -3, -4 and so on.
             sequenceNumber = -1;
@@ -229,6 +231,7 @@ namespace PrismPlugin
             TimeSpan timeSpan = DateTime.Now - startTime;
             // Elapsed seconds as a fraction. For example, 2 min 30.5 s gives 150.5.
             valueMap.AddOrReplace(SelmetraReadingID.TotalTime, timeSpan.TotalSeconds);
+            numFails = 0;
             var eventArgs = new ParameterEventArgs(valueMap);
             eventControl.TriggerEvent(EventID.UpdatedValues.ToString(), "DeviceManagementSubsystem", eventArgs);
             return true;
@@ -251,6 +254,7 @@ namespace PrismPlugin
             }
             // Success here only means the port is still open after the request. No samples are
             // checked.
+            numFails = 0;
             return true;
         }
     }
