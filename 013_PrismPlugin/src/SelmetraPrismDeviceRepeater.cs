@@ -30,8 +30,8 @@ namespace PrismPlugin
         private readonly ILogger log = Log.ForContext<SelmetraPrismDeviceRepeater>();
         private readonly EventControl eventControl;
         /// <summary>
-        /// Counts failed polls. Once it is above zero, a closed port counts as a further failure
-        /// without contacting the device.
+        /// Counts failed polls, cleared when a mode starts or polls successfully. Once it is above
+        /// zero, a closed port counts as a further failure without contacting the device.
         /// </summary>
         private int numFails = 0;
 
@@ -55,6 +55,7 @@ namespace PrismPlugin
         {
             Assert.IsTrue(intervalTime > 0, "IntervalTime out of range");
             repeaterMode = RepeaterMode.RemoteControl;
+            numFails = 0;
             // Fetches one screen straight away, before periodic polling starts.
             HandleRemoteControl();
             base.Start(intervalTime);
@@ -77,6 +78,7 @@ namespace PrismPlugin
             Assert.IsTrue(intervalTime > 0, "IntervalTime out of range");
             Assert.NotNull(parametersParam, "Parameters not specified");
             repeaterMode = RepeaterMode.DataLogging;
+            numFails = 0;
             parameters = parametersParam;
             // The logging time in each event is measured from here, in seconds.
             startTime = DateTime.Now;
@@ -97,6 +99,7 @@ namespace PrismPlugin
         {
             Assert.IsTrue(intervalTime > 0, "IntervalTime out of range");
             repeaterMode = RepeaterMode.WaveformLogging;
+            numFails = 0;
             // Each poll pre-decrements this, so the first snapshot request passes -2, then -3, and
             // so on.
             sequenceNumber = -1;
@@ -187,6 +190,7 @@ namespace PrismPlugin
                 return false;
             } 
 
+            numFails = 0;
             var eventArgs = new ParameterEventArgs(selmetraScreen);
             eventControl.TriggerEvent(EventID.UpdateRemoteScreenEvent.ToString(),
                                       "DeviceManagementSubsystem",
@@ -224,6 +228,7 @@ namespace PrismPlugin
             TimeSpan timeDifference = DateTime.Now - startTime;
             // Added after the readings, so it replaces any reading with the same ID.
             valueMap.AddOrReplace(SelmetraReadingID.AbsoluteTime, timeDifference.TotalSeconds);
+            numFails = 0;
 
             var eventArgs = new ParameterEventArgs(valueMap);
             eventControl.TriggerEvent(EventID.UpdateDataLoggingEvent.ToString(),
@@ -251,6 +256,7 @@ namespace PrismPlugin
                 return false;
             }
 
+            numFails = 0;
             return true;
         }
     }
