@@ -174,8 +174,8 @@ namespace PrismPlugin
             switch (repeaterMode)
             {
                 case RepeaterMode.RemoteControl:
-                    // numFails is only reset when a mode starts, never on success, so the mode
-                    // stops at its second failure since starting, consecutive or not.
+                    // numFails is reset when a mode starts and on success, so the mode stops at
+                    // its second failure in a row.
                     if (!HandleRemoteControl() && (numFails > 1))
                     {
                         StopRemoteControl();
@@ -224,6 +224,7 @@ namespace PrismPlugin
             ParameterEventArgs args = new ParameterEventArgs(new object[] { selmetraScreen });
             eventControl.TriggerEvent(EventID.UpdateRemoteScreenEvent.ToString(), "DeviceManagementSubsystem", args);
 
+            numFails = 0;
             return true;
         }
 
@@ -269,6 +270,7 @@ namespace PrismPlugin
             // ticks.
             eventControl.TriggerEvent(EventID.UpdateDataLoggingEvent.ToString(), "DeviceManagementSubsystem", args);
 
+            numFails = 0;
             return true;
         }
 
@@ -293,6 +295,7 @@ namespace PrismPlugin
                 return false;
             }
 
+            numFails = 0;
             return true;
         }
 
