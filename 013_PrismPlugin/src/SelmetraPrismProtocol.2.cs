@@ -240,8 +240,9 @@ namespace PrismPlugin
 
         public ResponseFrame SaveInputData(byte[] receivedData)
         {
-            // Decodes immediately; nothing is stored in inputBuffer.
-            return ProcessInputData(receivedData);
+            // Only stores the bytes; ParseInputData decodes them one by one.
+            inputBuffer.PushArray(receivedData);
+            return null;
         }
 
         public ResponseFrame ParseInputData()
