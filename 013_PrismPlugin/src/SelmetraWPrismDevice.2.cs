@@ -1484,7 +1484,7 @@ namespace PrismPlugin
         /// </summary>
         /// <param name="index">The start index.</param>
         /// <param name="count">The count.</param>
-        /// <returns>False if an exception was caught, otherwise true.</returns>
+        /// <returns>False if the device is not connected or an exception was caught, otherwise true.</returns>
         public bool DownloadWaveformLoggingSnapshot(int index, int count)
         {
             this.cancelled = false;
@@ -1506,6 +1506,10 @@ namespace PrismPlugin
                         log.Warning("Unable to DownloadWaveformLoggingSnapshot :: an exception was caught", ex);
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
 
