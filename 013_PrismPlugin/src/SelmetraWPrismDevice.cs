@@ -835,6 +835,7 @@ namespace PrismPlugin
 								}
 								else
 								{
+									this.ProgramActiveSetup(setup);
 									throw new SmartException("Unable to load a snapshot from deep memory", this);
 								}
 							}
