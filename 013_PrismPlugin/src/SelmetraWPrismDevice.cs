@@ -950,11 +950,12 @@ namespace PrismPlugin
 									}
 									else if (readingId.Length == 2)
 									{
-										if (!double.TryParse(values[0], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
+										// A slot asking for reading 2 gets field 3, a slot asking for reading 1 field 0.
+										if (!double.TryParse(values[readingId[0] == SelmetraReadingID.ScopeMeasurementReading2 ? 3 : 0], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[0]))
 										{
 											readingValue[0] = double.NaN;
 										}
-										if (!double.TryParse(values[3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[1]))
+										if (!double.TryParse(values[readingId[1] == SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading ? 0 : 3], NumberStyles.Any, CustomFormatProvider.NumberFormat, out readingValue[1]))
 										{
 											readingValue[1] = double.NaN;
 										}
