@@ -226,5 +226,17 @@ namespace TORRAFEN.Tests
             AssertReadingsRead(0.001234, 0.502);
             Assert.Contains("GET /LIVE/READINGS", StandIn.Requests);
         }
+
+        [Fact]
+        public void ReadingsLoggedReading2FirstKeepTheirValues()
+        {
+            var readings = new[] { SelmetraReadingID.ScopeMeasurementReading2, SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading };
+            var (id, args) = Host.Trigger(EventID.StartDataLoggingEvent, 10000, 200, readings);
+            Host.Trigger(EventID.StopDataLoggingEvent, 0);
+            Assert.Equal(EventID.UpdateDataLoggingEvent, id);
+            var values = (ValueMap<SelmetraReadingID, double>)args.Parameters.GetObject(0);
+            Assert.Equal(0.502, values.First(e => e.Key == readings[0]).Value, 9);
+            Assert.Equal(0.001234, values.First(e => e.Key == readings[1]).Value, 9);
+        }
     }
 }
