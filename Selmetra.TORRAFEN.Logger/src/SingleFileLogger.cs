@@ -3,64 +3,81 @@ using System;
 namespace Selmetra.TORRAFEN.Logger
 {
     /// <summary>
-    /// Logging abstraction implemented by SerilogWrapper, NullLogger and SingleFileLogger.
+    /// Tags every line with its context and forwards it to the shared SingleFileLog.
     /// </summary>
-    public interface ILogger
+    internal class SingleFileLogger : ILogger
     {
-        bool IsEnabled(LogEventLevel level);
-        void Verbose(string message);
-        void Debug(Exception error, string message = null);
-        void Debug(string message);
-        void Information(string message);
-        void Warning(Exception error, string message = null);
-        void Warning(string message);
-        void Error(Exception exception, string message = null);
-        void Error(string message);
-        void Fatal(Exception exception, string message = null);
-        void Fatal(string message);
-        /// <summary>
-        /// The level is chosen at runtime; implementations throw for values outside LogEventLevel.
-        /// </summary>
-        void Write(LogEventLevel level, string message);
-    }
-    
-    /// <summary>
-    /// Kept in the same order as Serilog's levels, though the mapping is by name.
-    /// </summary>
-    public enum LogEventLevel
-    {
-        Verbose,
-        //
-        // Summary:
-        //     Designates finer-grained informational events than the Debug.
-        Debug,
-        //
-        // Summary:
-        //     Designates informational messages that highlight the progress of the application
-        //     at coarse-grained level.
-        Information,
-        //
-        // Summary:
-        //     Designates potentially harmful situations.
-        Warning,
-        //
-        // Summary:
-        //     Designates error events that might still allow the application to continue running.
-        Error,
-        //
-        // Summary:
-        //     Designates very severe error events that will presumably lead the application
-        //     to abort.
-        Fatal,
-        //
-        // Summary:
-        //     Nothing is logged (the choice the troubleshooting dialog offers first).
-        Disabled
-    }
+        private readonly string context;
+        private readonly SingleFileLog log;
 
-    public enum LoggerMode
-    {
-        Null,
-        Serilog
+        public SingleFileLogger(string context, SingleFileLog log)
+        {
+            this.context = context;
+            this.log = log;
+        }
+
+        public bool IsEnabled(LogEventLevel level)
+        {
+            // No level control: every level is written.
+            return true; // no level control
+        }
+
+        public void Verbose(string message)
+        {
+            this.log.Write(context, LogEventLevel.Verbose, null, message);
+        }
+
+        public void Debug(Exception error, string message = null)
+        {
+            this.log.Write(context, LogEventLevel.Debug, error, message);
+        }
+
+        public void Debug(string message)
+        {
+            this.log.Write(context, LogEventLevel.Debug, null, message);
+        }
+
+        public void Information(string message)
+        {
+            this.log.Write(context, LogEventLevel.Information, null, message);
+        }
+
+        public void Warning(Exception error, string message = null)
+        {
+            this.log.Write(context, LogEventLevel.Warning, error, message);
+        }
+
+        public void Warning(string message)
+        {
+            this.log.Write(context, LogEventLevel.Warning, null, message);
+        }
+
+        public void Error(Exception error, string message = null)
+        {
+            log.Write(context, LogEventLevel.Error, error, message);
+        }
+
+        public void Error(string message)
+        {
+            this.log.Write(context, LogEventLevel.Error, null, message);
+        }
+
+        public void Fatal(Exception error, string message = null)
+        {
+            this.log.Write(context, LogEventLevel.Fatal, error, message);
+        }
+
+        public void Fatal(string message)
+        {
+            this.log.Write(context, LogEventLevel.Fatal, null, message);
+        }
+
+        /// <summary>
+        /// Writes with no exception; an undefined level throws in SingleFileLog.Write.
+        /// </summary>
+        public void Write(LogEventLevel level, string message)
+        {
+            this.log.Write(context, level, null, message);
+        }
     }
 }
