@@ -27,9 +27,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             var ret = "";
             try
             {
-                var whjo = snapshotComments == "" ? null : JObject.Parse(snapshotComments);
-                if (whjo != null)
-                    ret = JSONHelper.FindChildString(whjo, ExtraInfoType.Comments.ToString());
+                var commentsJson = snapshotComments == "" ? null : JObject.Parse(snapshotComments);
+                if (commentsJson != null)
+                    ret = JSONHelper.FindChildString(commentsJson, ExtraInfoType.Comments.ToString());
             }
             catch (Exception e)
             {
