@@ -75,8 +75,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             {
                 // Only text starting with {" is parsed, so plain comments skip the parse cost and
                 // exception; an object like "{ \"a\"" with a space is not recognised.
-                var jimo = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
-                ret = jimo != null && JSONHelper.ContainsChild(jimo, ExtraInfoType.YorktownReportMaster.ToString());
+                var commentsJson = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
+                ret = commentsJson != null && JSONHelper.ContainsChild(commentsJson, ExtraInfoType.YorktownReportMaster.ToString());
             }
             catch(Exception e)
             {
@@ -97,14 +97,14 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             bool ret = false;
             try
             {
-                var jimo = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
+                var commentsJson = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
                 
-                if(jimo == null)
+                if(commentsJson == null)
                  return false;
 
-                if (JSONHelper.ContainsChild(jimo, ExtraInfoType.YorktownReport.ToString()) ||
-                              JSONHelper.ContainsChild(jimo, ExtraInfoType.YorktownReportMaster.ToString()) ||
-                              JSONHelper.ContainsChild(jimo, ExtraInfoType.YorktownReportChildren.ToString()))
+                if (JSONHelper.ContainsChild(commentsJson, ExtraInfoType.YorktownReport.ToString()) ||
+                              JSONHelper.ContainsChild(commentsJson, ExtraInfoType.YorktownReportMaster.ToString()) ||
+                              JSONHelper.ContainsChild(commentsJson, ExtraInfoType.YorktownReportChildren.ToString()))
                     ret = true;
 
             }
@@ -125,9 +125,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             bool ret = false;
             try
             {
-                var jimo = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
+                var commentsJson = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
                 // The report counts as present only when the key yields a non-null string.
-                ret = jimo != null && JSONHelper.FindChildString(jimo, ExtraInfoType.YorktownReport.ToString()) != null;
+                ret = commentsJson != null && JSONHelper.FindChildString(commentsJson, ExtraInfoType.YorktownReport.ToString()) != null;
             }
             catch (Exception e)
             {
@@ -145,9 +145,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             {
                 if (!string.IsNullOrEmpty(snapshotComments))
                 {
-                    var jimo = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
-                    if (jimo != null)
-                        ret = JSONHelper.FindChildString(jimo, ExtraInfoType.YorktownReport.ToString());
+                    var commentsJson = snapshotComments.StartsWith("{\"") ? JObject.Parse(snapshotComments) : null;
+                    if (commentsJson != null)
+                        ret = JSONHelper.FindChildString(commentsJson, ExtraInfoType.YorktownReport.ToString());
 
                 }
             }
