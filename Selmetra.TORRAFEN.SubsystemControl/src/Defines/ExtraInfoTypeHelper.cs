@@ -43,22 +43,22 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         {
             // Starting from an empty object means invalid or empty input is replaced by a new
             // object holding only the comment.
-            var jimot = new JObject();
+            var extraInfo = new JObject();
             if (!string.IsNullOrEmpty(currentjson))
             {
                 try
                 {
-                    jimot = JObject.Parse(currentjson);
+                    extraInfo = JObject.Parse(currentjson);
                     // Removing first makes Add succeed, since JObject.Add throws on a duplicate
                     // key.
-                    jimot.Remove(ExtraInfoType.Comments.ToString());
+                    extraInfo.Remove(ExtraInfoType.Comments.ToString());
                 }
                 catch (Exception e)
                 {
                 }
             }
-            jimot.Add(ExtraInfoType.Comments.ToString(),commentText);
-            string newjson = JsonConvert.SerializeObject(jimot);
+            extraInfo.Add(ExtraInfoType.Comments.ToString(),commentText);
+            string newjson = JsonConvert.SerializeObject(extraInfo);
             return newjson;
         }
         #endregion
@@ -161,21 +161,21 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         /// </summary>
         public static string ReplaceYorktownReport(string currentjson, string report)
         {
-            var jimot = new JObject();
+            var extraInfo = new JObject();
             if (!string.IsNullOrEmpty(currentjson))
             {
                 try
                 {
-                    jimot = JObject.Parse(currentjson);
-                    jimot.Remove(ExtraInfoType.YorktownReport.ToString());
+                    extraInfo = JObject.Parse(currentjson);
+                    extraInfo.Remove(ExtraInfoType.YorktownReport.ToString());
                 }
                 catch (Exception e)
                 {
-                    jimot.Add(ExtraInfoType.Comments.ToString(), currentjson);
+                    extraInfo.Add(ExtraInfoType.Comments.ToString(), currentjson);
                 }
             }
-            jimot.Add(ExtraInfoType.YorktownReport.ToString(), report);
-            string newjson = JsonConvert.SerializeObject(jimot);
+            extraInfo.Add(ExtraInfoType.YorktownReport.ToString(), report);
+            string newjson = JsonConvert.SerializeObject(extraInfo);
             return newjson;
         }
 
@@ -188,8 +188,8 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             long ret = -1;
             try
             {
-                var jimot = string.IsNullOrEmpty(snapshotComments) ? null : JObject.Parse(snapshotComments);
-                    ret = JSONHelper.FindChildLong(jimot, ExtraInfoType.YorktownReportMaster.ToString());
+                var commentsJson = string.IsNullOrEmpty(snapshotComments) ? null : JObject.Parse(snapshotComments);
+                    ret = JSONHelper.FindChildLong(commentsJson, ExtraInfoType.YorktownReportMaster.ToString());
             }
             catch (Exception e)
             {
@@ -201,21 +201,21 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         /// </summary>
         public static string ReplaceYorktownMasterSnapshotID(string currentjson, long snapshotid)
         {
-            var jimot = new JObject();
+            var extraInfo = new JObject();
             if (!string.IsNullOrEmpty(currentjson))
             {
                 try
                 {
-                    jimot = JObject.Parse(currentjson);
-                    jimot.Remove(ExtraInfoType.YorktownReportMaster.ToString());
+                    extraInfo = JObject.Parse(currentjson);
+                    extraInfo.Remove(ExtraInfoType.YorktownReportMaster.ToString());
                 }
                 catch (Exception e)
                 {
-                    jimot.Add(ExtraInfoType.Comments.ToString(), currentjson);
+                    extraInfo.Add(ExtraInfoType.Comments.ToString(), currentjson);
                 }
             }
-            jimot.Add(ExtraInfoType.YorktownReportMaster.ToString(), snapshotid);
-            string newjson = JsonConvert.SerializeObject(jimot);
+            extraInfo.Add(ExtraInfoType.YorktownReportMaster.ToString(), snapshotid);
+            string newjson = JsonConvert.SerializeObject(extraInfo);
             return newjson;
         }
 
@@ -227,10 +227,10 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             long[] ret = null;
             try
             {
-                var jimot = string.IsNullOrEmpty(snapshotComments) ? null : JObject.Parse(snapshotComments);
-                if (jimot != null)
+                var commentsJson = string.IsNullOrEmpty(snapshotComments) ? null : JObject.Parse(snapshotComments);
+                if (commentsJson != null)
                 {
-                    var jarr = JSONHelper.GetChildArray(jimot, ExtraInfoType.YorktownReportChildren.ToString());
+                    var jarr = JSONHelper.GetChildArray(commentsJson, ExtraInfoType.YorktownReportChildren.ToString());
 
                     if (jarr != null)
                     {
@@ -259,17 +259,17 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
         /// </summary>
         public static string ReplaceYorktownChildrenSnapshotIDS(string currentjson, long[] snapshotids)
         {
-            var jimot = new JObject();
+            var extraInfo = new JObject();
             if (!string.IsNullOrEmpty(currentjson))
             {
                 try
                 {
-                    jimot = JObject.Parse(currentjson);
-                    jimot.Remove(ExtraInfoType.YorktownReportChildren.ToString());
+                    extraInfo = JObject.Parse(currentjson);
+                    extraInfo.Remove(ExtraInfoType.YorktownReportChildren.ToString());
                 }
                 catch (Exception e)
                 {
-                    jimot.Add(ExtraInfoType.Comments.ToString(), currentjson);
+                    extraInfo.Add(ExtraInfoType.Comments.ToString(), currentjson);
                 }
             }
             // A null or empty id array removes the children key entirely instead of writing an
@@ -277,9 +277,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
             if (snapshotids != null && snapshotids.Length > 0)
             {
                 var jarr = new JArray(snapshotids);
-                jimot.Add(ExtraInfoType.YorktownReportChildren.ToString(), jarr);
+                extraInfo.Add(ExtraInfoType.YorktownReportChildren.ToString(), jarr);
             }
-            string newjson = JsonConvert.SerializeObject(jimot);
+            string newjson = JsonConvert.SerializeObject(extraInfo);
             return newjson;
         }
     }
