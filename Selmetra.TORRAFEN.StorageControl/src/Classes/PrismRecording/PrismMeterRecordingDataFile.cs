@@ -195,15 +195,15 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
         /// </summary>
         private double CalculateOneDivisionRange(double maxVisibleValue, int numDivisions)
         {
-            int injuredExp;
-            double injuredMantissa;
-            SmartNumber.GetExpMantissa(maxVisibleValue, out injuredExp, out injuredMantissa, false);
+            int maxValueExp;
+            double maxValueMantissa;
+            SmartNumber.GetExpMantissa(maxVisibleValue, out maxValueExp, out maxValueMantissa, false);
 
             int surgeonExp;
             double surgeonMantissa;
-            SmartNumber.GetExpMantissa(injuredMantissa, out surgeonExp, out surgeonMantissa, false);
+            SmartNumber.GetExpMantissa(maxValueMantissa, out surgeonExp, out surgeonMantissa, false);
 
-            return Math.Pow(10, surgeonExp) * Math.Pow(10, injuredExp);
+            return Math.Pow(10, surgeonExp) * Math.Pow(10, maxValueExp);
         }
 
         public bool FillSnapshot(PrismMeterRecordingInfoFile info, PrismMeterRecordingOverviewFile overviewInfo, Snapshot parentSnapshot, int startDataIndex)
