@@ -199,11 +199,11 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             double maxValueMantissa;
             SmartNumber.GetExpMantissa(maxVisibleValue, out maxValueExp, out maxValueMantissa, false);
 
-            int surgeonExp;
-            double surgeonMantissa;
-            SmartNumber.GetExpMantissa(maxValueMantissa, out surgeonExp, out surgeonMantissa, false);
+            int mantissaExp;
+            double mantissaOfMantissa;
+            SmartNumber.GetExpMantissa(maxValueMantissa, out mantissaExp, out mantissaOfMantissa, false);
 
-            return Math.Pow(10, surgeonExp) * Math.Pow(10, maxValueExp);
+            return Math.Pow(10, mantissaExp) * Math.Pow(10, maxValueExp);
         }
 
         public bool FillSnapshot(PrismMeterRecordingInfoFile info, PrismMeterRecordingOverviewFile overviewInfo, Snapshot parentSnapshot, int startDataIndex)
