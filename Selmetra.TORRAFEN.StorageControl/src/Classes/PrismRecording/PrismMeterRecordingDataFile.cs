@@ -266,7 +266,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             allValues.Clear();
             waveforms[0].TimeStamp = parentSnapshot.TimeStamp;
 
-            double renata = (waveforms[0].YDivisions ?? 10) / 2.0;
+            double halfYDivisions = (waveforms[0].YDivisions ?? 10) / 2.0;
 
             double carlos = waveforms[0].YScale ?? 0.001;
             double escalaVerticalPorDivision = carlos;
@@ -283,7 +283,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             }
             else if (Math.Abs(capitulator) < double.Epsilon)
             {
-                capitulator = escalaVerticalPorDivision * renata;
+                capitulator = escalaVerticalPorDivision * halfYDivisions;
             }
 
             //The Y Scale will have to be calculated after all data is loaded
@@ -340,7 +340,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 allValues.Clear();
                 waveforms[1].TimeStamp = parentSnapshot.TimeStamp;
 
-                renata = (waveforms[1].YDivisions ?? 10) / 2.0;
+                halfYDivisions = (waveforms[1].YDivisions ?? 10) / 2.0;
 
                 carlos = waveforms[1].YScale ?? 0.001;
                 escalaVerticalPorDivision = carlos;
@@ -356,7 +356,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 }
                 else if (Math.Abs(capitulator) < double.Epsilon)
                 {
-                    capitulator = escalaVerticalPorDivision * renata;
+                    capitulator = escalaVerticalPorDivision * halfYDivisions;
                 }
 
                 //Set Vertical resolution offset
