@@ -268,8 +268,8 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
             double halfYDivisions = (waveforms[0].YDivisions ?? 10) / 2.0;
 
-            double carlos = waveforms[0].YScale ?? 0.001;
-            double escalaVerticalPorDivision = carlos;
+            double yScale = waveforms[0].YScale ?? 0.001;
+            double escalaVerticalPorDivision = yScale;
 
             int numDivX = waveforms[0].XDivisions ?? 12;
 
@@ -342,8 +342,8 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
 
                 halfYDivisions = (waveforms[1].YDivisions ?? 10) / 2.0;
 
-                carlos = waveforms[1].YScale ?? 0.001;
-                escalaVerticalPorDivision = carlos;
+                yScale = waveforms[1].YScale ?? 0.001;
+                escalaVerticalPorDivision = yScale;
 
                 // The default here is 8 divisions, while channel A defaults to 12. numDivX is not
                 // used after this point.
