@@ -269,7 +269,6 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             double halfYDivisions = (waveforms[0].YDivisions ?? 10) / 2.0;
 
             double yScale = waveforms[0].YScale ?? 0.001;
-            double escalaVerticalPorDivision = yScale;
 
             int numDivX = waveforms[0].XDivisions ?? 12;
 
@@ -283,7 +282,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             }
             else if (Math.Abs(capitulator) < double.Epsilon)
             {
-                capitulator = escalaVerticalPorDivision * halfYDivisions;
+                capitulator = yScale * halfYDivisions;
             }
 
             //The Y Scale will have to be calculated after all data is loaded
@@ -343,7 +342,6 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 halfYDivisions = (waveforms[1].YDivisions ?? 10) / 2.0;
 
                 yScale = waveforms[1].YScale ?? 0.001;
-                escalaVerticalPorDivision = yScale;
 
                 // The default here is 8 divisions, while channel A defaults to 12. numDivX is not
                 // used after this point.
@@ -356,7 +354,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 }
                 else if (Math.Abs(capitulator) < double.Epsilon)
                 {
-                    capitulator = escalaVerticalPorDivision * halfYDivisions;
+                    capitulator = yScale * halfYDivisions;
                 }
 
                 //Set Vertical resolution offset
