@@ -275,14 +275,14 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
             // If every record was NaN, maxValues[0] is still float.MinValue, so
             // Math.Abs(minValues[0]) gives float.MaxValue and hits the first guard. For an
             // all-zero channel, the second guard picks half the screen height.
-            double capitulator = Math.Abs(Math.Max(maxValues[0], Math.Abs(minValues[0])));
-            if (capitulator >= float.MaxValue)
+            double peakAbsValue = Math.Abs(Math.Max(maxValues[0], Math.Abs(minValues[0])));
+            if (peakAbsValue >= float.MaxValue)
             {
-                capitulator = 1.0;
+                peakAbsValue = 1.0;
             }
-            else if (Math.Abs(capitulator) < double.Epsilon)
+            else if (Math.Abs(peakAbsValue) < double.Epsilon)
             {
-                capitulator = yScale * halfYDivisions;
+                peakAbsValue = yScale * halfYDivisions;
             }
 
             //The Y Scale will have to be calculated after all data is loaded
@@ -347,14 +347,14 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.PrismRecording
                 // used after this point.
                 numDivX = waveforms[1].XDivisions ?? 8;
 
-                capitulator = Math.Abs(Math.Max(maxValues[1], Math.Abs(minValues[1])));
-                if (capitulator >= float.MaxValue)
+                peakAbsValue = Math.Abs(Math.Max(maxValues[1], Math.Abs(minValues[1])));
+                if (peakAbsValue >= float.MaxValue)
                 {
-                    capitulator = 1.0;
+                    peakAbsValue = 1.0;
                 }
-                else if (Math.Abs(capitulator) < double.Epsilon)
+                else if (Math.Abs(peakAbsValue) < double.Epsilon)
                 {
-                    capitulator = yScale * halfYDivisions;
+                    peakAbsValue = yScale * halfYDivisions;
                 }
 
                 //Set Vertical resolution offset
