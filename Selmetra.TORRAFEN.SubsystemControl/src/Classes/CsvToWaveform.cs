@@ -194,9 +194,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                                 return false;
                             }
                             waveform.NumberOfSamples = xSize * frequencyTimes;
-                            int fremder;
-                            fremder = listTokens.Count - 3 * nrOfWaveforms;
-                            if (fremder == 0)
+                            int extraTokens;
+                            extraTokens = listTokens.Count - 3 * nrOfWaveforms;
+                            if (extraTokens == 0)
                             {
                                 var xDivisions = short.Parse(listTokens[arrayIndex + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
                                 Assert.IsPositive((int)xDivisions, "Invalid X Div");
@@ -562,9 +562,9 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                                 return false;
                             }
                             waveform.NumberOfSamples = xSize * frequencyTimes;
-                            int fremder;
-                            fremder = stringOfTokens.Count - 3 * nrOfWaveforms;
-                            if (fremder == 0)   
+                            int extraTokens;
+                            extraTokens = stringOfTokens.Count - 3 * nrOfWaveforms;
+                            if (extraTokens == 0)   
                             {
                                 var xDivisions = short.Parse(stringOfTokens[arrayIndex + 1], NumberStyles.Any, CustomFormatProvider.NumberFormat);
                                 Assert.IsPositive((int)xDivisions, "Invalid X Div");
