@@ -287,7 +287,7 @@ namespace PrismPlugin
         protected override SetMaxSpeedResponse SetMaxSpeed(PortSettings currentPortSettings)
         {
             // Only a SelmetraPrismDevice is switched; any other device type gets NoAction.
-            if (selmetraDevice is SelmetraPrismDevice flVip)
+            if (selmetraDevice is SelmetraPrismDevice prismDevice)
             {
                 PortSettings newPortSettings = GetPortSetting(currentPortSettings.Id, MaxSpeed);
                 // Full setting strings are compared. At 38400 already, nothing is done; otherwise
@@ -295,7 +295,7 @@ namespace PrismPlugin
                 // settings.
                 if (currentPortSettings.Settings != newPortSettings.Settings)
                 {
-                    flVip.ChangeSpeed(MaxSpeed);
+                    prismDevice.ChangeSpeed(MaxSpeed);
                     return SetMaxSpeedResponse.Reconnect(newPortSettings);
                 }
             }
