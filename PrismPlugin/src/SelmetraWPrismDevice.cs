@@ -111,8 +111,8 @@ namespace PrismPlugin
 			{
 				@params
 			});
-			TAcknowledgeType radio = this.HandleCommand(command);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(command);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				allInOneData = this.responseData;
 				this.responseData = null;
@@ -157,16 +157,16 @@ namespace PrismPlugin
 					this.log.Debug("SendTriggerCommand");
 				}
 				CommandFrame commandFrame = new CommandFrame(50L, new object[0]);
-				TAcknowledgeType radio = this.HandleCommand(commandFrame);
-				if (radio != TAcknowledgeType.Acknowledge)
+				TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+				if (acknowledge != TAcknowledgeType.Acknowledge)
 				{
 					result = false;
 				}
 				else
 				{
 					commandFrame = new CommandFrame(51L, new object[0]);
-					radio = this.HandleCommand(commandFrame);
-					if (radio != TAcknowledgeType.Acknowledge)
+					acknowledge = this.HandleCommand(commandFrame);
+					if (acknowledge != TAcknowledgeType.Acknowledge)
 					{
 						result = false;
 					}
@@ -237,8 +237,8 @@ namespace PrismPlugin
 					{
 						this.responseData = null;
 						CommandFrame commandFrame = new CommandFrame(1011L, new object[0]);
-						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledge)
+						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
 							if (this.responseData != null)
 							{
@@ -263,7 +263,7 @@ namespace PrismPlugin
 						{
 							throw new SmartException(string.Format("GetIdentification failed :: Invalid command response", new object[]
 							{
-								radio.ToString()
+								acknowledge.ToString()
 							}), this);
 						}
 					}
@@ -349,8 +349,8 @@ namespace PrismPlugin
 							StandaloneChannels = false
 						};
 						CommandFrame commandFrame = new CommandFrame(57L, new object[0]);
-						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledge)
+						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
 							char[] delimiterChars = new char[]
 							{
@@ -420,7 +420,7 @@ namespace PrismPlugin
 						}
 						else if (!this.cancelled)
 						{
-							throw new SmartException(string.Format("DownloadMeasurementInfo failed :: invalid command response {0}", radio), this);
+							throw new SmartException(string.Format("DownloadMeasurementInfo failed :: invalid command response {0}", acknowledge), this);
 						}
 					}
 					catch (Exception e)
@@ -459,8 +459,8 @@ namespace PrismPlugin
 						{
 							dataBlock
 						});
-						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledge)
+						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
 							Encoding.UTF8.GetString(this.responseData);
 						}
@@ -468,8 +468,8 @@ namespace PrismPlugin
 						{
 							storageParam
 						});
-						radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledge)
+						acknowledge = this.HandleCommand(commandFrame);
+						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
 							Encoding.UTF8.GetString(this.responseData);
 						}
@@ -911,8 +911,8 @@ namespace PrismPlugin
 						string text = string.Join<int>(",", nReadingIdArray);
 						Encoding.UTF8.GetBytes(text);
 						CommandFrame commandFrame = new CommandFrame(57L, new object[0]);
-						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledge)
+						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
 							if (this.responseData != null)
 							{
@@ -1140,18 +1140,18 @@ namespace PrismPlugin
 						{
 							keyCode
 						});
-						TAcknowledgeType radio = this.HandleCommand(commandFrame);
-						result = (radio == TAcknowledgeType.Acknowledge);
+						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+						result = (acknowledge == TAcknowledgeType.Acknowledge);
 						if (result)
 						{
 							if (this.log.IsEnabled(LogEventLevel.Debug))
 							{
-								this.log.Debug("UploadKeyPress " + keyId.ToString() + " failed :: invalid command response " + radio.ToString());
+								this.log.Debug("UploadKeyPress " + keyId.ToString() + " failed :: invalid command response " + acknowledge.ToString());
 							}
 						}
 						else if (!this.cancelled)
 						{
-							this.log.Debug("UploadKeyPress " + keyId.ToString() + " failed :: Invalid command response " + radio.ToString());
+							this.log.Debug("UploadKeyPress " + keyId.ToString() + " failed :: Invalid command response " + acknowledge.ToString());
 						}
 					}
 				}
@@ -1531,8 +1531,8 @@ namespace PrismPlugin
 				this.log.Debug("GetActiveScreen");
 			}
 			CommandFrame commandFrame = new CommandFrame(1023L, new object[0]);
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				// The screen gets its own copy of the reply before decoding, so later replies that
 				// replace responseData do not affect it.
@@ -1569,8 +1569,8 @@ namespace PrismPlugin
 			this.lastBlock = true;
 			bool result = false;
 			CommandFrame commandFrame = new CommandFrame(52L, waveformRequestParams);
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				int length = this.responseData.Length;
 				byte[] block = new byte[length];
@@ -1606,8 +1606,8 @@ namespace PrismPlugin
 			result = true;
 			string waveformRequestParams = string.Format("{0}", this.utcTimeI);
 			CommandFrame commandFrame = new CommandFrame(53L, waveformRequestParams);
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				if (this.responseData != null && !this.cancelled)
 				{
@@ -1626,7 +1626,7 @@ namespace PrismPlugin
 			{
 				// NotAcknowledge is the only refusal expected here. Any other code that was not caused
 				// by Cancel trips the assertion.
-				Assert.IsTrue(radio == TAcknowledgeType.NotAcknowledge, "Failed to get active setup :: unexpected response");
+				Assert.IsTrue(acknowledge == TAcknowledgeType.NotAcknowledge, "Failed to get active setup :: unexpected response");
 				if (this.log.IsEnabled(LogEventLevel.Debug))
 				{
 					this.log.Debug("Unable to get active setup :: setup not available");
@@ -1658,8 +1658,8 @@ namespace PrismPlugin
 				this.log.Debug(string.Format("GetActiveWaveform({0})", waveformId));
 			}
 			CommandFrame commandFrame = new CommandFrame(54L, waveformRequestParams);
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				this.responseData = null;
 				if (!this.cancelled)
@@ -1673,8 +1673,8 @@ namespace PrismPlugin
 							idMask,
 							readMask
 						});
-						radio = this.HandleCommand(commandFrame);
-						if (radio == TAcknowledgeType.Acknowledge)
+						acknowledge = this.HandleCommand(commandFrame);
+						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
 							responseData = this.responseData;
 						}
@@ -1694,7 +1694,7 @@ namespace PrismPlugin
 			{
 				// A NotAcknowledge reply means the waveform is not available and is only logged. Any
 				// other failure that was not caused by Cancel trips the assertion.
-				Assert.IsTrue(radio == TAcknowledgeType.NotAcknowledge, "Failed to get active waveform :: unexpected response");
+				Assert.IsTrue(acknowledge == TAcknowledgeType.NotAcknowledge, "Failed to get active waveform :: unexpected response");
 				if (this.log.IsEnabled(LogEventLevel.Debug))
 				{
 					this.log.Debug(string.Format("Unable to get active waveform header :: waveform not available '{0}'", waveformId));
@@ -1905,8 +1905,8 @@ namespace PrismPlugin
 				{
 					dataBlock
 				});
-				TAcknowledgeType radio = this.HandleCommand(commandFrame);
-				if (radio == TAcknowledgeType.Acknowledge)
+				TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+				if (acknowledge == TAcknowledgeType.Acknowledge)
 				{
 					if (this.responseData != null)
 					{
@@ -1943,8 +1943,8 @@ namespace PrismPlugin
 			{
 				dataBlock
 			});
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				result = true;
 			}
@@ -2069,8 +2069,8 @@ namespace PrismPlugin
 			}
 			this.responseData = null;
 			CommandFrame commandFrame = new CommandFrame(1032L, new object[0]);
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge && this.responseData != null)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge && this.responseData != null)
 			{
 				parameters = Encoding.UTF8.GetString(this.responseData).Split(delimiterChars);
 				if (parameters != null)
@@ -2203,8 +2203,8 @@ namespace PrismPlugin
 			{
 				dataBlock
 			});
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				result = true;
 			}
@@ -2241,8 +2241,8 @@ namespace PrismPlugin
 				{
 					argument
 				});
-				TAcknowledgeType radio = this.HandleCommand(commandFrame);
-				result = (radio == TAcknowledgeType.Acknowledge);
+				TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+				result = (acknowledge == TAcknowledgeType.Acknowledge);
 				if (result)
 				{
 					if (this.log.IsEnabled(LogEventLevel.Debug))
@@ -2252,7 +2252,7 @@ namespace PrismPlugin
 				}
 				else if (!this.cancelled)
 				{
-					throw new SmartException("ProgramActiveSetup failed :: Invalid command response " + radio.ToString(), this);
+					throw new SmartException("ProgramActiveSetup failed :: Invalid command response " + acknowledge.ToString(), this);
 				}
 			}
 			else if (!this.cancelled)
@@ -2302,8 +2302,8 @@ namespace PrismPlugin
 				settingIDParam,
 				subSettingIDParam
 			});
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				if (this.responseData != null)
 				{
@@ -2364,8 +2364,8 @@ namespace PrismPlugin
 			{
 				propIDParam
 			});
-			TAcknowledgeType radio = this.HandleCommand(commandFrame);
-			if (radio == TAcknowledgeType.Acknowledge)
+			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
+			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
 				if (this.responseData != null)
 				{
