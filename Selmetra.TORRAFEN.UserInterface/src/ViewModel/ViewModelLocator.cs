@@ -595,20 +595,20 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
 
             if (processedFileName != null && processedFileName.Contains("ftp://"))
             {
-                string[] lstrngs = processedFileName.Split(';');
-                if (lstrngs.Length == 5)
+                string[] ftpParts = processedFileName.Split(';');
+                if (ftpParts.Length == 5)
                 {
                     // Field order is host;folder;filter;username;password.
                     SimpleFTPClient ftpClient = new SimpleFTPClient()
                     {
-                        Host = lstrngs[0],
-                        Filter = lstrngs[2],
-                        Username = lstrngs[3],
-                        Password = lstrngs[4],
+                        Host = ftpParts[0],
+                        Filter = ftpParts[2],
+                        Username = ftpParts[3],
+                        Password = ftpParts[4],
 
                     };
 
-                    List<string> downloadedFiles = ftpClient.RetrieveFiles(lstrngs[1], true);
+                    List<string> downloadedFiles = ftpClient.RetrieveFiles(ftpParts[1], true);
 
                     // The result is the retrieved paths followed by one resolved recording name
                     // per path, with the raw interface string at position 0.
