@@ -2765,12 +2765,12 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             Home();
             DeselectAllButtons();
             CopyForeground = true;
-            Visibility tempFla = Visibility.Collapsed;
+            Visibility tempFlag = Visibility.Collapsed;
             if (copyScreenVisibility == Visibility.Collapsed)
-                tempFla = Visibility.Visible;
+                tempFlag = Visibility.Visible;
             CollapseAll();
-            CopyScreenVisibility = tempFla;
-            CopyWaveformVisibility = tempFla;
+            CopyScreenVisibility = tempFlag;
+            CopyWaveformVisibility = tempFlag;
         }
         private void CopyScreen()
         {
