@@ -7,18 +7,18 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
     /// <summary>
     /// A deque (double ended queue) container for objects.
     /// </summary>
-    /// <typeparam name="TYpe">The container type.</typeparam>
-    public class Deque<TYpe> : IDeque<TYpe>
+    /// <typeparam name="T">The container type.</typeparam>
+    public class Deque<T> : IDeque<T>
     {
         /// <summary>
         /// Clone the deque with it's content.
         /// </summary>
         /// <returns></returns>
-        public IDeque<TYpe> Clone()
+        public IDeque<T> Clone()
         {
             // ArrayList.Clone is shallow: the clone has its own order and count but shares the
             // element objects.
-            return new Deque<TYpe>()
+            return new Deque<T>()
             {
                 elementArray = (ArrayList)elementArray.Clone()
             };
@@ -40,14 +40,14 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// </summary>
         /// <param name="index"></param>
         /// <returns></returns>
-        public TYpe this[int index]
+        public T this[int index]
         {
             get
             {
                 // Uses the project's range check instead of relying on ArrayList's own exception.
                 Assert.IsWithinRange(index, 0, Count - 1);
                 
-                return (TYpe)elementArray[index];
+                return (T)elementArray[index];
             }
 
             set
@@ -62,7 +62,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Enumeration support.
         /// </summary>
         /// <returns>The dequeue.</returns>
-        public IEnumerable<TYpe> Enumerate()
+        public IEnumerable<T> Enumerate()
         {
             int i;
 
@@ -78,7 +78,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Pushes an element to the front of the queue.
         /// </summary>
         /// <param name="element"></param>
-        public void PushFront(TYpe element)
+        public void PushFront(T element)
         {
             // Nulls are rejected here, which is why the peek and pop checks for null only fail if
             // a null was written through the indexer.
@@ -93,25 +93,25 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Peeks an element at the front of the queue.
         /// </summary>
         /// <returns></returns>
-        public TYpe PeekFront()
+        public T PeekFront()
         {
             // An empty deque fails this check, so peeking never returns a default value.
             Assert.IsPositive(Count);
             Assert.NotNull(this[0]);
 
-            return (TYpe)elementArray[0];
+            return (T)elementArray[0];
         }
 
         /// <summary>
         /// Pops the front of the queue.
         /// </summary>
         /// <returns></returns>
-        public TYpe PopFront()
+        public T PopFront()
         {
             Assert.IsPositive(Count);
             Assert.NotNull(this[0]);
 
-            TYpe element = (TYpe)elementArray[0];
+            T element = (T)elementArray[0];
 
             elementArray.RemoveAt(0);
 
@@ -122,7 +122,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Pushes an element to the back of the queue.
         /// </summary>
         /// <param name="element"></param>
-        public void PushBack(TYpe element)
+        public void PushBack(T element)
         {
             Assert.NotNull(element);
 
@@ -133,24 +133,24 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Peekss an element at the back.
         /// </summary>
         /// <returns></returns>
-        public TYpe PeekBack()
+        public T PeekBack()
         {
             Assert.IsPositive(Count);
             Assert.NotNull(this[Count - 1]);
 
-            return (TYpe)elementArray[Count - 1];
+            return (T)elementArray[Count - 1];
         }
 
         /// <summary>
         /// Pops the back of the queue.
         /// </summary>
         /// <returns></returns>
-        public TYpe PopBack()
+        public T PopBack()
         {
             Assert.IsPositive(Count);
             Assert.NotNull(this[Count - 1]);
 
-            TYpe element = (TYpe)elementArray[Count - 1];
+            T element = (T)elementArray[Count - 1];
 
             elementArray.RemoveAt(Count - 1);
 
@@ -161,17 +161,17 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Pushes an array of elements to the back of the queue.
         /// </summary>
         /// <param name="elements"></param>
-        public void PushArray(TYpe[] elements)
+        public void PushArray(T[] elements)
         {
             Assert.NotNull(elements);
             // All elements are checked before any are added, so a null anywhere leaves the deque
             // unchanged.
-            foreach (TYpe element in elements)
+            foreach (T element in elements)
             {
                 Assert.NotNull(element);
             }
 
-            foreach (TYpe element in elements)
+            foreach (T element in elements)
             {
                 elementArray.Add(element);
             }
@@ -181,10 +181,10 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Pushes an array of element to the front of the queue.
         /// </summary>
         /// <param name="elements"></param>
-        public void PushArrayFront(TYpe[] elements)
+        public void PushArrayFront(T[] elements)
         {
             Assert.NotNull(elements);
-            foreach (TYpe element in elements)
+            foreach (T element in elements)
             {
                 Assert.NotNull(element);
             }
@@ -201,7 +201,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
         /// Pops the queue as an array.
         /// </summary>
         /// <returns></returns>
-        public TYpe[] PopArray()
+        public T[] PopArray()
         {
             // An empty deque fails here instead of returning an empty array.
             Assert.IsPositive(Count);
@@ -212,7 +212,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
 
             // Prepare the output array.
 
-            TYpe[] result = new TYpe[length];
+            T[] result = new T[length];
 
             // Pop the queue into the aray.
 
