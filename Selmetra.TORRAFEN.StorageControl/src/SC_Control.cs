@@ -1455,7 +1455,7 @@ namespace Selmetra.TORRAFEN.StorageControl
         private void SaveCsvSnapshot(string filePath, SlimSnapshot snapshot, SlimSnapshot[] replays, IProgressConfigurator progressCfg, CancellationToken cancellation)
         {
             FileStream mainFile = null;
-            var replatsStreams = new List<FileStream>();
+            var replayStreams = new List<FileStream>();
             try
             {
                 mainFile = File.Create(filePath);
@@ -1474,7 +1474,7 @@ namespace Selmetra.TORRAFEN.StorageControl
 
                         var replayFile = Path.Combine(directory, fileName);
 
-                        replatsStreams.Add(File.Create(replayFile));
+                        replayStreams.Add(File.Create(replayFile));
                     }
                 }
 
@@ -1482,7 +1482,7 @@ namespace Selmetra.TORRAFEN.StorageControl
 
                 var writer = new SnapshotCsvWriter(snapshot, mainFile,
                     replays,
-                    replatsStreams.Cast<Stream>().ToArray(),
+                    replayStreams.Cast<Stream>().ToArray(),
                     cancellation,
                     progressCfg: progressCfg);
 
@@ -1493,7 +1493,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                 // All streams are closed even when writing throws, so the caller can then delete
                 // the main file. Replay files are not deleted on failure.
                 mainFile?.Dispose();
-                foreach (var fileStream in replatsStreams)
+                foreach (var fileStream in replayStreams)
                 {
                     fileStream.Dispose();
                 }
