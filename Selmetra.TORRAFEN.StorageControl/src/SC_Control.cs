@@ -666,7 +666,7 @@ namespace Selmetra.TORRAFEN.StorageControl
 
                             string[] folders = recordingFolder.Split('/');
 
-                            string pomString = "";
+                            string remoteFolder = "";
 
                             // Builds the remote folder from the path segments between the first
                             // and the last, skipping empty ones. Example:
@@ -675,7 +675,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             for (int i = 1; i < folders.Length - 1; i++)
                             {
                                 if (folders[i] != "")
-                                    pomString += "/" + folders[i];
+                                    remoteFolder += "/" + folders[i];
                             }
 
                             if (folders.Length > 1)
@@ -706,7 +706,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                     meterRecording = new PrismMeterRecordingInfoFile
                                     {
                                         RecordingName = recordingListName,
-                                        DataFolder = pomString + "/",
+                                        DataFolder = remoteFolder + "/",
                                         OutputDataFolder = recordingDataFolder + "\\"
                                     };
 
@@ -817,13 +817,13 @@ namespace Selmetra.TORRAFEN.StorageControl
                                 else
                                     if (result == PrismRecordingUtils.LoadingResult.LR_OK && numFilesToDownload > -1)
                                 {
-                                    ftpClient.DownloadFile(recordingDataFolder, "meterrecord.fvr", pomString + "/meterrecord.fvr", false);
-                                    ftpClient.DownloadFile(recordingDataFolder, "chA-mrAllIn1", pomString + "/chA-mrAllIn1", false);
+                                    ftpClient.DownloadFile(recordingDataFolder, "meterrecord.fvr", remoteFolder + "/meterrecord.fvr", false);
+                                    ftpClient.DownloadFile(recordingDataFolder, "chA-mrAllIn1", remoteFolder + "/chA-mrAllIn1", false);
 
                                     // The channel B overview file is fetched only for two-channel
                                     // recordings.
                                     if (meterRecording.NumChannels == 2)
-                                        ftpClient.DownloadFile(recordingDataFolder, "chB-mrAllIn1", pomString + "/chB-mrAllIn1", false);
+                                        ftpClient.DownloadFile(recordingDataFolder, "chB-mrAllIn1", remoteFolder + "/chB-mrAllIn1", false);
 
                                     // Narrows the data file list to the requested range before
                                     // size and file list are taken from it.
@@ -849,7 +849,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                         scopeRecording = new PrismScopeRecordingInfoFile
                                         {
                                             RecordingName = recordingListName,
-                                            DataFolder = pomString + "/",
+                                            DataFolder = remoteFolder + "/",
                                             OutputDataFolder = recordingDataFolder + "\\"
                                         };
 
@@ -946,13 +946,13 @@ namespace Selmetra.TORRAFEN.StorageControl
                                     else
                                         if (result == PrismRecordingUtils.LoadingResult.LR_OK && numFilesToDownload > -1)
                                     {
-                                            log.Debug("SC_Control::DownloadFTPRecordings - Downloading scope overview file info from  folder " + pomString + " to folder " + recordingDataFolder);
+                                            log.Debug("SC_Control::DownloadFTPRecordings - Downloading scope overview file info from  folder " + remoteFolder + " to folder " + recordingDataFolder);
 
-                                            ftpClient.DownloadFile(recordingDataFolder, "scoperecord.fvr", pomString + "/scoperecord.fvr", false);
-                                            ftpClient.DownloadFile(recordingDataFolder, "chA-srAllIn1", pomString + "/chA-srAllIn1", false);
+                                            ftpClient.DownloadFile(recordingDataFolder, "scoperecord.fvr", remoteFolder + "/scoperecord.fvr", false);
+                                            ftpClient.DownloadFile(recordingDataFolder, "chA-srAllIn1", remoteFolder + "/chA-srAllIn1", false);
 
                                             if (scopeRecording.NumChannels == 2)
-                                                ftpClient.DownloadFile(recordingDataFolder, "chB-srAllIn1", pomString + "/chB-srAllIn1", false);
+                                                ftpClient.DownloadFile(recordingDataFolder, "chB-srAllIn1", remoteFolder + "/chB-srAllIn1", false);
 
                                             scopeRecording.CheckDataFiles(firstFileToDownload, numFilesToDownload, recordingDataFolder);
 
@@ -967,7 +967,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             // folder is used instead.
                             if (totalbytes == 0)
                             {
-                                totalbytes = ftpClient.GetDirectorySize(pomString);
+                                totalbytes = ftpClient.GetDirectorySize(remoteFolder);
                             }
 
                             // Size in units of 1,024,000 bytes, truncated, for comparison with
@@ -1026,7 +1026,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                                 try
                                 {
                                     ftpClient.TimeoutRW = 500;
-                                    ftpClient.StartDownloadDirectory(recordingDataFolder, pomString, filesToDownload);
+                                    ftpClient.StartDownloadDirectory(recordingDataFolder, remoteFolder, filesToDownload);
 
                                     // Polls the client without sleeping until the background
                                     // download ends. Progress events are sent only when the whole
@@ -1076,7 +1076,7 @@ namespace Selmetra.TORRAFEN.StorageControl
                             }
                             else
                             {
-                                ftpClient.DownloadDirectoryFiles(recordingDataFolder, pomString, null);
+                                ftpClient.DownloadDirectoryFiles(recordingDataFolder, remoteFolder, null);
                             }
 
                             // Files are listed only after a successful download. Otherwise nothing
