@@ -1358,8 +1358,8 @@ namespace Selmetra.TORRAFEN.StorageControl
             var na = new ParameterEventArgs(new Progress(1, 1, true, true));
             ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, na);
             Thread.Sleep(100);
-            var na2 = new ParameterEventArgs(new Progress(0, 0, false, true));
-            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, na2);
+            var hiddenProgressArgs = new ParameterEventArgs(new Progress(0, 0, false, true));
+            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, hiddenProgressArgs);
         }
 
         private void SaveSnapshot(string selectedFilePath, SlimSnapshot snapshot)
