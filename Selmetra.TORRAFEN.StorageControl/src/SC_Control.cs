@@ -1355,8 +1355,8 @@ namespace Selmetra.TORRAFEN.StorageControl
         {
             // First shows the bar as full and finished, then after 100 ms sends a zero, hidden
             // state.
-            var na = new ParameterEventArgs(new Progress(1, 1, true, true));
-            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, na);
+            var finishedProgressArgs = new ParameterEventArgs(new Progress(1, 1, true, true));
+            ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, finishedProgressArgs);
             Thread.Sleep(100);
             var hiddenProgressArgs = new ParameterEventArgs(new Progress(0, 0, false, true));
             ControlCenter.EventControl.TriggerEvent(EventID.ProgressEvent.ToString(), SUBSYSTEM_ID, hiddenProgressArgs);
