@@ -16,28 +16,28 @@ namespace PrismPlugin
         /// <returns><see cref="SelmetraReadingID"/></returns>
         public static SelmetraReadingID GetFromPrismReadingID(SelmetraPrismReadingIDs id)
         {
-            SelmetraReadingID flid = SelmetraReadingID.None;
+            SelmetraReadingID readingId = SelmetraReadingID.None;
             // The four scope readings map in order to measurement readings 1 to 4;
             // GetFromReadingID is the exact inverse.
             switch (id)
             {
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading1:
-                    flid = SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading;
+                    readingId = SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading;
                     break;
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading2:
-                    flid = SelmetraReadingID.ScopeMeasurementReading2;
+                    readingId = SelmetraReadingID.ScopeMeasurementReading2;
                     break;
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading3:
-                    flid = SelmetraReadingID.ScopeMeasurementReading3;
+                    readingId = SelmetraReadingID.ScopeMeasurementReading3;
                     break;
                 case SelmetraPrismReadingIDs.ScopeMeasurementReading4:
-                    flid = SelmetraReadingID.ScopeMeasurementReading4;
+                    readingId = SelmetraReadingID.ScopeMeasurementReading4;
                     break;
                 // Every other Prism reading yields None.
                 default:
                     break;
             }
-            return flid;
+            return readingId;
         }
 
         /// <summary>
