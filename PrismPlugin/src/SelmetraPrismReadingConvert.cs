@@ -45,25 +45,25 @@ namespace PrismPlugin
         /// </summary>
         public static SelmetraPrismReadingIDs GetFromReadingID(SelmetraReadingID id)
         {
-            SelmetraPrismReadingIDs prid = SelmetraPrismReadingIDs.None;
+            SelmetraPrismReadingIDs prismReadingId = SelmetraPrismReadingIDs.None;
             switch (id)
             {
                 case SelmetraReadingID.MeasurementReading1OrMeterAbsoluteReading:
-                    prid = SelmetraPrismReadingIDs.ScopeMeasurementReading1;
+                    prismReadingId = SelmetraPrismReadingIDs.ScopeMeasurementReading1;
                     break;
                 case SelmetraReadingID.ScopeMeasurementReading2:
-                    prid = SelmetraPrismReadingIDs.ScopeMeasurementReading2;
+                    prismReadingId = SelmetraPrismReadingIDs.ScopeMeasurementReading2;
                     break;
                 case SelmetraReadingID.ScopeMeasurementReading3:
-                    prid = SelmetraPrismReadingIDs.ScopeMeasurementReading3;
+                    prismReadingId = SelmetraPrismReadingIDs.ScopeMeasurementReading3;
                     break;
                 case SelmetraReadingID.ScopeMeasurementReading4:
-                    prid = SelmetraPrismReadingIDs.ScopeMeasurementReading4;
+                    prismReadingId = SelmetraPrismReadingIDs.ScopeMeasurementReading4;
                     break;
                 default:
                     break;
             }
-            return prid;
+            return prismReadingId;
         }
     }
 }
