@@ -274,10 +274,10 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                     headerLogoRectangle.Width = w;
                     headerLogoRectangle.Y = headerRectangle.Y;
                     headerLogoRectangle.Height = hh;
-                    int anomaly = headerRectangle.Height - headerLogoRectangle.Height;
-                    if (anomaly > 0)
+                    int logoSpareHeight = headerRectangle.Height - headerLogoRectangle.Height;
+                    if (logoSpareHeight > 0)
                     {
-                        headerLogoRectangle.Y = headerRectangle.Y + anomaly / 2;
+                        headerLogoRectangle.Y = headerRectangle.Y + logoSpareHeight / 2;
                     }
                 }
 
