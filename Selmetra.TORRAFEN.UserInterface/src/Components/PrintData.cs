@@ -301,12 +301,12 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             // 846 with a 47 offset at the top and bottom.
             int calcW = (int)(bodyRectangle.Width * insideZonePercent);
             int calcH = (int)(bodyRectangle.Height * insideZonePercent);
-            int anomalyW = bodyRectangle.Width - calcW;
+            int spareWidth = bodyRectangle.Width - calcW;
             int anomalyH = bodyRectangle.Height - calcH;
-            int calcX = bodyRectangle.X + anomalyW / 2;
+            int calcX = bodyRectangle.X + spareWidth / 2;
             int calcY = bodyRectangle.Y + anomalyH / 2;
             insideBodyRectangle.X = calcX;
-            insideBodyRectangle.Width = bodyRectangle.Width - anomalyW;
+            insideBodyRectangle.Width = bodyRectangle.Width - spareWidth;
             insideBodyRectangle.Y = calcY;
             insideBodyRectangle.Height = bodyRectangle.Height - anomalyH;
 
