@@ -302,13 +302,13 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
             int calcW = (int)(bodyRectangle.Width * insideZonePercent);
             int calcH = (int)(bodyRectangle.Height * insideZonePercent);
             int spareWidth = bodyRectangle.Width - calcW;
-            int anomalyH = bodyRectangle.Height - calcH;
+            int spareHeight = bodyRectangle.Height - calcH;
             int calcX = bodyRectangle.X + spareWidth / 2;
-            int calcY = bodyRectangle.Y + anomalyH / 2;
+            int calcY = bodyRectangle.Y + spareHeight / 2;
             insideBodyRectangle.X = calcX;
             insideBodyRectangle.Width = bodyRectangle.Width - spareWidth;
             insideBodyRectangle.Y = calcY;
-            insideBodyRectangle.Height = bodyRectangle.Height - anomalyH;
+            insideBodyRectangle.Height = bodyRectangle.Height - spareHeight;
 
             // Info1, the screen area and info2 stack from the top of the inside zone at 10%, 33%
             // and 30% of its height. In report mode all three have zero height, so info1 only
