@@ -70,7 +70,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
                 var height = element.ActualHeight + element.Margin.Top + element.Margin.Bottom;
                 var width = element.ActualWidth + element.Margin.Left + element.Margin.Right;
 
-                // first use a drawing visual to create a white background for png (#86)
+                // first use a drawing visual to create a white background for png
                 var rect = new Rect(new Size(width, height));
                 var dv = new DrawingVisual();
                 using (DrawingContext dc = dv.RenderOpen())
