@@ -189,7 +189,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
             }
         }
 
-        /// <remarks>Hack to solve SourceForge issue #389.</remarks>
+        /// <remarks>Hack: the row height is collapsed and restored by hand.</remarks>
         private void ButtonHorizontal_Click(object sender, RoutedEventArgs e)
         {
             // my row is row 3 ...
