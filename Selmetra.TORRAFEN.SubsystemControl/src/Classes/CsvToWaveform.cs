@@ -445,7 +445,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         }
 
         /// <summary>
-        ///  Convert CSV file into the waveform_t2_ex format for saving to DB. Format of CSV file must be private ASCII (#42)
+        ///  Convert CSV file into the waveform_t2_ex format for saving to DB. Format of CSV file must be private ASCII
         /// </summary>
         /// <param name="snapshot">Output: waveform_t2_ex format</param>
         /// <param name="csvLines">Input: array of command separated lines</param>
