@@ -24,7 +24,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
         // Delete enabled is checked separately (depends on pane)
         private bool deleteEnabled;
 
-        // The panes are always visible, but disabled when not active (for TFS 11968)
+        // The panes are always visible, but disabled when not active
         private bool filterOptionsEnabled = true;
 
         // To reset overview checkbox values
