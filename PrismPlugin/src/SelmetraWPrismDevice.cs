@@ -107,7 +107,7 @@ namespace PrismPlugin
 		{
 			log.Debug("GetWaveformData");
 			string @params = string.Format("{0}", this.utcTimeI);
-			CommandFrame command = new CommandFrame(54L, new object[]
+			CommandFrame command = new CommandFrame((long)SelmetraWPrismCommands.GetSnapshotWave, new object[]
 			{
 				@params
 			});
@@ -156,7 +156,7 @@ namespace PrismPlugin
 				{
 					this.log.Debug("SendTriggerCommand");
 				}
-				CommandFrame commandFrame = new CommandFrame(50L, new object[0]);
+				CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.Trigger, new object[0]);
 				TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 				if (acknowledge != TAcknowledgeType.Acknowledge)
 				{
@@ -164,7 +164,7 @@ namespace PrismPlugin
 				}
 				else
 				{
-					commandFrame = new CommandFrame(51L, new object[0]);
+					commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetSnapshotTime, new object[0]);
 					acknowledge = this.HandleCommand(commandFrame);
 					if (acknowledge != TAcknowledgeType.Acknowledge)
 					{
@@ -236,7 +236,7 @@ namespace PrismPlugin
 					try
 					{
 						this.responseData = null;
-						CommandFrame commandFrame = new CommandFrame(1011L, new object[0]);
+						CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.Identification, new object[0]);
 						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
@@ -348,7 +348,7 @@ namespace PrismPlugin
 						{
 							StandaloneChannels = false
 						};
-						CommandFrame commandFrame = new CommandFrame(57L, new object[0]);
+						CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetLiveReadings, new object[0]);
 						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
@@ -455,7 +455,7 @@ namespace PrismPlugin
 						byte[] dataBlock = Encoding.UTF8.GetBytes("0");
 						byte[] storageParam = Encoding.UTF8.GetBytes("external");
 						this.responseData = null;
-						CommandFrame commandFrame = new CommandFrame(59L, new object[]
+						CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetDriveInfo, new object[]
 						{
 							dataBlock
 						});
@@ -464,7 +464,7 @@ namespace PrismPlugin
 						{
 							Encoding.UTF8.GetString(this.responseData);
 						}
-						commandFrame = new CommandFrame(59L, new object[]
+						commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetDriveInfo, new object[]
 						{
 							storageParam
 						});
@@ -910,7 +910,7 @@ namespace PrismPlugin
 						int[] nReadingIdArray = Array.ConvertAll<SelmetraPrismReadingIDs, int>(Array.ConvertAll<SelmetraReadingID, SelmetraPrismReadingIDs>(readingId, new Converter<SelmetraReadingID, SelmetraPrismReadingIDs>(SelmetraPrismReadingConvert.GetFromReadingID)), (SelmetraPrismReadingIDs value) => (int)value);
 						string text = string.Join<int>(",", nReadingIdArray);
 						Encoding.UTF8.GetBytes(text);
-						CommandFrame commandFrame = new CommandFrame(57L, new object[0]);
+						CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetLiveReadings, new object[0]);
 						TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 						if (acknowledge == TAcknowledgeType.Acknowledge)
 						{
@@ -1136,7 +1136,7 @@ namespace PrismPlugin
 					{
 						string temp = string.Format("{0}", key);
 						byte[] keyCode = Encoding.UTF8.GetBytes(temp);
-						CommandFrame commandFrame = new CommandFrame(1016L, new object[]
+						CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.KeyPress, new object[]
 						{
 							keyCode
 						});
@@ -1530,7 +1530,7 @@ namespace PrismPlugin
 			{
 				this.log.Debug("GetActiveScreen");
 			}
-			CommandFrame commandFrame = new CommandFrame(1023L, new object[0]);
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.QueryPrintData, new object[0]);
 			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
@@ -1568,7 +1568,7 @@ namespace PrismPlugin
 			s.TimeStamp = this.snapshotTimeStamp;
 			this.lastBlock = true;
 			bool result = false;
-			CommandFrame commandFrame = new CommandFrame(52L, waveformRequestParams);
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetSnapshotScreen, waveformRequestParams);
 			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
@@ -1605,7 +1605,7 @@ namespace PrismPlugin
 			// with a setup that has its time stamp but no decoded values.
 			result = true;
 			string waveformRequestParams = string.Format("{0}", this.utcTimeI);
-			CommandFrame commandFrame = new CommandFrame(53L, waveformRequestParams);
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetSnapshotSetup, waveformRequestParams);
 			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
@@ -1657,7 +1657,7 @@ namespace PrismPlugin
 			{
 				this.log.Debug(string.Format("GetActiveWaveform({0})", waveformId));
 			}
-			CommandFrame commandFrame = new CommandFrame(54L, waveformRequestParams);
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.GetSnapshotWave, waveformRequestParams);
 			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 			if (acknowledge == TAcknowledgeType.Acknowledge)
 			{
@@ -1668,7 +1668,7 @@ namespace PrismPlugin
 					// from a null data block.
 					if (!headerOnly)
 					{
-						commandFrame = new CommandFrame(1028L, new object[]
+						commandFrame = new CommandFrame((long)SelmetraWPrismCommands.QueryWaveformData, new object[]
 						{
 							idMask,
 							readMask
@@ -1901,7 +1901,7 @@ namespace PrismPlugin
 			// a request.
 			if (setupNumber > 0)
 			{
-				CommandFrame commandFrame = new CommandFrame(1025L, new object[]
+				CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.QueryStoredSetup, new object[]
 				{
 					dataBlock
 				});
@@ -1939,7 +1939,7 @@ namespace PrismPlugin
 			{
 				this.log.Debug(string.Format("RecallSetup({0})", setupNumber));
 			}
-			CommandFrame commandFrame = new CommandFrame(1034L, new object[]
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.RecallSetup, new object[]
 			{
 				dataBlock
 			});
@@ -2068,7 +2068,7 @@ namespace PrismPlugin
 				this.log.Debug("GetReplaySnapShotCount()");
 			}
 			this.responseData = null;
-			CommandFrame commandFrame = new CommandFrame(1032L, new object[0]);
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.QueryActiveReplayScreenCount, new object[0]);
 			TAcknowledgeType acknowledge = this.HandleCommand(commandFrame);
 			if (acknowledge == TAcknowledgeType.Acknowledge && this.responseData != null)
 			{
@@ -2199,7 +2199,7 @@ namespace PrismPlugin
 				this.log.Debug(string.Format("SetActiveReplaySnapShot({0})", snapShotNumber));
 			}
 			this.responseData = null;
-			CommandFrame commandFrame = new CommandFrame(1033L, new object[]
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.SetActiveReplayScreen, new object[]
 			{
 				dataBlock
 			});
@@ -2237,7 +2237,7 @@ namespace PrismPlugin
 			{
 				DataBlock.PushArray(setup.ValueBlock);
 				byte[] argument = DataBlock.PopArray();
-				CommandFrame commandFrame = new CommandFrame(55L, new object[]
+				CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.PostSnapshotSetup, new object[]
 				{
 					argument
 				});
@@ -2278,7 +2278,7 @@ namespace PrismPlugin
 			{
 				this.log.Debug(string.Format("SaveActiveSetup {0}", setupNumber));
 			}
-			CommandFrame commandFrame = new CommandFrame(1036L, new object[]
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.SaveSetup, new object[]
 			{
 				dataBlock
 			});
@@ -2297,7 +2297,7 @@ namespace PrismPlugin
 			byte[] settingIDParam = Encoding.UTF8.GetBytes(temp);
 			temp = string.Format("{0}", subSettingId);
 			byte[] subSettingIDParam = Encoding.UTF8.GetBytes(temp);
-			CommandFrame commandFrame = new CommandFrame(1026L, new object[]
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.QueryValue, new object[]
 			{
 				settingIDParam,
 				subSettingIDParam
@@ -2360,7 +2360,7 @@ namespace PrismPlugin
 			bool result = false;
 			string temp = string.Format("{0}", (int)propertyId);
 			byte[] propIDParam = Encoding.UTF8.GetBytes(temp);
-			CommandFrame commandFrame = new CommandFrame(1021L, new object[]
+			CommandFrame commandFrame = new CommandFrame((long)SelmetraWPrismCommands.QueryInstrument, new object[]
 			{
 				propIDParam
 			});
