@@ -1480,19 +1480,19 @@ namespace PrismPlugin
 		/// </summary>
 		protected override void AddCommands()
 		{
-			base.AddCommand(new CommandInfo(1011L, 10000, 1011L, 2L));
-			base.AddCommand(new CommandInfo(50L, 10000, 50L, 2L));
-			base.AddCommand(new CommandInfo(51L, 10000, 51L, 2L));
-			base.AddCommand(new CommandInfo(52L, 500000, 52L, 2L));
-			base.AddCommand(new CommandInfo(53L, 500000, 53L, 2L));
-			base.AddCommand(new CommandInfo(54L, 500000, 54L, 2L));
-			base.AddCommand(new CommandInfo(57L, 500000, 57L, 2L));
-			base.AddCommand(new CommandInfo(1023L, 500000, 1023L, 2L));
-			base.AddCommand(new CommandInfo(55L, 500000, 55L, 2L));
-			base.AddCommand(new CommandInfo(56L, 500000, 56L, 2L));
-			base.AddCommand(new CommandInfo(58L, 50000, 58L, 2L));
-			base.AddCommand(new CommandInfo(59L, 50000, 59L, 2L));
-			base.AddCommand(new CommandInfo(1016L, 3000, 1016L, 2L));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.Identification, 10000, (long)SelmetraWPrismResponses.ResponseIdentification, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.Trigger, 10000, (long)SelmetraWPrismResponses.ResponseTrigger, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.GetSnapshotTime, 10000, (long)SelmetraWPrismResponses.ResponseSnapshotTime, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.GetSnapshotScreen, 500000, (long)SelmetraWPrismResponses.ResponseSnapshotScreen, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.GetSnapshotSetup, 500000, (long)SelmetraWPrismResponses.ResponseSnapshotSetup, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.GetSnapshotWave, 500000, (long)SelmetraWPrismResponses.ResponseSnapshotWave, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.GetLiveReadings, 500000, (long)SelmetraWPrismResponses.ResponseGetLiveReadings, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.QueryPrintData, 500000, (long)SelmetraWPrismResponses.ResponseQueryPrintData, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.PostSnapshotSetup, 500000, (long)SelmetraWPrismResponses.ResponsePostSnapshotSetup, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.PostSnapshotWave, 500000, (long)SelmetraWPrismResponses.ResponsePostSnapshotWave, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.PostCpl, 50000, (long)SelmetraWPrismResponses.ResponsePostCpl, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.GetDriveInfo, 50000, (long)SelmetraWPrismResponses.ResponseGetDriveInfo, (long)SelmetraWPrismResponses.ResponseNack));
+			base.AddCommand(new CommandInfo((long)SelmetraWPrismCommands.KeyPress, 3000, (long)SelmetraWPrismResponses.ResponseKeyPress, (long)SelmetraWPrismResponses.ResponseNack));
 		}
 
 		/// <summary>
@@ -1500,21 +1500,21 @@ namespace PrismPlugin
 		/// </summary>
 		protected override void AddResponses()
 		{
-			base.AddResponse(new ResponseInfo(1L, new ResponseCallback(this.OnAck)));
-			base.AddResponse(new ResponseInfo(2L, new ResponseCallback(this.OnNack)));
-			base.AddResponse(new ResponseInfo(1011L, new ResponseCallback(this.OnIdentification)));
-			base.AddResponse(new ResponseInfo(50L, new ResponseCallback(this.OnTrigger)));
-			base.AddResponse(new ResponseInfo(51L, new ResponseCallback(this.OnGetSnapshotTime)));
-			base.AddResponse(new ResponseInfo(52L, new ResponseCallback(this.OnQueryPrintData)));
-			base.AddResponse(new ResponseInfo(53L, new ResponseCallback(this.OnQuerySetup)));
-            base.AddResponse(new ResponseInfo(54L, new ResponseCallback(this.OnQueryWaveform)));
-            base.AddResponse(new ResponseInfo(55L, new ResponseCallback(this.OnProgramSetupBlock)));
-			base.AddResponse(new ResponseInfo(56L, new ResponseCallback(this.OnProgramWaveFormBlock)));
-			base.AddResponse(new ResponseInfo(57L, new ResponseCallback(this.OnGetLiveReadings)));
-			base.AddResponse(new ResponseInfo(1023L, new ResponseCallback(this.OnQueryPrintData)));
-			base.AddResponse(new ResponseInfo(1016L, new ResponseCallback(this.OnKeyPress)));
-			base.AddResponse(new ResponseInfo(58L, new ResponseCallback(this.OnPostCpl)));
-			base.AddResponse(new ResponseInfo(59L, new ResponseCallback(this.OnGetDriveInfo)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseAck, new ResponseCallback(this.OnAck)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseNack, new ResponseCallback(this.OnNack)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseIdentification, new ResponseCallback(this.OnIdentification)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseTrigger, new ResponseCallback(this.OnTrigger)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseSnapshotTime, new ResponseCallback(this.OnGetSnapshotTime)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseSnapshotScreen, new ResponseCallback(this.OnQueryPrintData)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseSnapshotSetup, new ResponseCallback(this.OnQuerySetup)));
+            base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseSnapshotWave, new ResponseCallback(this.OnQueryWaveform)));
+            base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponsePostSnapshotSetup, new ResponseCallback(this.OnProgramSetupBlock)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponsePostSnapshotWave, new ResponseCallback(this.OnProgramWaveFormBlock)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseGetLiveReadings, new ResponseCallback(this.OnGetLiveReadings)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseQueryPrintData, new ResponseCallback(this.OnQueryPrintData)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseKeyPress, new ResponseCallback(this.OnKeyPress)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponsePostCpl, new ResponseCallback(this.OnPostCpl)));
+			base.AddResponse(new ResponseInfo((long)SelmetraWPrismResponses.ResponseGetDriveInfo, new ResponseCallback(this.OnGetDriveInfo)));
 		}
 
 		private bool GetActiveScreen(out SelmetraScreen screen)
