@@ -1084,7 +1084,7 @@ namespace PrismPlugin
             log.Debug(String.Format("ChangeSpeed to {0}", speed));
 
             byte[] buffer = Encoding.UTF8.GetBytes(String.Format("{0}", speed));
-            SendCommand(new CommandFrame(104, new Object[] { buffer }), false);
+            SendCommand(new CommandFrame((long)SelmetraPrismCommands.SetPortSpeed, new Object[] { buffer }), false);
             System.Threading.Thread.Sleep(1000);
         }
 
@@ -1400,9 +1400,9 @@ namespace PrismPlugin
             log.Debug(String.Format("GetScreen {0}", screenNumber));
             lastBlock = false;
             //If we do the request very quickly we can get a dodgy ACK to it. To solve this we ignore the ACK_UNKNOWN command and retry
-            TAcknowledgeType response = HandleCommand(new CommandFrame(1023));
+            TAcknowledgeType response = HandleCommand(new CommandFrame((long)SelmetraPrismCommands.QueryPrintData));
             if (response == TAcknowledgeType.NotAcknowledge)
-                response = HandleCommand(new CommandFrame(1023));
+                response = HandleCommand(new CommandFrame((long)SelmetraPrismCommands.QueryPrintData));
 
             if (response == TAcknowledgeType.Acknowledge)
             {
@@ -1517,7 +1517,7 @@ namespace PrismPlugin
             // The header comes from 1027 with 'S' and the values from 1028 with 'V'. Both replies
             // are handled by OnQueryWaveform, so the header must be copied out of responseData
             // before the second request.
-            TAcknowledgeType response = HandleCommand(new CommandFrame(1027, new Object[] { buffer1, buffer2 }));
+            TAcknowledgeType response = HandleCommand(new CommandFrame((long)SelmetraPrismCommands.QueryWaveformAdmin, new Object[] { buffer1, buffer2 }));
             // An NotAcknowledge reply to the header request is taken to mean the channel is
             // disabled. It returns false without an assertion and is remembered in
             // channelDisabled.
@@ -1539,7 +1539,7 @@ namespace PrismPlugin
                     // value transfer.
                     if (!headerOnly)
                     {
-                        response = HandleCommand(new CommandFrame(1028, new Object[] { buffer1, buffer3 }));
+                        response = HandleCommand(new CommandFrame((long)SelmetraPrismCommands.QueryWaveformData, new Object[] { buffer1, buffer3 }));
                         if (response == TAcknowledgeType.Acknowledge)
                             values = responseData;
                         else if(!cancelled)
@@ -2253,7 +2253,7 @@ namespace PrismPlugin
             byte[] setupNumberStr = Encoding.UTF8.GetBytes(strValue);
 
             log.Debug(String.Format("SaveActiveSetup {0}", setupNumber));
-            return HandleCommand(new CommandFrame(1036, new Object[] { setupNumberStr })) == TAcknowledgeType.Acknowledge;
+            return HandleCommand(new CommandFrame((long)SelmetraPrismCommands.SaveSetup, new Object[] { setupNumberStr })) == TAcknowledgeType.Acknowledge;
         }
 
         private bool GetSettingValue(SelmetraSettingID settingId, int subSettingId, out int value)
@@ -2273,7 +2273,7 @@ namespace PrismPlugin
             byte[] buffer2 = Encoding.UTF8.GetBytes(subSettingIdStr);
             String valueString = string.Empty;
 
-            if (HandleCommand(new CommandFrame(1026, new Object[] { buffer1, buffer2 })) == TAcknowledgeType.Acknowledge)
+            if (HandleCommand(new CommandFrame((long)SelmetraPrismCommands.QueryValue, new Object[] { buffer1, buffer2 })) == TAcknowledgeType.Acknowledge)
             {
                 if (responseData != null)
                 {
@@ -2440,7 +2440,7 @@ namespace PrismPlugin
 
             bool result = false;
 
-            if (HandleCommand(new CommandFrame(1001)) == TAcknowledgeType.Acknowledge)
+            if (HandleCommand(new CommandFrame((long)SelmetraPrismCommands.ArmTrigger)) == TAcknowledgeType.Acknowledge)
             {
                 result = true;
                 instrumentHeld = false;
@@ -2462,7 +2462,7 @@ namespace PrismPlugin
             // whatever the flag says.
             if (instrumentHeld)
             {
-                if (HandleCommand(new CommandFrame(1001)) == TAcknowledgeType.Acknowledge)
+                if (HandleCommand(new CommandFrame((long)SelmetraPrismCommands.ArmTrigger)) == TAcknowledgeType.Acknowledge)
                 {
                     result = true;
                     instrumentHeld = false;
@@ -2497,7 +2497,7 @@ namespace PrismPlugin
 
                     if (!instrumentHeld)
                     {
-                        if (HandleCommand(new CommandFrame(1010)) == TAcknowledgeType.Acknowledge)
+                        if (HandleCommand(new CommandFrame((long)SelmetraPrismCommands.Hold)) == TAcknowledgeType.Acknowledge)
                         {
                             instrumentHeld = true;
                             result = true;
