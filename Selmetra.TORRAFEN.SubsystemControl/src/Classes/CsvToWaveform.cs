@@ -868,42 +868,42 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             }
             else if (partA == "A:" || partA == "1:" )
             {
-                waveform.TraceId = (short)11;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingA;
                 waveform.Channel = (short)0;
             }
             else if (partA == "B:" || partA == "2:")
             {
-                waveform.TraceId = (short)21;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingB;
                 waveform.Channel = (short)1;
             }
             else if (partA == "C:" || partA == "3:")
             {
-                waveform.TraceId = (short)51;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingC;
                 waveform.Channel = (short)2;
             }
             else if (partA == "D:" || partA == "4:")
             {
-                waveform.TraceId = (short)61;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingD;
                 waveform.Channel = (short)3;
             }
             else if ((partA == "1.A:") || (partA == "2.A:") || (partA == "3.A:") || (partA == "4.A:") || (partA == "A:"))
             {
-                waveform.TraceId = (short)11;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingA;
                 waveform.Channel = (short)0;
             }
             else if ((partA == "1.B:") || (partA == "2.B:") || (partA == "3.B:") || (partA == "4.B:") || (partA == "B:"))
             {
-                waveform.TraceId = (short)21;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingB;
                 waveform.Channel = (short)1;
             }
             else if ((partA == "1.C:") || (partA == "2.C:") || (partA == "3.C:") || (partA == "4.C:") || (partA == "C:"))
             {
-                waveform.TraceId = (short)51;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingC;
                 waveform.Channel = (short)2;
             }
             else if ((partA == "1.D:") || (partA == "2.D:") || (partA == "3.D:") || (partA == "4.D:") || (partA == "D:"))
             {
-                waveform.TraceId = (short)61;
+                waveform.TraceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingD;
                 waveform.Channel = (short)3;
             }
             else
