@@ -557,49 +557,49 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 			// Short prefixes name a channel directly with its trend plot trace.
 			if (type == "A:" || type == "1:")
 			{
-				traceId = 11;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingA;
 				channelId = SourceChannelID.Ch1;
 				return true;
 			}
 			if (type == "B:" || type == "2:")
 			{
-				traceId = 21;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingB;
 				channelId = SourceChannelID.Ch2;
 				return true;
 			}
 			if (type == "C:" || type == "3:")
 			{
-				traceId = 51;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingC;
 				channelId = SourceChannelID.Ch3;
 				return true;
 			}
 			if (type == "D:" || type == "4:")
 			{
-				traceId = 61;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingD;
 				channelId = SourceChannelID.Ch4;
 				return true;
 			}
 			if (type == "1.A:" || type == "2.A:" || (type == "3.A:" || type == "4.A:") || type == "A:")
 			{
-				traceId = 11;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingA;
 				channelId = SourceChannelID.Ch1;
 				return true;
 			}
 			if (type == "1.B:" || type == "2.B:" || (type == "3.B:" || type == "4.B:") || type == "B:")
 			{
-				traceId = 21;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingB;
 				channelId = SourceChannelID.Ch2;
 				return true;
 			}
 			if (type == "1.C:" || type == "2.C:" || (type == "3.C:" || type == "4.C:") || type == "C:")
 			{
-				traceId = 51;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingC;
 				channelId = SourceChannelID.Ch3;
 				return true;
 			}
 			if (type == "1.D:" || type == "2.D:" || (type == "3.D:" || type == "4.D:") || type == "D:")
 			{
-				traceId = 61;
+				traceId = (short)Selmetra.TORRAFEN.DatabaseControl.SelmetraWaveformID.TrendTraceReadingD;
 				channelId = SourceChannelID.Ch4;
 				return true;
 			}
