@@ -24,7 +24,7 @@ namespace Selmetra.TORRAFEN.DatabaseControl
             waveform.Invalid = int.MaxValue;
             waveform.OverLoad = int.MaxValue;
             waveform.UnderLoad = int.MinValue;
-            waveform.SampleFormat = (long)SampleFormat.Waveform.Value;
+            waveform.SampleFormat = SampleFormat.Waveform.Value;
         }
         public static void SetChannel(this Waveform wave, SourceChannelID? id)
         {
