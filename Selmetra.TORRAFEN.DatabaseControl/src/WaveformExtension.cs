@@ -65,8 +65,7 @@ namespace Selmetra.TORRAFEN.DatabaseControl
         public static byte[] GetSamples(this Waveform wave)
         {
             var samplesCompressor = new SamplesCompressor();
-            var uncompressedSamples = samplesCompressor.Decompress(wave.Samples);
-            return uncompressedSamples;
+            return samplesCompressor.Decompress(wave.Samples);
         }
     }
 }
