@@ -637,11 +637,11 @@ namespace Selmetra.TORRAFEN.StorageControl
 
                     List<string> recordings = (List<string>)eventArgs.Parameters.GetObject(0);
 
-                    ftpClient.Host = (string)eventArgs.Parameters.GetString(1);
-                    ftpClient.Username = (string)eventArgs.Parameters.GetString(2);
-                    ftpClient.Password = (string)eventArgs.Parameters.GetString(3);
+                    ftpClient.Host = eventArgs.Parameters.GetString(1);
+                    ftpClient.Username = eventArgs.Parameters.GetString(2);
+                    ftpClient.Password = eventArgs.Parameters.GetString(3);
 
-                    string ftpFolderAsString = (string)eventArgs.Parameters.GetString(1) + ";" + (string)eventArgs.Parameters.GetString(2) + ";" + (string)eventArgs.Parameters.GetString(3) + ";";
+                    string ftpFolderAsString = eventArgs.Parameters.GetString(1) + ";" + eventArgs.Parameters.GetString(2) + ";" + eventArgs.Parameters.GetString(3) + ";";
 
                     if (recordingdebugenabled)
                         log.Debug("SC_Control::DownloadFTPRecordings - going download files from " + ftpClient.Host);
