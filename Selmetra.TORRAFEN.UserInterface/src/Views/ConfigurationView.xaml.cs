@@ -29,9 +29,9 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
         {
             try
             {
-                // Asks for the size synchronously on every hover; a response that is not a long
+                // Asks for the size synchronously on every hover; a request that gets no response
                 // throws and is logged below.
-                double byteCount = (long)CommunityToolkit.Mvvm.Messaging.IMessengerExtensions.Send(CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default, new GetDatabaseFileSizeReqMsg()).Response;
+                double byteCount = CommunityToolkit.Mvvm.Messaging.IMessengerExtensions.Send(CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default, new GetDatabaseFileSizeReqMsg()).Response;
                 var suf = new[] { "B", "KB", "MB", "GB", "TB" };
                 int place = 0;
                 // Divide by 1024 until below 1024 or at TB; 1,572,864 bytes gives 1.5 MB.
