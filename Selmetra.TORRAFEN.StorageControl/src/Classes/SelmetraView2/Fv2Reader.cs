@@ -94,7 +94,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
 
             IWaveformFileReader reader = File.Exists(Path.Combine(temp.Path, new WaveformFileName().Summary()))
                 ? new WaveformFileReader(waveformsProgressContainer)
-                : (IWaveformFileReader)new WaveformFileReaderV1(waveformsProgressContainer);
+                : new WaveformFileReaderV1(waveformsProgressContainer);
             if (!reader.Load(snapshot, replays, temp.Path, cancellation))
             {
                 return Invalid();
