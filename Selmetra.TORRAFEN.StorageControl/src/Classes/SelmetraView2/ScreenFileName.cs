@@ -38,7 +38,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes.SelmetraView2
                 if (match.Success)
                 {
                     yield return new ScreenFileName(path,
-                        match.Groups[1].Success ? long.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : (long?)null);
+                        match.Groups[1].Success ? long.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : null);
                 }
             }
         }
