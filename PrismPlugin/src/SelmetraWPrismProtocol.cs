@@ -147,7 +147,7 @@ namespace PrismPlugin
         /// </summary>
         private byte GetByteResponseFromIntResponse(int r)
         {
-            if (r.Equals((int)200))
+            if (r.Equals(200))
                 return 0;
             else return 1;
         }
