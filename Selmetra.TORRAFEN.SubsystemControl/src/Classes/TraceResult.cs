@@ -16,10 +16,10 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
         /// Bit flags that may be combined; a value with several bits set means the trace has or is
         /// several kinds at once.
         /// </summary>
-        Acquisition             = (int)1 << 0,
-        Recording               = (int)1 << 1,
-        EnvelopeOrHasEnvelope   = (int)1 << 2,
-        ReferenceOrHasReference = (int)1 << 3,
-        MathOrHasMath           = (int)1 << 4
+        Acquisition             = 1 << 0,
+        Recording               = 1 << 1,
+        EnvelopeOrHasEnvelope   = 1 << 2,
+        ReferenceOrHasReference = 1 << 3,
+        MathOrHasMath           = 1 << 4
     }
 }
