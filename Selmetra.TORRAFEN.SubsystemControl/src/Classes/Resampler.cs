@@ -34,7 +34,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
 
             (int, int)[] result = new (int, int)[outputSize];
             var index = 0;
-            var scale = (double)samples.Length / (double)outputSize;
+            var scale = (double)samples.Length / outputSize;
 
             while (index < result.Length)
             {
