@@ -56,7 +56,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Components
                         break;
                     case Mode.NumberOfDivs:
                         // E.g. range 0..10 with 5 divisions gives a step of 2.
-                        tickDelta = (double)tickRange.Diff / (double)numberOfDivs;
+                        tickDelta = (double)tickRange.Diff / numberOfDivs;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
