@@ -1482,8 +1482,7 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Assertion
             {
                 // double.Epsilon is the smallest positive subnormal, about 4.9e-324, not the
                 // machine epsilon of about 2.2e-16.
-                double tolerance = double.Epsilon;
-                return tolerance;
+                return double.Epsilon;
             }
         }
     
