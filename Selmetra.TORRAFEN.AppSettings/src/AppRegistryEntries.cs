@@ -129,8 +129,7 @@ namespace Selmetra.TORRAFEN.AppSettings
         {
             get
             {
-                var dataDir = (string)RegKeySettings.GetValue(DATA_DIR, DEFAULT_DATA_DIR);
-                return dataDir;
+                return (string)RegKeySettings.GetValue(DATA_DIR, DEFAULT_DATA_DIR);
             }
             set
             {
