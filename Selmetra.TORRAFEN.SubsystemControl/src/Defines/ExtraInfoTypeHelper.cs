@@ -58,8 +58,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 }
             }
             extraInfo.Add(ExtraInfoType.Comments.ToString(),commentText);
-            string newjson = JsonConvert.SerializeObject(extraInfo);
-            return newjson;
+            return JsonConvert.SerializeObject(extraInfo);
         }
         #endregion
         /// <summary>
@@ -175,8 +174,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 }
             }
             extraInfo.Add(ExtraInfoType.YorktownReport.ToString(), report);
-            string newjson = JsonConvert.SerializeObject(extraInfo);
-            return newjson;
+            return JsonConvert.SerializeObject(extraInfo);
         }
 
         /// <summary>
@@ -215,8 +213,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 }
             }
             extraInfo.Add(ExtraInfoType.YorktownReportMaster.ToString(), snapshotid);
-            string newjson = JsonConvert.SerializeObject(extraInfo);
-            return newjson;
+            return JsonConvert.SerializeObject(extraInfo);
         }
 
         /// <summary>
@@ -279,8 +276,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Defines
                 var jarr = new JArray(snapshotids);
                 extraInfo.Add(ExtraInfoType.YorktownReportChildren.ToString(), jarr);
             }
-            string newjson = JsonConvert.SerializeObject(extraInfo);
-            return newjson;
+            return JsonConvert.SerializeObject(extraInfo);
         }
     }
 }
