@@ -59,7 +59,7 @@ namespace Selmetra.TORRAFEN.DeviceDriver.FrameHandling
 						{
 							int offset = 0;
 							// This loop terminates only if Decode advances offset, as the base Decode
-							// does for arrays longer than one.
+							// does.
 							while (offset < recData.Length)
 							{
 								ResponseFrame frame = protocol.Decode(recData, ref offset);

@@ -45,13 +45,8 @@ namespace Selmetra.TORRAFEN.DeviceDriver.ProtocolHandling
 
         public virtual ResponseFrame Decode(byte[] receivedData, ref int offset)
         {
-            // A single byte is decoded with offset left unchanged. Longer arrays are decoded from
-            // offset, advancing it, until a frame is built or the array ends.
-            if (receivedData.Length == 1)
-            {
-                return Decode(receivedData[0]);
-            }
-
+            // The bytes are decoded from offset, advancing it, until a frame is built or the
+            // array ends.
             ResponseFrame frame = null;
             while (frame == null && offset < receivedData.Length)
             {
