@@ -13,7 +13,7 @@ namespace Selmetra.TORRAFEN.UserInterface.Utils
     {
         [DllImport("gdi32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool DeleteObject(IntPtr hObject);
+        internal static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// LEGACY METHOD
         /// </summary>
@@ -100,21 +100,18 @@ namespace Selmetra.TORRAFEN.UserInterface.Utils
                     // The BitmapSource keeps its own copy of the pixels, so disposing image when
                     // the using block ends does not affect the returned value.
                     IntPtr hBitmap = image.GetHbitmap();
-                    BitmapSource bs;
                     try
                     {
-                    bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    hBitmap,
-                    IntPtr.Zero,
-                    System.Windows.Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        IntPtr.Zero,
+                        System.Windows.Int32Rect.Empty,
+                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                     }
                     finally
                     {
                         DeleteObject(hBitmap);
                     }
-                    
-                    return bs;
                 }
                 
                 

@@ -40,10 +40,6 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
     public class ViewModelLocator
     {
         private static readonly ILogger log = Log.ForContext<ViewModelLocator>();
-
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         private static AnalyzeViewModel analyzeVM;
         private static ConfigurationViewModel configurationVM;
         private static UI_Control userInterfaceControl;
@@ -462,7 +458,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     }
                     finally
                     {
-                        DeleteObject(hBitmap);
+                        Utils.ImageUtils.DeleteObject(hBitmap);
                     }
                 }
                 brushX.Dispose();
