@@ -728,7 +728,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
             showMan = Math.Abs(val) < 1.0 ? downretMan : upretMan;
             // The neighbouring prefix is kept only when its mantissa is 0.001 or less.
             // Otherwise the value falls back to the prefix that FindPrefix picked.
-            if (Math.Abs(showMan) >= 1.0 || (Math.Abs(showMan) < 1.0 && Math.Abs(showMan) > 0.001))
+            if (Math.Abs(showMan) > 0.001)
             {
                 showMan = retMan;
                 unit = ret.PrefixString;
