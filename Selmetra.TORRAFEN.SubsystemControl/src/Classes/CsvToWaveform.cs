@@ -307,7 +307,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     float yValueMin = 0;
                     float ymax = 0;
                     float ymin = 0;
-                    if ((columnOffset) < listTokens.Count)
+                    if (columnOffset < listTokens.Count)
                     {
                         float.TryParse(listTokens[columnOffset], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValue);
                     }
@@ -668,7 +668,7 @@ namespace Selmetra.TORRAFEN.SubsystemControl.Classes
                     float yValueMin = 0;
                     float ymax = 0;
                     float ymin = 0;
-                    if ((columnOffset) < stringOfTokens.Count)
+                    if (columnOffset < stringOfTokens.Count)
                     {
                         float.TryParse(stringOfTokens[columnOffset], NumberStyles.Any, CustomFormatProvider.NumberFormat, out yValue);
                     }
