@@ -19,8 +19,8 @@ namespace PrismPlugin
     public class SelmetraPrismDeviceRepeater : DeviceRepeater<byte>, ISelmetraDeviceRepeater
     {
         /// <summary>
-        /// Failed updates, cleared when a mode starts or updates successfully. Once it is above zero, a tick with a closed
-        /// port fails without contacting the device.
+        /// Failed updates, cleared when a mode starts or updates successfully. Once it is above
+        /// zero, a tick with a closed port fails without contacting the device.
         /// </summary>
         private int numFails;
         private enum RepeaterMode { Idle, RemoteControl, DataLogging, WaveformLogging};
