@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Selmetra.TORRAFEN.BuildingBlocks.Collections;
 using Selmetra.TORRAFEN.BuildingBlocks.Customization;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.BuildingBlocks.Exceptions;
@@ -120,6 +121,16 @@ namespace TORRAFEN.Tests
             {
                 loop.Stop();
             }
+        }
+
+        [Fact]
+        public void AValueAddedAgainUnderItsIdReplacesTheOldOne()
+        {
+            var repository = new Repository<string, int>("readings", false);
+            repository.AddValue("volts", 1);
+            repository.AddValue("volts", 2);
+
+            Assert.Equal(2, repository.GetValue("volts", 0));
         }
 
         private sealed class SleepingThread : CustomThread

@@ -144,9 +144,8 @@ namespace Selmetra.TORRAFEN.BuildingBlocks.Collections
                 Assert.NotNull(valueId);
                 Assert.NotNull(activeValueMap);
 
-                // Routed through the map's dictionary interface, so a duplicate key makes this
-                // throw and the failure is wrapped below.
-                activeValueMap.Add(valueId, value);
+                // A value already stored under the id is replaced.
+                activeValueMap[valueId] = value;
             }
             catch (Exception exception)
             {
