@@ -198,7 +198,7 @@ namespace Selmetra.TORRAFEN.Tracking
                     return new PostResponse(CheckError(rsp.StatusCode));
                 }
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
                 throw;
             }
