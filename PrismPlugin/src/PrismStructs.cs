@@ -66,8 +66,7 @@ namespace PrismPlugin
     }
 
     /// <summary>
-    /// No byte is skipped after status, so the time stamp begins directly after it, 9 bytes into
-    /// the record.
+    /// FLOAT10, status, 3 skipped bytes, then the time stamp, 12 bytes into the record.
     /// </summary>
     public class DOB_VALUE_WITH_TIME_STAMP
     {
@@ -79,6 +78,7 @@ namespace PrismPlugin
         {
             value.LoadFromBytes(input, ref offset);
             BinaryUtils.Read(input, ref offset, out status);
+            offset += 3;
             timeStamp.LoadFromBytes(input, ref offset);
 
 
