@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Selmetra.TORRAFEN.BuildingBlocks.Collections;
@@ -6,6 +7,7 @@ using Selmetra.TORRAFEN.BuildingBlocks.DataCollection;
 using Selmetra.TORRAFEN.BuildingBlocks.EventHandling;
 using Selmetra.TORRAFEN.Common;
 using Selmetra.TORRAFEN.DatabaseControl;
+using Selmetra.TORRAFEN.StorageControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Classes;
 using Selmetra.TORRAFEN.SubsystemControl.Defines;
 using Xunit;
@@ -96,6 +98,36 @@ namespace TORRAFEN.Tests
                 waveforms.Select(e => DbConverter.ByteArrayToFloatArray(e.GetDecompressedSamples())));
             // 10 to 14 over the 7 of 8 divisions above zero: 2 per division (a 1-2-5 step), zero one division up
             Assert.Equal((2.0, -2.0), (waveforms[0].YScale.Value, waveforms[0].Yat0.Value));
+        }
+
+        [Fact]
+        public void ALogWrittenRowByGridPointUnderACommaCultureKeepsItsTimeSpacing()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var snapshot = new Snapshot();
+                foreach (var channel in new[] { SourceChannelID.InputA, SourceChannelID.InputB })
+                {
+                    var waveform = new Waveform { XResolution = 0.5, XDivisions = 12, YDivisions = 8 };
+                    waveform.SetChannel(channel);
+                    snapshot.Waveforms.Add(waveform);
+                }
+                var file = new LogDataFile();
+                file.Start(snapshot, ReadingIds);
+                for (var i = 0; i <= 5; i++)
+                    file.LogData1(Readings(i)); // rows at 0, 2 and 2.5 s
+                file.Stop();
+
+                LogDataFile.ReadData(snapshot, Selmetra.TORRAFEN.Logger.Log.ForContext<DataLogTests>());
+
+                Assert.Equal(2.5 / 3, snapshot.Waveforms.First().XResolution.Value, 6);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -63,13 +63,15 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
         /// <returns></returns>
         public static int SnapshotID()
         {
-            FileStream fs = File.Open(LocationId.CommonFolderDatabase + "LogData.csv", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            StreamReader sr = new StreamReader(fs);
-            string line0 = sr.ReadLine();
-            string[] dataLine = line0.Split(':');
-            // Reads the number after the colon on the first line, written by Start as "SnapshotID:
-            // n". The stream is not closed here.
-            return int.Parse(dataLine[1]);
+            using (FileStream fs = File.Open(LocationId.CommonFolderDatabase + "LogData.csv", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (StreamReader sr = new StreamReader(fs))
+            {
+                string line0 = sr.ReadLine();
+                string[] dataLine = line0.Split(':');
+                // Reads the number after the colon on the first line, written by Start as "SnapshotID:
+                // n".
+                return int.Parse(dataLine[1]);
+            }
         }
 
 
@@ -204,9 +206,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
                     line = logData[i];
                     channels = line.Split(';');
 
-                    // Parsing uses the current culture, while LogData1 writes the x value with the
-                    // invariant culture. A culture with a comma decimal separator parses these
-                    // differently.
+                    // Parsed with the current culture, in which LogData and LogData1 write.
                     time2 = float.Parse(channels[0]);
                     // simple way to calc avg val for xResolution: end time achter laatste value / nr samples 
                     xSampleCount += time2 - time1; // types!!! double - float = double
@@ -347,7 +347,7 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
             while (xValue <= thisSampleTime)
             {
                 string line = string.Empty;
-                line += xValue.ToString(CultureInfo.InvariantCulture);
+                line += xValue.ToString(CultureInfo.CurrentCulture);
 
                 foreach (var w in parentSnapshot.Waveforms)
                 {
