@@ -227,6 +227,10 @@ namespace Selmetra.TORRAFEN.StorageControl
                 {
                     log.Debug("DataStorage.SaveChanges() failed after adding snapshot. Error msg is " + e.Message);
                     result = LoadingResult.LR_INVALID;
+                    controlCenter.MessageControl.ReportMessage(
+                        "StorageControlSubsystem",
+                        MessageID.DatabaseConnectionFailed.ToString(),
+                        true);
                 }
 
             }
