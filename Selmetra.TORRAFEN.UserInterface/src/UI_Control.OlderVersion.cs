@@ -339,9 +339,8 @@ namespace Selmetra.TORRAFEN.UserInterface
         #region ---------- Methods ----------
 
         /// <summary>
-        /// The argument must be a Grid. The null and disposed checks run outside the try, but a
-        /// failed cast or an exception from MainStatic.Initialize is only logged, and the caller is
-        /// not told.
+        /// The argument must be a Grid. The null and disposed checks run outside the try; a failed
+        /// cast or an exception from MainStatic.Initialize is logged and thrown on.
         /// </summary>
         public void Initialize(object mainGrid)
         {
@@ -356,6 +355,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             catch (Exception ex)
             {
                 log.Error("Failed to initialize", ex);
+                throw new Exception("Failed to initialize", ex);
             }
         }
 

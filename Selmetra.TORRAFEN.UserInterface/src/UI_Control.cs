@@ -340,9 +340,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             Assert.NotNull(grid, "MainGrid not specified");
             Assert.IsFalse(IsDisposed, "'Subsystem already disposed");
 
-            // The cast and the view-model initialization are both inside the try. An argument that
-            // is not a Grid, or a failure in Initialize, is logged and not rethrown, and mainGrid
-            // stays unassigned when the cast fails.
+            // An argument that is not a Grid, or a failure in Initialize, is logged and thrown on.
             try
             {
                 mainGrid = (Grid)grid;
@@ -351,6 +349,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             catch (Exception ex)
             {
                 log.Error(ex, "Failed to initialize");
+                throw new Exception("Failed to initialize", ex);
             }
         }
 
