@@ -1170,7 +1170,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                     break;
 
                 case DialogID.HelpAbout:
-                    FileVersionInfo info = FileVersionInfo.GetVersionInfo("Selmetra.TORRAFEN.Application.exe");
+                    FileVersionInfo info = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selmetra.TORRAFEN.Application.exe"));
                     Assert.NotNull(info, "VersionInfo not available");
                     string text = ViewModelLocator.UserInterfaceControl.ControlCenter.TranslationControl.Translate("HelpAboutInfo");
                     // Registry.GetValue needs the full path including the hive. It returns the

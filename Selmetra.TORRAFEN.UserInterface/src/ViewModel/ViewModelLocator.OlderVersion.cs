@@ -387,7 +387,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
             {
                 dialogVM = new DialogViewModel();
 
-                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo("Selmetra.TORRAFEN.Application.exe");
+                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selmetra.TORRAFEN.Application.exe"));
 
                 currentVersion = fvi.FileVersion;
                 // Every path that cannot establish a newer version ends with webVersion set to the

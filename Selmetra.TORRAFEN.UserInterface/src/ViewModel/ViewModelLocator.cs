@@ -329,8 +329,7 @@ namespace Selmetra.TORRAFEN.UserInterface.ViewModel
                 dialogVM = new DialogViewModel();
 
                 SimpleIoc.Default.Register<IFactory>(() => dialogVM);
-                // The relative file name is resolved against the current directory.
-                currentVersion = FileVersionInfo.GetVersionInfo("Selmetra.TORRAFEN.Application.exe").FileVersion;
+                currentVersion = FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selmetra.TORRAFEN.Application.exe")).FileVersion;
                 // webVersion equals currentVersion and IsWebVersionNewer is false, so
                 // IsOnWebNewVersion reports false and WebLink is empty.
                 webVersion = currentVersion;
