@@ -63,10 +63,15 @@ namespace Selmetra.TORRAFEN.UserInterface.Views
 
             // FileMode.Create replaces this same file in the common database folder on every
             // capture.
-            ExportElementToPng(gridSciChart, LocationID.CommonFolderDatabase + @"SciChartScreenDump.png");
-
-            borderMenu.Visibility = System.Windows.Visibility.Visible;
-            gridSciChart.Background = backgroundBrush;
+            try
+            {
+                ExportElementToPng(gridSciChart, LocationID.CommonFolderDatabase + @"SciChartScreenDump.png");
+            }
+            finally
+            {
+                borderMenu.Visibility = System.Windows.Visibility.Visible;
+                gridSciChart.Background = backgroundBrush;
+            }
         }
 
         /// <summary>
