@@ -68,8 +68,8 @@ namespace Selmetra.TORRAFEN.StorageControl.Classes
             {
                 string line0 = sr.ReadLine();
                 string[] dataLine = line0.Split(':');
-                // Reads the number after the colon on the first line, written by Start as "SnapshotID:
-                // n".
+                // Reads the number after the colon on the first line, written by Start as
+                // "SnapshotID: n".
                 return int.Parse(dataLine[1]);
             }
         }
