@@ -374,7 +374,7 @@ namespace Selmetra.TORRAFEN.UserInterface
             if (Application.Current != null &&
                 Application.Current.Dispatcher.CheckAccess())
             {
-                result = System.Windows.Forms.MessageBox.Show(message, caption, messageButtons, messageIcon);
+                result = (MessageResult)System.Windows.Forms.MessageBox.Show(message, caption, (System.Windows.Forms.MessageBoxButtons)messageButtons, (System.Windows.Forms.MessageBoxIcon)messageIcon);
             }
             else
             {
@@ -382,7 +382,7 @@ namespace Selmetra.TORRAFEN.UserInterface
                 {
                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
-                        result = System.Windows.Forms.MessageBox.Show(message, caption, messageButtons, messageIcon);
+                        result = (MessageResult)System.Windows.Forms.MessageBox.Show(message, caption, (System.Windows.Forms.MessageBoxButtons)messageButtons, (System.Windows.Forms.MessageBoxIcon)messageIcon);
                     }));
                 }
             }
